@@ -1,0 +1,10 @@
+namespace BelnoRix.Gui
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class ArrowFlat
+    {
+	    
+    } 
+}

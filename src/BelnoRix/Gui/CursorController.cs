@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityLibrary;
+
+
+namespace BelnoRix.Gui
+{
+	/// <summary>
+	/// Has no members.
+	/// </summary>
+	public class CursorController: MonoBehaviour 
+	{
+	}
+}

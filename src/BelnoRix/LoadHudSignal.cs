@@ -1,0 +1,11 @@
+using BelnoRix;
+using strange.extensions.signal.impl;
+
+namespace BelnoRix
+{
+	/// <summary>
+	/// Signal with no payload.
+	/// </summary>
+	public class LoadHudSignal : Signal
+	{ }
+}

@@ -1,0 +1,7 @@
+namespace BelnoRix.Networking
+{
+	public class FriendScoreResponseDTO
+	{
+		public FriendScoreResponseData[] data;
+	}
+}

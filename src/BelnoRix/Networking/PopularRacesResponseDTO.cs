@@ -1,0 +1,9 @@
+namespace BelnoRix.Networking
+{
+	public class PopularRacesResponseDTO
+	{
+		public short type { get; set; } 
+		public SportEventKeyDTO[] events;
+	}
+
+}

@@ -1,0 +1,11 @@
+using strange.extensions.signal.impl;
+
+namespace BelnoRix
+{
+	/// <summary>
+	/// Payload is the toast message text.
+	/// </summary>
+	public class ShowToastSignal : Signal<string>
+	{
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using BelnoRix;
+using strange.extensions.signal.impl;
+
+namespace BelnoRix
+{
+	/// <summary>
+	/// Signal with no payload.
+	/// </summary>
+	public class StartSignal : Signal
+	{}
+}

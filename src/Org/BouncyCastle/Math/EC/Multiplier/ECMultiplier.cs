@@ -1,0 +1,18 @@
+namespace Org.BouncyCastle.Math.EC.Multiplier
+{
+	/// <summary>
+	/// A strategy for scalar multiplication. Implementations may differ in speed, but for the same
+	/// p and k they must give the same point.
+	/// </summary>
+	public interface ECMultiplier
+	{
+		/**
+         * Multiplies the <code>ECPoint p</code> by <code>k</code>, i.e.
+         * <code>p</code> is added <code>k</code> times to itself.
+         * @param p The <code>ECPoint</code> to be multiplied.
+         * @param k The factor by which <code>p</code> is multiplied.
+         * @return <code>p</code> multiplied by <code>k</code>.
+         */
+		ECPoint Multiply(ECPoint p, BigInteger k);
+	}
+}

@@ -1,0 +1,11 @@
+namespace UnityLibrary.Debugging
+{
+	using UnityEngine;
+
+	/// <summary>
+	/// This class has no members.
+	/// </summary>
+	public class TimeScaler : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+using BelnoRix;
+using UnityEngine;
+using UnityLibrary.Debuging;
+using BelnoRix.GameList;
+using UnityLibrary.Core.Settings;
+namespace UnityLibrary.Tables
+{
+	[Serializable]
+	public abstract class ScriptableObjectGUITableWithAtlas<TRecord, TInfo> : ScriptableObjectGUITable<TRecord, TInfo>
+		where TRecord : IRecord<TInfo>
+	{
+		/// <summary>
+		/// Serialized for the Unity inspector; not read in this class.
+		/// </summary>
+		[SerializeField] private ResourcedAtlas atlas;
+	}
+}
