@@ -10,7 +10,7 @@ using UnityLibrary.Helpers.NGUI;
 using UnityLibrary.Network;
 using BelnoRix;
 using BelnoRix.Gui;
-using BelnoRix.Gui.RaceView2;
+using static BelnoRix.Gui.RaceView2;
 
 public class ReplacableRaceView : View, IRaceView
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityLibrary;
 using UnityLibrary.AssetBundles;
-using UnityLibrary.Delegates;
 using UnityLibrary.Helpers;
 using UnityLibrary.Serialization;
 

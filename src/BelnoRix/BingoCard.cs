@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityLibrary.Debuging;
 using UnityLibrary.Network;
 using UnityLibrary.Tables;
-using UnityLibrary.Utils;
 using strange.extensions.injector.api;
 
 

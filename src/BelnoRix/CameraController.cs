@@ -5,12 +5,10 @@ using UnityEngine;
 using System.Linq;
 using UnityLibrary;
 using UnityLibrary.Additions;
-using UnityLibrary.Alerts;
 using UnityLibrary.Extensions;
 using strange.extensions.injector.api;
 using strange.extensions.mediation.impl;
 using UnityLibrary.Network;
-using UnityLibrary.Spinners;
 using CameraPower = BelnoRix.WatchingCamera.PowerMode;
 using strange.extensions.context.api;
 

@@ -5,11 +5,9 @@ using System.Linq;
 using UnityEngine;
 using UnityLibrary;
 using UnityLibrary.Additions;
-using UnityLibrary.Consts;
 using UnityLibrary.Effects;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers;
-using UnityLibrary.Sounds;
 
 
 namespace BelnoRix

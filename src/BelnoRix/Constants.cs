@@ -1,5 +1,3 @@
-using JsonFx.Json;
-using StructTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CurvySpline;
 using UnityLibrary;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers;

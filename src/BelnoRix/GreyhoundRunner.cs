@@ -1,4 +1,3 @@
-using BelnoRix.Database;
 using UnityEngine;
 using UnityLibrary.Extensions;
 using UnityLibrary.Tables;

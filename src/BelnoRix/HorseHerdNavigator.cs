@@ -3,11 +3,8 @@ namespace BelnoRix
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using LockPlace;
-    using P31RestKit;
     using UnityEngine;
     using UnityEngine.AI;
-    using ElvaVo;
 
 
     public class HorseHerdNavigator : HerdNavigator ,INavigator

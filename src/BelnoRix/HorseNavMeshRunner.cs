@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BelnoRix.Database;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityLibrary.Extensions;

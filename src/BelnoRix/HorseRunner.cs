@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelnoRix.HorseRacing;
 using UnityEngine;
 using UnityLibrary.Additions;
-using UnityLibrary.Components;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers;
 using UnityLibrary.Tables;

@@ -1,4 +1,3 @@
-using BelnoRix.Session;
 
 namespace BelnoRix
 {

@@ -1,9 +1,7 @@
 using UnityEngine;
-using UnityEngine.UI;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers;
 using UnityLibrary.Network;
-using UnityLibrary.Player;
 
 namespace BelnoRix
 {

@@ -4,21 +4,10 @@ using Boomlagoon.JSON;
 using P31Temp.Tbay.Common;
 using UnityLibrary.Additions;
 using UnityLibrary.Extensions;
-using UnityLibrary.IO;
-using UnityLibrary.Logging;
 using UnityLibrary.Network;
-using UnityLibrary.Network.Request;
-using UnityLibrary.Network.Response;
 using UnityLibrary.Notifications;
 using UnityLibrary.Serialization;
-using UnityLibrary.Unity;
-using BelnoRix.Auth;
-using BelnoRix.Common;
-using BelnoRix.Marketing;
 using BelnoRix.Networking;
-using BelnoRix.Networking.SignalR;
-using BelnoRix.Networking.SignalR.Requests;
-using BelnoRix.Networking.SignalR.Responses;
 using UnityEngine;
 
 namespace BelnoRix {

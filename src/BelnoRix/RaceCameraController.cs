@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using BelnoRix.Watching;
 using UnityLibrary.Additions;
 using UnityLibrary.Extensions;
 using strange.extensions.mediation.impl;

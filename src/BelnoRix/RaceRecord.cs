@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelnoRix.Networking;
-using RTL;
 using UnityEngine;
 using UnityLibrary.Debuging;
 using UnityLibrary.Serialization;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using BelnoRix.Tables;
 using UnityLibrary.Debuging;
 using UnityLibrary.Extensions;
 using UnityLibrary.Tables;

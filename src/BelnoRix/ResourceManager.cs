@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 
 using UnityLibrary;
-using UnityLibrary.Events;
 using UnityLibrary.Network;
 using UnityLibrary.Debuging;
 using UnityLibrary.AssetBundles;

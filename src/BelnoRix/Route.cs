@@ -1,4 +1,3 @@
-using LobbyView;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using BelnoRix.Networking;
-using JsonFx.Json;
 using strange.extensions.mediation.impl;
 using System;
 using System.Collections;

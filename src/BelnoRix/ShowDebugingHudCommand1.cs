@@ -2,7 +2,6 @@ using BelnoRix;
 using BelnoRix.Gui;
 using strange.extensions.command.impl;
 using strange.extensions.context.api;
-using strange.extensions.mediation.api;
 using strange.extensions.mediation.impl;
 using UnityEngine.SceneManagement;
 

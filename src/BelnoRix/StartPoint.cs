@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.AI;
 
 using UnityLibrary.Extensions;
-using Zenject;
 using System.Runtime.CompilerServices;
 using System.Runtime;
-using JsonFx.Json;
 
 namespace BelnoRix
 {

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.AI;
 
 using UnityLibrary.Extensions;
-using Zenject;
 using System.Runtime.CompilerServices;
 using System.Runtime;
-using JsonFx.Json;
-using LobbyView;
 
 namespace BelnoRix
 {

@@ -1,8 +1,6 @@
-using BelnoRix.Watching;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace BelnoRix
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityLibrary;
 using UnityLibrary.Extensions;
-using UnityLibrary.Stats;
 using UnityLibrary.Tables;
 
 namespace BelnoRix

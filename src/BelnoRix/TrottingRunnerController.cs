@@ -1,4 +1,3 @@
-using CurvySpline;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

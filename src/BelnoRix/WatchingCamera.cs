@@ -1,9 +1,7 @@
-using JsonFx.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using BelnoRix.Watching;
 using UnityLibrary.Additions;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityLibrary.Extensions;
-using UnityLibrary.ParadeEngine;
 using strange.extensions.command.impl;
 using strange.extensions.context.api;
 

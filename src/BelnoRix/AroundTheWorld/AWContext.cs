@@ -4,8 +4,6 @@ using strange.extensions.injector.api;
 using UnityEngine;
 using strange.extensions.command.impl;
 using strange.extensions.command.api;
-using BelnoRix.AroundTheWorld.Services;
-using BelnoRix.AroundTheWorld.Earth;
 using UnityLibrary.Extensions;
 
 namespace BelnoRix.AroundTheWorld

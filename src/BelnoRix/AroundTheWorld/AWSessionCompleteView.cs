@@ -1,6 +1,5 @@
 using System;
 using BelnoRix.AroundTheWorld;
-using BelnoRix.Services;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 using UnityLibrary;

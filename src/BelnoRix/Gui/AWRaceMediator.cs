@@ -1,4 +1,3 @@
-using BelnoRix.UI;
 using System.Linq;
 using UnityEngine;
 using UnityLibrary.Network;

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using BelnoRix.Constraints;
-using BelnoRix.Data;
 using UnityEngine;
 using UnityLibrary;
 using UnityLibrary.Additions;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using strange.extensions.dispatcher.eventdispatcher.api;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers;
 using UnityLibrary.Tables;
-using UnityLibrary.ThirdParty.Strange.Extensions.Implicit;
 
 namespace BelnoRix.Gui
 {

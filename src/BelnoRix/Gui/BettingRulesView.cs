@@ -8,7 +8,7 @@ using UnityLibrary.Helpers;
 using UnityLibrary.Helpers.NGUI;
 using strange.extensions.mediation.impl;
 
-using Constants = BelnoRix.Constraints.Constants;
+using Constants = BelnoRix.Constants;
 
 namespace BelnoRix.Gui
 {

@@ -2,7 +2,6 @@ namespace BelnoRix.Gui
 {
     using System.Linq;
 
-    using strange.extensions.mediation.api;
 
     using UnityLibrary.Additions;
     using UnityLibrary.Network;

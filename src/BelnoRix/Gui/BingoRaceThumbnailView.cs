@@ -9,7 +9,6 @@ namespace BelnoRix.Gui
     using UnityLibrary.Extensions;
     using UnityLibrary.Helpers;
 
-    using strange.extensions.mediation.api;
     using strange.extensions.mediation.impl;
 
     /// <summary>

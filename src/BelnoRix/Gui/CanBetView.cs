@@ -1,10 +1,8 @@
 using BelnoRix;
-using BelnoRix.Services;
 using UnityEngine;
 using UnityLibrary;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers.NGUI;
-using UnityLibrary.Services;
 
 namespace BelnoRix.Gui
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityLibrary;
-using UnityLibrary.Behaviours;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers;
 using UnityLibrary.Helpers.NGUI;

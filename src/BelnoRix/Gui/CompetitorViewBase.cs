@@ -1,5 +1,4 @@
 using System;
-using P31.Localization;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 using UnityLibrary.Additions;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using P31.Localization;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 using UnityLibrary.Additions;

@@ -1,14 +1,8 @@
 using System;
-using FX;
-using BelnoRix.Controller;
-using BelnoRix.GameCurrency;
-using BelnoRix.GameLogic;
 using NGUITools = NGUITools;
 using strange.extensions.signal.impl;
 using UnityEngine;
 using Extensions = UnityLibrary.Extensions;
-using BelnoRix.GameLogic.SettingSystem.Data;
-using BelnoRix.GameLogic.SettingSystem.Manager;
 using UnityLibrary.Helpers.NGUI;
 
 namespace BelnoRix.Gui

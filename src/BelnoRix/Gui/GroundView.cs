@@ -1,11 +1,7 @@
 using UnityEngine;
 using BelnoRix;
-using BelnoRix.Scene;
-using BelnoRix.Tables;
 using UnityLibrary.Tables;
-using BelnoRix.Models;
 using UnityLibrary;
-using BelnoRix.Strings;
 using UnityLibrary.Helpers.NGUI;
 using UnityLibrary.Extensions;
 

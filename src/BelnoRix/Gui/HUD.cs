@@ -1,6 +1,4 @@
-using BelnoRix.Entities;
 using BelnoRix.Networking;
-using BelnoRix.Tables;
 using strange.extensions.mediation.impl;
 using System;
 using System.Linq;

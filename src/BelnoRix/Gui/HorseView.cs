@@ -1,4 +1,4 @@
-using BelnoRix.Tables.HorseRecord;
+using static BelnoRix.HorseRecord;
 using UnityEngine;
 using UnityLibrary.Extensions;
 using UnityLibrary.Helpers.NGUI;

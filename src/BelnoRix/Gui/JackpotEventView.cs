@@ -1,4 +1,3 @@
-using BelnoRix.Gui.MessageHub.Messages;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

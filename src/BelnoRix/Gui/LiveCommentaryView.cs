@@ -1,5 +1,4 @@
 using System.Collections;
-using BelnoRix.Gui.Signals;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 using UnityLibrary.Additions;
@@ -8,7 +7,6 @@ using UnityLibrary.Extensions;
 using UnityLibrary.Helpers;
 using UnityLibrary.Helpers.NGUI;
 using UnityLibrary.Network;
-using UnityLibrary.Texts;
 
 namespace BelnoRix.Gui
 {

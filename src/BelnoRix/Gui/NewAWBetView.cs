@@ -1,5 +1,3 @@
-using I2.Loc;
-using JsonFx.Json.Converters;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelnoRix.Core.Odds.Containers.SportEventCompetitor;
-using BelnoRix.Core.Odds.MarketTypeSpecifics.BetTypes;
-using RTL;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 using UnityLibrary.Additions;

@@ -4,8 +4,6 @@ namespace BelnoRix.Gui
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Linq;
-	using P31RestKit;
-	using JsonFx.Json;
 	using UnityLibrary.Helpers.NGUI;
 	using strange.extensions.command.impl;
 	using strange.extensions.signal.impl;

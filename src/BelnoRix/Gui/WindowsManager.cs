@@ -1,6 +1,5 @@
 namespace BelnoRix.Gui
 {
-    using RTL;
     using BelnoRix.Networking;
     using strange.extensions.mediation.impl;
     using System;

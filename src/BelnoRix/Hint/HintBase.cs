@@ -3,9 +3,7 @@ using System.Collections;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 using UnityLibrary.Additions;
-using UnityLibrary.Animation;
 using UnityLibrary.Extensions;
-using UnityLibrary.Gui;
 using UnityLibrary.Helpers;
 
 namespace BelnoRix.Hint

@@ -1,22 +1,16 @@
 using System.Linq;
 using System.Collections.Generic;
 using System.Net;
-using RSG;
 using UnityLibrary;
 using UnityLibrary.Additions;
 using UnityLibrary.Helpers;
-using UnityLibrary.Helpers.Debuging;
 using UnityLibrary.Network;
 using UnityLibrary.Serialization;
 using UnityLibrary.Extensions;
-using BelnoRix.Networking.Odds;
 using UnityLibrary.Debuging;
 using UnityLibrary.SocialService;
 using System;
 using UnityEngine;
-using BelnoRix.Sport;
-using UnityLibrary.Security;
-using RoboRyanTron.SearchableEnum;
 
 namespace BelnoRix.Networking
 {

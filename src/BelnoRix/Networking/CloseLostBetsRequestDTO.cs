@@ -1,4 +1,3 @@
-using Assets.Scripts.MemoryBook;
 
 namespace BelnoRix.Networking
 {

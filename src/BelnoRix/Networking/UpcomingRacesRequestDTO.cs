@@ -1,4 +1,3 @@
-using Assets.Scripts.MemoryBook;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityLibrary.Extensions;
 
 namespace UnityLibrary.Additions

@@ -4,9 +4,7 @@ using BelnoRix;
 using UnityEngine;
 using System.Collections;
 using UnityLibrary.Debuging;
-using BelnoRix.GameList;
 using System.Collections.Generic;
-using UnityLibrary.Core.Settings;
 using UnityLibrary.Additions;
 using UnityLibrary.Serialization;
 namespace UnityLibrary.Tables

@@ -2,8 +2,6 @@ using System;
 using BelnoRix;
 using UnityEngine;
 using UnityLibrary.Debuging;
-using BelnoRix.GameList;
-using UnityLibrary.Core.Settings;
 namespace UnityLibrary.Tables
 {
 	[Serializable]

@@ -4,7 +4,6 @@ using BelnoRix;
 using UnityEngine;
 using System.Collections;
 using UnityLibrary.Debuging;
-using BelnoRix.GameList;
 using System.Collections.Generic;
 using UnityLibrary.Additions;
 namespace UnityLibrary.Tables

@@ -3,8 +3,6 @@ using System.Linq;
 using BelnoRix;
 using UnityEngine;
 using UnityLibrary.Debuging;
-using BelnoRix.GameList;
-using UnityLibrary.Core.Settings;
 using UnityLibrary.Additions;
 using UnityLibrary.Serialization;
 namespace UnityLibrary.Tables

@@ -1,13 +1,8 @@
-using BansheeGz.BGDatabase;
 using Facebook.Unity;
 using BelnoRix;
-using P31.IAP;
-using P31RestKit;
-using RTL;
 using strange.extensions.context.api;
 using strange.extensions.context.impl;
 using UnityEngine;
-using UnityEngine.UI;
 using UnityLibrary.Extensions;
 
 namespace Assets.Scripts.MVCS

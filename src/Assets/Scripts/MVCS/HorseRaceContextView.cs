@@ -3,13 +3,10 @@ using BelnoRix.Gui;
 using BelnoRix.Tutorial;
 using strange.extensions.command.impl;
 using UnityEngine;
-using UnityEngine.UI;
-using UnityLibrary.ParadeEngine;
 using UnityLibrary.Additions;
 using UnityLibrary.Analytics;
 using UnityLibrary.Extensions;
 using UnityLibrary.AssetBundles;
-using UnityLibrary.Game;
 using UnityLibrary.Helpers;
 
 namespace Assets.Scripts.MVCS

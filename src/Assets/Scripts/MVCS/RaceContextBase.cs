@@ -6,19 +6,13 @@ using strange.extensions.command.impl;
 using strange.extensions.context.api;
 using strange.extensions.context.impl;
 using UnityEngine;
-using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using UnityLibrary.Player;
 using UnityLibrary.Additions;
 using UnityLibrary.Analytics;
 using UnityLibrary.AssetBundles;
-using UnityLibrary.Client;
 using UnityLibrary.Extensions;
 using UnityLibrary.Network;
-using UnityLibrary.Game;
-using UnityLibrary.Test;
 using BelnoRix.Networking;
-using NorraRioCommon.Kafka;
 
 namespace Assets.Scripts.MVCS
 {

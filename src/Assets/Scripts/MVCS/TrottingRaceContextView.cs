@@ -2,13 +2,10 @@ using BelnoRix;
 using BelnoRix.Gui;
 using strange.extensions.command.impl;
 using UnityEngine;
-using UnityEngine.UI;
-using UnityLibrary.ParadeEngine;
 using UnityLibrary.Additions;
 using UnityLibrary.Analytics;
 using UnityLibrary.Extensions;
 using UnityLibrary.AssetBundles;
-using UnityLibrary.Game;
 using UnityLibrary.Helpers;
 
 namespace Assets.Scripts.MVCS
