@@ -103,7 +103,7 @@ public class InplayBettingController : View
     
     void OnBetSuscses(PlaceBetResult betResult)
     {
-        if (betResult != PlaceBetResult.Ok)
+        if (betResult != PlaceBetResult.Success)
         {
             InvokeError(string.Format("InplaybettingController reicived bet result '{0}'", betResult));
             return;

@@ -200,7 +200,7 @@ public class RaceCourse3DView : strange.extensions.mediation.impl.View
 
         if (raceDetailsDemoInitialization && raceDetailsView != null)
         {
-            raceDetailsView.InitDemo();
+            raceDetailsView.InitDemo(0f);
         }
 
         raceDetailsDemoInitialization = false;

@@ -9,7 +9,7 @@ namespace BelnoRix
     /// <summary>
     /// Record for one asset bundle, keyed by a string key whose id is derived from that key.
     /// </summary>
-    public sealed class AssetBundleRecord : BaseNamedRecord<AssetBundleRecord, AssetBundleRecord.Info>, IGuiDebug
+    public sealed class AssetBundleRecord : BaseNamedRecord<AssetBundleRecord, AssetBundleRecord.Info>, IGuiDebug, IDataSerializable
     {
         /// <summary>
         /// Used when the serialized data has no version field.

@@ -569,7 +569,7 @@ namespace BelnoRix
 			return Load(serializer, transactionHolder, UpdateTempRecords, UpdateRecord, LoadTempRecord, LateLoadTempRecords, records => UpdateRecords(records, betType));
 		}
 
-		public bool CloseBets(IEnumerable<string> betIds, bool emitChanged)
+		public bool CloseBets(IEnumerable<string> betIds, bool emitChanged = true)
 		{
 			// Null or empty input returns false and changes nothing, including the load time.
 			if(betIds == null || !betIds.Any())

@@ -123,7 +123,7 @@ namespace BelnoRix
         /// Adds closed keys, replaces the used set and rewrites current cards. Returns false and
         /// changes nothing when no keys are given.
         /// </summary>
-        public bool CloseSportEvents(IEnumerable<ISportEventKey> sportEventKeys, IEnumerable<ISportEventKey> usedSportEventKeys, bool emitChanged)
+        public bool CloseSportEvents(IEnumerable<ISportEventKey> sportEventKeys, IEnumerable<ISportEventKey> usedSportEventKeys, bool emitChanged = true)
         {
             if (sportEventKeys == null || !sportEventKeys.Any())
                 return false;

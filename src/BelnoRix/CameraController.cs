@@ -223,7 +223,7 @@ namespace BelnoRix
 		void RestoreFirstCamera(WatchingCamera wcamera, CameraPower prevMode, CameraPower newMode)
 		{
 			
-			if (prevMode == WatchingCamera.PowerMode.Crush &&  newMode == WatchingCamera.PowerMode.Standby)
+			if (prevMode == WatchingCamera.PowerMode.On &&  newMode == WatchingCamera.PowerMode.Standby)
 			{
 				firstCamera.FollowType = firstCameraFollowType;
 				RunnerController.RaceStarted -= firstCamera.StartMoving;

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityLibrary.Extensions;
 using UnityLibrary.Additions;
 using strange.extensions.mediation.impl;
+using CameraControllerMode = BelnoRix.CameraController.Mode;
 
 namespace BelnoRix
 {

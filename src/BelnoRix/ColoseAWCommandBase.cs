@@ -90,7 +90,7 @@ namespace BelnoRix
 							EventSender.SendEvent(OnError, e);
 							Release();
 						}
-						, shouldResendRequest: true
+						, true
 						);
 				}
 				, (error) => 

@@ -157,7 +157,7 @@ namespace BelnoRix
                 r++;
                 // Each agent gets its own path optimizer, and rotation is turned on both in Init
                 // and through the property afterwards.
-                runner.Runner.RunnerMovingAgent.Init(pathOptimizer: new PathOptimizer(), updateRotation: true);
+                runner.Runner.RunnerMovingAgent.Init(new PathOptimizer(), true);
                 runner.Runner.RunnerMovingAgent.UpdateRotation = true;
                 var atr = new NavRunnerAtributes()
                 {

@@ -24,7 +24,8 @@ namespace BelnoRix
     public enum PlayerStatus
     {
         Invalid = 0,
-        Valid = 1
+        Valid = 1,
+        PreloginUndefined = 2, Passenger, NotLoggedIn, Anonymous, Guest, None
     }
 
     /// <summary>

@@ -191,7 +191,7 @@ namespace BelnoRix
 								foreach (var item in temp_popularRacesIds)
 								{
 									// Entries with undefined or Unknown types are dropped.
-									if (Enum.IsDefined(typeof (SportEventType), (int) item.type) && item.type != SportEventType.Unknown)
+									if (Enum.IsDefined(typeof (SportEventType), (int) item.type) && (SportEventType)item.type != SportEventType.Undefined)
 									{
 										popularRacesIds.AddRange(item.events.Select(e => new SportEventKey(e)).Cast<ISportEventKey>());
 									}

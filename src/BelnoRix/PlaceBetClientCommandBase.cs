@@ -46,7 +46,7 @@ namespace BelnoRix
 			{
 				// Bet and level-up events are both tracked only when the bet succeeded, the level
 				// rose and a level-up signal is bound.
-				if (r == PlaceBetResult.Ok && Player.Level > lvl && LevelUpSignal != null)
+				if (r == PlaceBetResult.Success && Player.Level > lvl && LevelUpSignal != null)
 				{
 					LevelUpSignal.Dispatch();
 					TrackLevelUp(Player.Level);

@@ -45,7 +45,7 @@ namespace BelnoRix
 			{
 				// Level-up and bet tracking both need an Ok result, a higher level and a bound
 				// level-up signal.
-				if (r == PlaceBetResult.Ok && Player.Level > lvl && LevelUpSignal != null)
+				if (r == PlaceBetResult.Success && Player.Level > lvl && LevelUpSignal != null)
 				{
 					LevelUpSignal.Dispatch();
 					TrackLevelUp(Player.Level);

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityLibrary.Additions;
 using UnityLibrary.Extensions;
 using strange.extensions.mediation.impl;
+using CameraControllerMode = BelnoRix.CameraController.Mode;
 
 namespace BelnoRix
 {

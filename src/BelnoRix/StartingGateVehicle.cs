@@ -97,7 +97,7 @@ namespace BelnoRix
 			}
 		}
 
-		public void SetTrajectory (BezierCurve trajectory, float t_start, float t_end, bool ascendingDirection, int lapCount)
+		public void SetTrajectory (BezierCurve trajectory, float t_start, float t_end, bool ascendingDirection, int lapCount = 0)
 		{
 			bezierMover.Initialize (transform, trajectory, t_start, t_end, ascendingDirection, lapCount);
 		}

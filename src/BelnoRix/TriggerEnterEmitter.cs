@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityLibrary.Extensions;
 using UnityLibrary;
 
 namespace BelnoRix

@@ -945,7 +945,7 @@ namespace BelnoRix.Gui
                                                 loadingLiveRaceEventKey = null;
                                                 // A non-OK status closes the slip. An OK status here
                                                 // redraws the slip without loading a scene.
-                                                if (e.Status != UnityLibrary.Network.HttpStatusCode.OK)
+                                                if (e.Status != System.Net.HttpStatusCode.OK)
                                                 {
                                                     OnBeforeTheRaceViewCloseClicked();
                                                 }
@@ -967,7 +967,7 @@ namespace BelnoRix.Gui
                             e =>
                             {
                                 loadingLiveRaceEventKey = null;
-                                if (e.Status != UnityLibrary.Network.HttpStatusCode.OK)
+                                if (e.Status != System.Net.HttpStatusCode.OK)
                                 {
                                     OnBeforeTheRaceViewCloseClicked();
                                 }

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityLibrary.Extensions;
 using UnityLibrary.Additions;
 using UnityLibrary.Helpers.NGUI;
 using UnityLibrary.Tables;

@@ -74,7 +74,7 @@ namespace BelnoRix.Gui
         {
             betStatusView.Hide();
             GameObjectHelper.SetActive(cancelledView, false);
-            estimatedWinView.Show(sum, multiplier: multiplier);
+            estimatedWinView.Show(sum, -1, multiplier);
         }
 
         void ICompetitorStatusView.ShowCancelled()

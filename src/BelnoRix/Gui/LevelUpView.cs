@@ -174,7 +174,7 @@ namespace BelnoRix.Gui
 			// Closes the coin transaction opened in Show, tagging it as a level-up source.
 			if (addCoinTrId != -1 && topBarView != null)
 			{
-				topBarView.EndAddCoins(addCoinTrId, PlayerCoinsSource.LevelUp);
+				topBarView.EndAddCoins(addCoinTrId, PlayerCoinsSource.LevelUp, null);
 			}
 			addCoinTrId = -1;
 			playerId = "-1";

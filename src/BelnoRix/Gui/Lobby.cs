@@ -463,12 +463,12 @@ namespace BelnoRix.Gui
                 // A failed init drops any pending deep link, and isInitialising stays set, so
                 // later deep link events are ignored.
                 InitClientSignal.Dispatch(
-                    onSuccess: () => 
+                    () => 
                     {
                         isInitialising = false;
                         TryUseDeepLink();
                     },
-                    onError: e =>
+                    e =>
                     {
                         RemoveDeepLink();
                     });
@@ -714,7 +714,7 @@ namespace BelnoRix.Gui
                         purchase.Sku,
                         purchase.Token,
                         logoutOnFail),
-                    onSuccess: c =>
+                    c =>
                     {
                         // immediatelly add coins to player to update UI
                         var trId = this.Player.AddCoinsTransaction(coinAmount, PlayerCoinsSource.CoinStore);
@@ -753,7 +753,7 @@ namespace BelnoRix.Gui
                             }
                         });
                     },
-                    onError: e => EventSender.SendEvent<string>(onError, e.Error));
+                    e => EventSender.SendEvent<string>(onError, e.Error));
             }
         }
 

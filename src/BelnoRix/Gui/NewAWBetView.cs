@@ -12,7 +12,7 @@ namespace BelnoRix.Gui
     /// Dialog offering a new chance after a lost race; the Show call is held back until a mediator
     /// has been attached through Init.
     /// </summary>
-    public class NewAWBetView : InAppBillingViewBase, INewAWBetView
+    public class NewAWBetView : InAppBillingViewBase, INewAWBetView, IGuiWindow
     {
         [SerializeField]
         private UILabel priceLabel;

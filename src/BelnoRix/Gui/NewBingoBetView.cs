@@ -14,7 +14,7 @@ namespace BelnoRix.Gui
     /// Store window for a new bingo chance; the mediator handles billing, this view shows the price
     /// and forwards Show.
     /// </summary>
-    public class NewBingoBetView : InAppBillingViewBase, INewBingoBetView
+    public class NewBingoBetView : InAppBillingViewBase, INewBingoBetView, IGuiWindow
     {
         [SerializeField]
         private string priceString = "NEW CHANCE\nFOR ${0}";

@@ -135,7 +135,7 @@ namespace BelnoRix.Gui
                 {
                     // Estimated win is shown from the stored race even when it is null; only the
                     // can-bet view requires a race.
-                    this.estimatedWinView.Show(this.raceInfo, this.betType, showGross: true);
+                    this.estimatedWinView.Show(this.raceInfo, this.betType, displayMultiplier: true);
                 }
                 else
                 {

@@ -17,7 +17,7 @@ using UnityLibrary.Tables;
 
 namespace BelnoRix.Gui
 {
-	public class RaceResultsView : View
+	public class RaceResultsView : View, IGuiWindow
 	{
 		public event Action CollectAllClicked;
 

@@ -672,7 +672,7 @@ namespace BelnoRix.Gui
                 if (jackpotEventView == null)
                 {
                     jackpotEventView = jackpotEventViewPool.MallocView(
-                        jackpotEventViewPrefab, this, contentTransform != null ? contentTransform : Transform, autoHide: true);
+                        jackpotEventViewPrefab, this, contentTransform != null ? contentTransform : Transform);
                 }
 
                 jackpotEventView.Show(raceInfo, viewState);
@@ -712,7 +712,7 @@ namespace BelnoRix.Gui
                 if (raceOfTheDayView == null)
                 {
                     raceOfTheDayView = raceOfTheDayViewPool.MallocView(
-                        raceOfTheDayViewPrefab, this, contentTransform != null ? contentTransform : Transform, autoHide: true);
+                        raceOfTheDayViewPrefab, this, contentTransform != null ? contentTransform : Transform);
                 }
 
                 raceOfTheDayView.Show(

@@ -251,7 +251,7 @@ namespace BelnoRix.Networking
             // Lobby data is read only when the transaction began successfully. The transaction is
             // ended either way with the combined result.
             bResult = bResult
-                && this.UpdateLobbyRacesData(GameSettings.SportEventTypeFilter, dataSerializer);
+                && this.UpdateLobbyRacesData(GameSettings.SportEventTypeFilter, dataSerializer, null, dateTimeProvider);
 
             this.EndReadingTransaction(dataSerializer, transaction, bResult);
 

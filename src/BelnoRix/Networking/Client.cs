@@ -1146,7 +1146,7 @@ namespace BelnoRix.Networking
 					}
 					else
 						onSuccess.SendEvent(new IUser[0]);
-				});
+				}, onError, null);
 
 				return true;
 			}, null, onError);
@@ -1190,7 +1190,7 @@ namespace BelnoRix.Networking
 						onSuccess.SendEvent((IUser[])response.data);
 					}
 					else onSuccess.SendEvent(new IUser[0]);
-				});
+				}, onError, null);
 				
 				return true;
 			}, null, onError);
@@ -1245,7 +1245,7 @@ namespace BelnoRix.Networking
 				SendEvent(true, "GetDealOfTheDayDetails", data, () =>
 				{
 					onSuccess.SendEvent(new DealOfTheDayDetailsData(data));
-				});
+				}, onError, null);
 				
 				return true;
 			}, null, onError);

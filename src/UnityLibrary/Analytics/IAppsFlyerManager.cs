@@ -16,7 +16,7 @@ namespace UnityLibrary.Analytics
         /// </summary>
         bool Init(IAppsFlyerClient client);
         void SetUserID(string userID);
-        void TrackEvent(string eventName, IDictionary<string, string> eventValues);
+        void TrackEvent(string eventName, IDictionary<string, string> eventValues = null);
         void ValidateReceipt(string productIdentifier, string price, string currency, string transactionId, Dictionary<string, string> additionalParametes);
     }
 }

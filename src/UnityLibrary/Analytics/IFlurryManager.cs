@@ -17,8 +17,8 @@ namespace UnityLibrary.Analytics
         bool Init(IFlurryClient client);
         void SetUserID(string userID);
 
-        void TrackEvent(string eventName, bool isTimed);
-        void TrackEvent(string eventName, IDictionary<string, string> eventValues, bool isTimed);
+        void TrackEvent(string eventName, bool isTimed = false);
+        void TrackEvent(string eventName, IDictionary<string, string> eventValues, bool isTimed = false);
 
         void EndTimedEvent(string eventName);
         void EndTimedEvent(string eventName, IDictionary<string, string> eventValues);

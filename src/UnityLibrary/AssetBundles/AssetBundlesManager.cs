@@ -8,7 +8,7 @@ namespace UnityLibrary.AssetBundles
 	using UnityLibrary.Debuging;
 	using UnityLibrary.Helpers;
 	using UnityLibrary.Network;
-	using DebugManager = UnityLibrary.Debuging.DebugManager;
+	using DebugManager = global::DebugManager;
 
 	public class AssetBundlesManager : IAssetBundlesManager, IGuiDebug
 	{

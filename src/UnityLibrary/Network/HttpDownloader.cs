@@ -257,7 +257,7 @@ namespace UnityLibrary.Network {
 				downloadTransaction = null;
 				assetBundleCreateRequest = null;
 
-				if (workerThread != null && workerThread.IsAlive) { workerThread.Abort(); }
+				// .NET has no Thread.Abort: a running cache write is left to finish.
 				workerThread = null;
 
 				if (isDirrect && oldTransaction != null) {

@@ -1,0 +1,11 @@
+// The game's own hint game enum (missing from the sources), written from its callers.
+namespace BelnoRix.Hint
+{
+	/// <summary>
+	/// The game a tutorial hint belongs to; ANY matches every game.
+	/// </summary>
+	public enum HintGame
+	{
+		ANY
+	}
+}

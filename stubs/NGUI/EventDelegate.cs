@@ -1,0 +1,67 @@
+// Stand-in for NGUI's EventDelegate (callback lists of widgets and tweens, headless).
+using System.Collections.Generic;
+
+[System.Serializable]
+public class EventDelegate
+{
+	public delegate void Callback();
+
+	Callback mCallback;
+	public bool oneShot;
+
+	public EventDelegate(Callback call)
+	{
+		mCallback = call;
+	}
+
+	public bool Execute()
+	{
+		if (mCallback == null)
+		{
+			return false;
+		}
+		mCallback();
+		return true;
+	}
+
+	public static void Execute(List<EventDelegate> list)
+	{
+		if (list == null)
+		{
+			return;
+		}
+		foreach (EventDelegate del in list.ToArray())
+		{
+			if (del != null)
+			{
+				del.Execute();
+				if (del.oneShot)
+				{
+					list.Remove(del);
+				}
+			}
+		}
+	}
+
+	public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot = false)
+	{
+		EventDelegate del = list.Find(d => d != null && d.mCallback == callback);
+		if (del == null)
+		{
+			del = new EventDelegate(callback) { oneShot = oneShot };
+			list.Add(del);
+		}
+		return del;
+	}
+
+	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
+	{
+		list.Clear();
+		return Add(list, callback);
+	}
+
+	public static bool Remove(List<EventDelegate> list, Callback callback)
+	{
+		return list != null && list.RemoveAll(d => d != null && d.mCallback == callback) > 0;
+	}
+}

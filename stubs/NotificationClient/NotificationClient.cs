@@ -1,0 +1,193 @@
+// Stand-in for the native push-notification plug-in (P31Temp.Tbay.Common.NotificationClient): nothing reaches a device; what is shown is kept for tests to read.
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+using UnityEngine;
+
+namespace P31Temp.Tbay.Common
+{
+	public static class NotificationClient
+	{
+		private static readonly HashSet<bool> registered = new HashSet<bool>();
+		private static readonly Dictionary<string, string> soundMappings = new Dictionary<string, string>();
+		private static bool notificationsEnabled = true;
+		private static bool notificationSoundEnabled = true;
+		private static string deepLinkPayload;
+
+		public sealed record Notify(string Title, string Message);
+		public sealed record Question(string Id, string Title, string Message, string Button1, string Button2, string Button3);
+
+		/// <summary>
+		/// The native side's callbacks; raised on the frame loop.
+		/// </summary>
+		public static class Receiver
+		{
+			public static event Action<string> onRegistered;
+			public static event Action<string> onError;
+			public static event Action<Dictionary<string, string>> onMessage;
+			public static event Action<string> onDeepLink;
+			public static event Action<string, int> onQuestionAnswer;
+			public static event Action<string> onReceiveMemoryWarning;
+
+			internal static void Registered(string id) { onRegistered?.Invoke(id); }
+			internal static void Error(string error) { onError?.Invoke(error); }
+			internal static void DeepLink(string payload) { onDeepLink?.Invoke(payload); }
+			internal static void QuestionAnswer(string key, int value) { onQuestionAnswer?.Invoke(key, value); }
+		}
+
+		public static bool IsInitialized { get; private set; }
+		public static bool IsNotifyInitialized { get { return IsInitialized; } }
+		public static bool IsQuestionInitialized { get { return IsInitialized; } }
+
+		public static Notify LastNotify { get; private set; }
+		public static Question LastQuestion { get; private set; }
+		public static string LastToast { get; private set; }
+
+		public static IReadOnlyDictionary<string, string> SoundMappings
+		{
+			get { return soundMappings; }
+		}
+
+		public static bool Initialize()
+		{
+			IsInitialized = true;
+			return true;
+		}
+
+		/// <summary>
+		/// Asks for a push token; onRegistered brings one derived from the device id on a later frame.
+		/// </summary>
+		public static bool Register(bool sandbox, string[] senderIds)
+		{
+			if (!IsInitialized)
+			{
+				return false;
+			}
+			if (senderIds == null || senderIds.Length == 0)
+			{
+				PluginFrameQueue.Post(() => Receiver.Error("No sender IDs"));
+				return true;
+			}
+			var seed = SystemInfo.deviceUniqueIdentifier + "|" + string.Join(",", senderIds) + "|" + sandbox;
+			var token = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(seed))).ToLowerInvariant();
+			PluginFrameQueue.Post(() =>
+			{
+				registered.Add(sandbox);
+				Receiver.Registered(token);
+			});
+			return true;
+		}
+
+		public static bool IsRegistered(bool sandbox)
+		{
+			return registered.Contains(sandbox);
+		}
+
+		public static bool IsNotificationsEnabled()
+		{
+			return notificationsEnabled;
+		}
+
+		public static void EnableNotifications(bool enabled)
+		{
+			notificationsEnabled = enabled;
+		}
+
+		public static bool IsNotificationSoundEnabled()
+		{
+			return notificationSoundEnabled;
+		}
+
+		public static void EnableNotificationSound(bool enabled)
+		{
+			notificationSoundEnabled = enabled;
+		}
+
+		public static bool AddSoundMappingFor(string payload, string sound)
+		{
+			if (string.IsNullOrEmpty(payload))
+			{
+				return false;
+			}
+			soundMappings[payload] = sound;
+			return true;
+		}
+
+		public static void ClearSoundMappings()
+		{
+			soundMappings.Clear();
+		}
+
+		public static void ShowNotify(string title, string message)
+		{
+			LastNotify = new Notify(title, message);
+		}
+
+		public static void ShowToast(string message)
+		{
+			LastToast = message;
+		}
+
+		/// <summary>
+		/// Shows the prompt; the answer comes only when a test calls AnswerQuestion.
+		/// </summary>
+		public static bool ShowQuestion(string id, string title, string message, string button1, string button2, string button3)
+		{
+			if (!IsInitialized)
+			{
+				return false;
+			}
+			LastQuestion = new Question(id, title, message, button1, button2, button3);
+			return true;
+		}
+
+		/// <summary>
+		/// For tests: the player pressed a button (1-3) of the last shown question, or closed it (-1).
+		/// </summary>
+		public static void AnswerQuestion(int value)
+		{
+			var question = LastQuestion;
+			if (question != null)
+			{
+				LastQuestion = null;
+				PluginFrameQueue.Post(() => Receiver.QuestionAnswer(question.Id, value));
+			}
+		}
+
+		/// <summary>
+		/// For tests: the app was opened from a notification with this payload. Once initialized, onDeepLink follows.
+		/// </summary>
+		public static void SetDeepLinkPayload(string payload)
+		{
+			deepLinkPayload = payload;
+			if (IsInitialized)
+			{
+				PluginFrameQueue.Post(() => Receiver.DeepLink(payload));
+			}
+		}
+
+		public static string GetDeepLinkPayload()
+		{
+			return deepLinkPayload;
+		}
+
+		public static void RemoveDeepLinkPayload()
+		{
+			deepLinkPayload = null;
+		}
+
+		/// <summary>
+		/// Clears shown notifications, and with them the payload of the one that opened the app.
+		/// </summary>
+		public static void ClearAllNotifications()
+		{
+			LastNotify = null;
+			deepLinkPayload = null;
+		}
+
+		public static void ResetNotificationCount()
+		{
+		}
+	}
+}

@@ -1,0 +1,38 @@
+// Stand-in for UnityEngine's Screen, Resolution and SleepTimeout (engine API, headless): a 1280x720 screen at 160 dpi.
+namespace UnityEngine
+{
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+	}
+
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
+	}
+
+	public static class Screen
+	{
+		public static int width { get; private set; } = 1280;
+		public static int height { get; private set; } = 720;
+		public static float dpi { get { return 160f; } }
+		public static bool fullScreen { get; set; } = true;
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Screen.width = width;
+			Screen.height = height;
+			fullScreen = fullscreen;
+		}
+
+		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+		{
+			SetResolution(width, height, fullscreen);
+		}
+	}
+}
