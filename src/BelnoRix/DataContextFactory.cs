@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ticket = BelnoRix.Ticket;
 
 namespace BelnoRix
 {

@@ -7,6 +7,10 @@ public class UIButton : MonoBehaviour
 	public static UIButton current;
 
 	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public Color defaultColor = Color.white;
+	public string normalSprite;
+	public string pressedSprite;
+	public string disabledSprite;
 	[SerializeField] bool mIsEnabled = true;
 
 	/// <summary>In NGUI this switches the button's collider; UICamera.Click skips a disabled button.</summary>

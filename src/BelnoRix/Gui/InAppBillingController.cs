@@ -142,7 +142,7 @@ namespace BelnoRix.Gui
                                         // This second callback also applies the purchase with
                                         // checkPlayerId true.
                                         ApplyPurchase(purchase, productName, productPayload, true, false, notifyNativeCaption, completePurchaseDelegate, onSuccess, onError);
-                                    }, "OK");
+                                    }, new[] { "OK" });
                                 }
                                 else
                                 {
@@ -157,7 +157,7 @@ namespace BelnoRix.Gui
                                         // This second callback applies the purchase with
                                         // checkPlayerId true, unlike the "Yes" answer above.
                                         ApplyPurchase(purchase, productName, productPayload, true, false, notifyNativeCaption, completePurchaseDelegate, onSuccess, onError);
-                                    }, "Yes", "Cancel");
+                                    }, new[] { "Yes", "Cancel" });
                                 }
                             }
                             else

@@ -16,8 +16,8 @@ namespace UnityLibrary.Helpers.NGUI
 		}
 
 		/// <summary>
-		/// Shows spriteName, or defaultSpriteName when spriteName is empty or missing from the
-		/// atlas. True only when spriteName itself is shown.
+		/// Shows spriteName, or defaultSpriteName when spriteName is empty. True only when
+		/// spriteName itself is shown.
 		/// </summary>
 		public static bool SetSprite(this UISprite sprite, string spriteName, string defaultSpriteName = null)
 		{
@@ -25,7 +25,7 @@ namespace UnityLibrary.Helpers.NGUI
 			{
 				return false;
 			}
-			var found = !string.IsNullOrEmpty(spriteName) && (sprite.atlas == null || sprite.atlas.GetSprite(spriteName) != null);
+			var found = !string.IsNullOrEmpty(spriteName);
 			var name = found ? spriteName : defaultSpriteName;
 			if (!string.IsNullOrEmpty(name))
 			{
@@ -35,7 +35,7 @@ namespace UnityLibrary.Helpers.NGUI
 		}
 
 		/// <summary>
-		/// Shows spriteName (when it is in the atlas), sized to the sprite when makePixelPerfect.
+		/// Shows spriteName (when not empty), sized to the sprite when makePixelPerfect.
 		/// </summary>
 		public static bool SetSprite(this UISprite sprite, string spriteName, bool makePixelPerfect)
 		{
@@ -45,6 +45,14 @@ namespace UnityLibrary.Helpers.NGUI
 				sprite.MakePixelPerfect();
 			}
 			return found;
+		}
+
+		public static void SetButtonEnabled(this UIButton button, bool enabled)
+		{
+			if (button != null)
+			{
+				button.isEnabled = enabled;
+			}
 		}
 
 		public static void SetTexture(this UITexture uiTexture, Texture texture)
