@@ -136,6 +136,14 @@ namespace GameServer
 			var level = LevelOf(player.Level);
 			if (race.StatusAt(Now) != RaceStatus.Waiting)
 				throw Refused(3);
+			if (type == BetType.Bingo)
+			{
+				var position = Long(q["position"]) - 1;
+				if (position < 0 || position / 9 >= player.Cards.Count || player.Cards[(int)(position / 9)][position % 9] != race.Id)
+					throw Refused(15);
+				if (mine.Count > 0)
+					throw Refused(13);
+			}
 			if (items.Count == 0 || mine.Count + items.Count > MaxBets(type, race.Runners.Count))
 				throw Refused(mine.Count > 0 ? 9 : 10);
 			if (race.Data.Jackpot > 0 && player.Level < race.Data.MinLevelToBet)
@@ -160,14 +168,6 @@ namespace GameServer
 			var total = bets.Sum(b => b.Stake);
 			if (total > player.Coins)
 				throw Refused(2);
-			if (type == BetType.Bingo)
-			{
-				var position = Long(q["position"]) - 1;
-				if (position < 0 || position / 9 >= player.Cards.Count || player.Cards[(int)(position / 9)][position % 9] != race.Id)
-					throw Refused(15);
-				if (mine.Count > 0)
-					throw Refused(13);
-			}
 			if (type == BetType.AroundTheWorld && !player.StageEvents.Contains(race.Id))
 			{
 				if (player.StageEvents.Count >= player.Stage)
@@ -404,7 +404,7 @@ namespace GameServer
 		{
 			var favourite = race.Runners.OrderBy(r => r.Num / (double)r.Den).First();
 			var text = string.Format(CultureInfo.InvariantCulture, "{0} {1:HH:mm}: a {2} of {3} runners over {4}m. Favourite {5} at {6}/{7}.",
-				race.Course.Name, race.Start, SportNames[race.Sport], race.Runners.Count, race.Data.Distance, favourite.Data.Name, favourite.Num, favourite.Den);
+				race.Course.Name, race.Start, SportNames[race.Sport], race.Runners.Count, race.Data.Distance / 100, favourite.Data.Name, favourite.Num, favourite.Den);
 			return race.StatusAt(Now) == RaceStatus.Finished ? text + " Won by " + race.Runners.First(r => r.Place == 1).Data.Name + "." : text;
 		}
 

@@ -41,6 +41,7 @@ namespace GameServer
 		private TimeSpan shift;
 		private long nextId = 1000;
 		private long lastJackpotEventId;
+		private readonly DateTime started = DateTime.UtcNow;
 
 		public object Sync { get; } = new object();
 		public GameData Data { get; }
@@ -78,6 +79,7 @@ namespace GameServer
 				var p = port != 0 ? port : FreePort();
 				server.listener = new HttpListener();
 				server.listener.Prefixes.Add("http://127.0.0.1:" + p + "/");
+				server.listener.Prefixes.Add("http://localhost:" + p + "/");
 				try
 				{
 					server.listener.Start();
@@ -430,7 +432,7 @@ namespace GameServer
 				["groundType"] = race.Data.Ground, ["weather"] = race.Data.Weather, ["status"] = (int)status, ["distance"] = race.Data.Distance,
 				["raceDate"] = Date(race.Start), ["raceTime"] = Time(race.Start, "HHmm"), ["finishDate"] = Date(race.Finish), ["finishTime"] = Time(race.Finish, "HHmmss"),
 				["highlighted"] = race.Data.Highlighted, ["participantsCount"] = race.Runners.Count, ["preview"] = true,
-				["favoriteID"] = favourite.Id.ToString(CultureInfo.InvariantCulture), ["favoriteName"] = favourite.Data.Name, ["favoriteColor"] = favourite.Data.Color
+				["favoriteName"] = favourite.Data.Name, ["favoriteColor"] = favourite.Data.Color
 			};
 			if (race.Data.Jackpot > 0)
 				answer["jackpotData"] = new JsonObject { ["totalAmount"] = race.Data.Jackpot, ["payoff"] = race.JackpotPayoff, ["minLevelToBet"] = race.Data.MinLevelToBet };

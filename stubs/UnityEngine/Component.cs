@@ -8,6 +8,8 @@ namespace UnityEngine
 	{
 		internal GameObject go;
 		internal bool awoken, enableCalled, started;
+		// The depth of the scene's placeholders still to fill, before the first Awake (-1: none).
+		internal int fillDepth = -1;
 
 		public Transform transform { get { return go?.transform; } }
 		public GameObject gameObject { get { return go; } }

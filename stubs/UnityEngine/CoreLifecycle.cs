@@ -10,7 +10,7 @@ namespace UnityEngine
 	internal static class Lifecycle
 	{
 		static readonly List<GameObject> objects = new List<GameObject>();
-		static readonly List<Component> comps = new List<Component>();
+		internal static readonly List<Component> comps = new List<Component>();
 		static readonly List<Component> startQueue = new List<Component>();
 		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<(Type, string, Type), MethodInfo> methods = new Dictionary<(Type, string, Type), MethodInfo>();
@@ -111,7 +111,11 @@ namespace UnityEngine
 						AddComponent(go, t, depth);
 			var c = (Component)Activator.CreateInstance(type, true);
 			Attach(go, c);
-			Serialization.FillPlaceholders(c, depth);
+			// A scene's fields are all set before its first Awake: an inactive object's are filled on activation.
+			if (go.liveActive || go.IsTemplate)
+				Serialization.FillPlaceholders(c, depth);
+			else
+				c.fillDepth = depth;
 			if (go.liveActive)
 				Activate(c);
 			return c;
@@ -151,6 +155,12 @@ namespace UnityEngine
 				return;
 			if (!c.awoken)
 			{
+				if (c.fillDepth >= 0)
+				{
+					var depth = c.fillDepth;
+					c.fillDepth = -1;
+					Serialization.FillPlaceholders(c, depth);
+				}
 				c.awoken = true;
 				Call(c, "Awake");
 			}

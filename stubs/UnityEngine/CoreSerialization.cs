@@ -173,12 +173,34 @@ namespace UnityEngine
 		static List<Type> chain;
 		static List<Type> filling { get { return chain ?? (chain = new List<Type>()); } }
 
+		// A field of one of the game's component types refers to the scene's own object of that type, where the
+		// scene made one (not a placeholder), as the scene file would.
+		static Component SceneObject(Type ft)
+		{
+			if (ft.Assembly == engine || !typeof(Component).IsAssignableFrom(ft))
+				return null;
+			return Lifecycle.comps.FirstOrDefault(c => !c.destroyed && ft.IsInstanceOfType(c) && !c.go.placeholder && !c.go.IsTemplate);
+		}
+
 		static bool HasDefaultCtor(Type t)
 		{
 			return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
 		}
 
+		static IEnumerable<FieldInfo> ValueFields(Type type)
+		{
+			for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+				foreach (var f in t.GetFields(Inst))
+					if (IsSerialized(f))
+						yield return f;
+		}
+
 		static void Fill(Object owner, FieldInfo f, int depth)
+		{
+			Fill(owner, f, owner, depth);
+		}
+
+		static void Fill(Object owner, FieldInfo f, object target, int depth)
 		{
 			var ft = f.FieldType;
 			object value = null;
@@ -192,16 +214,25 @@ namespace UnityEngine
 			{
 				if (ft.IsClass && ft.IsSerializable && !ft.IsAbstract && !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != engine
 					&& ft.Assembly != typeof(object).Assembly && HasDefaultCtor(ft))
+				{
 					value = Activator.CreateInstance(ft, true);
+					// Its own strings, arrays, lists and nested classes as the scene would have left them.
+					foreach (var vf in ValueFields(ft))
+						if (vf.GetValue(value) == null && !typeof(Object).IsAssignableFrom(vf.FieldType))
+							Fill(owner, vf, value, depth);
+				}
 			}
-			else if (ft.IsAbstract || depth >= 2 || filling.Any(t => ft.IsAssignableFrom(t) || t.IsAssignableFrom(ft)))
+			else if ((value = SceneObject(ft)) != null)
+			{
+			}
+			else if (ft.IsAbstract || depth >= 3 || filling.Any(t => ft.IsAssignableFrom(t) || t.IsAssignableFrom(ft)))
 				return;
 			else if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
 			{
 				var comp = owner as Component;
 				if (comp == null)
 					return;
-				var child = new GameObject(f.Name, comp.go.IsTemplate);
+				var child = new GameObject(f.Name, comp.go.IsTemplate) { placeholder = true };
 				child.transform.SetParent(comp.transform, false);
 				child.template = false;
 				Lifecycle.Propagate(child);
@@ -223,7 +254,7 @@ namespace UnityEngine
 				value = asset;
 			}
 			if (value != null)
-				f.SetValue(owner, value);
+				f.SetValue(target, value);
 		}
 	}
 }

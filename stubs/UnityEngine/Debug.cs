@@ -20,7 +20,7 @@ namespace UnityEngine
 		internal static void Write(LogType type, string message, string stackTrace)
 		{
 			lock (gate)
-				Console.WriteLine("[" + type + "] " + message);
+				Console.WriteLine("[" + type + "] " + message + (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace) ? "\n" + stackTrace : ""));
 			Application.RaiseLog(message, stackTrace ?? "", type);
 		}
 

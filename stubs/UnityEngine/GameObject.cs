@@ -8,7 +8,7 @@ namespace UnityEngine
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
-		internal bool selfActive = true, liveActive, dontDestroy, template;
+		internal bool selfActive = true, liveActive, dontDestroy, template, placeholder;
 		Transform tr;
 		string objTag = "Untagged";
 

@@ -229,12 +229,16 @@ namespace BelnoRix
 		/// </summary>
 		public static void BindClient(IInjectionBinder injectionBinder, ICommandBinder commandBinder)
 		{
-			injectionBinder.Bind<ClientFactory>().To<ClientFactory>();
-			injectionBinder.Bind<ClientStubFactory>().To<ClientStubFactory>();
-			IClientFactory factory = SimpleTutorialController.isStarted
-				? (IClientFactory)injectionBinder.GetInstance<ClientStubFactory>()
-				: injectionBinder.GetInstance<ClientFactory>();
-			var client = Keep(factory.GetType(), factory.GetClient);
+			// The factories get the kept services straight away: injecting the player here would need the
+			// social service, which needs this client.
+			var tables = TablesManager.Instance;
+			var constants = Singletone<Constants>.Instance;
+			var player = Keep(() => new Player());
+			var miscData = Keep(() => new MiscData());
+			var awData = Keep(() => new AWData());
+			var client = SimpleTutorialController.isStarted
+				? Keep(typeof(ClientStubFactory), () => new ClientStubFactory { Player = player, Constants = constants, Tables = tables, MiscData = miscData, AWData = awData }.GetClient())
+				: Keep(typeof(ClientFactory), () => new ClientFactory { Player = player, Constants = constants, Tables = tables, MiscData = miscData, AWData = awData }.GetClient());
 			injectionBinder.Bind<IBelnoRixClient>().ToValue(client).CrossContext();
 			injectionBinder.Bind<IUserScoresService>().ToValue(client).CrossContext();
 		}

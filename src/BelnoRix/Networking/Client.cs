@@ -133,6 +133,9 @@ namespace BelnoRix.Networking
 			serverInfoList.Add(new ServerInfo("Develop_3",		"http://dev3.api.example/rest", null));
 			serverInfoList.Add(new ServerInfo("Prodweb_1",		"http://prodweb1.example:28080/rest", null));
 			serverInfoList.Add(new ServerInfo("Prodweb_2",		"http://prodweb2.example:28080/rest", null));
+			// A local server (the stand-in) named by BELNORIX_SERVER_URL goes first, so release builds use it.
+			if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("BELNORIX_SERVER_URL")))
+				serverInfoList.Insert(0, new ServerInfo("Local", Environment.GetEnvironmentVariable("BELNORIX_SERVER_URL"), null));
 			
 			// Release builds always use server 0. Debug builds use the saved index, defaulting to
 			// 1.
@@ -403,7 +406,7 @@ namespace BelnoRix.Networking
 					trRacecources						= stack.Add<IReadDataSerializer>(RACECOURSECONTEXTS_COMMAND);
 					// This is a GET on a separate data host, with the path built from the platform
 					// name and ApiVersion.
-					trRacecources.Transaction			= DoAsyncGetWithSerializer("http://data.example/data", RACECOURSECONTEXTS_COMMAND + Constants.PlatformName + "/" + ApiVersion, "UpdateRacecourseContexts",
+					trRacecources.Transaction			= DoAsyncGetWithSerializer(Environment.GetEnvironmentVariable("BELNORIX_SERVER_URL") ?? "http://data.example/data", RACECOURSECONTEXTS_COMMAND + Constants.PlatformName + "/" + ApiVersion, "UpdateRacecourseContexts",
 						null, trRacecources, false);
 					started												= true;
 					return null;
