@@ -1,6 +1,8 @@
 // The start: what Unity does at launch, headless. Registers the scenes the game loads by name,
 // loads the first one and steps frames until the game quits or the frame limit (--frames N) is reached.
 using System;
+using System.Diagnostics;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -19,9 +21,16 @@ namespace BelnoRix.Host
 				}
 			}
 			Scenes.Start();
+			// Frames are paced to real time, as the player would run them.
+			var clock = Stopwatch.StartNew();
 			while (!EngineLoop.QuitRequested && (maxFrames < 0 || EngineLoop.Frame < maxFrames))
 			{
 				EngineLoop.Step();
+				var wait = (int)(EngineLoop.Frame * EngineLoop.FrameTime * 1000 - clock.ElapsedMilliseconds);
+				if (wait > 0)
+				{
+					Thread.Sleep(wait);
+				}
 			}
 			Console.WriteLine("Stopped at frame {0}", EngineLoop.Frame);
 			return 0;

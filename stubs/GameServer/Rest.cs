@@ -84,7 +84,6 @@ namespace GameServer
 			{
 				var id = (++nextId).ToString(CultureInfo.InvariantCulture);
 				Players[device] = player = new Player { DeviceId = device, CustomerId = id, Name = "Player " + id, Coins = Data.StartCoins, FreeReplaces = Data.AwFreeReplaces };
-				AddExperience(player, 0);
 			}
 			var social = Text(q["appToken"]);
 			if (!string.IsNullOrEmpty(social))
@@ -109,8 +108,8 @@ namespace GameServer
 		{
 			var player = P(q);
 			var types = (q["eventTypes"] as JsonArray)?.Select(t => (int)Long(t)).ToList() ?? new List<int> { 1, 2, 3, 4 };
-			var answer = Versioned().With("data", Array(types.Select(t => new JsonObject { ["type"] = t })))
-				.With("events", Array(Visible(player).Where(r => types.Contains(r.Sport)).Select(r => RaceJson(r))))
+			// The client reads each type's "events" inside its "data" item (its serializer is a cursor, positioned on the item).
+			var answer = Versioned().With("data", Array(types.Select(t => new JsonObject { ["type"] = t, ["events"] = Array(Visible(player).Where(r => r.Sport == t).Select(r => RaceJson(r))) })))
 				.With("player", PlayerJson(player)).With("bets", BetsJson(player, b => true));
 			AddMisc(answer, player);
 			return answer;
@@ -325,14 +324,14 @@ namespace GameServer
 			return answer;
 		}
 
-		/// <summary>GET {data}/racecoursecontexts/{platform}/{api}: a scene and bundle per racecourse of the data file.</summary>
+		/// <summary>GET {data}/racecoursecontexts/{platform}/{api}: the scene of each racecourse of the data file, for any country
+		/// ("-1"); this server has no asset bundles, so none are named.</summary>
 		private JsonObject RacecourseContexts(JsonObject q)
 		{
 			return Ok().With("racecourseContexts", Array(Data.Courses.Select(c => new JsonObject
 			{
-				["key"] = c.Name, ["countryId"] = c.Country, ["sceneName"] = c.Scene, ["assetBundlePath"] = "racecourses/" + c.Scene.ToLowerInvariant(), ["version"] = 1,
-				["isFlyoverEnabled"] = false, ["sportEventType"] = c.Sport
-			}))).With("generalAssetBundles", Array(new[] { new JsonObject { ["key"] = "resources_3d", ["assetBundlePath"] = "general/resources_3d", ["version"] = 1 } }));
+				["key"] = c.Name, ["countryId"] = "-1", ["sceneName"] = c.Scene, ["assetBundlePath"] = string.Empty, ["version"] = 0, ["isFlyoverEnabled"] = false, ["sportEventType"] = c.Sport
+			}))).With("generalAssetBundles", new JsonArray());
 		}
 
 		/// <summary>transactions/set: a coin pack pays its coins plus its added percent (the deal of the day's pack: its multiplier

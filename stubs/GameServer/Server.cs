@@ -181,9 +181,11 @@ namespace GameServer
 				{
 					context = await listener.GetContextAsync();
 				}
-				catch (Exception) when (stopping.IsCancellationRequested || !listener.IsListening)
+				catch (Exception)
 				{
-					return;
+					if (stopping.IsCancellationRequested || !listener.IsListening)
+						return;
+					continue;
 				}
 				_ = Task.Run(() => context.Request.IsWebSocketRequest ? LiveOdds(context) : Serve(context));
 			}
@@ -221,6 +223,11 @@ namespace GameServer
 						answer = Status(fail.Code, fail.Message);
 						if (fail.Result.HasValue)
 							answer["data"] = fail.Result.Value;
+					}
+					catch (Exception exception)
+					{
+						Console.Error.WriteLine("GameServer failed on '" + command + "': " + exception);
+						answer = Status("ERROR", exception.Message);
 					}
 				}
 			}
@@ -474,7 +481,7 @@ namespace GameServer
 			{
 				["customerID"] = player.CustomerId, ["name"] = player.Name, ["coins"] = player.Coins, ["level"] = player.Level, ["experience"] = player.Experience,
 				["bonusDate"] = Date(player.BonusTime), ["bonusTime"] = Time(player.BonusTime, "HHmmss"),
-				["dailyDealEndDate"] = Date(player.DealEnd), ["dailyDealEndTime"] = Time(player.DealEnd, "HHmmss"), ["revision"] = player.Revision
+				["dailyDealEndDate"] = Date(player.DealEnd), ["dailyDealEndTime"] = Time(player.DealEnd, "HHmmss")
 			};
 		}
 

@@ -8,8 +8,12 @@ namespace strange.extensions.mediation.impl
 {
 	public class View : MonoBehaviour
 	{
+		// A view's registration is its own: an instantiated copy registers anew.
+		[field: NonSerialized]
 		public bool registeredWithContext { get; set; }
+		[NonSerialized]
 		internal Context context;
+		[NonSerialized]
 		internal List<Mediator> mediators;
 
 		protected virtual void Awake()

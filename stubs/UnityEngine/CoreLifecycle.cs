@@ -40,7 +40,7 @@ namespace UnityEngine
 				{
 					t = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
 						.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
-						.FirstOrDefault(x => x.Name == name || x.FullName == name);
+						.FirstOrDefault(x => (x.Name == name || x.FullName == name) && typeof(Object).IsAssignableFrom(x));
 					if (t != null)
 						typesByName[name] = t;
 				}

@@ -35,7 +35,7 @@ namespace UnityEngine
 		{
 			if (typeof(Delegate).IsAssignableFrom(f.FieldType))
 				return false;
-			return f.DeclaringType.Assembly == engine ? !f.IsLiteral : IsSerialized(f);
+			return f.DeclaringType.Assembly == engine ? !f.IsLiteral && !f.IsNotSerialized : IsSerialized(f);
 		}
 
 		internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? pos, Quaternion? rot)
@@ -173,8 +173,8 @@ namespace UnityEngine
 		static List<Type> chain;
 		static List<Type> filling { get { return chain ?? (chain = new List<Type>()); } }
 
-		// A field of one of the game's component types refers to the scene's own object of that type, where the
-		// scene made one (not a placeholder), as the scene file would.
+		// A field named after one of the game's component types refers to the scene's own object of that type,
+		// where the scene made one (not a placeholder), as the scene file would.
 		static Component SceneObject(Type ft)
 		{
 			if (ft.Assembly == engine || !typeof(Component).IsAssignableFrom(ft))
@@ -222,10 +222,10 @@ namespace UnityEngine
 							Fill(owner, vf, value, depth);
 				}
 			}
-			else if ((value = SceneObject(ft)) != null)
+			else if (string.Equals(f.Name, ft.Name, StringComparison.OrdinalIgnoreCase) && (value = SceneObject(ft)) != null)
 			{
 			}
-			else if (ft.IsAbstract || depth >= 3 || filling.Any(t => ft.IsAssignableFrom(t) || t.IsAssignableFrom(ft)))
+			else if (ft.IsAbstract || depth >= 5 || filling.Any(t => ft.IsAssignableFrom(t) || t.IsAssignableFrom(ft)))
 				return;
 			else if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
 			{

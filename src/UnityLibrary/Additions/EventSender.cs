@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using UnityEngine;
 
 namespace UnityLibrary.Additions
@@ -17,6 +18,8 @@ namespace UnityLibrary.Additions
 		private static List<KeyValuePair<float, Action>> queued = new List<KeyValuePair<float, Action>>();
 		private static readonly List<KeyValuePair<float, Action>> delayed = new List<KeyValuePair<float, Action>>();
 		private static MainThreadEvents runner;
+		// The thread that first uses the sender: the game's main thread.
+		private static readonly int mainThread = Thread.CurrentThread.ManagedThreadId;
 
 		public static void SendEvent(Action action)
 		{
@@ -101,6 +104,10 @@ namespace UnityLibrary.Additions
 		{
 			if (action != null)
 			{
+				if (Thread.CurrentThread.ManagedThreadId == mainThread)
+				{
+					InitMainThreadEvents();
+				}
 				lock (gate)
 				{
 					queued.Add(new KeyValuePair<float, Action>(delay, action));

@@ -19,6 +19,8 @@ namespace UnityLibrary.Network
         /// </summary>
         class Request : IHttpTransactionStackRequest
         {
+            static readonly object responseGate = new object();
+
             /// <summary>
             /// Continuation handed over with the response; it is called exactly once by Finish or
             /// Abort so the reader behind it gets released.
@@ -91,6 +93,9 @@ namespace UnityLibrary.Network
 
             void OnResponse<T>(T data, Action<bool> callback)
             {
+                // Responses arrive on pool threads: one at a time, so the last one alone sees the
+                // stack completed.
+                lock (responseGate)
                 if (State == HttpTransactionStackRequestState.Waiting) {
                     Data = data;
                     Callback = callback;

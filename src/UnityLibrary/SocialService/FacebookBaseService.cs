@@ -63,7 +63,7 @@ namespace UnityLibrary.SocialService
 			get
 			{
 				var token = Facebook.Unity.AccessToken.CurrentAccessToken;
-				return token == null || token.ExpirationTime <= DateTime.UtcNow;
+				return token != null && token.ExpirationTime <= DateTime.UtcNow;
 			}
 		}
 
