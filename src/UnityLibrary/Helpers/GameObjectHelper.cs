@@ -63,11 +63,11 @@ namespace UnityLibrary.Helpers
 		}
 
 		/// <summary>
-		/// Signed distance from reference to subject along vector: positive when subject is ahead.
+		/// How far subject is behind reference along vector (negative when ahead): the herd's distances behind its leader.
 		/// </summary>
 		public static float CalcProjectDistance(Transform subject, Transform reference, Vector3 vector)
 		{
-			return Vector3.Dot(subject.position - reference.position, vector.normalized);
+			return Vector3.Dot(reference.position - subject.position, vector.normalized);
 		}
 	}
 }

@@ -11,8 +11,18 @@ namespace UnityLibrary.Serialization
 	/// </summary>
 	public static class JsonSerializer
 	{
-		// Date-like strings stay strings unless the target member is a date.
-		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+		// Date-like strings stay strings unless the target member is a date; as JsonFx, read-only properties are not written.
+		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, ContractResolver = new WritableResolver() };
+
+		private class WritableResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+		{
+			protected override Newtonsoft.Json.Serialization.JsonProperty CreateProperty(System.Reflection.MemberInfo member, MemberSerialization memberSerialization)
+			{
+				var property = base.CreateProperty(member, memberSerialization);
+				property.ShouldSerialize = property.ShouldSerialize ?? (o => property.Writable);
+				return property;
+			}
+		}
 
 		public static bool Serialize(object obj, out string json)
 		{
