@@ -21,25 +21,25 @@ namespace BelnoRix.Host
 		{
 			foreach (var name in Racecourses)
 			{
-				EngineLoop.RegisterScene(name, BuildRacecourse);
+				EngineLoop.RegisterScene(name, () => BuildRacecourse(name == "Kempton_Jumping"));
 			}
 		}
 
 		// The context views under their selector, then the track the race controllers find by type.
-		private static void BuildRacecourse()
+		private static void BuildRacecourse(bool jumps)
 		{
 			var root = new GameObject("RaceContexts");
 			root.SetActive(false);
 			var selector = root.AddComponent<RaceContextViewSelector>();
 			var mappings = (IList)Get(selector, "raceContextMappings");
-			mappings.Add(Mapping(selector, Sport<HorseRaceContextView, HorseRaceController, HorseRunnerController, HorseHerdNavigator, HorseNavMeshRunner>(root), SportEventType.HorseRacing));
-			var greyhounds = Sport<GreyhoundRaceContextView, GreyhoundRaceController, GreyhoundRunnerController, HerdNavigator, GreyhoundNavMeshRunner>(root);
+			mappings.Add(Mapping(selector, Sport<HorseRaceContextView, HorseRaceController, HorseRunnerController, HorseHerdNavigator, HorseNavMeshRunner, HorseRunnerAnimatorController>(root), SportEventType.HorseRacing));
+			var greyhounds = Sport<GreyhoundRaceContextView, GreyhoundRaceController, GreyhoundRunnerController, HerdNavigator, GreyhoundNavMeshRunner, GreyhoundRunnerAnimatorController>(root);
 			Scenes.Set(((GreyhoundRaceContextView)greyhounds).RunnerController, "rabbit", Lure(root));
 			mappings.Add(Mapping(selector, greyhounds, SportEventType.Greyhounds));
-			mappings.Add(Mapping(selector, Sport<TrottingRaceContextView, TrottingRaceController, TrottingRunnerController, HorseHerdNavigator, TrottingNavMeshRunner>(root), SportEventType.Trotting));
-			mappings.Add(Mapping(selector, Sport<JumpsRaceContextView, JumpsRaceController, JumpsRunnerController, HorseHerdNavigator, JumpsNavMeshRunner>(root), SportEventType.Jumping));
+			mappings.Add(Mapping(selector, Sport<TrottingRaceContextView, TrottingRaceController, TrottingRunnerController, HorseHerdNavigator, TrottingNavMeshRunner, TrottingRunnerAnimatorController>(root), SportEventType.Trotting));
+			mappings.Add(Mapping(selector, Sport<JumpsRaceContextView, JumpsRaceController, JumpsRunnerController, HorseHerdNavigator, JumpsNavMeshRunner, JumpsRunnerAnimatorController>(root), SportEventType.Jumping));
 			root.SetActive(true);
-			BuildTrack();
+			BuildTrack(jumps);
 			FillRace3DView();
 		}
 
@@ -59,25 +59,30 @@ namespace BelnoRix.Host
 		}
 
 		// A sport's context view with its race controller and its runner controller (navigator and runner prefab).
-		private static RaceContextViewBase Sport<TView, TRace, TRunners, TNavigator, TRunner>(GameObject root)
-			where TView : RaceContextViewBase where TRace : RaceController where TRunners : RunnerController where TNavigator : HerdNavigator where TRunner : Runner
+		private static RaceContextViewBase Sport<TView, TRace, TRunners, TNavigator, TRunner, TAnimator>(GameObject root)
+			where TView : RaceContextViewBase where TRace : RaceController where TRunners : RunnerController where TNavigator : HerdNavigator
+			where TRunner : Runner where TAnimator : RunnerAnimatorController
 		{
 			var view = Child(root, typeof(TView).Name).AddComponent<TView>();
 			var runners = Child(view.gameObject, typeof(TRunners).Name);
 			Scenes.Set(runners.AddComponent<TNavigator>(), "speedCurves", SpeedCurves());
 			var runnerController = runners.AddComponent<TRunners>();
-			Scenes.Set(runnerController, "runnerPrefab", RunnerPrefab<TRunner>());
+			Scenes.Set(runnerController, "runnerPrefab", RunnerPrefab<TRunner, TAnimator>());
 			Scenes.Set(view, "raceController", Child(view.gameObject, typeof(TRace).Name).AddComponent<TRace>());
 			Scenes.Set(view, "runnerController", runnerController);
 			return view;
 		}
 
-		// A runner prefab: the runner with its moving agent, animator controller, and the collider and rigidbody that meet the track's triggers.
-		private static TRunner RunnerPrefab<TRunner>() where TRunner : Runner
+		// A runner prefab: the runner with its moving agent, its sport's animator controller, and the collider and rigidbody that meet the track's triggers.
+		private static TRunner RunnerPrefab<TRunner, TAnimator>() where TRunner : Runner where TAnimator : RunnerAnimatorController
 		{
 			var prefab = Resources.Load<TRunner>("Prefabs/" + typeof(TRunner).Name);
 			if (prefab.GetComponent<Rigidbody>() == null)
 			{
+				if (prefab.GetComponent<TAnimator>() == null)
+				{
+					prefab.gameObject.AddComponent<TAnimator>();
+				}
 				prefab.gameObject.AddComponent<BoxCollider>();
 				prefab.gameObject.AddComponent<Rigidbody>();
 			}
@@ -117,12 +122,38 @@ namespace BelnoRix.Host
 			return mapping;
 		}
 
-		// A straight track along +z: the start (its stall line along +x), a waypoint half way, the finish line.
-		private static void BuildTrack()
+		// A straight track along +z: the start (its stall line along +x), a waypoint half way, the finish line; a jumps
+		// track has its hurdle race's start point and two hurdles (trigger colliders tagged "Hurdle") on the way.
+		private static void BuildTrack(bool jumps)
 		{
 			var track = new GameObject("Track");
 			track.SetActive(false);
-			var start = Child(track, "StartPoint");
+			var start = Child(track, "StartPoints");
+			if (jumps)
+			{
+				var obstacles = Child(track, "Obstacles");
+				foreach (var z in new[] { TrackLength / 3f, TrackLength * 2f / 3f })
+				{
+					var hurdle = Child(obstacles, "Hurdle");
+					hurdle.transform.position = new Vector3(0f, 0f, z);
+					hurdle.tag = "Hurdle";
+					var collider = hurdle.AddComponent<BoxCollider>();
+					collider.isTrigger = true;
+					collider.size = new Vector3(40f, 4f, 2f);
+					var obstacle = hurdle.AddComponent<JumpingObstacle>();
+					Scenes.Set(obstacle, "prepareCollider", collider);
+					Scenes.Set(obstacle, "jumpCollider", collider);
+				}
+				var hurdleRace = System.Activator.CreateInstance(typeof(JumpsTrackData).GetNestedType("RaceTypeData", System.Reflection.BindingFlags.NonPublic), true);
+				Scenes.Set(hurdleRace, "RaceTypeId", 2);
+				Scenes.Set(hurdleRace, "StartPoints", start);
+				Scenes.Set(hurdleRace, "Obstacles", obstacles);
+				Scenes.Set(hurdleRace, "Cameras", Child(track, "Cameras"));
+				var races = System.Array.CreateInstance(hurdleRace.GetType(), 1);
+				races.SetValue(hurdleRace, 0);
+				Scenes.Set(track.AddComponent<JumpsTrackData>(), "raceDataList", races);
+			}
+			start = Child(start, "StartPoint");
 			var startPoint = start.AddComponent<StartPoint2>();
 			Scenes.Set(startPoint, "distance", TrackLength);
 			var waypoint = Child(track, "Waypoint");
@@ -131,7 +162,10 @@ namespace BelnoRix.Host
 			var finish = Child(track, "Finish");
 			finish.transform.position = new Vector3(0f, 0f, TrackLength);
 			Scenes.Set(startPoint, "particularFinish", finish.AddComponent<Finish>());
-			track.AddComponent<TrackData>();
+			if (!jumps)
+			{
+				track.AddComponent<TrackData>();
+			}
 			track.SetActive(true);
 		}
 

@@ -57,6 +57,23 @@ namespace BelnoRix.Tests
 			output.WriteLine(string.Join(",", Server.Races[race.EventKey.EventId].Runners.OrderBy(r => r.Place).Select(r => r.Number)));
 		}
 
+		[Fact]
+		public void AJumpsRacesJumpersClearTheirHurdles()
+		{
+			var race = FinishedRace(SportEventType.Jumping);
+			Watch(race);
+
+			RunnerController runners = null;
+			Assert.True(Run(() => (runners = Find<RunnerController>()) != null, 5));
+			var finished = new List<int>();
+			Assert.True(Run(() => runners.IsRaceStarted, 60));
+			runners.Runners.ForEach(r => r.Finished += x => finished.Add(x.Number));
+			Assert.True(Run(() => finished.Distinct().Count() == runners.Runners.Count, 120));
+			output.WriteLine(string.Join(",", finished.Distinct()));
+			output.WriteLine(string.Join(",", Server.Races[race.EventKey.EventId].Runners.OrderBy(r => r.Place).Select(r => r.Number)));
+			output.WriteLine(string.Join(",", runners.Runners.Select(r => r.GetComponentInChildren<Animator>().GetBool("LowJump"))));
+		}
+
 		// A race of the sport from the lobby's race table, finished on the server, its competitors loaded as the betting slip does.
 		private IRaceInfo FinishedRace(SportEventType sport)
 		{

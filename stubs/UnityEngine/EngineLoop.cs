@@ -46,6 +46,7 @@ namespace UnityEngine
 				Lifecycle.RunStarts();
 				Coroutines.Run(Phase.Fixed);
 				Lifecycle.RunUpdates("FixedUpdate");
+				Physics.RunTriggers();
 				Lifecycle.RunUpdates("Update");
 				Coroutines.Run(Phase.Update);
 				Lifecycle.RunUpdates("LateUpdate");

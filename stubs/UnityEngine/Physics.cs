@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine's physics API (colliders, rigidbody, raycasts, layers; headless: nothing to hit, no simulation).
+// Stand-in for UnityEngine's physics API (colliders, rigidbody, raycasts, layers; headless: nothing to hit, no simulation
+// but the trigger messages of colliders that overlap a trigger).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -7,11 +10,17 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
+
+		// Axis-aligned, rotation left out.
+		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
 
 	public class BoxCollider : Collider
 	{
 		public Vector3 size { get; set; } = Vector3.one;
+		public Vector3 center { get; set; }
+
+		public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); } }
 	}
 
 	public class Collider2D : Behaviour
@@ -43,6 +52,40 @@ namespace UnityEngine
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = -5;
+
+		static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+		// The physics step's trigger messages: a collider that comes to overlap an enabled trigger collider (one of the two
+		// with a Rigidbody) sends OnTriggerEnter to both objects, each with the other's collider; OnTriggerExit when apart.
+		internal static void RunTriggers()
+		{
+			var live = Lifecycle.LiveComponents().OfType<Collider>().Where(c => c.enabled && c.gameObject.activeInHierarchy).ToList();
+			var now = new HashSet<(Collider, Collider)>();
+			foreach (var trigger in live.Where(c => c.isTrigger))
+				foreach (var other in live)
+					if (other.gameObject != trigger.gameObject && (trigger.GetComponentInParent<Rigidbody>() != null || other.GetComponentInParent<Rigidbody>() != null)
+						&& Overlap(trigger.bounds, other.bounds))
+						now.Add((trigger, other));
+			foreach (var pair in now.Where(p => !touching.Contains(p)).ToList())
+				Message(pair, "OnTriggerEnter");
+			foreach (var pair in touching.Where(p => !now.Contains(p)).ToList())
+				Message(pair, "OnTriggerExit");
+			touching = now;
+		}
+
+		static bool Overlap(Bounds a, Bounds b)
+		{
+			return a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
+		}
+
+		static void Message((Collider trigger, Collider other) pair, string name)
+		{
+			if (!pair.trigger.destroyed && !pair.other.destroyed)
+			{
+				Lifecycle.Send(pair.trigger.gameObject, name, pair.other);
+				Lifecycle.Send(pair.other.gameObject, name, pair.trigger);
+			}
+		}
 
 		// No physics scene headless: a ray hits nothing.
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
