@@ -23,6 +23,49 @@ namespace BelnoRix.Host
 			{
 				EngineLoop.RegisterScene(name, () => BuildRacecourse(name == "Kempton_Jumping"));
 			}
+			EngineLoop.RegisterScene("ParadeRing", BuildParadeRing);
+		}
+
+		// The parade ring: its camera, the ring the runners walk (a closed curve), the context view with the parade's
+		// controllers, the runner info panel and the scene loader that hands on to the race.
+		private static void BuildParadeRing()
+		{
+			var camera = new GameObject("ParadeCamera");
+			camera.transform.position = new Vector3(0f, 2f, -12f);
+			camera.AddComponent<Camera>();
+			var cameraController = camera.AddComponent<ParadeCameraController>();
+			var ring = new GameObject("Ring").AddComponent<BezierCurve>();
+			ring.close = true;
+			for (var i = 0; i < 4; i++)
+			{
+				var point = Child(ring.gameObject, "Point").AddComponent<BezierPoint>();
+				var angle = i * Mathf.PI / 2f;
+				point.position = new Vector3(Mathf.Sin(angle), 0f, -Mathf.Cos(angle)) * 6f;
+				var tangent = new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * 3.3f;
+				point.handle1 = -tangent;
+				point.handle2 = tangent;
+			}
+
+			var root = new GameObject("ParadeRing");
+			root.SetActive(false);
+			root.AddComponent<ParadeContextView>();
+			var info = Child(root, "ParadeRunnerInfoController").AddComponent<ParadeRunnerInfoController>();
+			var parade = Child(root, "ParadeController");
+			parade.AddComponent<ParadeMovementController>();
+			var controller = parade.AddComponent<ParadeController>();
+			Scenes.Set(controller, "paradeCamera", cameraController);
+			Scenes.Set(controller, "cameraController", cameraController);
+			Scenes.Set(controller, "paradeInfoController", info);
+			Scenes.Set(controller, "naviSpline", ring);
+			var runner = Resources.Load<ParadeRunner>("Prefabs/ParadeRunner");
+			if (runner.GetComponent<HorseNavMeshMovingAgent>() == null)
+			{
+				runner.gameObject.AddComponent<HorseNavMeshMovingAgent>();
+				runner.gameObject.AddComponent<HorseRunnerAnimatorController>();
+			}
+			Scenes.Set(controller, "paradeRannerPrefab", runner);
+			Scenes.Set(controller, "sceneLoader", Child(root, "SceneLoader").AddComponent<UnityLibrary.Debugging.SceneNGUILoader>());
+			root.SetActive(true);
 		}
 
 		// The context views under their selector, then the track the race controllers find by type.

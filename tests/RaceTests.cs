@@ -74,6 +74,43 @@ namespace BelnoRix.Tests
 			output.WriteLine(string.Join(",", runners.Runners.Select(r => r.GetComponentInChildren<Animator>().GetBool("LowJump"))));
 		}
 
+		[Fact]
+		public void TheParadeShowsEachRunnersInfoAndHandsOnToTheRace()
+		{
+			StartServer();
+			StartGame();
+			IRaceInfo race = null;
+			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).FirstOrDefault()) != null, 20));
+			var serverRace = Server.Races[race.EventKey.EventId];
+			Server.Advance(serverRace.Start - Server.Now - TimeSpan.FromSeconds(60));
+			var loaded = false;
+			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
+			Assert.True(Run(() => loaded, 10));
+			output.WriteLine(race.RaceStatus + " " + race.StartTime + " " + serverRace.Start + " " + Server.Now + " " + Server.StatusOf(serverRace.Id));
+
+			Debug.Log("=== WATCH " + race.EventKey);
+			var scene = Find<RacecourseContextsManager>().GetDefaultRacecourseSceneInfo(race);
+			var data = new RaceContextData();
+			data.Reset();
+			data.EventKey = race.EventKey;
+			data.BetType = BetType.Lobby;
+			data.SceneName = scene.SceneName;
+			SceneManager.LoadScene("ParadeRing");
+			EngineLoop.Step();
+			var names = new HashSet<string>();
+			for (int i = 0; i < 0; i++)
+			{
+				EngineLoop.Step(60);
+				var pc = Find<ParadeController>();
+				var v = Find<ParadeRunnerInfoController>()?.GetComponentInChildren<ParadeRunnerInfoView>();
+				output.WriteLine(Time.timeSinceLevelLoad + " " + (v == null ? "null" : Label(v, "horseNameLabel").text + "/" + v.gameObject.activeInHierarchy) + " " + (pc == null ? "" : string.Join(" | ", pc.RunnerList.Select(r => r.HorseNumber + " " + r.Runner.transform.position + " " + r.MuveToPoint + " " + r.Runner.IsMoving))));
+			}
+			Assert.True(Run(() => { var v = Find<ParadeRunnerInfoController>()?.GetComponentInChildren<ParadeRunnerInfoView>(); if (v != null) names.Add(Label(v, "horseNameLabel").text); return names.Count >= serverRace.Runners.Count; }, 60));
+			output.WriteLine(string.Join(",", names));
+			Server.StartRace(race.EventKey.EventId);
+			Assert.True(Run(() => Find<RaceCourse3DView>() != null, 60));
+		}
+
 		// A race of the sport from the lobby's race table, finished on the server, its competitors loaded as the betting slip does.
 		private IRaceInfo FinishedRace(SportEventType sport)
 		{

@@ -43,6 +43,7 @@ namespace Assets.Scripts.MVCS
 				MainContext.BindPlayer(injectionBinder, commandBinder);
 				MainContext.BindClientSignals(injectionBinder, commandBinder);
 				MainContext.BindClient(injectionBinder, commandBinder);
+				MainContext.BindGameSettings(injectionBinder, commandBinder);
 
 				// Cross-context so contexts created later resolve the same asset bundle manager
 				// stub.
