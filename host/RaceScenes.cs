@@ -86,7 +86,8 @@ namespace BelnoRix.Host
 			FillRace3DView();
 		}
 
-		// The race's 3D view prefab: the race course view prefab and the started race's overlays (front runners, progress).
+		// The race's 3D view prefab: the race course view prefab, the in-play slot machine's prefab and the started race's
+		// overlays (front runners, progress).
 		private static void FillRace3DView()
 		{
 			var prefab = Resources.Load<Race3DView>("Prefabs/Race3DView");
@@ -94,6 +95,23 @@ namespace BelnoRix.Host
 			if (started.Count > 0)
 			{
 				return;
+			}
+			Scenes.Set(prefab, "inplayBettingControllerPath", "Prefabs/InplayBettingController");
+			// The slot machine waits inactive in its prefab until the race has started; its reels show a runner with the
+			// sport's in-play competitor view.
+			var slots = (Component)Get(Resources.Load<InplayBettingController>("Prefabs/InplayBettingController"), "rcbView");
+			slots.gameObject.SetActive(false);
+			var reel = Get(slots, "randomCompetitorPrefab");
+			var cells = (IList)Get(reel, "inplayCompetorViewMap");
+			foreach (var cell in new[] { (SportEventType.HorseRacing, typeof(InplayHorseCompetitorView)), (SportEventType.Greyhounds, typeof(InplayCompetitorViewBase)),
+				(SportEventType.Trotting, typeof(InplayTrottingCompetitorView)), (SportEventType.Jumping, typeof(InplayJumpingCompetitorView)) })
+			{
+				var mapping = System.Activator.CreateInstance(cells.GetType().GetGenericArguments()[0], true);
+				var view = Resources.Load("Prefabs/" + cell.Item2.Name, cell.Item2);
+				((UITexture)Get(view, "colorationTexture")).material = new Material((Shader)null);
+				Scenes.Set(mapping, "key", cell.Item1);
+				Scenes.Set(mapping, "value", view);
+				cells.Add(mapping);
 			}
 			Object.DestroyImmediate(((Component)Get(prefab, "raceCourse3DView")).gameObject);
 			Scenes.Set(prefab, "raceCourse3DView", Resources.Load<RaceCourse3DView>("Prefabs/RaceCourse3DView"));

@@ -111,6 +111,55 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => Find<RaceCourse3DView>() != null, 60));
 		}
 
+		[Fact]
+		public void LiveOddsOfAStartedRaceChangeACompetitorsOdds()
+		{
+			StartServer();
+			StartGame();
+			var serverRace = Server.Races.Values.First(r => r.Data.LiveOdds);
+			IRaceInfo race = null;
+			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.Greyhounds).FirstOrDefault(r => r.EventKey.EventId == serverRace.Id)) != null, 20));
+			Server.StartRace(serverRace.Id);
+			var loaded = false;
+			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
+			Assert.True(Run(() => loaded, 10));
+			output.WriteLine(race.RaceStatus + " " + Constants.LiveOddsProviderIds.Contains(race.EventKey.ProviderId));
+			BelnoRix.Networking.ILiveOddsProvider provider = null;
+			Signal<CreateLiveOddsConnectionSignal>().Dispatch(p => provider = p, e => output.WriteLine("error " + e.Message));
+			Assert.True(Run(() => provider != null, 10));
+			Watch(race, provider);
+			var runner = serverRace.Runners[0];
+			Assert.True(Run(() => provider.Data.CurrentCompetitorsOdds.TryGetValue(runner.Id, out var odds) && (odds.Numerator != runner.StartNum || odds.Denominator != runner.StartDen), 30));
+			output.WriteLine(string.Join(",", provider.Data.CurrentCompetitorsOdds.Select(p => p.Key + "=" + p.Value.Numerator + "/" + p.Value.Denominator)));
+		}
+
+		[Fact]
+		public void AnInPlayRandomBetIsPlacedOnTheRunningRace()
+		{
+			StartServer();
+			StartGame();
+			IRaceInfo race = null;
+			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).FirstOrDefault()) != null, 20));
+			Server.StartRace(race.EventKey.EventId);
+			using (var http = new System.Net.Http.HttpClient())
+				output.WriteLine(http.PostAsync(Server.BaseUrl + "/events/inplayraces", new System.Net.Http.StringContent("{\"deviceID\":\"" + SystemInfo.deviceUniqueIdentifier + "\"}")).Result.Content.ReadAsStringAsync().Result);
+			foreach (var t in UnityEngine.Object.FindObjectsOfType<BelnoRix.Gui.TimeoutView>()) { var path = ""; for (var x = t.transform; x != null; x = x.parent) path = x.name + "/" + path; output.WriteLine(path); }
+			Assert.True(Run(() => race.InPlayRndBetAllowed, 30));
+			var loaded = false;
+			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
+			Assert.True(Run(() => loaded, 10));
+			Watch(race);
+
+			RandomCompetitorBetView slots = null;
+			Assert.True(Run(() => (slots = Find<RandomCompetitorBetView>()) != null && slots.isActiveAndEnabled, 30));
+			slots.OnButtonClicked();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			Assert.True(Run(() => Server.Bets.Any(b => b.EventId == race.EventKey.EventId), 10));
+			output.WriteLine(string.Join(",", Server.Bets.Select(b => b.ParticipantId + " " + b.Status)));
+			Run(() => false, 3);
+			output.WriteLine(string.Join(",", slots.GetComponentsInChildren<UILabel>().Select(l => l.name + "=" + l.text)));
+		}
+
 		// A race of the sport from the lobby's race table, finished on the server, its competitors loaded as the betting slip does.
 		private IRaceInfo FinishedRace(SportEventType sport)
 		{
@@ -126,7 +175,7 @@ namespace BelnoRix.Tests
 		}
 
 		// As BettingSlipView.LoadRaceScene: the race's context data, then its racecourse scene.
-		private void Watch(IRaceInfo race)
+		private void Watch(IRaceInfo race, BelnoRix.Networking.ILiveOddsProvider liveOdds = null)
 		{
 			Debug.Log("=== WATCH " + race.EventKey);
 			var scene = Find<RacecourseContextsManager>().GetDefaultRacecourseSceneInfo(race);
@@ -135,6 +184,8 @@ namespace BelnoRix.Tests
 			data.EventKey = race.EventKey;
 			data.BetType = BetType.Lobby;
 			data.SceneName = scene.SceneName;
+			data.LiveOddsProvider = liveOdds;
+			data.LastStake = 10;
 			SceneManager.LoadScene(scene.SceneName);
 			EngineLoop.Step();
 		}

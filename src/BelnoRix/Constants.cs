@@ -185,7 +185,7 @@ namespace BelnoRix
 			maxBetCountsMap.Add(BetType.AroundTheWorld, atwBetCounts);
 
 			dailyBonusInterval = 1440;
-			LiveOddsProviderIds = new List<short>();
+			LiveOddsProviderIds = new List<short> { 1 };
 			LiveBettingProviderIds = new List<short> { 1 };
 			// Loads the saved override, so DeviceUniqueIdentifier honours it from the first call.
 			Reset();

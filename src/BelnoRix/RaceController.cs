@@ -1,6 +1,7 @@
 // The game's own race controller base (missing from the sources), written from its subclasses and users.
 using System.Collections.Generic;
 using System.Linq;
+using BelnoRix.Networking;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 using UnityLibrary.Extensions;
@@ -120,9 +121,17 @@ namespace BelnoRix
 
 		protected abstract ICollection<ICompetitorInfo> GetCompetitors(IRaceInfo raceInfo);
 
+		/// <summary>
+		/// The live odds provider the betting slip opened for a started race is activated for this race, so its odds
+		/// reach the runners while they run.
+		/// </summary>
 		protected bool BeginRace(ICollection<RunnerController.CompetitorTime> competitorTimeList, StartPointBase startPoint, Finish finish)
 		{
 			var liveOddsProvider = RaceContextData != null ? RaceContextData.LiveOddsProvider : null;
+			if (liveOddsProvider != null && raceInfo != null && liveOddsProvider.ActivationState == LiveOddsProviderActivationState.Inactive)
+			{
+				liveOddsProvider.Activate(raceInfo.EventKey, null, null);
+			}
 			var isInitialized = RunnerController.Initialize(competitorTimeList, startPoint, finish, IsInplay,
 				liveOddsProvider != null ? liveOddsProvider.Data : null);
 			if (!isInitialized)

@@ -57,7 +57,7 @@ namespace GameServer
 						lock (Sync)
 						{
 							Tick();
-							var live = Races[eventId].StatusAt(Now) == RaceStatus.Live;
+							var live = Races[eventId].StatusAt(Now) == RaceStatus.Live || Races[eventId].StatusAt(Now) == RaceStatus.Started;
 							if (live || !sent)
 								answer = Odds(Races[eventId], live);
 							sent = true;

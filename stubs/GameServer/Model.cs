@@ -7,6 +7,8 @@ namespace GameServer
 	public enum RaceStatus
 	{
 		Waiting = 1,
+		/// <summary>A live-odds race while it runs: its odds still move.</summary>
+		Started = 2,
 		Live = 3,
 		Finished = 4
 	}
@@ -73,7 +75,7 @@ namespace GameServer
 	{
 		public int Sport, OffsetMinutes, DurationSeconds = 90, Distance, RaceType = 1, Ground = 1, Weather = 1, MinLevelToBet = 1;
 		public string Course;
-		public bool Highlighted;
+		public bool Highlighted, LiveOdds;
 		public long Jackpot;
 		public List<RunnerData> Runners = new List<RunnerData>();
 	}
@@ -110,7 +112,7 @@ namespace GameServer
 
 		public RaceStatus StatusAt(DateTime now)
 		{
-			return now >= Finish ? RaceStatus.Finished : now >= Start ? RaceStatus.Live : RaceStatus.Waiting;
+			return now >= Finish ? RaceStatus.Finished : now >= Start ? (Data.LiveOdds ? RaceStatus.Started : RaceStatus.Live) : RaceStatus.Waiting;
 		}
 	}
 
