@@ -26,8 +26,9 @@ namespace BelnoRix.Host
 			EngineLoop.RegisterScene("ParadeRing", BuildParadeRing);
 		}
 
-		// The parade ring: its camera, the ring the runners walk (a closed curve), the context view with the parade's
-		// controllers, the runner info panel and the scene loader that hands on to the race.
+		// The parade ring: its camera, the ring the runners walk (a closed curve), the audio stream listener of the live
+		// commentary, the context view with the parade's controllers, the runner info panel, the notification manager (its
+		// toasts) and the scene loader that hands on to the race.
 		private static void BuildParadeRing()
 		{
 			var camera = new GameObject("ParadeCamera");
@@ -46,9 +47,11 @@ namespace BelnoRix.Host
 				point.handle2 = tangent;
 			}
 
+			new GameObject("AudioStreamListener").AddComponent<UnityLibrary.Audio.AudioStreamListener>();
 			var root = new GameObject("ParadeRing");
 			root.SetActive(false);
 			root.AddComponent<ParadeContextView>();
+			Child(root, "NotificationManager").AddComponent<NotificationManager>();
 			var info = Child(root, "ParadeRunnerInfoController").AddComponent<ParadeRunnerInfoController>();
 			var parade = Child(root, "ParadeController");
 			parade.AddComponent<ParadeMovementController>();

@@ -160,6 +160,32 @@ namespace BelnoRix.Tests
 			output.WriteLine(string.Join(",", slots.GetComponentsInChildren<UILabel>().Select(l => l.name + "=" + l.text)));
 		}
 
+		[Fact]
+		public void TheParadesLiveCommentaryThatFailsToPlayShowsTheToast()
+		{
+			StartServer();
+			StartGame();
+			IRaceInfo race = null;
+			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).FirstOrDefault(r => Server.Races[r.EventKey.EventId].Data.Broadcast != null)) != null, 20));
+			var serverRace = Server.Races[race.EventKey.EventId];
+			Server.Advance(serverRace.Start - Server.Now - TimeSpan.FromSeconds(60));
+			var loaded = false;
+			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
+			Assert.True(Run(() => loaded, 10));
+			output.WriteLine("stream " + race.StreamUrlId);
+			var data = new RaceContextData();
+			data.Reset();
+			data.EventKey = race.EventKey;
+			data.BetType = BetType.Lobby;
+			data.SceneName = "Kempton";
+			SceneManager.LoadScene("ParadeRing");
+			EngineLoop.Step();
+			LiveCommentaryView commentary = null;
+			Assert.True(Run(() => (commentary = Find<LiveCommentaryView>()) != null && Child(commentary, "commentaryButton").activeInHierarchy, 10));
+			UICamera.Click(Child(commentary, "commentaryButton"));
+			Assert.True(Run(() => P31Temp.Tbay.Common.NotificationClient.LastToast == "Failed to play live commentary!", 10));
+		}
+
 		// A race of the sport from the lobby's race table, finished on the server, its competitors loaded as the betting slip does.
 		private IRaceInfo FinishedRace(SportEventType sport)
 		{

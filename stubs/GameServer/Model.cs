@@ -40,6 +40,8 @@ namespace GameServer
 		public int BonusIntervalMinutes = 1440, BingoMultiplier = 2, RodWinMultiplier = 2, BingoCards = 3, MoneyBoxPercent = 10, AwFreeReplaces = 1;
 		public string MoneyBoxSku, AppVersion, SupportMail;
 		public DealData Deal = new DealData();
+		/// <summary>Live commentary streams by broadcast code (a race names its code).</summary>
+		public Dictionary<string, string> Broadcasts = new Dictionary<string, string>();
 		public List<LevelData> Levels = new List<LevelData>();
 		public List<CoinPackData> CoinPacks = new List<CoinPackData>();
 		public List<CourseData> Courses = new List<CourseData>();
@@ -74,7 +76,7 @@ namespace GameServer
 	public class RaceData
 	{
 		public int Sport, OffsetMinutes, DurationSeconds = 90, Distance, RaceType = 1, Ground = 1, Weather = 1, MinLevelToBet = 1;
-		public string Course;
+		public string Course, Broadcast;
 		public bool Highlighted, LiveOdds;
 		public long Jackpot;
 		public List<RunnerData> Runners = new List<RunnerData>();

@@ -310,7 +310,7 @@ namespace GameServer
 			var answer = Ok().With("settingsRevisionTimestamp", SettingsRevision).With("bonusInterval", Data.BonusIntervalMinutes).With("bingoMultiplier", Data.BingoMultiplier)
 				.With("winPlaceCounts", Pairs(WinPlaceCounts, "winPlaces")).With("betSettings", Pairs(BetCounts, "maxBets"))
 				.With("bingoBetSettings", Pairs(new[] { new[] { 2, 1 } }, "maxBets")).With("bingoATWSettings", Pairs(new[] { new[] { 2, 1 } }, "maxBets"))
-				.With("broadcasts", new JsonArray()).With("assetsBundleUri", BaseUrl).With("dataUri", BaseUrl).With("liveOddsConnectionUri", LiveOddsUrl)
+				.With("broadcasts", Array(Data.Broadcasts.Select(b => new JsonObject { ["broadcastCode"] = b.Key, ["broadcastURL"] = b.Value }))).With("assetsBundleUri", BaseUrl).With("dataUri", BaseUrl).With("liveOddsConnectionUri", LiveOddsUrl)
 				.With("rodWinMultiplier", Data.RodWinMultiplier).With("inPlayExpiring", Data.InPlayExpiringSeconds).With("socialLoginBonusAmount", Data.SocialLoginBonus)
 				.With("levels", Array(Data.Levels.Select(l => new JsonObject
 				{

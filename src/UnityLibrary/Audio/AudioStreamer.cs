@@ -179,7 +179,17 @@ namespace UnityLibrary.Audio
 			Log(string.Format("AudioStreamer trying to start stream for '{0}'...", url), UnityEngine.LogType.Log);
 			// Tries HLS first; when the handle is zero or has no HLS segment it is freed and
 			// reopened as a plain URL stream.
-			var hlsStream = BASS_HLS_StreamCreateURL(url, BASSFlag.BASS_DEFAULT, null, IntPtr.Zero);
+			int hlsStream;
+			try
+			{
+				hlsStream = BASS_HLS_StreamCreateURL(url, BASSFlag.BASS_DEFAULT, null, IntPtr.Zero);
+			}
+			catch (DllNotFoundException e)
+			{
+				// Without the HLS add-on the stream is opened as a plain URL stream below.
+				Log(string.Format("AudioStreamer failed to open HLS stream due to DLL load error: '{0}'", e.Message), UnityEngine.LogType.Warning);
+				hlsStream = 0;
+			}
 
 			Log(string.Format("AudioStreamer trying to get {0} stream for '{1}'...", hlsStream, url), UnityEngine.LogType.Log);
 			var isHls = hlsStream != 0 && Bass.BASS_StreamGetFilePosition(hlsStream, BASSStreamFilePosition.BASS_FILEPOS_HLS_SEGMENT) != -1;
