@@ -82,7 +82,11 @@ namespace BelnoRix.Host
 			var greyhounds = Sport<GreyhoundRaceContextView, GreyhoundRaceController, GreyhoundRunnerController, HerdNavigator, GreyhoundNavMeshRunner, GreyhoundRunnerAnimatorController>(root);
 			Scenes.Set(((GreyhoundRaceContextView)greyhounds).RunnerController, "rabbit", Lure(root));
 			mappings.Add(Mapping(selector, greyhounds, SportEventType.Greyhounds));
-			mappings.Add(Mapping(selector, Sport<TrottingRaceContextView, TrottingRaceController, TrottingRunnerController, HorseHerdNavigator, TrottingNavMeshRunner, TrottingRunnerAnimatorController>(root), SportEventType.Trotting));
+			var trotting = Sport<TrottingRaceContextView, TrottingRaceController, TrottingRunnerController, HorseHerdNavigator, TrottingNavMeshRunner, TrottingRunnerAnimatorController>(root);
+			Scenes.Set(trotting, "mainCameraController", Child(trotting.gameObject, "RaceCameras").AddComponent<CameraController>());
+			StartingCar(((TrottingRaceContextView)trotting).RunnerController, root);
+			Child(trotting.gameObject, "FirstPersonCameras").AddComponent<FirstPersonCameraController>();
+			mappings.Add(Mapping(selector, trotting, SportEventType.Trotting));
 			mappings.Add(Mapping(selector, Sport<JumpsRaceContextView, JumpsRaceController, JumpsRunnerController, HorseHerdNavigator, JumpsNavMeshRunner, JumpsRunnerAnimatorController>(root), SportEventType.Jumping));
 			root.SetActive(true);
 			BuildTrack(jumps);
@@ -137,7 +141,8 @@ namespace BelnoRix.Host
 			return view;
 		}
 
-		// A runner prefab: the runner with its moving agent, its sport's animator controller, and the collider and rigidbody that meet the track's triggers.
+		// A runner prefab: the runner with its moving agent, its sport's animator controller, its first-person camera (off
+		// until the runner is followed), and the collider and rigidbody that meet the track's triggers.
 		private static TRunner RunnerPrefab<TRunner, TAnimator>() where TRunner : Runner where TAnimator : RunnerAnimatorController
 		{
 			var prefab = Resources.Load<TRunner>("Prefabs/" + typeof(TRunner).Name);
@@ -147,6 +152,7 @@ namespace BelnoRix.Host
 				{
 					prefab.gameObject.AddComponent<TAnimator>();
 				}
+				((Component)Get(prefab, "firstPersonCamera")).gameObject.SetActive(false);
 				prefab.gameObject.AddComponent<BoxCollider>();
 				prefab.gameObject.AddComponent<Rigidbody>();
 			}
@@ -159,6 +165,30 @@ namespace BelnoRix.Host
 			var curves = ScriptableObject.CreateInstance<CurveContainer>();
 			Scenes.Set(curves, "curves", new List<CurveContainer.Curve> { new CurveContainer.Curve(new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f))) });
 			return curves;
+		}
+
+		// The trotters' starting car: its prefab (with the collider that meets the start point's trigger) and its track,
+		// from well behind the start to past the finish; it leads the field from a short way behind the start.
+		private static void StartingCar(TrottingRunnerController runners, GameObject root)
+		{
+			var car = Resources.Load<StartingGateVehicle>("Prefabs/StartingGateVehicle");
+			if (car.GetComponent<Rigidbody>() == null)
+			{
+				car.gameObject.AddComponent<TrotCarFenceOpen>();
+				car.gameObject.AddComponent<BoxCollider>();
+				car.gameObject.AddComponent<Rigidbody>();
+			}
+			var track = Child(root, "StartingCarTrack").AddComponent<BezierCurve>();
+			foreach (var z in new[] { -100f, TrackLength * 3f })
+			{
+				var point = Child(track.gameObject, "Point").AddComponent<BezierPoint>();
+				point.position = new Vector3(0f, 0f, z);
+				point.handle1 = Vector3.back;
+				point.handle2 = Vector3.forward;
+			}
+			Scenes.Set(runners, "startingGateVehiclePrefab", car);
+			Scenes.Set(runners, "startingGateVehicleTrajectory", track);
+			Scenes.Set(runners, "startingGateSpawnShift", 20f);
 		}
 
 		// The greyhounds' lure on its rail: from behind the stalls to past the finish line, starting a little way along.
@@ -218,6 +248,10 @@ namespace BelnoRix.Host
 				Scenes.Set(track.AddComponent<JumpsTrackData>(), "raceDataList", races);
 			}
 			start = Child(start, "StartPoint");
+			start.tag = "StartPoint";
+			var gate = start.AddComponent<BoxCollider>();
+			gate.isTrigger = true;
+			gate.size = new Vector3(40f, 4f, 2f);
 			var startPoint = start.AddComponent<StartPoint2>();
 			Scenes.Set(startPoint, "distance", TrackLength);
 			var waypoint = Child(track, "Waypoint");

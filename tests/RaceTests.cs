@@ -2,223 +2,251 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelnoRix.Gui;
-using BelnoRix.Host;
+using BelnoRix.Networking;
+using P31Temp.Tbay.Common;
 using strange.extensions.context.impl;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace BelnoRix.Tests
 {
+	// Watching a race from the lobby: the race's competitors loaded by the game's own command, the race context data set
+	// and the racecourse (or parade ring) scene loaded as BettingSlipView.LoadRaceScene does.
 	public class RaceTests : ServerGameTest
 	{
-		private readonly ITestOutputHelper output;
-
-		public RaceTests(ITestOutputHelper output)
-		{
-			this.output = output;
-		}
-
 		[Fact]
 		public void AHorseRaceRunsToTheFinishInTheResultOrder()
 		{
-			var race = FinishedRace(SportEventType.HorseRacing);
-			Watch(race);
+			var race = Lobby(SportEventType.HorseRacing, r => true, true);
+			Watch(race, race.SceneName());
 
-			RunnerController runners = null;
-			Assert.True(Run(() => (runners = Find<RunnerController>()) != null, 5));
-			var finished = new List<int>();
-			Assert.True(Run(() => runners.IsRaceStarted, 60));
-			runners.Runners.ForEach(r => r.Finished += x => finished.Add(x.Number));
-			var frontRunners = Find<FrontRunnersView>();
+			var runners = Started();
+			var finished = Finishes(runners);
 			var progress = Find<CircleRaceProgressView>();
-			Assert.True(Run(() => Label(progress, "raceTimeLabel").text == "00:05.0", 60));
-			output.WriteLine(string.Join(",", frontRunners.GetComponentsInChildren<UILabel>().Select(l => l.name + "=" + l.text)));
-			Assert.True(Run(() => finished.Distinct().Count() == runners.Runners.Count, 120));
-			output.WriteLine(string.Join(",", finished.Distinct()));
-			output.WriteLine(string.Join(",", Server.Races[race.EventKey.EventId].Runners.OrderBy(r => r.Place).Select(r => r.Number)));
-			output.WriteLine(string.Join(",", runners.Runners.OrderByDescending(r => r.transform.position.z).Select(r => r.Number)));
+			Assert.True(Run(() => Label(progress, "raceTimeLabel").text == "00:05.5", 30));
+			// The front runners view shows the runners in front: its first badge is the leader.
+			var leader = Label(Find<FrontRunnersView>().GetComponentsInChildren<FrontRunnerView>().First(v => Label(v, "positionLabel").text == "1"), "numberLabel").text;
+			Assert.True(runners.Runners.First(r => r.Number.ToString() == leader).transform.position.z >= runners.Runners.Max(r => r.transform.position.z) - 1f);
+
+			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
+			Assert.Equal(ResultOrder(race), finished);
 		}
 
 		[Fact]
 		public void AGreyhoundRaceRunsToTheFinishAndBackReturnsToTheLobby()
 		{
-			var race = FinishedRace(SportEventType.Greyhounds);
-			Watch(race);
+			var race = Lobby(SportEventType.Greyhounds, r => true, true);
+			Watch(race, race.SceneName());
 
-			RunnerController runners = null;
-			Assert.True(Run(() => (runners = Find<RunnerController>()) != null, 5));
-			var finished = new List<int>();
-			Assert.True(Run(() => runners.IsRaceStarted, 60));
-			runners.Runners.ForEach(r => r.Finished += x => finished.Add(x.Number));
-			Assert.True(Run(() => finished.Distinct().Count() == runners.Runners.Count, 120));
-			output.WriteLine(string.Join(",", finished.Distinct()));
-			output.WriteLine(string.Join(",", Server.Races[race.EventKey.EventId].Runners.OrderBy(r => r.Place).Select(r => r.Number)));
+			var runners = Started();
+			var finished = Finishes(runners);
+			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
+			Assert.Equal(ResultOrder(race), finished);
+
+			Find<RaceCourse3DView>().Back();
+			Assert.True(Run(() => Find<TopBarView>() != null && Label(Find<TopBarView>(), "coinsLabel").text == "10000", 20));
 		}
 
 		[Fact]
 		public void AJumpsRacesJumpersClearTheirHurdles()
 		{
-			var race = FinishedRace(SportEventType.Jumping);
-			Watch(race);
+			var race = Lobby(SportEventType.Jumping, r => true, true);
+			Watch(race, race.SceneName());
 
-			RunnerController runners = null;
-			Assert.True(Run(() => (runners = Find<RunnerController>()) != null, 5));
-			var finished = new List<int>();
-			Assert.True(Run(() => runners.IsRaceStarted, 60));
-			runners.Runners.ForEach(r => r.Finished += x => finished.Add(x.Number));
-			Assert.True(Run(() => finished.Distinct().Count() == runners.Runners.Count, 120));
-			output.WriteLine(string.Join(",", finished.Distinct()));
-			output.WriteLine(string.Join(",", Server.Races[race.EventKey.EventId].Runners.OrderBy(r => r.Place).Select(r => r.Number)));
-			output.WriteLine(string.Join(",", runners.Runners.Select(r => r.GetComponentInChildren<Animator>().GetBool("LowJump"))));
+			var runners = Started();
+			var finished = Finishes(runners);
+			// Each jump's trigger is taken as the animator would take it, and counted.
+			var jumps = runners.Runners.ToDictionary(r => r, r => 0);
+			Assert.True(Run(() =>
+			{
+				foreach (var animator in runners.Runners.SelectMany(r => r.GetComponentsInChildren<Animator>()).Where(a => a.GetBool("LowJump")))
+				{
+					jumps[animator.GetComponentInParent<Runner>()]++;
+					animator.SetBool("LowJump", false);
+				}
+				return finished.Count == runners.Runners.Count;
+			}, 30));
+			Assert.All(jumps.Values, count => Assert.Equal(2, count));
+			Assert.Equal(ResultOrder(race), finished);
 		}
 
 		[Fact]
 		public void TheParadeShowsEachRunnersInfoAndHandsOnToTheRace()
 		{
-			StartServer();
-			StartGame();
-			IRaceInfo race = null;
-			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).FirstOrDefault()) != null, 20));
-			var serverRace = Server.Races[race.EventKey.EventId];
-			Server.Advance(serverRace.Start - Server.Now - TimeSpan.FromSeconds(60));
-			var loaded = false;
-			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
-			Assert.True(Run(() => loaded, 10));
-			output.WriteLine(race.RaceStatus + " " + race.StartTime + " " + serverRace.Start + " " + Server.Now + " " + Server.StatusOf(serverRace.Id));
+			var race = Lobby(SportEventType.HorseRacing, r => true, false);
+			Watch(race, "ParadeRing");
 
-			Debug.Log("=== WATCH " + race.EventKey);
-			var scene = Find<RacecourseContextsManager>().GetDefaultRacecourseSceneInfo(race);
-			var data = new RaceContextData();
-			data.Reset();
-			data.EventKey = race.EventKey;
-			data.BetType = BetType.Lobby;
-			data.SceneName = scene.SceneName;
-			SceneManager.LoadScene("ParadeRing");
-			EngineLoop.Step();
 			var names = new HashSet<string>();
-			for (int i = 0; i < 0; i++)
+			var serverRace = Server.Races[race.EventKey.EventId];
+			Assert.True(Run(() =>
 			{
-				EngineLoop.Step(60);
-				var pc = Find<ParadeController>();
-				var v = Find<ParadeRunnerInfoController>()?.GetComponentInChildren<ParadeRunnerInfoView>();
-				output.WriteLine(Time.timeSinceLevelLoad + " " + (v == null ? "null" : Label(v, "horseNameLabel").text + "/" + v.gameObject.activeInHierarchy) + " " + (pc == null ? "" : string.Join(" | ", pc.RunnerList.Select(r => r.HorseNumber + " " + r.Runner.transform.position + " " + r.MuveToPoint + " " + r.Runner.IsMoving))));
-			}
-			Assert.True(Run(() => { var v = Find<ParadeRunnerInfoController>()?.GetComponentInChildren<ParadeRunnerInfoView>(); if (v != null) names.Add(Label(v, "horseNameLabel").text); return names.Count >= serverRace.Runners.Count; }, 60));
-			output.WriteLine(string.Join(",", names));
-			Server.StartRace(race.EventKey.EventId);
-			Assert.True(Run(() => Find<RaceCourse3DView>() != null, 60));
+				names.Add(Label(Find<ParadeRunnerInfoController>().GetComponentInChildren<ParadeRunnerInfoView>(), "horseNameLabel").text);
+				return serverRace.Runners.All(r => names.Contains(r.Data.Name));
+			}, 30));
+
+			Server.StartRace(serverRace.Id);
+			Assert.True(Run(() => Find<RunnerController>() != null && Find<RunnerController>().IsRaceStarted, 30));
+			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
 		}
 
 		[Fact]
 		public void LiveOddsOfAStartedRaceChangeACompetitorsOdds()
 		{
-			StartServer();
-			StartGame();
-			var serverRace = Server.Races.Values.First(r => r.Data.LiveOdds);
-			IRaceInfo race = null;
-			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.Greyhounds).FirstOrDefault(r => r.EventKey.EventId == serverRace.Id)) != null, 20));
-			Server.StartRace(serverRace.Id);
-			var loaded = false;
-			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
-			Assert.True(Run(() => loaded, 10));
-			output.WriteLine(race.RaceStatus + " " + Constants.LiveOddsProviderIds.Contains(race.EventKey.ProviderId));
-			BelnoRix.Networking.ILiveOddsProvider provider = null;
-			Signal<CreateLiveOddsConnectionSignal>().Dispatch(p => provider = p, e => output.WriteLine("error " + e.Message));
+			var race = Lobby(SportEventType.Greyhounds, r => Server.Races[r.EventKey.EventId].Data.LiveOdds, false);
+			Server.StartRace(race.EventKey.EventId);
+			LoadCompetitors(race);
+			Assert.Equal(RaceStatus.Started, race.RaceStatus);
+			Assert.Contains(race.EventKey.ProviderId, Constants.LiveOddsProviderIds);
+			ILiveOddsProvider provider = null;
+			Signal<CreateLiveOddsConnectionSignal>().Dispatch(p => provider = p, e => { });
 			Assert.True(Run(() => provider != null, 10));
-			Watch(race, provider);
-			var runner = serverRace.Runners[0];
-			Assert.True(Run(() => provider.Data.CurrentCompetitorsOdds.TryGetValue(runner.Id, out var odds) && (odds.Numerator != runner.StartNum || odds.Denominator != runner.StartDen), 30));
-			output.WriteLine(string.Join(",", provider.Data.CurrentCompetitorsOdds.Select(p => p.Key + "=" + p.Value.Numerator + "/" + p.Value.Denominator)));
+			Watch(race, race.SceneName(), provider);
+
+			Started();
+			var runner = Server.Races[race.EventKey.EventId].Runners[0];
+			ILiveOdds odds = null;
+			Assert.True(Run(() => provider.Data.CurrentCompetitorsOdds.TryGetValue(runner.Id, out odds) && odds.Numerator * runner.StartDen != runner.StartNum * odds.Denominator, 20));
 		}
 
 		[Fact]
 		public void AnInPlayRandomBetIsPlacedOnTheRunningRace()
 		{
-			StartServer();
-			StartGame();
-			IRaceInfo race = null;
-			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).FirstOrDefault()) != null, 20));
+			var race = Lobby(SportEventType.HorseRacing, r => true, false);
 			Server.StartRace(race.EventKey.EventId);
-			using (var http = new System.Net.Http.HttpClient())
-				output.WriteLine(http.PostAsync(Server.BaseUrl + "/events/inplayraces", new System.Net.Http.StringContent("{\"deviceID\":\"" + SystemInfo.deviceUniqueIdentifier + "\"}")).Result.Content.ReadAsStringAsync().Result);
-			foreach (var t in UnityEngine.Object.FindObjectsOfType<BelnoRix.Gui.TimeoutView>()) { var path = ""; for (var x = t.transform; x != null; x = x.parent) path = x.name + "/" + path; output.WriteLine(path); }
 			Assert.True(Run(() => race.InPlayRndBetAllowed, 30));
-			var loaded = false;
-			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
-			Assert.True(Run(() => loaded, 10));
-			Watch(race);
+			LoadCompetitors(race);
+			Watch(race, race.SceneName());
 
 			RandomCompetitorBetView slots = null;
 			Assert.True(Run(() => (slots = Find<RandomCompetitorBetView>()) != null && slots.isActiveAndEnabled, 30));
-			slots.OnButtonClicked();
 			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
-			Assert.True(Run(() => Server.Bets.Any(b => b.EventId == race.EventKey.EventId), 10));
-			output.WriteLine(string.Join(",", Server.Bets.Select(b => b.ParticipantId + " " + b.Status)));
-			Run(() => false, 3);
-			output.WriteLine(string.Join(",", slots.GetComponentsInChildren<UILabel>().Select(l => l.name + "=" + l.text)));
+			var coins = player.Coins;
+			// The slot machine's lever: its button calls OnButtonClicked.
+			slots.OnButtonClicked();
+			List<GameServer.Bet> bets = null;
+			Assert.True(Run(() =>
+			{
+				lock (Server.Sync)
+					bets = Server.Bets.Where(b => b.EventId == race.EventKey.EventId).ToList();
+				return bets.Any();
+			}, 10));
+			Assert.Equal(UnityLibrary.Additions.Singletone<Constants>.Instance.GetMaxBetCount(BetType.Lobby, race.RunnerCount), bets.Count);
+			Assert.All(bets, b => Assert.Equal(10, b.Stake));
+			Assert.Equal(coins - 10 * bets.Count, player.Coins);
 		}
 
 		[Fact]
 		public void TheParadesLiveCommentaryThatFailsToPlayShowsTheToast()
 		{
-			StartServer();
-			StartGame();
-			IRaceInfo race = null;
-			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).FirstOrDefault(r => Server.Races[r.EventKey.EventId].Data.Broadcast != null)) != null, 20));
-			var serverRace = Server.Races[race.EventKey.EventId];
-			Server.Advance(serverRace.Start - Server.Now - TimeSpan.FromSeconds(60));
-			var loaded = false;
-			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
-			Assert.True(Run(() => loaded, 10));
-			output.WriteLine("stream " + race.StreamUrlId);
-			var data = new RaceContextData();
-			data.Reset();
-			data.EventKey = race.EventKey;
-			data.BetType = BetType.Lobby;
-			data.SceneName = "Kempton";
-			SceneManager.LoadScene("ParadeRing");
-			EngineLoop.Step();
+			var race = Lobby(SportEventType.HorseRacing, r => Server.Races[r.EventKey.EventId].Data.Broadcast != null, false);
+			Watch(race, "ParadeRing");
+			var streams = new List<string>();
+			Application.logMessageReceived += (message, stack, type) =>
+			{
+				if (message.StartsWith("AudioStreamer trying to start stream for"))
+					streams.Add(message);
+			};
+
 			LiveCommentaryView commentary = null;
 			Assert.True(Run(() => (commentary = Find<LiveCommentaryView>()) != null && Child(commentary, "commentaryButton").activeInHierarchy, 10));
 			UICamera.Click(Child(commentary, "commentaryButton"));
-			Assert.True(Run(() => P31Temp.Tbay.Common.NotificationClient.LastToast == "Failed to play live commentary!", 10));
+			Assert.True(Run(() => NotificationClient.LastToast == "Failed to play live commentary!", 10));
+			Assert.Equal("AudioStreamer trying to start stream for '" + Server.Data.Broadcasts["1"] + "'...", streams.Single());
 		}
 
-		// A race of the sport from the lobby's race table, finished on the server, its competitors loaded as the betting slip does.
-		private IRaceInfo FinishedRace(SportEventType sport)
+		[Fact]
+		public void SelectingAFrontRunnerMakesTheCamerasFollowIt()
+		{
+			var race = Lobby(SportEventType.Trotting, r => true, true);
+			Watch(race, race.SceneName());
+
+			var runners = Started();
+			FrontRunnersView frontRunners = null;
+			Assert.True(Run(() => (frontRunners = Find<FrontRunnersView>()) != null && Child(frontRunners, "content").activeSelf, 30));
+			UICamera.Click(Child(frontRunners, "selectableModeButton"));
+			var badge = frontRunners.GetComponentsInChildren<FrontRunnerView>().First(v => Label(v, "positionLabel").text == "2");
+			var number = Label(badge, "numberLabel").text;
+			UICamera.Click(badge.gameObject);
+			Assert.All(runners.Runners, r => Assert.Equal(r.Number.ToString() == number, Child(r, "firstPersonCamera").activeSelf));
+		}
+
+		// The lobby's first race of the sport that fits, from the server; finished (with its result) or a minute before its
+		// start, its competitors loaded as the race's betting view does.
+		private IRaceInfo Lobby(SportEventType sport, Func<IRaceInfo, bool> fits, bool finished)
 		{
 			StartServer();
 			StartGame();
+			// Logged in, the lobby's tables updated from this server.
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000" && !Child(Find<ClientView>(), "view").activeSelf, 20));
 			IRaceInfo race = null;
-			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(sport).FirstOrDefault()) != null, 20));
-			Server.FinishRace(race.EventKey.EventId);
-			var loaded = false;
-			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
-			Assert.True(Run(() => loaded, 10));
+			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(sport).FirstOrDefault(fits)) != null, 20));
+			var serverRace = Server.Races[race.EventKey.EventId];
+			if (finished)
+				Server.FinishRace(serverRace.Id);
+			else if (serverRace.Start - Server.Now > TimeSpan.FromMinutes(1))
+				Server.Advance(serverRace.Start - Server.Now - TimeSpan.FromMinutes(1));
+			LoadCompetitors(race);
 			return race;
 		}
 
-		// As BettingSlipView.LoadRaceScene: the race's context data, then its racecourse scene.
-		private void Watch(IRaceInfo race, BelnoRix.Networking.ILiveOddsProvider liveOdds = null)
+		private void LoadCompetitors(IRaceInfo race)
 		{
-			Debug.Log("=== WATCH " + race.EventKey);
-			var scene = Find<RacecourseContextsManager>().GetDefaultRacecourseSceneInfo(race);
+			var loaded = false;
+			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
+			Assert.True(Run(() => loaded, 10));
+		}
+
+		// As BettingSlipView.LoadRaceScene: the race's context data (a stake of 10), then the scene.
+		private static void Watch(IRaceInfo race, string scene, ILiveOddsProvider liveOdds = null)
+		{
 			var data = new RaceContextData();
 			data.Reset();
 			data.EventKey = race.EventKey;
 			data.BetType = BetType.Lobby;
-			data.SceneName = scene.SceneName;
-			data.LiveOddsProvider = liveOdds;
 			data.LastStake = 10;
-			SceneManager.LoadScene(scene.SceneName);
+			data.SceneName = race.SceneName();
+			data.LiveOddsProvider = liveOdds;
+			SceneManager.LoadScene(scene);
 			EngineLoop.Step();
+		}
+
+		private static RunnerController Started()
+		{
+			RunnerController runners = null;
+			Assert.True(Run(() => (runners = Find<RunnerController>()) != null && runners.IsRaceStarted, 30));
+			return runners;
+		}
+
+		// The runners' numbers in the order they cross the finish line.
+		private static List<int> Finishes(RunnerController runners)
+		{
+			var finished = new List<int>();
+			runners.Runners.ForEach(r => r.Finished += x =>
+			{
+				if (!finished.Contains(x.Number))
+					finished.Add(x.Number);
+			});
+			return finished;
+		}
+
+		private List<int> ResultOrder(IRaceInfo race)
+		{
+			return Server.Races[race.EventKey.EventId].Runners.OrderBy(r => r.Place).Select(r => r.Number).ToList();
 		}
 
 		private static T Signal<T>()
 		{
 			return ((MVCSContext)Find<LobbyContextView>().context).injectionBinder.GetInstance<T>();
+		}
+	}
+
+	internal static class RaceInfoExtensions
+	{
+		// The racecourse scene the lobby's racecourse contexts give the race.
+		public static string SceneName(this IRaceInfo race)
+		{
+			return UnityEngine.Object.FindObjectOfType<RacecourseContextsManager>().GetDefaultRacecourseSceneInfo(race).SceneName;
 		}
 	}
 }

@@ -286,6 +286,9 @@ namespace UnityEngine
 			foreach (var g in objects.ToArray())
 				if (!g.destroyed && g.transform.parent == null)
 					DestroyNow(g);
+			// What an OnDestroy made meanwhile goes with the rest.
+			objects.ForEach(g => g.destroyed = true);
+			comps.ForEach(c => c.destroyed = true);
 			objects.Clear();
 			comps.Clear();
 			startQueue.Clear();
