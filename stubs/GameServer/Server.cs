@@ -66,7 +66,8 @@ namespace GameServer
 			Data = JsonSerializer.Deserialize<GameData>(File.ReadAllText(dataPath), options);
 			var now = DateTime.UtcNow;
 			Origin = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0, DateTimeKind.Utc).AddMinutes(1);
-			SettingsRevision = (long)(Origin - DateTime.UnixEpoch).TotalSeconds;
+			// Each server's settings (their URLs carry its port) are a revision of their own: its start in milliseconds.
+			SettingsRevision = (long)(now - DateTime.UnixEpoch).TotalMilliseconds;
 			routes = Routes();
 			Tick();
 		}
