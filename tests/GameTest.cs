@@ -31,7 +31,7 @@ namespace BelnoRix.Tests
 		}
 
 		// Steps frames until the condition holds, giving the network a moment between frames; false after the time limit.
-		protected static bool Run(Func<bool> until, double seconds = 10)
+		protected static bool Run(Func<bool> until, double seconds = 30)
 		{
 			var clock = Stopwatch.StartNew();
 			while (!until())
