@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using Boomlagoon.JSON;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 namespace UnityLibrary.Serialization
@@ -12,7 +14,21 @@ namespace UnityLibrary.Serialization
 	public static class JsonSerializer
 	{
 		// Date-like strings stay strings unless the target member is a date.
-		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+		// As the game's JSON writer (JsonFx), read-only properties are not written.
+		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, ContractResolver = new WritableMembers() };
+
+		private class WritableMembers : DefaultContractResolver
+		{
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+			{
+				var property = base.CreateProperty(member, memberSerialization);
+				if (member is PropertyInfo info && !info.CanWrite)
+				{
+					property.ShouldSerialize = o => false;
+				}
+				return property;
+			}
+		}
 
 		public static bool Serialize(object obj, out string json)
 		{
