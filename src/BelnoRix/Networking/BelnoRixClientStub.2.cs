@@ -307,13 +307,13 @@ namespace BelnoRix.Networking
 
 		/// <summary>
 		/// The deal offers the first coin pack ("-1" when there is none) at the constants' multiplier,
-		/// for the minutes left until the player's deal end time.
+		/// for the seconds left until the player's deal end time (the duration is in seconds).
 		/// </summary>
 		void IBelnoRixClient.GetDealOfTheDayDetails(Action<DealOfTheDayDetailsData> onSuccess, Action<IHttpError> onError)
 		{
 			var pack = this.Tables.GetRecords<CoinPackRecord.Info>().FirstOrDefault();
-			var minutes = Math.Max(0d, (this.player.DealOfTheDayEndTime - DateTime.UtcNow).TotalMinutes);
-			EventSender.SendEvent(onSuccess, new DealOfTheDayDetailsData(pack != null ? pack.Key : "-1", (uint)this.constants.DealOfTheDayMultiplier, (uint)minutes));
+			var seconds = Math.Max(0d, (this.player.DealOfTheDayEndTime - DateTime.UtcNow).TotalSeconds);
+			EventSender.SendEvent(onSuccess, new DealOfTheDayDetailsData(pack != null ? pack.Key : "-1", (uint)this.constants.DealOfTheDayMultiplier, (uint)seconds));
 		}
 
 		/// <summary>
