@@ -48,6 +48,17 @@ namespace UnityEngine
 			}
 		}
 
+		// A required interface stands for the one component class that implements it, which the prefab carried.
+		static Type Required(Type type)
+		{
+			if (type == null || !type.IsInterface)
+				return type;
+			var found = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+				.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
+				.Where(x => !x.IsAbstract && typeof(Component).IsAssignableFrom(x) && type.IsAssignableFrom(x)).Take(2).ToList();
+			return found.Count == 1 ? found[0] : null;
+		}
+
 		// The most derived method of that name taking no argument, or one argument that fits the value.
 		internal static MethodInfo FindMethod(Type type, string name, object value)
 		{
@@ -106,7 +117,7 @@ namespace UnityEngine
 				return null;
 			}
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+				foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 }.Select(Required))
 					if (t != null && !t.IsAbstract && go.GetComponent(t) == null)
 						AddComponent(go, t, depth);
 			var c = (Component)Activator.CreateInstance(type, true);

@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Linq;
+using BelnoRix.Gui;
+using Facebook.Unity;
+using OnePF;
+using P31Temp.Tbay.Common;
+using UnityEngine;
+using Xunit;
+
+namespace BelnoRix.Tests
+{
+	// The lobby's services from the host's start: coin store, bonuses, leaders, settings, updates.
+	public class LobbyServiceTests : ServerGameTest
+	{
+		public LobbyServiceTests()
+		{
+			NotificationClient.ClearAllNotifications();
+		}
+
+		public override void Dispose()
+		{
+			OpenIAB.StandInAnswerPaid(false);
+			FB.StandInUser = null;
+			FB.LogOut();
+			base.Dispose();
+		}
+
+		[Fact]
+		public void ABuyTheStoreRefusesShowsTheStoresErrorAndLeavesTheCoins()
+		{
+			StartServer();
+			StartGame();
+			var topBar = Find<TopBarView>();
+			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "10000"));
+
+			var store = OpenCoinStore();
+			Assert.Equal(new[] { "30000", "12000", "5500", "1000" }, Packs(store).Select(p => Label(p, "coinsLabel").text));
+			Assert.Equal("$0.99", Label(Pack(store, "1000"), "priceLabel").text);
+
+			UICamera.Click(Pack(store, "1000").gameObject);
+			UICamera.Click(Child(store, "buyButton"));
+			Assert.True(Run(() => NotificationClient.LastNotify != null));
+			Assert.Equal("Your 'Handful of coins' buy has not been completed: Payment declined. Please try again.", NotificationClient.LastNotify.Message);
+			Assert.True(store.gameObject.activeSelf);
+			Assert.Equal("10000", Label(topBar, "coinsLabel").text);
+			Assert.Equal(10000, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
+		}
+
+		[Fact]
+		public void ABuyTheStoreAnswersPaidAddsThePacksCoins()
+		{
+			StartServer();
+			StartGame();
+			var topBar = Find<TopBarView>();
+			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "10000"));
+			OpenIAB.StandInAnswerPaid(true);
+
+			var store = OpenCoinStore();
+			UICamera.Click(Pack(store, "12000").gameObject);
+			UICamera.Click(Child(store, "buyButton"));
+			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "24400"));
+			Assert.Equal(24400, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
+			Assert.True(Run(() => store == null));
+		}
+
+		private static CoinStoreView OpenCoinStore()
+		{
+			UICamera.Click(Child(Find<Lobby>(), "CoinStoreButton"));
+			Assert.True(Run(() => Find<CoinStoreView>() != null && Packs(Find<CoinStoreView>()).Count() == 4));
+			return Find<CoinStoreView>();
+		}
+
+		// The store's pack tiles, largest first as laid out.
+		private static IEnumerable<CoinPackView> Packs(CoinStoreView store)
+		{
+			return Child(store, "grid").GetComponentsInChildren<CoinPackView>().Where(p => p.gameObject.activeSelf && Label(p, "coinsLabel").text != "");
+		}
+
+		private static CoinPackView Pack(CoinStoreView store, string coins)
+		{
+			return Packs(store).Single(p => Label(p, "coinsLabel").text == coins);
+		}
+	}
+}
