@@ -63,6 +63,27 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => store == null));
 		}
 
+		[Fact]
+		public void TheDailyBonusIsCollectedOnceADay()
+		{
+			StartServer();
+			StartGame();
+			var topBar = Find<TopBarView>();
+			var bonus = Find<DailyBonusView>();
+			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "10000" && Child(bonus, "collectBonusButton").activeSelf));
+
+			Assert.True(UICamera.Click(Child(bonus, "collectBonusButton")));
+			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "10100"));
+			Assert.True(Run(() => Server.Players[SystemInfo.deviceUniqueIdentifier].Coins == 10100));
+			Assert.False(Child(bonus, "collectBonusButton").activeSelf);
+			Assert.StartsWith("23:59:", Label(bonus, "label").text);
+
+			Assert.False(UICamera.Click(Child(bonus, "collectBonusButton")));
+			Run(() => false, 1);
+			Assert.Equal("10100", Label(topBar, "coinsLabel").text);
+			Assert.Equal(10100, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
+		}
+
 		private static CoinStoreView OpenCoinStore()
 		{
 			UICamera.Click(Child(Find<Lobby>(), "CoinStoreButton"));
