@@ -21,6 +21,7 @@ namespace BelnoRix.Tests
 		{
 			OpenIAB.StandInAnswerPaid(false);
 			FB.StandInUser = null;
+			FB.StandInFriends.Clear();
 			FB.LogOut();
 			base.Dispose();
 		}
@@ -82,6 +83,81 @@ namespace BelnoRix.Tests
 			Run(() => false, 1);
 			Assert.Equal("10100", Label(topBar, "coinsLabel").text);
 			Assert.Equal(10100, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
+		}
+
+		[Fact]
+		public void SettingsSavedWithOkAreReadBackAfterARestart()
+		{
+			StartServer();
+			StartGame();
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
+			var settings = OpenSettings();
+			Assert.True(Toggle(settings, "Fractional").value);
+			Assert.True(Toggle(settings, "Imperial").value);
+			Assert.Equal(1f, Slider(settings, "soundsToggle").value);
+			Assert.Equal(1f, Slider(settings, "jackpotAnonuncmentsToggle").value);
+
+			UICamera.Click(Child(settings, "Decimal"));
+			UICamera.Click(Child(settings, "Metric"));
+			Slider(settings, "soundsToggle").value = 0f;
+			Slider(settings, "jackpotAnonuncmentsToggle").value = 0f;
+			Slider(settings, "tooltipsToggle").value = 0f;
+			Assert.False(Toggle(settings, "Fractional").value);
+			UICamera.Click(Child(settings, "okButton"));
+			Assert.False(settings.gameObject.activeSelf);
+			Assert.Equal(0f, AudioListener.volume);
+
+			EngineLoop.Reset();
+			StartGame();
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
+			settings = OpenSettings();
+			Assert.True(Toggle(settings, "Decimal").value);
+			Assert.False(Toggle(settings, "Fractional").value);
+			Assert.True(Toggle(settings, "Metric").value);
+			Assert.Equal(0f, Slider(settings, "soundsToggle").value);
+			Assert.Equal(0f, Slider(settings, "jackpotAnonuncmentsToggle").value);
+			Assert.Equal(0f, Slider(settings, "tooltipsToggle").value);
+		}
+
+		[Fact]
+		public void LeadersAreListedFromTheServersScoresOnceSignedInToFacebook()
+		{
+			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
+			FB.StandInFriends.Add(new FB.User("fb-bob", "Bob Jones"));
+			StartServer();
+			Server.Players["bobs-phone"] = new GameServer.Player { DeviceId = "bobs-phone", CustomerId = "900", SocialId = "fb-bob", Level = 4, Experience = 600 };
+			StartGame();
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
+
+			UICamera.Click(Child(Find<Lobby>(), "LeadersButton"));
+			var leaders = Find<SocialFriendsView>();
+			Assert.True(Run(() => Label(leaders, "statusLabel").text == "Connect to Facebook now to compete against your friends"));
+			UICamera.Click(Child(leaders, "loginButton"));
+			Assert.True(Run(() => Rows(leaders).Count() == 2));
+			Assert.Equal(new[] { "1.|Bob Jones|4", "2.|Ann Smith|1" }, Rows(leaders).Select(r => Label(r, "indexLabel").text + "|" + Label(r, "nameLabel").text + "|" + Label(r, "levelLabel").text));
+		}
+
+		// The rows of a friends or leaders list, top first.
+		private static IEnumerable<FriendView> Rows(SocialFriendsView view)
+		{
+			return Child(view, "grid").GetComponentsInChildren<FriendView>().Where(r => r.gameObject.activeSelf).OrderBy(r => Label(r, "indexLabel").text);
+		}
+
+		private static GameSettingsView OpenSettings()
+		{
+			var settings = Find<GameSettingsView>();
+			UICamera.Click(Child(Find<Lobby>(), "SettingsButton"));
+			return settings;
+		}
+
+		private static UIToggle Toggle(Component root, string name)
+		{
+			return Child(root, name).GetComponent<UIToggle>();
+		}
+
+		private static UISlider Slider(Component root, string name)
+		{
+			return Child(root, name).GetComponent<UISlider>();
 		}
 
 		private static CoinStoreView OpenCoinStore()

@@ -23,6 +23,12 @@ namespace Facebook.Unity
 		/// </summary>
 		public static User StandInUser { get; set; }
 
+		/// <summary>
+		/// The signed-in user's friends who play the game ("me/friends") and who do not ("me/invitable_friends"); set by tests only.
+		/// </summary>
+		public static List<User> StandInFriends { get; } = new List<User>();
+		public static List<User> StandInInvitableFriends { get; } = new List<User>();
+
 		public static AppRequestCall LastAppRequest { get; private set; }
 		public static FeedShareCall LastFeedShare { get; private set; }
 
@@ -114,7 +120,8 @@ namespace Facebook.Unity
 				}
 				granted.Add("public_profile");
 				granted.UnionWith(permissions ?? Enumerable.Empty<string>());
-				var token = new AccessToken(Guid.NewGuid().ToString("N"), user.Id, DateTime.UtcNow.AddDays(60), granted.ToList());
+				// The token names its account before the ':', so the game server stand-in can tell whose it is (the real server asks Facebook).
+				var token = new AccessToken(user.Id + ":" + Guid.NewGuid().ToString("N"), user.Id, DateTime.UtcNow.AddDays(60), granted.ToList());
 				AccessToken.CurrentAccessToken = token;
 				result = new FBResult
 				{
@@ -154,9 +161,20 @@ namespace Facebook.Unity
 			var mark = query.IndexOf('?');
 			var path = (mark >= 0 ? query.Substring(0, mark) : query).Trim('/');
 			var answer = new JObject();
+			var ids = Parameter(mark >= 0 ? query.Substring(mark + 1) : string.Empty, "ids");
+			if (path.Length == 0 && ids != null)
+			{
+				// Profiles by id: each known account under its id.
+				foreach (var known in StandInFriends.Append(StandInUser).Where(u => ids.Split(',').Contains(u.Id)))
+				{
+					answer[known.Id] = Profile(known);
+				}
+				return new FBResult { RawResult = answer.ToString(Formatting.None) };
+			}
 			if (path != "me")
 			{
-				answer["data"] = new JArray();
+				var friends = path == "me/friends" ? StandInFriends : path == "me/invitable_friends" ? StandInInvitableFriends : new List<User>();
+				answer["data"] = new JArray(friends.Select(Profile));
 				return new FBResult { RawResult = answer.ToString(Formatting.None) };
 			}
 			var user = StandInUser;
@@ -181,12 +199,22 @@ namespace Facebook.Unity
 			return new FBResult { RawResult = answer.ToString(Formatting.None) };
 		}
 
+		private static JObject Profile(User user)
+		{
+			return new JObject { ["id"] = user.Id, ["name"] = user.Name, ["picture"] = new JObject { ["data"] = new JObject { ["url"] = string.Format("https://graph.facebook.com/{0}/picture", user.Id) } } };
+		}
+
+		private static string Parameter(string parameters, string name)
+		{
+			return parameters.Split('&').Where(p => p.StartsWith(name + "=", StringComparison.Ordinal)).Select(p => Uri.UnescapeDataString(p.Substring(name.Length + 1))).FirstOrDefault();
+		}
+
 		/// <summary>
 		/// Top-level names of the "fields" parameter, e.g. "id,name,picture.fields(url)" gives id, name, picture.
 		/// </summary>
 		private static IEnumerable<string> Fields(string parameters)
 		{
-			var fields = parameters.Split('&').Where(p => p.StartsWith("fields=", StringComparison.Ordinal)).Select(p => Uri.UnescapeDataString(p.Substring(7))).FirstOrDefault();
+			var fields = Parameter(parameters, "fields");
 			if (fields == null)
 			{
 				return new[] { "id", "name" };

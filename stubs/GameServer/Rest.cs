@@ -86,8 +86,9 @@ namespace GameServer
 				Players[device] = player = new Player { DeviceId = device, CustomerId = id, Name = "Player " + id, Coins = Data.StartCoins, FreeReplaces = Data.AwFreeReplaces };
 			}
 			var social = Text(q["appToken"]);
+			// A Facebook access token stands for its account, named before the ':' in the Facebook stand-in's tokens.
 			if (!string.IsNullOrEmpty(social))
-				player.SocialId = social;
+				player.SocialId = social.Split(':')[0];
 			player.Token = Guid.NewGuid().ToString("N");
 			UpdateDeal(player);
 			return Ok().With("token", player.Token).With("customerID", player.CustomerId);
