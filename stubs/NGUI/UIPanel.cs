@@ -51,6 +51,12 @@ public class UIPanel : UIRect
 		}
 	}
 
+	/// <summary>The first layout places the clip region, as the panel's anchoring does on screen.</summary>
+	protected void Start()
+	{
+		ClipMoved?.Invoke(this);
+	}
+
 	public float width
 	{
 		get { return GetViewSize().x; }

@@ -48,8 +48,11 @@ namespace UnityEngine
 			}
 		}
 
+		// A new run loads its assets anew: what the last one loaded is gone (a singleton holding one reloads it).
 		internal static void Reset()
 		{
+			foreach (var asset in cache.Values)
+				asset.destroyed = true;
 			cache.Clear();
 		}
 
