@@ -128,9 +128,22 @@ namespace BelnoRix
 			mediationBinder.Bind<NewAWBetView>().To<NewAWBetMediator>();
 		}
 
+		/// <summary>
+		/// Shows the debug HUD, as the AW context does when it starts first.
+		/// </summary>
+		public override void Launch()
+		{
+			base.Launch();
+			if (firstContext == this)
+			{
+				injectionBinder.GetInstance<ShowDebugingHudSignal>().Dispatch();
+			}
+		}
+
 		public static void BindAnalyticsManager(IInjectionBinder injectionBinder, ICommandBinder commandBinder)
 		{
-			injectionBinder.Bind<IAnalyticsManager>().ToValue(Keep(() => servicesRoot.AddComponent<AnalyticsManager>())).CrossContext();
+			// The one the start-up spawned, else a blank one.
+			injectionBinder.Bind<IAnalyticsManager>().ToValue(Keep(() => UnityEngine.Object.FindObjectOfType<AnalyticsManager>() ?? servicesRoot.AddComponent<AnalyticsManager>())).CrossContext();
 		}
 
 		public static void BindTableManager(IInjectionBinder injectionBinder, ICommandBinder commandBinder)
