@@ -1,5 +1,6 @@
 using System.Linq;
 using BelnoRix.Gui;
+using P31Temp.Tbay.Common;
 using UnityEngine;
 using UnityLibrary.Debuging;
 using Xunit;
@@ -19,6 +20,32 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => RaceCards().Any()));
 			UICamera.Click(Child(RaceCards().First(), "button"));
 			Assert.True(Run(() => AppsFlyer.LastEvent == "odds_view" && FlurryAndroid.LastEvent == "odds_view"));
+		}
+
+		[Fact]
+		public void ADeepLinkReloadsTheLobbyWithItsBetTypeAndOpensItsRace()
+		{
+			StartServer();
+			StartGame();
+			Assert.True(Run(() => RaceCards().Any()));
+			var race = Server.Races.Values.Where(r => r.Sport == 1 && r.StatusAt(Server.Now) == GameServer.RaceStatus.Waiting).OrderBy(r => r.Start).First();
+			var lobby = Find<Lobby>();
+
+			NotificationClient.SetDeepLinkPayload("{\"eventItemID\":\"" + race.Id + "\",\"eventType\":\"1\",\"eventProviderID\":\"1\",\"betType\":\"1\"}");
+
+			Assert.True(Run(() => lobby == null && Find<RaceBettingView>() != null && Label(Find<RaceBettingView>(), "nameLabel").text != ""));
+			Assert.Equal(race.Course.Name + race.Start.ToLocalTime().ToString(" HH:mm"), Label(Find<RaceBettingView>(), "nameLabel").text);
+			Assert.Equal(BetType.Lobby, Lobby.betType);
+		}
+
+		[Fact]
+		public void ThePushTokenOfTheNotificationPlugInIsSentToTheServerOnceLoggedIn()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => Server.Players.TryGetValue(SystemInfo.deviceUniqueIdentifier, out var player) && player.PushToken != null));
+			Assert.True(NotificationClient.IsRegistered(false));
 		}
 
 		[Fact]

@@ -30,6 +30,7 @@ namespace P31Temp.Tbay.Common
 			public static event Action<string, int> onQuestionAnswer;
 			public static event Action<string> onReceiveMemoryWarning;
 
+			internal static void Clear() { onRegistered = null; onError = null; onMessage = null; onDeepLink = null; onQuestionAnswer = null; onReceiveMemoryWarning = null; }
 			internal static void Registered(string id) { onRegistered?.Invoke(id); }
 			internal static void Error(string error) { onError?.Invoke(error); }
 			internal static void DeepLink(string payload) { onDeepLink?.Invoke(payload); }
@@ -47,6 +48,22 @@ namespace P31Temp.Tbay.Common
 		public static IReadOnlyDictionary<string, string> SoundMappings
 		{
 			get { return soundMappings; }
+		}
+
+		/// <summary>
+		/// A new run of the app (the engine's reset) starts with the plug-in as the device has it: nothing registered or shown.
+		/// </summary>
+		internal static void Reset()
+		{
+			Receiver.Clear();
+			IsInitialized = false;
+			registered.Clear();
+			soundMappings.Clear();
+			notificationsEnabled = notificationSoundEnabled = true;
+			deepLinkPayload = null;
+			LastNotify = null;
+			LastQuestion = null;
+			LastToast = null;
 		}
 
 		public static bool Initialize()

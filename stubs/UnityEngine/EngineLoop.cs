@@ -33,6 +33,7 @@ namespace UnityEngine
 			QuitRequested = false;
 			Application.ResetEvents();
 			PlayerPrefs.Reload();
+			P31Temp.Tbay.Common.NotificationClient.Reset();
 		}
 
 		public static void Step(int frames = 1)
