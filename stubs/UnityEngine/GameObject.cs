@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's GameObject (engine API, headless).
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -28,6 +29,9 @@ namespace UnityEngine
 
 		internal GameObject(string name, bool template)
 		{
+			// As in Unity, objects are made on the main thread only.
+			if (Thread.CurrentThread.ManagedThreadId != EngineLoop.mainThread)
+				throw new UnityException("Internal_CreateGameObject can only be called from the main thread.");
 			this.name = name;
 			this.template = template;
 			Lifecycle.Register(this);

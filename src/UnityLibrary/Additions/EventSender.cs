@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using UnityEngine;
 
 namespace UnityLibrary.Additions
@@ -18,8 +17,6 @@ namespace UnityLibrary.Additions
 		private static List<KeyValuePair<float, Action>> queued = new List<KeyValuePair<float, Action>>();
 		private static readonly List<KeyValuePair<float, Action>> delayed = new List<KeyValuePair<float, Action>>();
 		private static MainThreadEvents runner;
-		// The thread that first uses the sender: the game's main thread.
-		private static readonly int mainThread = Thread.CurrentThread.ManagedThreadId;
 
 		public static void SendEvent(Action action)
 		{
@@ -81,9 +78,16 @@ namespace UnityLibrary.Additions
 		{
 			if (runner == null)
 			{
-				var go = new GameObject("MainThreadEvents");
-				UnityEngine.Object.DontDestroyOnLoad(go);
-				runner = go.AddComponent<MainThreadEvents>();
+				try
+				{
+					var go = new GameObject("MainThreadEvents");
+					UnityEngine.Object.DontDestroyOnLoad(go);
+					runner = go.AddComponent<MainThreadEvents>();
+				}
+				catch (UnityException)
+				{
+					// Off the main thread the runner can't be made: the next call from the main thread makes it.
+				}
 			}
 		}
 
@@ -104,10 +108,7 @@ namespace UnityLibrary.Additions
 		{
 			if (action != null)
 			{
-				if (Thread.CurrentThread.ManagedThreadId == mainThread)
-				{
-					InitMainThreadEvents();
-				}
+				InitMainThreadEvents();
 				lock (gate)
 				{
 					queued.Add(new KeyValuePair<float, Action>(delay, action));
