@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using Boomlagoon.JSON;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 namespace UnityLibrary.Serialization
@@ -11,15 +13,19 @@ namespace UnityLibrary.Serialization
 	/// </summary>
 	public static class JsonSerializer
 	{
-		// Date-like strings stay strings unless the target member is a date; as JsonFx, read-only properties are not written.
-		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, ContractResolver = new WritableResolver() };
+		// Date-like strings stay strings unless the target member is a date.
+		// As the game's JSON writer (JsonFx), read-only properties are not written.
+		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, ContractResolver = new WritableMembers() };
 
-		private class WritableResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+		private class WritableMembers : DefaultContractResolver
 		{
-			protected override Newtonsoft.Json.Serialization.JsonProperty CreateProperty(System.Reflection.MemberInfo member, MemberSerialization memberSerialization)
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
 			{
 				var property = base.CreateProperty(member, memberSerialization);
-				property.ShouldSerialize = property.ShouldSerialize ?? (o => property.Writable);
+				if (member is PropertyInfo info && !info.CanWrite)
+				{
+					property.ShouldSerialize = o => false;
+				}
 				return property;
 			}
 		}
