@@ -27,8 +27,8 @@ namespace BelnoRix.Host
 		}
 
 		// The parade ring: its camera, the ring the runners walk (a closed curve), the audio stream listener of the live
-		// commentary, the context view with the parade's controllers, the runner info panel, the notification manager (its
-		// toasts) and the scene loader that hands on to the race.
+		// commentary, the context view with the parade's controllers, the runner info panel and the scene loader that hands
+		// on to the race.
 		private static void BuildParadeRing()
 		{
 			var camera = new GameObject("ParadeCamera");
@@ -51,7 +51,6 @@ namespace BelnoRix.Host
 			var root = new GameObject("ParadeRing");
 			root.SetActive(false);
 			root.AddComponent<ParadeContextView>();
-			Child(root, "NotificationManager").AddComponent<NotificationManager>();
 			var info = Child(root, "ParadeRunnerInfoController").AddComponent<ParadeRunnerInfoController>();
 			var parade = Child(root, "ParadeController");
 			parade.AddComponent<ParadeMovementController>();
