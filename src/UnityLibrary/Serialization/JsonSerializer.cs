@@ -11,8 +11,8 @@ namespace UnityLibrary.Serialization
 	/// </summary>
 	public static class JsonSerializer
 	{
-		// Date-like strings stay strings unless the target member is a date.
-		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+		// Date-like strings stay strings unless the target member is a date; a key DTO that equals its own key is not written twice.
+		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
 
 		public static bool Serialize(object obj, out string json)
 		{
