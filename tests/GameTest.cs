@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BelnoRix.Host;
 using UnityEngine;
 using Xunit;
@@ -14,6 +15,9 @@ namespace BelnoRix.Tests
 	// Each test gets a fresh engine and its own persistent data folder (PlayerPrefs, caches, OBB files).
 	public abstract class GameTest : IDisposable
 	{
+		// Kept: their finalizers would call back into an earlier game.
+		private static readonly System.Collections.Generic.List<object> earlierDownloads = new System.Collections.Generic.List<object>();
+
 		protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "belnorix-tests", Guid.NewGuid().ToString("N"));
 
 		protected GameTest()
@@ -21,7 +25,24 @@ namespace BelnoRix.Tests
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
 			EngineLoop.Reset();
+			// One process runs many games here (Unity: one): the statics that outlive an engine start anew: the lobby's chosen game,
+			// the tables, the constants and the image downloads of the destroyed loader.
+			BelnoRix.Gui.Lobby.betType = BelnoRix.BetType.Undefined;
+			Static(typeof(UnityLibrary.Tables.TablesManagerBase<BelnoRix.TablesManager>), "instance").SetValue(null, null);
+			Static(typeof(UnityLibrary.Additions.Singletone<BelnoRix.Constants>), "instance").SetValue(null, null);
+			var loader = typeof(UnityLibrary.Network.WWWLoader<Texture2D>);
+			Static(loader, "httpLoader").SetValue(null, null);
+			var downloader = Static(loader, "stackedDownloader");
+			earlierDownloads.Add(downloader.GetValue(null));
+			var create = downloader.FieldType.GetConstructors()[0];
+			downloader.SetValue(null, create.Invoke(create.GetParameters().Zip(new[] { "Download", "CreateTransaction", "SetDownloadTransaction" },
+				(p, method) => (object)Delegate.CreateDelegate(p.ParameterType, loader, method)).ToArray()));
 			Scenes.Register();
+		}
+
+		private static FieldInfo Static(Type type, string name)
+		{
+			return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
 		}
 
 		public virtual void Dispose()
