@@ -28,7 +28,9 @@ namespace BelnoRix.Tests
 			// One process runs many games here (Unity: one): the statics that outlive an engine start anew: the lobby's chosen game,
 			// the tables, the constants and the image downloads of the destroyed loader.
 			BelnoRix.Gui.Lobby.betType = BelnoRix.BetType.Undefined;
-			Static(typeof(UnityLibrary.Tables.TablesManagerBase<BelnoRix.TablesManager>), "instance").SetValue(null, null);
+			var tables = typeof(UnityLibrary.Tables.TablesManagerBase<BelnoRix.TablesManager>);
+			Static(tables, "instance").SetValue(null, null);
+			Static(tables, "isInitialized").SetValue(null, false);
 			Static(typeof(UnityLibrary.Additions.Singletone<BelnoRix.Constants>), "instance").SetValue(null, null);
 			var loader = typeof(UnityLibrary.Network.WWWLoader<Texture2D>);
 			Static(loader, "httpLoader").SetValue(null, null);

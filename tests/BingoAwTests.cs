@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BelnoRix.Gui;
+using UnityEngine;
+using Xunit;
+
+namespace BelnoRix.Tests
+{
+	// The lobby's two other games from the host's start: Bingo (cards of nine races) and Around the World (stages of races).
+	public class BingoAwTests : ServerGameTest
+	{
+		[Fact]
+		public void ABingoCardShowsItsNineRacesAndTheGridItsThumbnails()
+		{
+			var card = OpenBingo();
+
+			var races = Server.Players[SystemInfo.deviceUniqueIdentifier].Cards[0].Select(id => Server.Races[id]).ToList();
+			Assert.Equal(races.Select(r => r.Course.Name), RaceViews(card).Select(v => Label(v, "racecourseNameLabel").text));
+			Assert.All(RaceViews(card), v => Assert.True(Child(v, "canBetView").activeSelf));
+			var grid = Find<BingoCardGridView>();
+			Assert.Equal(2, Child(grid, "grid").GetComponentsInChildren<BingoCardThumbnailView>().Length);
+			Assert.True(Run(() => Find<WelcomeToBingoView>() != null && Label(Find<WelcomeToBingoView>(), "descriptionLabel").text != ""));
+			Assert.Equal("Play Racing BINGO\nwin x2!", Label(Find<WelcomeToBingoView>(), "descriptionLabel").text.Replace("\r", ""));
+		}
+
+		[Fact]
+		public void ClickingABingoRaceOpensItAndPlacesTheBingoBet()
+		{
+			var card = OpenBingo();
+			var race = Server.Races[Server.Players[SystemInfo.deviceUniqueIdentifier].Cards[0][2]];
+
+			PlaceBet(RaceViews(card)[2], race.Runners[0].Number);
+
+			Assert.True(Run(() => Server.Bets.Any()));
+			Back();
+			var bet = Server.Bets.Single();
+			Assert.Equal((GameServer.BetType.Bingo, race.Id, race.Runners[0].Id), (bet.Type, bet.EventId, bet.ParticipantId));
+			Assert.True(Run(() => Child(RaceViews(card)[2], "estimatedWinView").activeSelf));
+			Assert.Equal((10000 - bet.Stake).ToString(), Label(Find<TopBarView>(), "coinsLabel").text);
+		}
+
+		[Fact]
+		public void AWinningBingoCardShowsItsWinAndCollectingItPays()
+		{
+			var card = OpenBingo();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			for (var i = 0; i < 9; i++)
+			{
+				var race = Server.Races[player.Cards[0][i]];
+				PlaceBet(RaceViews(card)[i], race.Runners.First(r => r.Place == 1).Number);
+				Assert.True(Run(() => Server.Bets.Count == i + 1));
+				Back();
+			}
+			foreach (var id in player.Cards[0])
+			{
+				Server.FinishRace(id);
+			}
+
+			Assert.True(Run(() => Find<BingoWinView>() != null && Label(Find<BingoWinView>(), "winAmountLabel").text != "", 30));
+			var coins = player.Coins;
+			var win = Label(Find<BingoWinView>(), "winAmountLabel").text;
+			UICamera.Click(Child(Find<BingoWinView>(), "collectButton"));
+
+			Assert.True(Run(() => player.Coins > coins));
+			Assert.Equal(win, (player.Coins - coins).ToString());
+			Assert.All(Server.Bets, b => Assert.Equal(GameServer.BetStatus.Closed, b.Status));
+		}
+
+		// The host's start, the Bingo game's button, and the first card shown.
+		private BingoCardView OpenBingo()
+		{
+			StartServer();
+			StartGame();
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
+			UICamera.Click(GameObject.Find("BingoGameButton"));
+			Assert.True(Run(() => Find<BingoCardView>() != null && RaceViews(Find<BingoCardView>()).Count == 9
+				&& RaceViews(Find<BingoCardView>()).All(v => Label(v, "racecourseNameLabel").text != "")));
+			return Find<BingoCardView>();
+		}
+
+		// Back from the race to the game.
+		private static void Back()
+		{
+			UICamera.Click(Child(Find<RaceBettingView>(), "cancelButton"));
+		}
+
+		private static List<BingoRaceView> RaceViews(BingoCardView card)
+		{
+			return Child(card, "raceGrid").GetComponentsInChildren<BingoRaceView>().ToList();
+		}
+
+		// Opens the race, picks the runner of that number and places the bet.
+		private static void PlaceBet(Component raceView, int number)
+		{
+			UICamera.Click(raceView.gameObject);
+			var betting = Find<RaceBettingView>();
+			CompetitorViewCommon row = null;
+			Assert.True(Run(() => (row = betting.GetComponentsInChildren<CompetitorViewCommon>().FirstOrDefault(c => Label(c, "numberLabel").text == number.ToString())) != null));
+			UICamera.Click(Child(row, "button"));
+			UICamera.Click(Child(betting, "placeBetButton"));
+		}
+	}
+}
