@@ -67,6 +67,81 @@ namespace BelnoRix.Tests
 			Assert.All(Server.Bets, b => Assert.Equal(GameServer.BetStatus.Closed, b.Status));
 		}
 
+		[Fact]
+		public void AnAWStageShowsItsRacesOnTheGlobeAndTheStagesInTheProgressPanel()
+		{
+			OpenAroundTheWorld();
+
+			var places = Server.Races.Values.Where(r => r.StatusAt(Server.Now) == GameServer.RaceStatus.Waiting && r.Start <= Server.Now.AddMinutes(Server.Data.HorizonMinutes))
+				.Select(r => r.Course.Name).Distinct();
+			Assert.Equal(places.Count(), Pins().Count);
+			Assert.Equal(new[] { "1", "2" }, StageNumbers());
+			Assert.Equal("Restart Stage", Label(Find<AroundTheWorld.AWInfoPanelView>(), "nextStageLabel").text);
+		}
+
+		[Fact]
+		public void AnAWRacePickedOnTheGlobeGetsItsBetAndJoinsTheStage()
+		{
+			OpenAroundTheWorld();
+
+			var race = OpenRace(Pins()[0].gameObject);
+			Bet(race.Runners[0].Number);
+
+			Assert.True(Run(() => Server.Bets.Any()));
+			Assert.Equal((GameServer.BetType.AroundTheWorld, race.Id), (Server.Bets.Single().Type, Server.Bets.Single().EventId));
+			Back();
+			var stage = Find<AWStageView>();
+			Assert.True(Run(() => Label(stage, "stageNumberLabel").text == "Stage 1" && StageRaceNames(stage).SequenceEqual(new[] { race.Course.Name })));
+		}
+
+		[Fact]
+		public void AWonStageIsClosedAndThePlayerGoesOnToTheNextStage()
+		{
+			OpenAroundTheWorld();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			var race = OpenRace(Pins()[0].gameObject);
+			Bet(race.Runners.First(r => r.Place == 1).Number);
+			Assert.True(Run(() => Server.Bets.Any()));
+			Back();
+			Server.FinishRace(race.Id);
+
+			var info = Find<AroundTheWorld.AWInfoPanelView>();
+			Assert.True(Run(() => Child(info, "nextStageButton").activeSelf && Label(info, "nextStageLabel").text == "Next Stage", 30));
+			var coins = player.Coins;
+			UICamera.Click(Child(info, "nextStageButton"));
+
+			Assert.True(Run(() => player.Stage == 2));
+			Assert.True(player.Coins > coins);
+			Assert.True(Run(() => StageNumbers().SequenceEqual(new[] { "1", "2", "3" }) && Label(info, "nextStageLabel").text == "Restart Stage"));
+		}
+
+		// The host's start, the Around the World game's button, and the globe's pins shown.
+		private void OpenAroundTheWorld()
+		{
+			StartServer();
+			StartGame();
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
+			UICamera.Click(GameObject.Find("AWGameButton"));
+			Assert.True(Run(() => Find<AroundTheWorld.AWLocationPinManager>() != null && Pins().Any() && StageNumbers().Any()));
+		}
+
+		private static List<AroundTheWorld.AWLocationPinView> Pins()
+		{
+			return Child(Find<AroundTheWorld.AWLocationPinManager>(), "locationPinContainer").GetComponentsInChildren<AroundTheWorld.AWLocationPinView>().ToList();
+		}
+
+		// The numbers on the stage icons of the progress panel.
+		private static List<string> StageNumbers()
+		{
+			return Child(Find<AroundTheWorld.AWProgressView>(), "stagesHolder").GetComponentsInChildren<AroundTheWorld.AWStateView>()
+				.Select(s => Label(s, "numberLabel").text).ToList();
+		}
+
+		private static IEnumerable<string> StageRaceNames(AWStageView stage)
+		{
+			return Child(stage, "grid").GetComponentsInChildren<AWRaceView>().Select(v => Label(v, "racecourseNameLabel").text);
+		}
+
 		// The host's start, the Bingo game's button, and the first card shown.
 		private BingoCardView OpenBingo()
 		{
@@ -91,9 +166,24 @@ namespace BelnoRix.Tests
 		}
 
 		// Opens the race, picks the runner of that number and places the bet.
-		private static void PlaceBet(Component raceView, int number)
+		private void PlaceBet(Component raceView, int number)
 		{
-			UICamera.Click(raceView.gameObject);
+			OpenRace(raceView.gameObject);
+			Bet(number);
+		}
+
+		// The server's race that the click opens.
+		private GameServer.Race OpenRace(GameObject clicked)
+		{
+			UICamera.Click(clicked);
+			var betting = Find<RaceBettingView>();
+			Assert.True(Run(() => betting != null && betting.RaceInfo != null));
+			return Server.Races[betting.RaceInfo.EventKey.EventId];
+		}
+
+		// Picks the runner of that number in the open race and places the bet.
+		private static void Bet(int number)
+		{
 			var betting = Find<RaceBettingView>();
 			CompetitorViewCommon row = null;
 			Assert.True(Run(() => (row = betting.GetComponentsInChildren<CompetitorViewCommon>().FirstOrDefault(c => Label(c, "numberLabel").text == number.ToString())) != null));
