@@ -68,6 +68,17 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void AThumbnailClickedInTheGridShowsItsCard()
+		{
+			var card = OpenBingo();
+
+			UICamera.Click(Child(Find<BingoCardGridView>(), "grid").GetComponentsInChildren<BingoCardThumbnailView>()[1].gameObject);
+
+			var races = Server.Players[SystemInfo.deviceUniqueIdentifier].Cards[1].Select(id => Server.Races[id].Course.Name).ToList();
+			Assert.True(Run(() => RaceViews(card).Select(v => Label(v, "racecourseNameLabel").text).SequenceEqual(races)));
+		}
+
+		[Fact]
 		public void AnAWStageShowsItsRacesOnTheGlobeAndTheStagesInTheProgressPanel()
 		{
 			OpenAroundTheWorld();
@@ -113,6 +124,26 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => player.Stage == 2));
 			Assert.True(player.Coins > coins);
 			Assert.True(Run(() => StageNumbers().SequenceEqual(new[] { "1", "2", "3" }) && Label(info, "nextStageLabel").text == "Restart Stage"));
+		}
+
+		[Fact]
+		public void AnAWGameWithALostRaceIsRestartedFromTheInfoPanel()
+		{
+			OpenAroundTheWorld();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			var race = OpenRace(Pins()[0].gameObject);
+			Bet(race.Runners.OrderBy(r => r.Place).Last().Number);
+			Assert.True(Run(() => Server.Bets.Any()));
+			Back();
+			Server.FinishRace(race.Id);
+
+			var info = Find<AroundTheWorld.AWInfoPanelView>();
+			Assert.True(Run(() => Child(info, "abortGameButton").activeSelf, 30));
+			UICamera.Click(Child(info, "abortGameButton"));
+
+			Assert.True(Run(() => player.GameStart == System.DateTime.MinValue));
+			Assert.Empty(player.StageEvents);
+			Assert.True(Run(() => !Child(info, "abortGameButton").activeSelf && !StageRaceNames(Find<AWStageView>()).Any()));
 		}
 
 		// The host's start, the Around the World game's button, and the globe's pins shown.

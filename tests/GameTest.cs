@@ -25,9 +25,10 @@ namespace BelnoRix.Tests
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
 			EngineLoop.Reset();
-			// One process runs many games here (Unity: one): the statics that outlive an engine start anew: the lobby's chosen game,
-			// the tables, the constants and the image downloads of the destroyed loader.
+			// One process runs many games here (Unity: one): the statics that outlive an engine start anew: the lobby's chosen game
+			// and Bingo card, the tables, the constants and the image downloads of the destroyed loader.
 			BelnoRix.Gui.Lobby.betType = BelnoRix.BetType.Undefined;
+			Static(typeof(BelnoRix.Gui.BingoGameView), "selectedBingoCardId").SetValue(null, -1L);
 			var tables = typeof(UnityLibrary.Tables.TablesManagerBase<BelnoRix.TablesManager>);
 			Static(tables, "instance").SetValue(null, null);
 			Static(tables, "isInitialized").SetValue(null, false);
