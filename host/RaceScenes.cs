@@ -23,6 +23,52 @@ namespace BelnoRix.Host
 			{
 				EngineLoop.RegisterScene(name, () => BuildRacecourse(name == "Kempton_Jumping"));
 			}
+			EngineLoop.RegisterScene("ParadeRing", BuildParadeRing);
+		}
+
+		// The parade ring: its camera, the ring the runners walk (a closed curve), the audio stream listener of the live
+		// commentary, the context view with the parade's controllers, the runner info panel, the notification manager (its
+		// toasts) and the scene loader that hands on to the race.
+		private static void BuildParadeRing()
+		{
+			var camera = new GameObject("ParadeCamera");
+			camera.transform.position = new Vector3(0f, 2f, -12f);
+			camera.AddComponent<Camera>();
+			var cameraController = camera.AddComponent<ParadeCameraController>();
+			var ring = new GameObject("Ring").AddComponent<BezierCurve>();
+			ring.close = true;
+			for (var i = 0; i < 4; i++)
+			{
+				var point = Child(ring.gameObject, "Point").AddComponent<BezierPoint>();
+				var angle = i * Mathf.PI / 2f;
+				point.position = new Vector3(Mathf.Sin(angle), 0f, -Mathf.Cos(angle)) * 6f;
+				var tangent = new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * 3.3f;
+				point.handle1 = -tangent;
+				point.handle2 = tangent;
+			}
+
+			new GameObject("AudioStreamListener").AddComponent<UnityLibrary.Audio.AudioStreamListener>();
+			var root = new GameObject("ParadeRing");
+			root.SetActive(false);
+			root.AddComponent<ParadeContextView>();
+			Child(root, "NotificationManager").AddComponent<NotificationManager>();
+			var info = Child(root, "ParadeRunnerInfoController").AddComponent<ParadeRunnerInfoController>();
+			var parade = Child(root, "ParadeController");
+			parade.AddComponent<ParadeMovementController>();
+			var controller = parade.AddComponent<ParadeController>();
+			Scenes.Set(controller, "paradeCamera", cameraController);
+			Scenes.Set(controller, "cameraController", cameraController);
+			Scenes.Set(controller, "paradeInfoController", info);
+			Scenes.Set(controller, "naviSpline", ring);
+			var runner = Resources.Load<ParadeRunner>("Prefabs/ParadeRunner");
+			if (runner.GetComponent<HorseNavMeshMovingAgent>() == null)
+			{
+				runner.gameObject.AddComponent<HorseNavMeshMovingAgent>();
+				runner.gameObject.AddComponent<HorseRunnerAnimatorController>();
+			}
+			Scenes.Set(controller, "paradeRannerPrefab", runner);
+			Scenes.Set(controller, "sceneLoader", Child(root, "SceneLoader").AddComponent<UnityLibrary.Debugging.SceneNGUILoader>());
+			root.SetActive(true);
 		}
 
 		// The context views under their selector, then the track the race controllers find by type.
@@ -36,14 +82,19 @@ namespace BelnoRix.Host
 			var greyhounds = Sport<GreyhoundRaceContextView, GreyhoundRaceController, GreyhoundRunnerController, HerdNavigator, GreyhoundNavMeshRunner, GreyhoundRunnerAnimatorController>(root);
 			Scenes.Set(((GreyhoundRaceContextView)greyhounds).RunnerController, "rabbit", Lure(root));
 			mappings.Add(Mapping(selector, greyhounds, SportEventType.Greyhounds));
-			mappings.Add(Mapping(selector, Sport<TrottingRaceContextView, TrottingRaceController, TrottingRunnerController, HorseHerdNavigator, TrottingNavMeshRunner, TrottingRunnerAnimatorController>(root), SportEventType.Trotting));
+			var trotting = Sport<TrottingRaceContextView, TrottingRaceController, TrottingRunnerController, HorseHerdNavigator, TrottingNavMeshRunner, TrottingRunnerAnimatorController>(root);
+			Scenes.Set(trotting, "mainCameraController", Child(trotting.gameObject, "RaceCameras").AddComponent<CameraController>());
+			StartingCar(((TrottingRaceContextView)trotting).RunnerController, root);
+			Child(trotting.gameObject, "FirstPersonCameras").AddComponent<FirstPersonCameraController>();
+			mappings.Add(Mapping(selector, trotting, SportEventType.Trotting));
 			mappings.Add(Mapping(selector, Sport<JumpsRaceContextView, JumpsRaceController, JumpsRunnerController, HorseHerdNavigator, JumpsNavMeshRunner, JumpsRunnerAnimatorController>(root), SportEventType.Jumping));
 			root.SetActive(true);
 			BuildTrack(jumps);
 			FillRace3DView();
 		}
 
-		// The race's 3D view prefab: the race course view prefab and the started race's overlays (front runners, progress).
+		// The race's 3D view prefab: the race course view prefab, the in-play slot machine's prefab and the started race's
+		// overlays (front runners, progress).
 		private static void FillRace3DView()
 		{
 			var prefab = Resources.Load<Race3DView>("Prefabs/Race3DView");
@@ -51,6 +102,23 @@ namespace BelnoRix.Host
 			if (started.Count > 0)
 			{
 				return;
+			}
+			Scenes.Set(prefab, "inplayBettingControllerPath", "Prefabs/InplayBettingController");
+			// The slot machine waits inactive in its prefab until the race has started; its reels show a runner with the
+			// sport's in-play competitor view.
+			var slots = (Component)Get(Resources.Load<InplayBettingController>("Prefabs/InplayBettingController"), "rcbView");
+			slots.gameObject.SetActive(false);
+			var reel = Get(slots, "randomCompetitorPrefab");
+			var cells = (IList)Get(reel, "inplayCompetorViewMap");
+			foreach (var cell in new[] { (SportEventType.HorseRacing, typeof(InplayHorseCompetitorView)), (SportEventType.Greyhounds, typeof(InplayCompetitorViewBase)),
+				(SportEventType.Trotting, typeof(InplayTrottingCompetitorView)), (SportEventType.Jumping, typeof(InplayJumpingCompetitorView)) })
+			{
+				var mapping = System.Activator.CreateInstance(cells.GetType().GetGenericArguments()[0], true);
+				var view = Resources.Load("Prefabs/" + cell.Item2.Name, cell.Item2);
+				((UITexture)Get(view, "colorationTexture")).material = new Material((Shader)null);
+				Scenes.Set(mapping, "key", cell.Item1);
+				Scenes.Set(mapping, "value", view);
+				cells.Add(mapping);
 			}
 			Object.DestroyImmediate(((Component)Get(prefab, "raceCourse3DView")).gameObject);
 			Scenes.Set(prefab, "raceCourse3DView", Resources.Load<RaceCourse3DView>("Prefabs/RaceCourse3DView"));
@@ -73,7 +141,8 @@ namespace BelnoRix.Host
 			return view;
 		}
 
-		// A runner prefab: the runner with its moving agent, its sport's animator controller, and the collider and rigidbody that meet the track's triggers.
+		// A runner prefab: the runner with its moving agent, its sport's animator controller, its first-person camera (off
+		// until the runner is followed), and the collider and rigidbody that meet the track's triggers.
 		private static TRunner RunnerPrefab<TRunner, TAnimator>() where TRunner : Runner where TAnimator : RunnerAnimatorController
 		{
 			var prefab = Resources.Load<TRunner>("Prefabs/" + typeof(TRunner).Name);
@@ -83,6 +152,7 @@ namespace BelnoRix.Host
 				{
 					prefab.gameObject.AddComponent<TAnimator>();
 				}
+				((Component)Get(prefab, "firstPersonCamera")).gameObject.SetActive(false);
 				prefab.gameObject.AddComponent<BoxCollider>();
 				prefab.gameObject.AddComponent<Rigidbody>();
 			}
@@ -95,6 +165,30 @@ namespace BelnoRix.Host
 			var curves = ScriptableObject.CreateInstance<CurveContainer>();
 			Scenes.Set(curves, "curves", new List<CurveContainer.Curve> { new CurveContainer.Curve(new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f))) });
 			return curves;
+		}
+
+		// The trotters' starting car: its prefab (with the collider that meets the start point's trigger) and its track,
+		// from well behind the start to past the finish; it leads the field from a short way behind the start.
+		private static void StartingCar(TrottingRunnerController runners, GameObject root)
+		{
+			var car = Resources.Load<StartingGateVehicle>("Prefabs/StartingGateVehicle");
+			if (car.GetComponent<Rigidbody>() == null)
+			{
+				car.gameObject.AddComponent<TrotCarFenceOpen>();
+				car.gameObject.AddComponent<BoxCollider>();
+				car.gameObject.AddComponent<Rigidbody>();
+			}
+			var track = Child(root, "StartingCarTrack").AddComponent<BezierCurve>();
+			foreach (var z in new[] { -100f, TrackLength * 3f })
+			{
+				var point = Child(track.gameObject, "Point").AddComponent<BezierPoint>();
+				point.position = new Vector3(0f, 0f, z);
+				point.handle1 = Vector3.back;
+				point.handle2 = Vector3.forward;
+			}
+			Scenes.Set(runners, "startingGateVehiclePrefab", car);
+			Scenes.Set(runners, "startingGateVehicleTrajectory", track);
+			Scenes.Set(runners, "startingGateSpawnShift", 20f);
 		}
 
 		// The greyhounds' lure on its rail: from behind the stalls to past the finish line, starting a little way along.
@@ -154,6 +248,10 @@ namespace BelnoRix.Host
 				Scenes.Set(track.AddComponent<JumpsTrackData>(), "raceDataList", races);
 			}
 			start = Child(start, "StartPoint");
+			start.tag = "StartPoint";
+			var gate = start.AddComponent<BoxCollider>();
+			gate.isTrigger = true;
+			gate.size = new Vector3(40f, 4f, 2f);
 			var startPoint = start.AddComponent<StartPoint2>();
 			Scenes.Set(startPoint, "distance", TrackLength);
 			var waypoint = Child(track, "Waypoint");
