@@ -1,5 +1,6 @@
 using System.Linq;
 using BelnoRix.Gui;
+using BelnoRix.Host;
 using P31Temp.Tbay.Common;
 using UnityEngine;
 using UnityLibrary.Debuging;
@@ -49,6 +50,34 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void TheRaceHintShowsOverTheGridOnceAndNotAgain()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners"));
+			UICamera.Click(Child(RaceCards().First(), "button"));
+			Assert.True(Run(() => HintText() == ""));
+
+			Restart();
+			Assert.True(Run(() => RaceCards().Any()));
+			Run(() => false, 2);
+			Assert.Equal("", HintText());
+		}
+
+		[Fact]
+		public void WithTooltipsSwitchedOffNoHintShows()
+		{
+			PlayerPrefs.SetInt("tooltipsEnabled", 0);
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => RaceCards().Any()));
+			Run(() => false, 2);
+			Assert.Equal("", HintText());
+		}
+
+		[Fact]
 		public void TheDebugHudLoadsOnceOverTheLobbyAndDrawsNothing()
 		{
 			StartServer();
@@ -62,6 +91,21 @@ namespace BelnoRix.Tests
 			Run(() => false, 1);
 			Assert.Single(Object.FindObjectsOfType<HUD>());
 			Assert.False(DebugManager.IsDebugMode);
+		}
+
+		// The game started again on this device, as the next run of the app.
+		private void Restart()
+		{
+			EngineLoop.Reset();
+			Scenes.Register();
+			StartGame();
+		}
+
+		// The text of the hint pop-up, in whichever corner it shows.
+		private static string HintText()
+		{
+			var popup = Find<HintPopupView>();
+			return popup == null ? "" : string.Concat(popup.GetComponentsInChildren<UILabel>().Select(l => l.text));
 		}
 
 		// The race cards of the upcoming races grid that show a race.

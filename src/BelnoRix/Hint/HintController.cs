@@ -202,6 +202,8 @@ namespace BelnoRix.Hint
 			// Assigns the static field directly and raises no OnTooltipsChange, so the startup
 			// setting does not reset or skip the tutorial.
 			isTutorialEnabled = GameSettings.IsTooltipsEnabled;
+			// The popup hints follow the same setting from the start, not only when it changes.
+			MonoBehaviourSingletone<HPPopupHintController>.Instance.IsEnabled = isTutorialEnabled;
 		}
 
 		/// <summary>
