@@ -70,9 +70,10 @@ namespace BelnoRix.Host
 			root.SetActive(true);
 		}
 
-		// The context views under their selector, then the track the race controllers find by type.
+		// The track the race controllers find by type, then the context views under their selector.
 		private static void BuildRacecourse(bool jumps)
 		{
+			var track = BuildTrack(jumps);
 			var root = new GameObject("RaceContexts");
 			root.SetActive(false);
 			var selector = root.AddComponent<RaceContextViewSelector>();
@@ -88,7 +89,7 @@ namespace BelnoRix.Host
 			mappings.Add(Mapping(selector, trotting, SportEventType.Trotting));
 			mappings.Add(Mapping(selector, Sport<JumpsRaceContextView, JumpsRaceController, JumpsRunnerController, HorseHerdNavigator, JumpsNavMeshRunner, JumpsRunnerAnimatorController>(root), SportEventType.Jumping));
 			root.SetActive(true);
-			BuildTrack(jumps);
+			track.SetActive(true);
 			FillRace3DView();
 		}
 
@@ -215,9 +216,9 @@ namespace BelnoRix.Host
 			return mapping;
 		}
 
-		// A straight track along +z: the start (its stall line along +x), a waypoint half way, the finish line; a jumps
+		// A straight track along +z (left inactive: it starts after the context views): the start (its stall line along +x), a waypoint half way, the finish line; a jumps
 		// track has its hurdle race's start point and two hurdles (trigger colliders tagged "Hurdle") on the way.
-		private static void BuildTrack(bool jumps)
+		private static GameObject BuildTrack(bool jumps)
 		{
 			var track = new GameObject("Track");
 			track.SetActive(false);
@@ -263,7 +264,7 @@ namespace BelnoRix.Host
 			{
 				track.AddComponent<TrackData>();
 			}
-			track.SetActive(true);
+			return track;
 		}
 
 		private static GameObject Child(GameObject parent, string name)
