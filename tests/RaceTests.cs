@@ -214,7 +214,7 @@ namespace BelnoRix.Tests
 		private static RunnerController Started()
 		{
 			RunnerController runners = null;
-			Assert.True(Run(() => (runners = Find<RunnerController>()) != null && runners.IsRaceStarted, 30));
+			Assert.True(Run(() => (runners = UnityEngine.Object.FindObjectsOfType<RunnerController>().FirstOrDefault(r => r.IsRaceStarted)) != null, 30));
 			return runners;
 		}
 

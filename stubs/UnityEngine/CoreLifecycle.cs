@@ -142,42 +142,6 @@ namespace UnityEngine
 		// Brings the activation callbacks of a subtree up to date after SetActive, SetParent or a clone.
 		internal static void Propagate(GameObject go)
 		{
-			var activated = go != null && go.activeInHierarchy && !go.liveActive;
-			propagating++;
-			try
-			{
-				PropagateSubtree(go);
-			}
-			finally
-			{
-				propagating--;
-			}
-			if (activated && propagating == 0)
-				FillPending(go);
-		}
-
-		[ThreadStatic]
-		static int propagating;
-
-		// As a scene file sets them: the fields of the objects an activation leaves inactive are set too (a woken object's are set
-		// before its Awake).
-		static void FillPending(GameObject go)
-		{
-			foreach (var c in go.components.ToArray())
-			{
-				if (c.fillDepth >= 0 && !c.destroyed)
-				{
-					var depth = c.fillDepth;
-					c.fillDepth = -1;
-					Serialization.FillPlaceholders(c, depth);
-				}
-			}
-			foreach (var child in go.transform.children.ToArray())
-				FillPending(child.go);
-		}
-
-		static void PropagateSubtree(GameObject go)
-		{
 			if (go == null || go.destroyed)
 				return;
 			bool now = go.activeInHierarchy;
