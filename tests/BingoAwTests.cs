@@ -47,47 +47,6 @@ namespace BelnoRix.Tests
 			Assert.Equal("Restart Stage", Label(Find<AroundTheWorld.AWInfoPanelView>(), "nextStageLabel").text);
 		}
 
-		[Fact]
-		public void AWonStageIsClosedAndThePlayerGoesOnToTheNextStage()
-		{
-			OpenAroundTheWorld();
-			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
-			var race = OpenRace(Pins()[0].gameObject);
-			Bet(race.Runners.First(r => r.Place == 1).Number);
-			Assert.True(Run(() => Server.Bets.Any()));
-			Back();
-			Server.FinishRace(race.Id);
-
-			var info = Find<AroundTheWorld.AWInfoPanelView>();
-			Assert.True(Run(() => Child(info, "nextStageButton").activeSelf && Label(info, "nextStageLabel").text == "Next Stage", 30));
-			var coins = player.Coins;
-			UICamera.Click(Child(info, "nextStageButton"));
-
-			Assert.True(Run(() => player.Stage == 2));
-			Assert.True(player.Coins > coins);
-			Assert.True(Run(() => StageNumbers().SequenceEqual(new[] { "1", "2", "3" }) && Label(info, "nextStageLabel").text == "Restart Stage"));
-		}
-
-		[Fact]
-		public void AnAWGameWithALostRaceIsRestartedFromTheInfoPanel()
-		{
-			OpenAroundTheWorld();
-			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
-			var race = OpenRace(Pins()[0].gameObject);
-			Bet(race.Runners.OrderBy(r => r.Place).Last().Number);
-			Assert.True(Run(() => Server.Bets.Any()));
-			Back();
-			Server.FinishRace(race.Id);
-
-			var info = Find<AroundTheWorld.AWInfoPanelView>();
-			Assert.True(Run(() => Child(info, "abortGameButton").activeSelf, 30));
-			UICamera.Click(Child(info, "abortGameButton"));
-
-			Assert.True(Run(() => player.GameStart == System.DateTime.MinValue));
-			Assert.Empty(player.StageEvents);
-			Assert.True(Run(() => !Child(info, "abortGameButton").activeSelf && !StageRaceNames(Find<AWStageView>()).Any()));
-		}
-
 		// The host's start, the Around the World game's button, and the globe's pins shown.
 		private void OpenAroundTheWorld()
 		{

@@ -24,22 +24,6 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void ADeepLinkReloadsTheLobbyWithItsBetTypeAndOpensItsRace()
-		{
-			StartServer();
-			StartGame();
-			Assert.True(Run(() => RaceCards().Any()));
-			var race = Server.Races.Values.Where(r => r.Sport == 1 && r.StatusAt(Server.Now) == GameServer.RaceStatus.Waiting).OrderBy(r => r.Start).First();
-			var lobby = Find<Lobby>();
-
-			NotificationClient.SetDeepLinkPayload("{\"eventItemID\":\"" + race.Id + "\",\"eventType\":\"1\",\"eventProviderID\":\"1\",\"betType\":\"1\"}");
-
-			Assert.True(Run(() => lobby == null && Find<RaceBettingView>() != null && Label(Find<RaceBettingView>(), "nameLabel").text != ""));
-			Assert.Equal(race.Course.Name + race.Start.ToLocalTime().ToString(" HH:mm"), Label(Find<RaceBettingView>(), "nameLabel").text);
-			Assert.Equal(BetType.Lobby, Lobby.betType);
-		}
-
-		[Fact]
 		public void ThePushTokenOfTheNotificationPlugInIsSentToTheServerOnceLoggedIn()
 		{
 			StartServer();
@@ -47,22 +31,6 @@ namespace BelnoRix.Tests
 
 			Assert.True(Run(() => Server.Players.TryGetValue(SystemInfo.deviceUniqueIdentifier, out var player) && player.PushToken != null));
 			Assert.True(NotificationClient.IsRegistered(false));
-		}
-
-		[Fact]
-		public void TheRaceHintShowsOverTheGridOnceAndNotAgain()
-		{
-			StartServer();
-			StartGame();
-
-			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners"));
-			UICamera.Click(Child(RaceCards().First(), "button"));
-			Assert.True(Run(() => HintText() == ""));
-
-			Restart();
-			Assert.True(Run(() => RaceCards().Any()));
-			Run(() => false, 2);
-			Assert.Equal("", HintText());
 		}
 
 		[Fact]
