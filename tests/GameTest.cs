@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BelnoRix.Host;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,8 @@ namespace BelnoRix.Tests
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
 			EngineLoop.Reset();
+			// A launch of the game a test: the web loader the last one made is gone with its engine.
+			typeof(UnityLibrary.Network.WWWLoader<Texture2D>).GetField("httpLoader", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Scenes.Register();
 		}
 

@@ -19,7 +19,7 @@ namespace BelnoRix.Tests
 
 		public override void Dispose()
 		{
-			OpenIAB.StandInAnswerPaid(false);
+			OpenIAB.StandInReset();
 			FB.StandInUser = null;
 			FB.StandInFriends.Clear();
 			FB.LogOut();
@@ -62,6 +62,30 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "24400"));
 			Assert.Equal(24400, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
 			Assert.True(Run(() => store == null));
+		}
+
+		[Fact]
+		public void APaidBuyTheServerMissedIsAppliedWhenTheLobbyConnectsAgain()
+		{
+			StartServer();
+			StartGame();
+			WaitForTheLobby();
+			OpenIAB.StandInAnswerPaid(true);
+			var store = OpenCoinStore();
+			UICamera.Click(Pack(store, "12000").gameObject);
+			Server.Maintenance = true;
+			UICamera.Click(Child(store, "buyButton"));
+			Assert.True(Run(() => NotificationClient.LastNotify != null));
+			Assert.Equal("Please bear with us. Due to a minor technical issue 'Chest of coins' purchase will be completed soon.", NotificationClient.LastNotify.Message);
+			var clientView = Find<ClientView>();
+			Assert.True(Run(() => Child(clientView, "reconnectButton").activeSelf));
+			Assert.Equal("10000", Label(Find<TopBarView>(), "coinsLabel").text);
+
+			Server.Maintenance = false;
+			UICamera.Click(Child(clientView, "reconnectButton"));
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "24400"));
+			Assert.Equal(24400, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
+			Assert.True(Run(() => NotificationClient.LastNotify.Message == "Your 'Chest of coins' buy has been completed successfully."));
 		}
 
 		[Fact]
@@ -135,6 +159,67 @@ namespace BelnoRix.Tests
 			UICamera.Click(Child(leaders, "loginButton"));
 			Assert.True(Run(() => Rows(leaders).Count() == 2));
 			Assert.Equal(new[] { "1.|Bob Jones|4", "2.|Ann Smith|1" }, Rows(leaders).Select(r => Label(r, "indexLabel").text + "|" + Label(r, "nameLabel").text + "|" + Label(r, "levelLabel").text));
+		}
+
+		[Fact]
+		public void ANewerVersionFromTheServerShowsTheUpdateWindowThatOpensTheStore()
+		{
+			StartServer();
+			Server.Data.AppVersion = "2.0.0";
+			StartGame();
+			WaitForTheLobby();
+
+			UICamera.Click(Child(OpenSettings(), "checkForUpdatesButton"));
+			var updates = Find<CheckForUpdatesView>();
+			Assert.NotNull(updates);
+			Assert.Equal("2.0.0 version is now available - you have 1.0", Label(updates, "updatesAvalibleLabel").text);
+			Assert.False(Child(updates, "upToDateLabel").activeSelf);
+			UICamera.Click(Child(updates, "updateButton"));
+			Assert.Equal("market://details?id=example.racingapp.game", Application.LastOpenedUrl);
+			Assert.False(updates.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void TheLobbysWindowsOpenOneAtATimeInPriorityOrder()
+		{
+			StartServer();
+			Server.Data.AppVersion = "2.0.0";
+			StartGame();
+			WaitForTheLobby();
+			var windows = Find<WindowsManager>();
+			var socialLogin = Child(windows, "facebookLoginView").GetComponent<SocialLoginBonusView>();
+			var welcomeBonus = Child(windows, "welcomeBonusView").GetComponent<WelcomeBonusView>();
+
+			Assert.True(Run(() => Find<WelcomeView>() != null && !Child(Find<WelcomeView>(), "loadingIndicator").activeSelf));
+			Assert.Equal(new[] { "WelcomeView" }, Shown());
+			Find<WelcomeView>().Close();
+			Assert.True(Run(() => Shown().SequenceEqual(new[] { "SocialLoginBonusView" })));
+			UICamera.Click(Child(socialLogin, "playAsGuestButton"));
+			Assert.True(Run(() => Shown().SequenceEqual(new[] { "WelcomeBonusView" })));
+			Assert.Equal("1000", Label(welcomeBonus, "coinCountLevel").text);
+			UICamera.Click(Child(welcomeBonus, "collectButton"));
+			Assert.True(Run(() => Shown().SequenceEqual(new[] { "DealOfTheDayView" }) && Label(Find<DealOfTheDayView>(), "multiplierLabel").text != ""));
+			var deal = Find<DealOfTheDayView>();
+			Assert.Equal(new[] { "x2", "11000", "FOR $4.99" }, new[] { "multiplierLabel", "coinsLabel", "priceLabel" }.Select(l => Label(deal, l).text));
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "11000"));
+			deal.Close();
+			Assert.True(Run(() => Shown().SequenceEqual(new[] { "CheckForUpdatesView" })));
+			UICamera.Click(Child(Find<CheckForUpdatesView>(), "closeButton"));
+			Run(() => false, 1);
+			Assert.Empty(Shown());
+		}
+
+		// The lobby's pop-up windows on screen.
+		private static IEnumerable<string> Shown()
+		{
+			return new Component[] { Find<WelcomeView>(), Find<SocialLoginBonusView>(), Find<WelcomeBonusView>(), Find<DealOfTheDayView>(), Find<CheckForUpdatesView>() }
+				.Where(w => w != null).Select(w => w.GetType().Name).ToList();
+		}
+
+		// Logged in, with the server's races and constants loaded.
+		private static void WaitForTheLobby()
+		{
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000" && Find<UpcomingRacesView>() != null && Find<UpcomingRacesView>().IsInitialized));
 		}
 
 		// The rows of a friends or leaders list, top first.

@@ -66,7 +66,8 @@ namespace GameServer
 			Data = JsonSerializer.Deserialize<GameData>(File.ReadAllText(dataPath), options);
 			var now = DateTime.UtcNow;
 			Origin = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0, DateTimeKind.Utc).AddMinutes(1);
-			SettingsRevision = (long)(Origin - DateTime.UnixEpoch).TotalSeconds;
+			// Each start is a revision of its own, so a client that knew another server's settings fetches these.
+			SettingsRevision = (long)(now - DateTime.UnixEpoch).TotalMilliseconds;
 			routes = Routes();
 			Tick();
 		}

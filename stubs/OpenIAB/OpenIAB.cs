@@ -47,6 +47,15 @@ namespace OnePF
 			answerPaid = paid;
 		}
 
+		/// <summary>
+		/// For tests only: a fresh store account, owning nothing and declining payment.
+		/// </summary>
+		public static void StandInReset()
+		{
+			owned.Clear();
+			answerPaid = false;
+		}
+
 		public static void init(Options options)
 		{
 			initialized = true;

@@ -294,8 +294,10 @@ namespace UnityEngine
 
 		internal static void DestroyAll()
 		{
-			foreach (var g in objects.ToArray())
-				if (!g.destroyed && g.transform.parent == null)
+			// Objects made while others go (an OnDestroy asking for a runner or a singleton) go too.
+			GameObject[] roots;
+			while ((roots = objects.Where(g => !g.destroyed && g.transform.parent == null).ToArray()).Length > 0)
+				foreach (var g in roots)
 					DestroyNow(g);
 			objects.Clear();
 			comps.Clear();

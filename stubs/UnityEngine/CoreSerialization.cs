@@ -225,7 +225,7 @@ namespace UnityEngine
 			else if (string.Equals(f.Name, ft.Name, StringComparison.OrdinalIgnoreCase) && (value = SceneObject(ft)) != null)
 			{
 			}
-			else if (ft.IsAbstract || depth >= 5 || filling.Any(t => ft.IsAssignableFrom(t) || t.IsAssignableFrom(ft)))
+			else if (ft.IsAbstract || depth >= 6 || filling.Any(t => ft.IsAssignableFrom(t) || t.IsAssignableFrom(ft)))
 				return;
 			else if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
 			{
