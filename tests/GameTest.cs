@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using System.IO;
@@ -17,12 +18,24 @@ namespace BelnoRix.Tests
 	{
 		protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "belnorix-tests", Guid.NewGuid().ToString("N"));
 
+		// The game's plain statics (values, strings, nulls) as a new process starts them; each test gets them back.
+		private static readonly KeyValuePair<FieldInfo, object>[] initialStatics = typeof(BelnoRix.Gui.Lobby).Assembly.GetTypes()
+			.Where(t => !t.ContainsGenericParameters)
+			.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			.Where(f => !f.IsLiteral && !f.IsInitOnly)
+			.Select(f => new KeyValuePair<FieldInfo, object>(f, f.GetValue(null)))
+			.Where(p => p.Value == null || p.Value is string || p.Value.GetType().IsValueType).ToArray();
+
 		protected GameTest()
 		{
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
 			EngineLoop.Reset();
-			// A launch of the game a test: the web loader the last one made is gone with its engine.
+			// A launch of the game a test: its statics start afresh, and the web loader the last one made is gone with its engine.
+			foreach (var field in initialStatics)
+			{
+				field.Key.SetValue(null, field.Value);
+			}
 			typeof(UnityLibrary.Network.WWWLoader<Texture2D>).GetField("httpLoader", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Scenes.Register();
 		}

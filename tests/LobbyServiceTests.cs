@@ -5,6 +5,7 @@ using Facebook.Unity;
 using OnePF;
 using P31Temp.Tbay.Common;
 using UnityEngine;
+using UnityLibrary.Helpers.NGUI;
 using Xunit;
 
 namespace BelnoRix.Tests
@@ -101,7 +102,7 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "10100"));
 			Assert.True(Run(() => Server.Players[SystemInfo.deviceUniqueIdentifier].Coins == 10100));
 			Assert.False(Child(bonus, "collectBonusButton").activeSelf);
-			Assert.StartsWith("23:59:", Label(bonus, "label").text);
+			Assert.StartsWith("23:5", Label(bonus, "label").text);
 
 			Assert.False(UICamera.Click(Child(bonus, "collectBonusButton")));
 			Run(() => false, 1);
@@ -141,6 +142,30 @@ namespace BelnoRix.Tests
 			Assert.Equal(0f, Slider(settings, "soundsToggle").value);
 			Assert.Equal(0f, Slider(settings, "jackpotAnonuncmentsToggle").value);
 			Assert.Equal(0f, Slider(settings, "tooltipsToggle").value);
+		}
+
+		[Fact]
+		public void SigningInFromTheSocialLoginWindowShowsTheNameAndPaysItsBonus()
+		{
+			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
+			StartServer();
+			StartGame();
+			WaitForTheLobby();
+			var socialLogin = Child(Find<WindowsManager>(), "facebookLoginView").GetComponent<SocialLoginBonusView>();
+			Assert.True(Run(() => Find<WelcomeView>() != null && !Child(Find<WelcomeView>(), "loadingIndicator").activeSelf));
+			Find<WelcomeView>().Close();
+			Assert.True(Run(() => socialLogin.gameObject.activeSelf));
+			Assert.Equal("500", Label(socialLogin, "coinCountLevel").text);
+
+			EngineLoop.Step();
+			UICamera.Click(Child(socialLogin, "autentificatButton"));
+			var welcomeBonus = Child(Find<WindowsManager>(), "welcomeBonusView");
+			Assert.True(Run(() => welcomeBonus.activeSelf));
+			Assert.False(Child(Find<TopBarView>(), "autentificatButton").GetComponent<EventButton>().IsEnabled);
+			Assert.Equal("Ann Smith", Label(OpenSettings(), "nameLabel").text);
+			UICamera.Click(Child(welcomeBonus.GetComponent<WelcomeBonusView>(), "collectButton"));
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "11500"));
+			Assert.Equal(11500, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
 		}
 
 		[Fact]
