@@ -66,7 +66,7 @@ namespace GameServer
 			Data = JsonSerializer.Deserialize<GameData>(File.ReadAllText(dataPath), options);
 			var now = DateTime.UtcNow;
 			Origin = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0, DateTimeKind.Utc).AddMinutes(1);
-			// The settings (and their URLs, which name this server's port) date from this server's start.
+			// Each start is a revision of its own, so a client that knew another server's settings fetches these.
 			SettingsRevision = (long)(now - DateTime.UnixEpoch).TotalMilliseconds;
 			routes = Routes();
 			Tick();
@@ -442,8 +442,6 @@ namespace GameServer
 				["highlighted"] = race.Data.Highlighted, ["participantsCount"] = race.Runners.Count, ["preview"] = true,
 				["favoriteName"] = favourite.Data.Name, ["favoriteColor"] = favourite.Data.Color
 			};
-			if (race.Data.Broadcast != null)
-				answer["broadcastCode"] = race.Data.Broadcast;
 			if (race.Data.Jackpot > 0)
 				answer["jackpotData"] = new JsonObject { ["totalAmount"] = race.Data.Jackpot, ["payoff"] = race.JackpotPayoff, ["minLevelToBet"] = race.Data.MinLevelToBet };
 			if (details)
