@@ -22,6 +22,8 @@ namespace BelnoRix.Tests
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
 			EngineLoop.Reset();
 			Scenes.Register();
+			// A new run of the app: no tutorial is running (a test that stopped inside one leaves it set).
+			BelnoRix.Tutorial.SimpleTutorialController.isStarted = false;
 		}
 
 		public virtual void Dispose()

@@ -1,6 +1,7 @@
 using System.Linq;
 using BelnoRix.Gui;
 using BelnoRix.Host;
+using BelnoRix.Tutorial;
 using P31Temp.Tbay.Common;
 using UnityEngine;
 using UnityLibrary.Debuging;
@@ -19,8 +20,38 @@ namespace BelnoRix.Tests
 
 			Assert.True(Run(() => AppsFlyer.LastEvent == "launched" && FlurryAndroid.LastEvent == "launched"));
 			Assert.True(Run(() => RaceCards().Any()));
-			UICamera.Click(Child(RaceCards().First(), "button"));
+			UICamera.Click(Child(OpenCard(), "button"));
 			Assert.True(Run(() => AppsFlyer.LastEvent == "odds_view" && FlurryAndroid.LastEvent == "odds_view"));
+		}
+
+		[Fact]
+		public void TheTutorialRunsOnTheStubClientThroughItsStepsAndHandsBackToTheRealClient()
+		{
+			StartServer();
+			StartGame();
+			var topBar = Find<TopBarView>();
+			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "10000"));
+
+			UICamera.Click(Child(Find<Lobby>(), "tutorialButton"));
+			Assert.True(Run(() => topBar == null && Label(Find<TopBarView>(), "coinsLabel").text == "100000"));
+			Assert.Equal("2 LVL", Label(Find<TopBarView>(), "levelLabel").text);
+			Assert.True(Run(() => Prompt() == "Tap the race to see its runners" && RaceCards().Any()));
+			Assert.Equal(new[] { "Kempton" }, RaceCards().Select(c => Label(c, "racecourseNameLabel").text));
+
+			UICamera.Click(Child(RaceCards().Single(), "button"));
+			Assert.True(Run(() => Prompt() == "Pick a runner and place your bet"));
+			var betting = Find<RaceBettingView>();
+			Assert.Equal(6, Runners(betting).Count());
+			UICamera.Click(Child(Runners(betting).First(), "button"));
+			UICamera.Click(Child(betting, "placeBetButton"));
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "99990"));
+
+			topBar = Find<TopBarView>();
+			UICamera.Click(Child(Find<SimpleTutorialController>(), "skipButton"));
+			Assert.True(Run(() => topBar == null && Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
+			Assert.Equal("1 LVL", Label(Find<TopBarView>(), "levelLabel").text);
+			Assert.Equal("", Prompt());
+			Assert.True(Run(() => RaceCards().Count() > 1));
 		}
 
 		[Fact]
@@ -34,8 +65,8 @@ namespace BelnoRix.Tests
 
 			NotificationClient.SetDeepLinkPayload("{\"eventItemID\":\"" + race.Id + "\",\"eventType\":\"1\",\"eventProviderID\":\"1\",\"betType\":\"1\"}");
 
-			Assert.True(Run(() => lobby == null && Find<RaceBettingView>() != null && Label(Find<RaceBettingView>(), "nameLabel").text != ""));
-			Assert.Equal(race.Course.Name + race.Start.ToLocalTime().ToString(" HH:mm"), Label(Find<RaceBettingView>(), "nameLabel").text);
+			Assert.True(Run(() => lobby == null && Find<RaceBettingView>() != null && RaceName() != ""));
+			Assert.Equal(race.Course.Name + race.Start.ToLocalTime().ToString(" HH:mm"), RaceName());
 			Assert.Equal(BetType.Lobby, Lobby.betType);
 		}
 
@@ -56,7 +87,7 @@ namespace BelnoRix.Tests
 			StartGame();
 
 			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners"));
-			UICamera.Click(Child(RaceCards().First(), "button"));
+			UICamera.Click(Child(OpenCard(), "button"));
 			Assert.True(Run(() => HintText() == ""));
 
 			Restart();
@@ -106,6 +137,33 @@ namespace BelnoRix.Tests
 		{
 			var popup = Find<HintPopupView>();
 			return popup == null ? "" : string.Concat(popup.GetComponentsInChildren<UILabel>().Select(l => l.text));
+		}
+
+		// The race named at the top of the betting view.
+		private static string RaceName()
+		{
+			var betting = Find<RaceBettingView>();
+			return betting.GetComponentsInChildren<UILabel>().First(l => l.name == "nameLabel" && l.transform.parent == betting.transform).text;
+		}
+
+		// The prompt of the tutorial's current step.
+		private static string Prompt()
+		{
+			var tutorial = Find<SimpleTutorialController>();
+			return tutorial == null ? "" : string.Concat(tutorial.GetComponentsInChildren<UILabel>().Where(l => l.name == "prompt").Select(l => l.text));
+		}
+
+		// The runner rows of the betting view.
+		private static System.Collections.Generic.IEnumerable<CompetitorViewCommon> Runners(RaceBettingView betting)
+		{
+			return betting.GetComponentsInChildren<CompetitorViewCommon>().Where(r => Label(r, "numberLabel").text != "");
+		}
+
+		// A race card the player's level may open (not a jackpot race of a higher level).
+		private RaceView2 OpenCard()
+		{
+			var locked = Server.Races.Values.Where(r => r.Data.MinLevelToBet > 1).Select(r => r.Course.Name).ToList();
+			return RaceCards().First(c => !locked.Contains(Label(c, "racecourseNameLabel").text));
 		}
 
 		// The race cards of the upcoming races grid that show a race.

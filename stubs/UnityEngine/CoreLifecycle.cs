@@ -134,6 +134,15 @@ namespace UnityEngine
 			if (go == null || go.destroyed)
 				return;
 			bool now = go.activeInHierarchy;
+			// An object the scene left inactive still has its serialized fields, though it gets no Awake.
+			if (!now)
+				foreach (var c in go.components.ToArray())
+					if (c.fillDepth >= 0)
+					{
+						var depth = c.fillDepth;
+						c.fillDepth = -1;
+						Serialization.FillPlaceholders(c, depth);
+					}
 			if (now != go.liveActive)
 			{
 				go.liveActive = now;
@@ -246,16 +255,20 @@ namespace UnityEngine
 					foreach (var c in g.components.ToArray())
 						if (c.awoken && !c.destroyed)
 							Call(c, "OnDestroy");
+				// Removed from the registries at once: a large scene's tree would take each one's time over again.
+				var dead = new HashSet<Object>(ReferenceEqualityComparer.Instance);
 				foreach (var g in tree)
 				{
 					foreach (var c in g.components)
 					{
 						c.destroyed = true;
-						comps.Remove(c);
+						dead.Add(c);
 					}
 					g.destroyed = true;
-					objects.Remove(g);
+					dead.Add(g);
 				}
+				comps.RemoveAll(dead.Contains);
+				objects.RemoveAll(dead.Contains);
 				go.transform.parent?.children.Remove(go.transform);
 			}
 			else if (obj is Transform)
