@@ -299,6 +299,11 @@ namespace UnityEngine
 			foreach (var g in objects.ToArray())
 				if (!g.destroyed && g.transform.parent == null)
 					DestroyNow(g);
+			// What the teardown's own callbacks made (an OnDestroy creating an object) goes with the run too.
+			foreach (var g in objects)
+				g.destroyed = true;
+			foreach (var c in comps)
+				c.destroyed = true;
 			objects.Clear();
 			comps.Clear();
 			startQueue.Clear();
