@@ -41,6 +41,8 @@ namespace BelnoRix.Tests
 			downloader.SetValue(null, create.Invoke(create.GetParameters().Zip(new[] { "Download", "CreateTransaction", "SetDownloadTransaction" },
 				(p, method) => (object)Delegate.CreateDelegate(p.ParameterType, loader, method)).ToArray()));
 			Scenes.Register();
+			// A new run of the app: no tutorial is running (a test that stopped inside one leaves it set).
+			BelnoRix.Tutorial.SimpleTutorialController.isStarted = false;
 		}
 
 		private static FieldInfo Static(Type type, string name)
