@@ -8,14 +8,28 @@ public class EventDelegate
 
 	Callback mCallback;
 	public bool oneShot;
+	// A scene's delegate: a method of a component by name, so a copy of the object calls its own component.
+	[UnityEngine.SerializeField] UnityEngine.MonoBehaviour mTarget;
+	[UnityEngine.SerializeField] string mMethodName;
 
 	public EventDelegate(Callback call)
 	{
 		mCallback = call;
 	}
 
+	public EventDelegate(UnityEngine.MonoBehaviour target, string methodName)
+	{
+		mTarget = target;
+		mMethodName = methodName;
+	}
+
 	public bool Execute()
 	{
+		if (mCallback == null && mTarget != null)
+		{
+			mTarget.GetType().GetMethod(mMethodName, System.Type.EmptyTypes).Invoke(mTarget, null);
+			return true;
+		}
 		if (mCallback == null)
 		{
 			return false;

@@ -145,8 +145,24 @@ namespace UnityEngine
 						Deactivate(c, true);
 				}
 			}
+			else if (!now)
+			{
+				// An object that stays inactive has its scene's fields all the same.
+				foreach (var c in go.components.ToArray())
+					FillPending(c);
+			}
 			foreach (var child in go.transform.children.ToArray())
 				Propagate(child.go);
+		}
+
+		static void FillPending(Component c)
+		{
+			if (c.fillDepth >= 0)
+			{
+				var depth = c.fillDepth;
+				c.fillDepth = -1;
+				Serialization.FillPlaceholders(c, depth);
+			}
 		}
 
 		static void Activate(Component c)
@@ -155,12 +171,7 @@ namespace UnityEngine
 				return;
 			if (!c.awoken)
 			{
-				if (c.fillDepth >= 0)
-				{
-					var depth = c.fillDepth;
-					c.fillDepth = -1;
-					Serialization.FillPlaceholders(c, depth);
-				}
+				FillPending(c);
 				c.awoken = true;
 				Call(c, "Awake");
 			}

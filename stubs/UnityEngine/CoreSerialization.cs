@@ -138,7 +138,7 @@ namespace UnityEngine
 					nl.Add(CloneValue(item, map, depth + 1));
 				return nl;
 			}
-			if (type.IsSerializable && !(v is Delegate) && type.Assembly != engine && type.Assembly != typeof(object).Assembly)
+			if (type.IsSerializable && !(v is Delegate) && (type.Assembly != engine || v is EventDelegate) && type.Assembly != typeof(object).Assembly)
 			{
 				var n = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
 					? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
@@ -232,12 +232,17 @@ namespace UnityEngine
 				var comp = owner as Component;
 				if (comp == null)
 					return;
-				var child = new GameObject(f.Name, comp.go.IsTemplate) { placeholder = true };
-				child.transform.SetParent(comp.transform, false);
-				child.template = false;
-				Lifecycle.Propagate(child);
+				// A prefab field refers to an asset of its own: a blank template outside the scene, filled from its root.
+				var prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+				var child = new GameObject(f.Name, prefab || comp.go.IsTemplate) { placeholder = true };
+				if (!prefab)
+				{
+					child.transform.SetParent(comp.transform, false);
+					child.template = false;
+					Lifecycle.Propagate(child);
+				}
 				value = ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform
-					: (object)Lifecycle.AddComponent(child, ft, depth + 1);
+					: (object)Lifecycle.AddComponent(child, ft, prefab ? 0 : depth + 1);
 			}
 			else if (typeof(ScriptableObject).IsAssignableFrom(ft))
 			{
