@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using Boomlagoon.JSON;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 namespace UnityLibrary.Serialization
@@ -11,8 +13,18 @@ namespace UnityLibrary.Serialization
 	/// </summary>
 	public static class JsonSerializer
 	{
-		// Date-like strings stay strings unless the target member is a date.
-		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+		// Date-like strings stay strings unless the target member is a date; read-only properties are not written.
+		private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, ContractResolver = new WritableMembers() };
+
+		private class WritableMembers : DefaultContractResolver
+		{
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+			{
+				var property = base.CreateProperty(member, memberSerialization);
+				property.Ignored |= member is PropertyInfo && !((PropertyInfo)member).CanWrite;
+				return property;
+			}
+		}
 
 		public static bool Serialize(object obj, out string json)
 		{
