@@ -124,6 +124,7 @@ namespace BelnoRix
 			mediationBinder.Bind<HorseCompetitorView>().To<HorseCompetitorMediator>();
 			mediationBinder.Bind<DogCompetitorView>().To<DogCompetitorMediator>();
 			mediationBinder.Bind<JumpsCompetitorView>().To<JumpsCompetitorMediator>();
+			mediationBinder.Bind<TrottingCompetitorView>().To<TrottingCompetitorMediator>();
 			mediationBinder.Bind<NewBingoBetView>().To<NewBingoBetMediator>();
 			mediationBinder.Bind<NewAWBetView>().To<NewAWBetMediator>();
 		}
