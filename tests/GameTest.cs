@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Threading;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BelnoRix.Host;
 using UnityEngine;
 using Xunit;
@@ -21,7 +23,28 @@ namespace BelnoRix.Tests
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
 			EngineLoop.Reset();
+			FreshStatics();
 			Scenes.Register();
+		}
+
+		// As in a new process: the game's constants, tables and image downloads start afresh, not with the last test's.
+		private static void FreshStatics()
+		{
+			var statics = BindingFlags.NonPublic | BindingFlags.Static;
+			typeof(UnityLibrary.Additions.Singletone<Constants>).GetField("instance", statics).SetValue(null, null);
+			typeof(UnityLibrary.Tables.TablesManagerBase<TablesManager>).GetField("instance", statics).SetValue(null, null);
+			typeof(UnityLibrary.Tables.TablesManagerBase<TablesManager>).GetField("isInitialized", statics).SetValue(null, false);
+			var images = typeof(UnityLibrary.Network.WWWLoader<Texture2D>);
+			images.GetField("httpLoader", statics).SetValue(null, null);
+			// The last engine's downloads never finish: they leave the running and waiting lists (their transactions
+			// stay referenced, so no finalizer runs their callbacks).
+			var downloads = images.GetField("stackedDownloader", statics).GetValue(null);
+			foreach (var list in new[] { "stack", "queue", "loadDataList" })
+			{
+				var value = downloads.GetType().GetField(list, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(downloads);
+				(value as IList)?.Clear();
+				(value as IDictionary)?.Clear();
+			}
 		}
 
 		public virtual void Dispose()
