@@ -55,6 +55,11 @@ namespace BelnoRix.Tests
 			Assert.Equal("R. Doyle", Label(row, "jockeyNameLabel").text);
 			// Place odds: a fifth of the win odds (3/1) from five runners on.
 			Assert.Equal("3/5", Label(row, "oddsLabel").text);
+
+			// Back in the lobby, the race's card shows the weather and ground its details brought.
+			UICamera.Click(Child(view, "cancelButton"));
+			Assert.True(Run(() => Card("Kempton") != null && Child(Card("Kempton"), "weatherView").GetComponentInChildren<UISprite>().spriteName == "weather_sunny"));
+			Assert.Equal("ground_good", Child(Card("Kempton"), "groundView").GetComponentInChildren<UISprite>().spriteName);
 		}
 
 		[Fact]
