@@ -148,12 +148,7 @@ namespace UnityEngine
 			// An object the scene left inactive still has its serialized fields, though it gets no Awake.
 			if (!now)
 				foreach (var c in go.components.ToArray())
-					if (c.fillDepth >= 0)
-					{
-						var depth = c.fillDepth;
-						c.fillDepth = -1;
-						Serialization.FillPlaceholders(c, depth);
-					}
+					FillPending(c);
 			if (now != go.liveActive)
 			{
 				go.liveActive = now;
@@ -169,18 +164,23 @@ namespace UnityEngine
 				Propagate(child.go);
 		}
 
+		static void FillPending(Component c)
+		{
+			if (c.fillDepth >= 0)
+			{
+				var depth = c.fillDepth;
+				c.fillDepth = -1;
+				Serialization.FillPlaceholders(c, depth);
+			}
+		}
+
 		static void Activate(Component c)
 		{
 			if (c.destroyed)
 				return;
 			if (!c.awoken)
 			{
-				if (c.fillDepth >= 0)
-				{
-					var depth = c.fillDepth;
-					c.fillDepth = -1;
-					Serialization.FillPlaceholders(c, depth);
-				}
+				FillPending(c);
 				c.awoken = true;
 				Call(c, "Awake");
 			}
