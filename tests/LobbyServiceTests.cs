@@ -234,6 +234,120 @@ namespace BelnoRix.Tests
 			Assert.Empty(Shown());
 		}
 
+		[Fact]
+		public void TheMoneyBoxShowsTheServersCoinsAndABuyTheStoreRefusesLeavesThem()
+		{
+			StartServer();
+			StartGame();
+			WaitForTheLobby();
+			Server.Players[SystemInfo.deviceUniqueIdentifier].MoneyBox = 750;
+
+			UICamera.Click(Child(Find<Lobby>(), "MoneyBoxButton"));
+			Assert.True(Run(() => Find<MoneyBoxView>() != null && Label(Find<MoneyBoxView>(), "coinsLabel").text == "750"));
+			var box = Find<MoneyBoxView>();
+			Assert.Equal("OPEN FOR $2.99", Label(box, "priceLabel").text);
+			UICamera.Click(Child(box, "buyButton"));
+			Assert.True(Run(() => NotificationClient.LastNotify != null));
+			Assert.Equal("Your 'Money box' buy has not been completed: Payment declined. Please try again.", NotificationClient.LastNotify.Message);
+			Assert.Equal("10000", Label(Find<TopBarView>(), "coinsLabel").text);
+			Assert.Equal(750, Server.Players[SystemInfo.deviceUniqueIdentifier].MoneyBox);
+		}
+
+		[Fact]
+		public void TheDealOfTheDayShowsTheServersDealAndABuyTheStoreRefusesLeavesTheCoins()
+		{
+			PlayerPrefs.SetInt("isWecomeShown", 1);
+			StartServer();
+			Server.Data.WelcomeBonus = Server.Data.SocialLoginBonus = 0;
+			StartGame();
+			WaitForTheLobby();
+			Assert.True(Run(() => Find<SocialLoginBonusView>() != null));
+			UICamera.Click(Child(Find<SocialLoginBonusView>(), "playAsGuestButton"));
+			Assert.True(Run(() => Find<DealOfTheDayView>() != null && Label(Find<DealOfTheDayView>(), "priceLabel").text == "FOR $4.99"));
+
+			var deal = Find<DealOfTheDayView>();
+			Assert.Equal("11000", Label(deal, "coinsLabel").text);
+			UICamera.Click(Child(deal, "buyButton"));
+			Assert.True(Run(() => NotificationClient.LastNotify != null));
+			Assert.Equal("Your 'Bag of coins' buy has not been completed: Payment declined. Please try again.", NotificationClient.LastNotify.Message);
+			Assert.True(deal.gameObject.activeSelf);
+			Assert.Equal("10000", Label(Find<TopBarView>(), "coinsLabel").text);
+			Assert.Equal(10000, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
+		}
+
+		[Fact]
+		public void AJackpotsWinnersAreAnnouncedEachOnce()
+		{
+			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
+			StartServer();
+			StartGame();
+			WaitForTheLobby();
+			UICamera.Click(Child(Find<TopBarView>(), "autentificatButton"));
+			var events = Find<JackpotEventsView>();
+			Assert.True(Run(() => events.SocialService.IsLoggedIn && events.Client.State == UnityLibrary.Network.ClientState.Connected));
+
+			// Bob and Cat back the winner of a jackpot race.
+			var race = Server.Races.Values.First(r => r.Data.Jackpot > 0);
+			foreach (var name in new[] { "Bob", "Cat" })
+			{
+				FB.StandInFriends.Add(new FB.User("fb-" + name, name));
+				Server.Players[name] = new GameServer.Player { DeviceId = name, CustomerId = name, SocialId = "fb-" + name };
+				Server.Bets.Add(new GameServer.Bet { Id = name, DeviceId = name, EventId = race.Id, ParticipantId = race.Runners.First(r => r.Place == 1).Id, Stake = 100 });
+			}
+			Server.FinishRace(race.Id);
+			var shown = new List<string>();
+			Run(() =>
+			{
+				var name = events.GetComponentsInChildren<SocialUserView>().Select(v => Label(v, "nameLabel").text).FirstOrDefault(n => n != "");
+				if (name != null && name != shown.LastOrDefault())
+				{
+					shown.Add(name);
+				}
+				return Time.realtimeSinceStartup > 55;
+			}, 120);
+			Assert.Equal(new[] { "Bob", "Cat" }, shown);
+			Assert.Equal(string.Format("at '{0} {1:HH:mm}'", race.Course.Name, race.Start.ToLocalTime()), Label(events, "captionLabel").text);
+			Assert.Equal("25000", Label(events, "jackpotAmountLabel").text);
+			Assert.EndsWith(":2}]", PlayerPrefs.GetString("shownJackpotEvents"));
+		}
+
+		[Fact]
+		public void FriendsWithAndWithoutTheAppAreListedAndInvited()
+		{
+			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
+			FB.StandInFriends.Add(new FB.User("fb-bob", "Bob Jones"));
+			FB.StandInInvitableFriends.Add(new FB.User("fb-cat", "Cat Brown"));
+			StartServer();
+			Server.Players["bobs-phone"] = new GameServer.Player { DeviceId = "bobs-phone", CustomerId = "900", SocialId = "fb-bob", Level = 4 };
+			StartGame();
+			WaitForTheLobby();
+
+			UICamera.Click(Child(Find<Lobby>(), "FriendsWithAppButton"));
+			var friends = Find<SocialFriendsView>();
+			UICamera.Click(Child(friends, "loginButton"));
+			Assert.True(Run(() => Rows(friends).Count() == 2));
+			Assert.Equal(new[] { "1.|Bob Jones|4", "2.|Ann Smith|1" }, Rows(friends).Select(r => Label(r, "indexLabel").text + "|" + Label(r, "nameLabel").text + "|" + Label(r, "levelLabel").text));
+
+			UICamera.Click(Child(Find<Lobby>(), "InviteFriendsButton"));
+			Assert.True(Run(() => Rows(friends).Select(r => Label(r, "nameLabel").text).SequenceEqual(new[] { "Cat Brown" })));
+			UICamera.Click(Rows(friends).Single().gameObject);
+			UICamera.Click(Child(friends, "inviteButton"));
+			Assert.True(Run(() => FB.LastAppRequest != null));
+			Assert.Equal(("Come to play 'BelnoRix'!", "Play 'BelnoRix' with me!", "fb-cat"), (FB.LastAppRequest.Message, FB.LastAppRequest.Title, FB.LastAppRequest.To.Single()));
+			Assert.True(Run(() => !Rows(friends).Any()));
+		}
+
+		[Fact]
+		public void TheSupportButtonOpensAMailToTheServersSupportAddress()
+		{
+			StartServer();
+			Server.Data.SupportMail = "help@belnorix.example";
+			StartGame();
+			WaitForTheLobby();
+			UICamera.Click(Child(Find<AboutUsVew>(), "supportButton"));
+			Assert.Equal("mailto:help@belnorix.example?subject='BelnoRix'%20Support%20(%20UserID%3A%201001%2C%20Version%3A%201.0%2C%20Platform%3A%20Android%20)", Application.LastOpenedUrl);
+		}
+
 		// The lobby's pop-up windows on screen.
 		private static IEnumerable<string> Shown()
 		{
