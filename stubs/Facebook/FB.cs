@@ -140,7 +140,7 @@ namespace Facebook.Unity
 
 		/// <summary>
 		/// "me" answers the signed-in user's requested fields (id, name, picture, permissions; id and name by default);
-		/// every other path answers an empty data list.
+		/// "me/photos" and an uploaded photo answer as above; every other path answers an empty data list.
 		/// </summary>
 		private static FBResult Graph(string query)
 		{
@@ -170,6 +170,12 @@ namespace Facebook.Unity
 					answer[known.Id] = Profile(known);
 				}
 				return new FBResult { RawResult = answer.ToString(Formatting.None) };
+			}
+			if (path == "me/photos" || path.StartsWith("photo-", StringComparison.Ordinal))
+			{
+				// An uploaded photo gets an id; the photo by that id answers its one image.
+				return new FBResult { RawResult = (path == "me/photos" ? new JObject { ["id"] = "photo-" + (++lastId) }
+					: new JObject { ["images"] = new JArray(new JObject { ["width"] = 512, ["source"] = "https://graph.facebook.com/" + path + ".png" }) }).ToString(Formatting.None) };
 			}
 			if (path != "me")
 			{

@@ -51,6 +51,9 @@ namespace UnityEngine
 				Lifecycle.RunUpdates("Update");
 				Coroutines.Run(Phase.Update);
 				Lifecycle.RunUpdates("LateUpdate");
+				// Each camera renders (nothing is drawn), then its scripts get OnPostRender.
+				foreach (var camera in Camera.allCameras)
+					camera.SendMessage("OnPostRender", SendMessageOptions.DontRequireReceiver);
 				Coroutines.Run(Phase.EndOfFrame);
 				Lifecycle.RunDestroys();
 				SceneManager.RunPendingLoad();
