@@ -121,7 +121,10 @@ namespace BelnoRix.Host
 				cells.Add(mapping);
 			}
 			Object.DestroyImmediate(((Component)Get(prefab, "raceCourse3DView")).gameObject);
-			Scenes.Set(prefab, "raceCourse3DView", Resources.Load<RaceCourse3DView>("Prefabs/RaceCourse3DView"));
+			var course = Resources.Load<RaceCourse3DView>("Prefabs/RaceCourse3DView");
+			// Its back button (NGUI's onClick calls Back).
+			Child(course.gameObject, "backButton").AddComponent<UIButton>().onClick.Add(new EventDelegate(course, "Back"));
+			Scenes.Set(prefab, "raceCourse3DView", course);
 			started.Add(Resources.Load<GameObject>("Prefabs/FrontRunnersView"));
 			started.Add(Resources.Load<GameObject>("Prefabs/CircleRaceProgressView"));
 		}
