@@ -11,17 +11,22 @@ using Xunit;
 
 namespace BelnoRix.Tests
 {
-	// Watching a race from the lobby: the race's competitors loaded by the game's own command, the race context data set
-	// and the racecourse (or parade ring) scene loaded as BettingSlipView.LoadRaceScene does.
+	// Watching a race from the lobby: from the betting slip's watch buttons (the horse race and the parade); the other
+	// sports' runs with the race's competitors loaded by the game's own command and the racecourse loaded as the slip does.
 	public class RaceTests : ServerGameTest
 	{
 		[Fact]
-		public void AHorseRaceRunsToTheFinishInTheResultOrder()
+		public void AHorseRaceWatchedFromTheSlipsResultsRunsToTheFinishInTheResultOrder()
 		{
-			var race = Lobby(SportEventType.HorseRacing, r => true, true);
-			Watch(race, race.SceneName());
+			var race = BetOnKempton();
+			Server.FinishRace(race.Id);
+			// The slip's results window offers to watch the finished race.
+			RaceResultsView results = null;
+			Assert.True(Run(() => (results = Find<BettingSlipView>().GetComponentInChildren<RaceResultsView>()) != null && Child(results, "viewRaceButton").activeInHierarchy, 60));
+			UICamera.Click(Child(results, "viewRaceButton"));
 
 			var runners = Started();
+			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
 			var finished = Finishes(runners);
 			var progress = Find<CircleRaceProgressView>();
 			Assert.True(Run(() => Label(progress, "raceTimeLabel").text == "00:05.5", 30));
@@ -30,7 +35,7 @@ namespace BelnoRix.Tests
 			Assert.True(runners.Runners.First(r => r.Number.ToString() == leader).transform.position.z >= runners.Runners.Max(r => r.transform.position.z) - 1f);
 
 			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
-			Assert.Equal(ResultOrder(race), finished);
+			Assert.Equal(ResultOrder(race.Id), finished);
 		}
 
 		[Fact]
@@ -42,9 +47,9 @@ namespace BelnoRix.Tests
 			var runners = Started();
 			var finished = Finishes(runners);
 			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
-			Assert.Equal(ResultOrder(race), finished);
+			Assert.Equal(ResultOrder(race.EventKey.EventId), finished);
 
-			Find<RaceCourse3DView>().Back();
+			UICamera.Click(Child(Find<RaceCourse3DView>(), "backButton"));
 			Assert.True(Run(() => Find<TopBarView>() != null && Label(Find<TopBarView>(), "coinsLabel").text == "10000", 20));
 		}
 
@@ -68,25 +73,27 @@ namespace BelnoRix.Tests
 				return finished.Count == runners.Runners.Count;
 			}, 30));
 			Assert.All(jumps.Values, count => Assert.Equal(2, count));
-			Assert.Equal(ResultOrder(race), finished);
+			Assert.Equal(ResultOrder(race.EventKey.EventId), finished);
 		}
 
 		[Fact]
-		public void TheParadeShowsEachRunnersInfoAndHandsOnToTheRace()
+		public void WatchingFromTheSlipBeforeTheStartShowsTheParadeThenTheRace()
 		{
-			var race = Lobby(SportEventType.HorseRacing, r => true, false);
-			Watch(race, "ParadeRing");
+			var race = BetOnKempton();
+			var before = Find<BettingSlipView>().GetComponentInChildren<BeforeTheRaceView>();
+			Assert.True(Run(() => Child(before, "viewHorsesButton").activeInHierarchy, 20));
+			UICamera.Click(Child(before, "viewHorsesButton"));
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "ParadeRing", 10));
 
 			var names = new HashSet<string>();
-			var serverRace = Server.Races[race.EventKey.EventId];
 			Assert.True(Run(() =>
 			{
 				names.Add(Label(Find<ParadeRunnerInfoController>().GetComponentInChildren<ParadeRunnerInfoView>(), "horseNameLabel").text);
-				return serverRace.Runners.All(r => names.Contains(r.Data.Name));
+				return race.Runners.All(r => names.Contains(r.Data.Name));
 			}, 30));
 
-			Server.StartRace(serverRace.Id);
-			Assert.True(Run(() => Find<RunnerController>() != null && Find<RunnerController>().IsRaceStarted, 30));
+			Server.StartRace(race.Id);
+			Assert.True(Run(() => Find<RunnerController>() != null && Find<RunnerController>().IsRaceStarted, 60));
 			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
 		}
 
@@ -170,6 +177,22 @@ namespace BelnoRix.Tests
 			return race;
 		}
 
+		// From the lobby: the first Kempton race's card opened and a bet placed on its first runner.
+		private GameServer.Race BetOnKempton()
+		{
+			StartServer();
+			StartGame();
+			RaceView2 card = null;
+			Assert.True(Run(() => (card = Find<UpcomingRacesView>()?.GetComponentsInChildren<RaceView2>().FirstOrDefault(v => Label(v, "racecourseNameLabel").text == "Kempton")) != null, 20));
+			UICamera.Click(Child(card, "button"));
+			CompetitorViewCommon[] rows = null;
+			Assert.True(Run(() => Find<RaceBettingView>() != null && (rows = Find<RaceBettingView>().GetComponentsInChildren<CompetitorViewCommon>()).Any(), 20));
+			UICamera.Click(Child(rows[0], "button"));
+			UICamera.Click(Child(Find<BettingSlipView>(), "placeBetButton"));
+			Assert.True(Run(() => Server.Bets.Count == 1, 20));
+			return Server.Races[Server.Bets[0].EventId];
+		}
+
 		private void LoadCompetitors(IRaceInfo race)
 		{
 			var loaded = false;
@@ -210,9 +233,9 @@ namespace BelnoRix.Tests
 			return finished;
 		}
 
-		private List<int> ResultOrder(IRaceInfo race)
+		private List<int> ResultOrder(long race)
 		{
-			return Server.Races[race.EventKey.EventId].Runners.OrderBy(r => r.Place).Select(r => r.Number).ToList();
+			return Server.Races[race].Runners.OrderBy(r => r.Place).Select(r => r.Number).ToList();
 		}
 
 		private static T Signal<T>()
