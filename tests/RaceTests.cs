@@ -118,11 +118,9 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void AnInPlayRandomBetIsPlacedOnTheRunningRace()
 		{
-			var race = Lobby(SportEventType.HorseRacing, r => true, false);
-			Server.StartRace(race.EventKey.EventId);
-			Assert.True(Run(() => race.InPlayRndBetAllowed, 30));
-			LoadCompetitors(race);
-			Watch(race, race.SceneName());
+			// The started race's card opened: with no bet on it, its slip loads the race.
+			var race = OpenKempton(true);
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Kempton", 30));
 
 			RandomCompetitorBetView slots = null;
 			Assert.True(Run(() => (slots = Find<RandomCompetitorBetView>()) != null && slots.isActiveAndEnabled, 30));
@@ -134,10 +132,10 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() =>
 			{
 				lock (Server.Sync)
-					bets = Server.Bets.Where(b => b.EventId == race.EventKey.EventId).ToList();
+					bets = Server.Bets.Where(b => b.EventId == race.Id).ToList();
 				return bets.Any();
 			}, 10));
-			Assert.Equal(UnityLibrary.Additions.Singletone<Constants>.Instance.GetMaxBetCount(BetType.Lobby, race.RunnerCount), bets.Count);
+			Assert.Equal(UnityLibrary.Additions.Singletone<Constants>.Instance.GetMaxBetCount(BetType.Lobby, race.Runners.Count), bets.Count);
 			Assert.All(bets, b => Assert.Equal(10, b.Stake));
 			Assert.Equal(coins - 10 * bets.Count, player.Coins);
 		}
@@ -177,20 +175,33 @@ namespace BelnoRix.Tests
 			return race;
 		}
 
-		// From the lobby: the first Kempton race's card opened and a bet placed on its first runner.
-		private GameServer.Race BetOnKempton()
+		// From the lobby: the first Kempton race's card opened (once the game sees it in play, if started).
+		private GameServer.Race OpenKempton(bool started)
 		{
 			StartServer();
 			StartGame();
 			RaceView2 card = null;
 			Assert.True(Run(() => (card = Find<UpcomingRacesView>()?.GetComponentsInChildren<RaceView2>().FirstOrDefault(v => Label(v, "racecourseNameLabel").text == "Kempton")) != null, 20));
+			var race = Server.Races.Values.Where(r => r.Course.Name == "Kempton" && r.Sport == 1).OrderBy(r => r.Start).First();
+			if (started)
+			{
+				Server.StartRace(race.Id);
+				Assert.True(Run(() => TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).First(r => r.EventKey.EventId == race.Id).InPlayRndBetAllowed, 30));
+			}
 			UICamera.Click(Child(card, "button"));
+			return race;
+		}
+
+		// The first Kempton race opened and a bet placed on its first runner.
+		private GameServer.Race BetOnKempton()
+		{
+			var race = OpenKempton(false);
 			CompetitorViewCommon[] rows = null;
 			Assert.True(Run(() => Find<RaceBettingView>() != null && (rows = Find<RaceBettingView>().GetComponentsInChildren<CompetitorViewCommon>()).Any(), 20));
 			UICamera.Click(Child(rows[0], "button"));
 			UICamera.Click(Child(Find<BettingSlipView>(), "placeBetButton"));
 			Assert.True(Run(() => Server.Bets.Count == 1, 20));
-			return Server.Races[Server.Bets[0].EventId];
+			return race;
 		}
 
 		private void LoadCompetitors(IRaceInfo race)
