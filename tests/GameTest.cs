@@ -24,6 +24,12 @@ namespace BelnoRix.Tests
 		{
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+			NewLaunch();
+		}
+
+		// A new launch of the app on this device: a fresh engine and fresh statics; PlayerPrefs and caches stay.
+		protected static void NewLaunch()
+		{
 			EngineLoop.Reset();
 			// One process runs many games here (Unity: one): the statics that outlive an engine start anew: the lobby's chosen game
 			// and Bingo card, the tables, the constants and the image downloads of the destroyed loader.

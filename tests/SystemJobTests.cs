@@ -55,6 +55,22 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void ADeepLinkReloadsTheLobbyWithItsBetTypeAndOpensItsRace()
+		{
+			StartServer();
+			StartGame();
+			Assert.True(Run(() => RaceCards().Any()));
+			var race = Server.Races.Values.Where(r => r.Sport == 1 && r.StatusAt(Server.Now) == GameServer.RaceStatus.Waiting).OrderBy(r => r.Start).First();
+			var lobby = Find<Lobby>();
+
+			NotificationClient.SetDeepLinkPayload("{\"eventItemID\":\"" + race.Id + "\",\"eventType\":\"1\",\"eventProviderID\":\"1\",\"betType\":\"1\"}");
+
+			Assert.True(Run(() => lobby == null && Find<RaceBettingView>() != null && RaceName() != ""));
+			Assert.Equal(race.Course.Name + race.Start.ToLocalTime().ToString(" HH:mm"), RaceName());
+			Assert.Equal(BetType.Lobby, Lobby.betType);
+		}
+
+		[Fact]
 		public void ThePushTokenOfTheNotificationPlugInIsSentToTheServerOnceLoggedIn()
 		{
 			StartServer();
@@ -62,6 +78,22 @@ namespace BelnoRix.Tests
 
 			Assert.True(Run(() => Server.Players.TryGetValue(SystemInfo.deviceUniqueIdentifier, out var player) && player.PushToken != null));
 			Assert.True(NotificationClient.IsRegistered(false));
+		}
+
+		[Fact]
+		public void TheRaceHintShowsOverTheGridOnceAndNotAgain()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners" && RaceCards().Any()));
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => HintText() == ""));
+
+			Restart();
+			Assert.True(Run(() => RaceCards().Any()));
+			Run(() => false, 2);
+			Assert.Equal("", HintText());
 		}
 
 		[Fact]
@@ -95,8 +127,7 @@ namespace BelnoRix.Tests
 		// The game started again on this device, as the next run of the app.
 		private void Restart()
 		{
-			EngineLoop.Reset();
-			Scenes.Register();
+			NewLaunch();
 			StartGame();
 		}
 
