@@ -137,6 +137,25 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void TheParadesLiveCommentaryThatFailsToPlayShowsTheToast()
+		{
+			var race = Lobby(SportEventType.HorseRacing, r => Server.Races[r.EventKey.EventId].Data.Broadcast != null, false);
+			Watch(race, "ParadeRing");
+			var streams = new List<string>();
+			Application.logMessageReceived += (message, stack, type) =>
+			{
+				if (message.StartsWith("AudioStreamer trying to start stream for"))
+					streams.Add(message);
+			};
+
+			LiveCommentaryView commentary = null;
+			Assert.True(Run(() => (commentary = Find<LiveCommentaryView>()) != null && Child(commentary, "commentaryButton").activeInHierarchy, 10));
+			UICamera.Click(Child(commentary, "commentaryButton"));
+			Assert.True(Run(() => NotificationClient.LastToast == "Failed to play live commentary!", 10));
+			Assert.Equal("AudioStreamer trying to start stream for '" + Server.Data.Broadcasts["1"] + "'...", streams.Single());
+		}
+
+		[Fact]
 		public void SelectingAFrontRunnerMakesTheCamerasFollowIt()
 		{
 			var race = Lobby(SportEventType.Trotting, r => true, true);

@@ -442,6 +442,8 @@ namespace GameServer
 				["highlighted"] = race.Data.Highlighted, ["participantsCount"] = race.Runners.Count, ["preview"] = true,
 				["favoriteName"] = favourite.Data.Name, ["favoriteColor"] = favourite.Data.Color
 			};
+			if (race.Data.Broadcast != null)
+				answer["broadcastCode"] = race.Data.Broadcast;
 			if (race.Data.Jackpot > 0)
 				answer["jackpotData"] = new JsonObject { ["totalAmount"] = race.Data.Jackpot, ["payoff"] = race.JackpotPayoff, ["minLevelToBet"] = race.Data.MinLevelToBet };
 			if (details)
