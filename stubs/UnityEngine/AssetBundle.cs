@@ -53,7 +53,14 @@ namespace UnityEngine
 		internal AssetBundleCreateRequest(AssetBundle bundle)
 		{
 			assetBundle = bundle;
-			Finish();
+			// As the engine's, the load completes on a later frame, never inside the call that asked for it.
+			Action finish = null;
+			finish = () =>
+			{
+				EngineLoop.FrameStarted -= finish;
+				Finish();
+			};
+			EngineLoop.FrameStarted += finish;
 		}
 
 		public AssetBundle assetBundle { get; private set; }
