@@ -46,6 +46,11 @@ namespace BelnoRix.Tests
 			var create = downloader.FieldType.GetConstructors()[0];
 			downloader.SetValue(null, create.Invoke(create.GetParameters().Zip(new[] { "Download", "CreateTransaction", "SetDownloadTransaction" },
 				(p, method) => (object)Delegate.CreateDelegate(p.ParameterType, loader, method)).ToArray()));
+			// The asset bundles' manager and its cache as a new launch finds them: only the cache's files and index are kept.
+			var bundles = typeof(UnityLibrary.AssetBundles.AssetBundlesManager);
+			earlierDownloads.Add(Static(bundles, "instance").GetValue(null));
+			Static(bundles, "instance").SetValue(null, null);
+			Static(bundles, "downloader").SetValue(null, new UnityLibrary.AssetBundles.CachedHttpDownloader<AssetBundle>());
 			Scenes.Register();
 			// A new run of the app: no tutorial is running (a test that stopped inside one leaves it set).
 			BelnoRix.Tutorial.SimpleTutorialController.isStarted = false;

@@ -4,6 +4,7 @@ using BelnoRix.Host;
 using BelnoRix.Tutorial;
 using P31Temp.Tbay.Common;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityLibrary.Debuging;
 using Xunit;
 
@@ -122,6 +123,30 @@ namespace BelnoRix.Tests
 			Run(() => false, 1);
 			Assert.Single(Object.FindObjectsOfType<HUD>());
 			Assert.False(DebugManager.IsDebugMode);
+		}
+
+		[Fact]
+		public void ARaceScenesBundleIsDownloadedOnceThenLoadedFromTheCache()
+		{
+			StartServer();
+			Server.StartRace(Server.Races.Values.First(r => r.Course.Name == "Leopardstown").Id);
+			StartGame();
+			WatchTheRunningRace();
+			Assert.Equal(new[] { "rest/Android/v60/racecourses/kempton.unity3d" }, Server.BundleDownloads);
+
+			Restart();
+			WatchTheRunningRace();
+			Assert.Single(Server.BundleDownloads);
+		}
+
+		// The running Leopardstown race's card: its in-play view goes through the loading scene, which fetches the bundle of the
+		// race's scene (Kempton's), to the racecourse.
+		private static void WatchTheRunningRace()
+		{
+			Assert.True(Run(() => RaceCards().Any()));
+			UICamera.Click(Child(RaceCards().First(c => Label(c, "racecourseNameLabel").text == "Leopardstown"), "button"));
+			Assert.True(Run(() => Find<RaceCourse3DView>() != null));
+			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
 		}
 
 		// The game started again on this device, as the next run of the app.

@@ -326,12 +326,12 @@ namespace GameServer
 		}
 
 		/// <summary>GET {data}/racecoursecontexts/{platform}/{api}: the scene of each racecourse of the data file, for any country
-		/// ("-1"); this server has no asset bundles, so none are named.</summary>
+		/// ("-1"), each in the asset bundle of its scene (served by this server under {assetsBundleUri}/{platform}/v60).</summary>
 		private JsonObject RacecourseContexts(JsonObject q)
 		{
 			return Ok().With("racecourseContexts", Array(Data.Courses.Select(c => new JsonObject
 			{
-				["key"] = c.Name, ["countryId"] = "-1", ["sceneName"] = c.Scene, ["assetBundlePath"] = string.Empty, ["version"] = 0, ["isFlyoverEnabled"] = false, ["sportEventType"] = c.Sport
+				["key"] = c.Name, ["countryId"] = "-1", ["sceneName"] = c.Scene, ["assetBundlePath"] = "/racecourses/" + c.Scene.ToLowerInvariant() + ".unity3d", ["version"] = 0, ["isFlyoverEnabled"] = false, ["sportEventType"] = c.Sport
 			}))).With("generalAssetBundles", new JsonArray());
 		}
 

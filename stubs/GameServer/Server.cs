@@ -49,6 +49,8 @@ namespace GameServer
 		public List<Bet> Bets { get; } = new List<Bet>();
 		public SortedDictionary<long, Race> Races { get; } = new SortedDictionary<long, Race>();
 		public HashSet<string> PurchaseTokens { get; } = new HashSet<string>();
+		/// <summary>The paths of the asset bundles downloaded, one entry a download.</summary>
+		public List<string> BundleDownloads { get; } = new List<string>();
 		/// <summary>The whole minute at or after the start; race templates count their offsets from it.</summary>
 		public DateTime Origin { get; }
 		public int Port { get; private set; }
@@ -202,6 +204,14 @@ namespace GameServer
 			if (command != null && command.StartsWith("racecoursecontexts/"))
 				command = "racecoursecontexts/";
 			JsonObject answer = null;
+			// An asset bundle: a few bytes naming it (the stand-in's engine makes a blank bundle of any bytes).
+			var bundle = path.EndsWith(".unity3d");
+			if (bundle)
+			{
+				lock (Sync)
+					BundleDownloads.Add(path);
+				answer = new JsonObject();
+			}
 			if (command != null && routes.TryGetValue(command, out var handler))
 			{
 				JsonObject request = null;
@@ -232,7 +242,7 @@ namespace GameServer
 					}
 				}
 			}
-			var bytes = Encoding.UTF8.GetBytes(answer != null ? answer.ToJsonString() : "{\"status\":\"NOT_FOUND\"}");
+			var bytes = Encoding.UTF8.GetBytes(bundle ? path : answer != null ? answer.ToJsonString() : "{\"status\":\"NOT_FOUND\"}");
 			try
 			{
 				context.Response.StatusCode = answer != null ? 200 : 404;
