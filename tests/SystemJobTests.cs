@@ -98,6 +98,32 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void TheLobbysPopupHintsShowOnlyWhileTheLobbysGameIsActive()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners" && RaceCards().Any()));
+			UICamera.Click(GameObject.Find("BingoGameButton"));
+			Assert.True(Run(() => HintText() == ""));
+			UICamera.Click(GameObject.Find("RegularGameButton"));
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners"));
+		}
+
+		[Fact]
+		public void TheRunnerHintFollowsTheRaceHintUntilARunnerIsPicked()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners" && RaceCards().Any()));
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => HintText() == "Tap a runner to back it"));
+			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			Assert.True(Run(() => HintText() == ""));
+		}
+
+		[Fact]
 		public void WithTooltipsSwitchedOffNoHintShows()
 		{
 			PlayerPrefs.SetInt("tooltipsEnabled", 0);
