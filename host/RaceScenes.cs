@@ -66,7 +66,10 @@ namespace BelnoRix.Host
 				runner.gameObject.AddComponent<HorseRunnerAnimatorController>();
 			}
 			Scenes.Set(controller, "paradeRannerPrefab", runner);
-			Scenes.Set(controller, "sceneLoader", Child(root, "SceneLoader").AddComponent<UnityLibrary.Debugging.SceneNGUILoader>());
+			// It hands on to the race through the loading scene, which fetches the race scene's bundles first.
+			var sceneLoader = Child(root, "SceneLoader").AddComponent<UnityLibrary.Debugging.SceneNGUILoader>();
+			Scenes.Set(sceneLoader, "intermidiateSceneName", "Loading");
+			Scenes.Set(controller, "sceneLoader", sceneLoader);
 			root.SetActive(true);
 		}
 
