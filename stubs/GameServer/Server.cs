@@ -51,6 +51,8 @@ namespace GameServer
 		public HashSet<string> PurchaseTokens { get; } = new HashSet<string>();
 		/// <summary>The paths of the asset bundles downloaded, one entry a download.</summary>
 		public List<string> BundleDownloads { get; } = new List<string>();
+		// A blank PNG of one pixel.
+		private static readonly byte[] BlankPicture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAQAAAC1HAwCAAAAC0lEQVR42mNkYAAAAAYAAjCB0C8AAAAASUVORK5CYII=");
 		/// <summary>The whole minute at or after the start; race templates count their offsets from it.</summary>
 		public DateTime Origin { get; }
 		public int Port { get; private set; }
@@ -206,6 +208,10 @@ namespace GameServer
 			JsonObject answer = null;
 			// An asset bundle: a few bytes naming it (the stand-in's engine makes a blank bundle of any bytes).
 			var bundle = path.EndsWith(".unity3d");
+			// The game's pictures (racecourse icons and the like): art that is missing here, a blank picture each.
+			var picture = path.EndsWith(".png");
+			if (picture)
+				answer = new JsonObject();
 			if (bundle)
 			{
 				lock (Sync)
@@ -242,7 +248,7 @@ namespace GameServer
 					}
 				}
 			}
-			var bytes = Encoding.UTF8.GetBytes(bundle ? path : answer != null ? answer.ToJsonString() : "{\"status\":\"NOT_FOUND\"}");
+			var bytes = picture ? BlankPicture : Encoding.UTF8.GetBytes(bundle ? path : answer != null ? answer.ToJsonString() : "{\"status\":\"NOT_FOUND\"}");
 			try
 			{
 				context.Response.StatusCode = answer != null ? 200 : 404;
