@@ -4,6 +4,7 @@ using BelnoRix.Host;
 using BelnoRix.Tutorial;
 using P31Temp.Tbay.Common;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityLibrary.Debuging;
 using Xunit;
 
@@ -55,6 +56,22 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void ADeepLinkReloadsTheLobbyWithItsBetTypeAndOpensItsRace()
+		{
+			StartServer();
+			StartGame();
+			Assert.True(Run(() => RaceCards().Any()));
+			var race = Server.Races.Values.Where(r => r.Sport == 1 && r.StatusAt(Server.Now) == GameServer.RaceStatus.Waiting).OrderBy(r => r.Start).First();
+			var lobby = Find<Lobby>();
+
+			NotificationClient.SetDeepLinkPayload("{\"eventItemID\":\"" + race.Id + "\",\"eventType\":\"1\",\"eventProviderID\":\"1\",\"betType\":\"1\"}");
+
+			Assert.True(Run(() => lobby == null && Find<RaceBettingView>() != null && RaceName() != ""));
+			Assert.Equal(race.Course.Name + race.Start.ToLocalTime().ToString(" HH:mm"), RaceName());
+			Assert.Equal(BetType.Lobby, Lobby.betType);
+		}
+
+		[Fact]
 		public void ThePushTokenOfTheNotificationPlugInIsSentToTheServerOnceLoggedIn()
 		{
 			StartServer();
@@ -62,6 +79,48 @@ namespace BelnoRix.Tests
 
 			Assert.True(Run(() => Server.Players.TryGetValue(SystemInfo.deviceUniqueIdentifier, out var player) && player.PushToken != null));
 			Assert.True(NotificationClient.IsRegistered(false));
+		}
+
+		[Fact]
+		public void TheRaceHintShowsOverTheGridOnceAndNotAgain()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners" && RaceCards().Any()));
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => HintText() == ""));
+
+			Restart();
+			Assert.True(Run(() => RaceCards().Any()));
+			Run(() => false, 2);
+			Assert.Equal("", HintText());
+		}
+
+		[Fact]
+		public void TheLobbysPopupHintsShowOnlyWhileTheLobbysGameIsActive()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners" && RaceCards().Any()));
+			UICamera.Click(GameObject.Find("BingoGameButton"));
+			Assert.True(Run(() => HintText() == ""));
+			UICamera.Click(GameObject.Find("RegularGameButton"));
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners"));
+		}
+
+		[Fact]
+		public void TheRunnerHintFollowsTheRaceHintUntilARunnerIsPicked()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners" && RaceCards().Any()));
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => HintText() == "Tap a runner to back it"));
+			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			Assert.True(Run(() => HintText() == ""));
 		}
 
 		[Fact]
@@ -92,11 +151,34 @@ namespace BelnoRix.Tests
 			Assert.False(DebugManager.IsDebugMode);
 		}
 
+		[Fact]
+		public void ARaceScenesBundleIsDownloadedOnceThenLoadedFromTheCache()
+		{
+			StartServer();
+			Server.StartRace(Server.Races.Values.First(r => r.Course.Name == "Leopardstown").Id);
+			StartGame();
+			WatchTheRunningRace();
+			Assert.Equal(new[] { "rest/Android/v60/racecourses/kempton.unity3d" }, Server.BundleDownloads);
+
+			Restart();
+			WatchTheRunningRace();
+			Assert.Single(Server.BundleDownloads);
+		}
+
+		// The running Leopardstown race's card: its in-play view goes through the loading scene, which fetches the bundle of the
+		// race's scene (Kempton's), to the racecourse.
+		private static void WatchTheRunningRace()
+		{
+			Assert.True(Run(() => RaceCards().Any()));
+			UICamera.Click(Child(RaceCards().First(c => Label(c, "racecourseNameLabel").text == "Leopardstown"), "button"));
+			Assert.True(Run(() => Find<RaceCourse3DView>() != null));
+			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
+		}
+
 		// The game started again on this device, as the next run of the app.
 		private void Restart()
 		{
-			EngineLoop.Reset();
-			Scenes.Register();
+			NewLaunch();
 			StartGame();
 		}
 

@@ -49,6 +49,10 @@ namespace GameServer
 		public List<Bet> Bets { get; } = new List<Bet>();
 		public SortedDictionary<long, Race> Races { get; } = new SortedDictionary<long, Race>();
 		public HashSet<string> PurchaseTokens { get; } = new HashSet<string>();
+		/// <summary>The paths of the asset bundles downloaded, one entry a download.</summary>
+		public List<string> BundleDownloads { get; } = new List<string>();
+		// A blank PNG of one pixel.
+		private static readonly byte[] BlankPicture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAQAAAC1HAwCAAAAC0lEQVR42mNkYAAAAAYAAjCB0C8AAAAASUVORK5CYII=");
 		/// <summary>The whole minute at or after the start; race templates count their offsets from it.</summary>
 		public DateTime Origin { get; }
 		public int Port { get; private set; }
@@ -202,6 +206,18 @@ namespace GameServer
 			if (command != null && command.StartsWith("racecoursecontexts/"))
 				command = "racecoursecontexts/";
 			JsonObject answer = null;
+			// An asset bundle: a few bytes naming it (the stand-in's engine makes a blank bundle of any bytes).
+			var bundle = path.EndsWith(".unity3d");
+			// The game's pictures (racecourse icons and the like): art that is missing here, a blank picture each.
+			var picture = path.EndsWith(".png");
+			if (picture)
+				answer = new JsonObject();
+			if (bundle)
+			{
+				lock (Sync)
+					BundleDownloads.Add(path);
+				answer = new JsonObject();
+			}
 			if (command != null && routes.TryGetValue(command, out var handler))
 			{
 				JsonObject request = null;
@@ -232,7 +248,7 @@ namespace GameServer
 					}
 				}
 			}
-			var bytes = Encoding.UTF8.GetBytes(answer != null ? answer.ToJsonString() : "{\"status\":\"NOT_FOUND\"}");
+			var bytes = picture ? BlankPicture : Encoding.UTF8.GetBytes(bundle ? path : answer != null ? answer.ToJsonString() : "{\"status\":\"NOT_FOUND\"}");
 			try
 			{
 				context.Response.StatusCode = answer != null ? 200 : 404;
@@ -442,6 +458,8 @@ namespace GameServer
 				["highlighted"] = race.Data.Highlighted, ["participantsCount"] = race.Runners.Count, ["preview"] = true,
 				["favoriteName"] = favourite.Data.Name, ["favoriteColor"] = favourite.Data.Color
 			};
+			if (race.Data.Broadcast != null)
+				answer["broadcastCode"] = race.Data.Broadcast;
 			if (race.Data.Jackpot > 0)
 				answer["jackpotData"] = new JsonObject { ["totalAmount"] = race.Data.Jackpot, ["payoff"] = race.JackpotPayoff, ["minLevelToBet"] = race.Data.MinLevelToBet };
 			if (details)
