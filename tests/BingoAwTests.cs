@@ -25,6 +25,49 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void ClickingABingoRaceOpensItAndPlacesTheBingoBet()
+		{
+			var card = OpenBingo();
+			var race = Server.Races[Server.Players[SystemInfo.deviceUniqueIdentifier].Cards[0][2]];
+
+			PlaceBet(RaceViews(card)[2], race.Runners[0].Number);
+
+			Assert.True(Run(() => Server.Bets.Any()));
+			Back();
+			var bet = Server.Bets.Single();
+			Assert.Equal((GameServer.BetType.Bingo, race.Id, race.Runners[0].Id), (bet.Type, bet.EventId, bet.ParticipantId));
+			Assert.True(Run(() => Child(RaceViews(card)[2], "estimatedWinView").activeSelf));
+			Assert.Equal((10000 - bet.Stake).ToString(), Label(Find<TopBarView>(), "coinsLabel").text);
+		}
+
+		[Fact]
+		public void AWinningBingoCardShowsItsWinAndCollectingItPays()
+		{
+			var card = OpenBingo();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			for (var i = 0; i < 9; i++)
+			{
+				var race = Server.Races[player.Cards[0][i]];
+				PlaceBet(RaceViews(card)[i], race.Runners.First(r => r.Place == 1).Number);
+				Assert.True(Run(() => Server.Bets.Count == i + 1));
+				Back();
+			}
+			foreach (var id in player.Cards[0])
+			{
+				Server.FinishRace(id);
+			}
+
+			Assert.True(Run(() => Find<BingoWinView>() != null && Label(Find<BingoWinView>(), "winAmountLabel").text != "", 30));
+			var coins = player.Coins;
+			var win = Label(Find<BingoWinView>(), "winAmountLabel").text;
+			UICamera.Click(Child(Find<BingoWinView>(), "collectButton"));
+
+			Assert.True(Run(() => player.Coins > coins));
+			Assert.Equal(win, (player.Coins - coins).ToString());
+			Assert.All(Server.Bets, b => Assert.Equal(GameServer.BetStatus.Closed, b.Status));
+		}
+
+		[Fact]
 		public void AThumbnailClickedInTheGridShowsItsCard()
 		{
 			var card = OpenBingo();
@@ -45,6 +88,62 @@ namespace BelnoRix.Tests
 			Assert.Equal(places.Count(), Pins().Count);
 			Assert.Equal(new[] { "1", "2" }, StageNumbers());
 			Assert.Equal("Restart Stage", Label(Find<AroundTheWorld.AWInfoPanelView>(), "nextStageLabel").text);
+		}
+
+		[Fact]
+		public void AnAWRacePickedOnTheGlobeGetsItsBetAndJoinsTheStage()
+		{
+			OpenAroundTheWorld();
+
+			var race = OpenRace(Pins()[0].gameObject);
+			Bet(race.Runners[0].Number);
+
+			Assert.True(Run(() => Server.Bets.Any()));
+			Assert.Equal((GameServer.BetType.AroundTheWorld, race.Id), (Server.Bets.Single().Type, Server.Bets.Single().EventId));
+			Back();
+			var stage = Find<AWStageView>();
+			Assert.True(Run(() => Label(stage, "stageNumberLabel").text == "Stage 1" && StageRaceNames(stage).SequenceEqual(new[] { race.Course.Name })));
+		}
+
+		[Fact]
+		public void AWonStageIsClosedAndThePlayerGoesOnToTheNextStage()
+		{
+			OpenAroundTheWorld();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			var race = OpenRace(Pins()[0].gameObject);
+			Bet(race.Runners.First(r => r.Place == 1).Number);
+			Assert.True(Run(() => Server.Bets.Any()));
+			Back();
+			Server.FinishRace(race.Id);
+
+			var info = Find<AroundTheWorld.AWInfoPanelView>();
+			Assert.True(Run(() => Child(info, "nextStageButton").activeSelf && Label(info, "nextStageLabel").text == "Next Stage", 30));
+			var coins = player.Coins;
+			UICamera.Click(Child(info, "nextStageButton"));
+
+			Assert.True(Run(() => player.Stage == 2));
+			Assert.True(player.Coins > coins);
+			Assert.True(Run(() => StageNumbers().SequenceEqual(new[] { "1", "2", "3" }) && Label(info, "nextStageLabel").text == "Restart Stage"));
+		}
+
+		[Fact]
+		public void AnAWGameWithALostRaceIsRestartedFromTheInfoPanel()
+		{
+			OpenAroundTheWorld();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			var race = OpenRace(Pins()[0].gameObject);
+			Bet(race.Runners.OrderBy(r => r.Place).Last().Number);
+			Assert.True(Run(() => Server.Bets.Any()));
+			Back();
+			Server.FinishRace(race.Id);
+
+			var info = Find<AroundTheWorld.AWInfoPanelView>();
+			Assert.True(Run(() => Child(info, "abortGameButton").activeSelf, 30));
+			UICamera.Click(Child(info, "abortGameButton"));
+
+			Assert.True(Run(() => player.GameStart == System.DateTime.MinValue));
+			Assert.Empty(player.StageEvents);
+			Assert.True(Run(() => !Child(info, "abortGameButton").activeSelf && !StageRaceNames(Find<AWStageView>()).Any()));
 		}
 
 		// The host's start, the Around the World game's button, and the globe's pins shown.
