@@ -34,6 +34,7 @@ namespace BelnoRix.Gui
 
         protected override void Awake()
         {
+            base.Awake();
             this.Check("priceLabel", this.priceLabel != null, LogType.Warning);
             this.Check("content", this.content != null, LogType.Warning);
             this.Check("freeLoadingIndicator", this.freeLoadingIndicator != null, LogType.Warning);

@@ -27,6 +27,7 @@ namespace BelnoRix.Gui
 
         protected override void Awake()
         {
+            base.Awake();
             this.Check("priceLabel", priceLabel != null);
 
             if (this.Check("priceString", !string.IsNullOrEmpty(priceString)))
