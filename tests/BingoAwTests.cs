@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BelnoRix.Gui;
+using P31Temp.Tbay.Common;
 using UnityEngine;
 using Xunit;
 
@@ -68,6 +69,27 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void ALostBingoRaceOffersANewBetThatTheUnpaidStoreRefuses()
+		{
+			var card = OpenBingo();
+			var race = Server.Races[Server.Players[SystemInfo.deviceUniqueIdentifier].Cards[0][0]];
+			PlaceBet(RaceViews(card)[0], race.Runners.OrderBy(r => r.Place).Last().Number);
+			Assert.True(Run(() => Server.Bets.Any()));
+			Back();
+			Server.FinishRace(race.Id);
+
+			Collect(RaceViews(card)[0].gameObject);
+			NewBingoBetView offer = null;
+			Assert.True(Run(() => (offer = Find<NewBingoBetView>()) != null && offer.gameObject.activeSelf));
+			Assert.True(Run(() => !Child(offer, "loginButton").activeSelf));
+			UICamera.Click(Child(offer, "buyButton"));
+
+			Assert.True(Run(() => NotificationClient.LastNotify != null));
+			Assert.Equal("Your 'New BINGO bet' buy has not been completed: Payment declined. Please try again.", NotificationClient.LastNotify.Message);
+			Assert.Equal(GameServer.BetStatus.Lost, Server.Bets.Single().Status);
+		}
+
+		[Fact]
 		public void AThumbnailClickedInTheGridShowsItsCard()
 		{
 			var card = OpenBingo();
@@ -131,11 +153,7 @@ namespace BelnoRix.Tests
 		{
 			OpenAroundTheWorld();
 			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
-			var race = OpenRace(Pins()[0].gameObject);
-			Bet(race.Runners.OrderBy(r => r.Place).Last().Number);
-			Assert.True(Run(() => Server.Bets.Any()));
-			Back();
-			Server.FinishRace(race.Id);
+			LoseAWRace();
 
 			var info = Find<AroundTheWorld.AWInfoPanelView>();
 			Assert.True(Run(() => Child(info, "abortGameButton").activeSelf, 30));
@@ -144,6 +162,47 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => player.GameStart == System.DateTime.MinValue));
 			Assert.Empty(player.StageEvents);
 			Assert.True(Run(() => !Child(info, "abortGameButton").activeSelf && !StageRaceNames(Find<AWStageView>()).Any()));
+		}
+
+		[Fact]
+		public void ALostAWRaceIsReplacedFreeWhileAFreeReplacementLasts()
+		{
+			OpenAroundTheWorld();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			Collect(LoseAWRace());
+
+			Assert.True(Run(() => player.FreeReplaces == 0 && !StageRaceNames(Find<AWStageView>()).Any()));
+			Assert.Equal(GameServer.BetStatus.Closed, Server.Bets.Single().Status);
+		}
+
+		[Fact]
+		public void ALostAWRaceWithoutFreeReplacementsOffersAPaidOneThatTheUnpaidStoreRefuses()
+		{
+			OpenAroundTheWorld();
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			player.FreeReplaces = 0;
+			Collect(LoseAWRace());
+			NewAWBetView offer = null;
+			Assert.True(Run(() => (offer = Find<NewAWBetView>()) != null && Child(offer, "content").activeSelf));
+			UICamera.Click(Child(offer, "buyButton"));
+
+			Assert.True(Run(() => NotificationClient.LastNotify != null));
+			Assert.Equal("Your 'New AROUND THE WORLD bet' buy has not been completed: Payment declined. Please try again.", NotificationClient.LastNotify.Message);
+			Assert.Equal(new[] { Server.Bets.Single().EventId }, player.StageEvents);
+		}
+
+		// Bets on the last runner of the first pin's race, back to the globe; the race finishes and its stage tile shows it lost.
+		private GameObject LoseAWRace()
+		{
+			var race = OpenRace(Pins()[0].gameObject);
+			Bet(race.Runners.OrderBy(r => r.Place).Last().Number);
+			Assert.True(Run(() => Server.Bets.Any()));
+			Back();
+			Server.FinishRace(race.Id);
+			AWRaceView tile = null;
+			Assert.True(Run(() => (tile = Child(Find<AWStageView>(), "grid").GetComponentInChildren<AWRaceView>()) != null
+				&& Child(tile, "raceLostView").activeSelf && !Child(tile, "canBetView").activeSelf));
+			return tile.gameObject;
 		}
 
 		// The host's start, the Around the World game's button, and the globe's pins shown.
@@ -210,6 +269,15 @@ namespace BelnoRix.Tests
 			var betting = Find<RaceBettingView>();
 			Assert.True(Run(() => betting != null && betting.RaceInfo != null));
 			return Server.Races[betting.RaceInfo.EventKey.EventId];
+		}
+
+		// Opens the finished race and collects its bets from the slip's results window.
+		private void Collect(GameObject clicked)
+		{
+			OpenRace(clicked);
+			GameObject collect = null;
+			Assert.True(Run(() => (collect = Child(Find<BettingSlipView>(), "collectButton")) != null && collect.activeInHierarchy));
+			UICamera.Click(collect);
 		}
 
 		// Picks the runner of that number in the open race and places the bet.
