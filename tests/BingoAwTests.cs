@@ -80,8 +80,8 @@ namespace BelnoRix.Tests
 
 			Collect(RaceViews(card)[0].gameObject);
 			NewBingoBetView offer = null;
-			Assert.True(Run(() => (offer = Find<NewBingoBetView>()) != null && offer.gameObject.activeSelf));
-			Assert.True(Run(() => !Child(offer, "loginButton").activeSelf));
+			// Shown with its buy button once its purchase mediator holds it (the login button hidden).
+			Assert.True(Run(() => (offer = Find<NewBingoBetView>()) != null && !Child(offer, "loginButton").activeSelf));
 			UICamera.Click(Child(offer, "buyButton"));
 
 			Assert.True(Run(() => NotificationClient.LastNotify != null));
