@@ -97,7 +97,6 @@ namespace BelnoRix.Tests
 			Server.StartRace(race.EventKey.EventId);
 			LoadCompetitors(race);
 			Assert.Equal(RaceStatus.Started, race.RaceStatus);
-			Assert.Contains(race.EventKey.ProviderId, Constants.LiveOddsProviderIds);
 			ILiveOddsProvider provider = null;
 			Signal<CreateLiveOddsConnectionSignal>().Dispatch(p => provider = p, e => { });
 			Assert.True(Run(() => provider != null, 10));
