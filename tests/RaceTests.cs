@@ -11,8 +11,9 @@ using Xunit;
 
 namespace BelnoRix.Tests
 {
-	// Watching a race from the lobby: from the betting slip's watch buttons (the horse race and the parade); the other
-	// sports' runs with the race's competitors loaded by the game's own command and the racecourse loaded as the slip does.
+	// Watching a race from the lobby: through the betting slip (its watch buttons: the horse race, the parade; an in-play
+	// race's card); the other runs with the race's competitors loaded by the game's own command and the racecourse loaded
+	// as the slip does.
 	public class RaceTests : ServerGameTest
 	{
 		[Fact]
@@ -93,7 +94,7 @@ namespace BelnoRix.Tests
 			}, 30));
 
 			Server.StartRace(race.Id);
-			Assert.True(Run(() => Find<RunnerController>() != null && Find<RunnerController>().IsRaceStarted, 60));
+			Assert.True(Run(() => Find<RunnerController>() != null && Find<RunnerController>().IsRaceStarted, 30));
 			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
 		}
 
