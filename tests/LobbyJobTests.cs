@@ -223,6 +223,25 @@ namespace BelnoRix.Tests
 				&& Rows().Any() && Rows().All(r => r.GetComponentsInChildren<UILabel>().Any(l => l.name.EndsWith("NameLabel") && l.text != ""))));
 		}
 
+		[Fact]
+		public void ARaceWithoutOddsIsNeitherListedNorOpened()
+		{
+			StartServer();
+			foreach (var race in Server.Races.Values.Where(r => r.Course.Name == "Romford"))
+			{
+				race.Data.NoOdds = true;
+			}
+			StartGame();
+			Assert.True(Run(() => Card("Kempton") != null, 20));
+			Assert.Null(Card("Romford"));
+			var refused = false;
+			Application.logMessageReceived += (message, stack, type) => refused |= message.StartsWith("Lobby failed to open deep link");
+
+			P31Temp.Tbay.Common.NotificationClient.SetDeepLinkPayload("{\"eventItemID\":\"" + FirstRace("Romford").Id + "\",\"eventType\":\"2\",\"eventProviderID\":\"1\",\"betType\":\"1\"}");
+			Assert.True(Run(() => refused, 20));
+			Assert.Null(Find<RaceBettingView>());
+		}
+
 		// The race screen's title: the racecourse and the start time.
 		private static string RaceName()
 		{

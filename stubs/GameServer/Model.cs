@@ -10,7 +10,9 @@ namespace GameServer
 		/// <summary>A live-odds race while it runs: its odds still move.</summary>
 		Started = 2,
 		Live = 3,
-		Finished = 4
+		Finished = 4,
+		/// <summary>A race before its start whose odds are not out yet.</summary>
+		NoOdds = 6
 	}
 
 	public enum BetStatus
@@ -77,7 +79,7 @@ namespace GameServer
 	{
 		public int Sport, OffsetMinutes, DurationSeconds = 90, Distance, RaceType = 1, Ground = 1, Weather = 1, MinLevelToBet = 1;
 		public string Course, Broadcast;
-		public bool Highlighted, LiveOdds;
+		public bool Highlighted, LiveOdds, NoOdds;
 		public long Jackpot;
 		public List<RunnerData> Runners = new List<RunnerData>();
 	}
@@ -114,7 +116,7 @@ namespace GameServer
 
 		public RaceStatus StatusAt(DateTime now)
 		{
-			return now >= Finish ? RaceStatus.Finished : now >= Start ? (Data.LiveOdds ? RaceStatus.Started : RaceStatus.Live) : RaceStatus.Waiting;
+			return now >= Finish ? RaceStatus.Finished : now >= Start ? (Data.LiveOdds ? RaceStatus.Started : RaceStatus.Live) : Data.NoOdds ? RaceStatus.NoOdds : RaceStatus.Waiting;
 		}
 	}
 
