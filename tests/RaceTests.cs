@@ -55,6 +55,18 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void ATrottingRaceRunsToTheFinishInTheResultOrder()
+		{
+			var race = Lobby(SportEventType.Trotting, r => true, true);
+			Watch(race, race.SceneName());
+
+			var runners = Started();
+			var finished = Finishes(runners);
+			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
+			Assert.Equal(ResultOrder(race.EventKey.EventId), finished);
+		}
+
+		[Fact]
 		public void AJumpsRacesJumpersClearTheirHurdles()
 		{
 			var race = Lobby(SportEventType.Jumping, r => true, true);
