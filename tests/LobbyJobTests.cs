@@ -115,18 +115,7 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void ABetThatReachesALevelOpensTheLevelUpWindow()
 		{
-			StartLobby();
-			OpenRace("Kempton");
-
-			UICamera.Click(Child(Row("Silver Arrow"), "button"));
-			UICamera.Click(Child(Row("Morning Glory"), "button"));
-			var slip = Find<BettingSlipView>();
-			UICamera.Click(Child(slip, "IncStakeButton"));
-			UICamera.Click(Child(slip, "IncStakeButton"));
-			UICamera.Click(Child(slip, "placeBetButton"));
-
-			var levelUp = Find<Lobby>().GetComponentInChildren<LevelUpView>(true);
-			Assert.True(Run(() => levelUp.gameObject.activeSelf));
+			var levelUp = LevelUp();
 			Assert.Equal("2", Label(levelUp, "NumLevel").text);
 			Assert.Equal("500", Label(levelUp, "LevelBonus").text);
 			Assert.Equal("2 LVL", Label(Find<TopBarView>(), "levelLabel").text);
@@ -134,6 +123,22 @@ namespace BelnoRix.Tests
 			Assert.Equal("9900", Coins());
 			levelUp.Hide();
 			Assert.True(Run(() => Coins() == "10400"));
+		}
+
+		[Fact]
+		public void ALevelUpIsSharedToFacebookWithItsPicture()
+		{
+			Facebook.Unity.FB.StandInUser = new Facebook.Unity.FB.User("fb-ann", "Ann Smith");
+			// The account allowed the game to post earlier.
+			Facebook.Unity.FB.LogInWithPublishPermissions(new[] { "publish_actions" });
+			var levelUp = LevelUp();
+
+			Assert.True(UICamera.Click(Child(levelUp, "shareButton")));
+			var share = Facebook.Unity.FB.LastFeedShare;
+			Assert.True(Run(() => (share = Facebook.Unity.FB.LastFeedShare) != null));
+			// The level-up picture, uploaded, is posted from the constants' share picture site.
+			Assert.Equal(("LEVEL UP on 'BelnoRix'", "I just had a LEVEL UP 2 on the BelnoRix App!"), (share.LinkCaption, share.LinkDescription));
+			Assert.Equal("http://fbcdn.racingapp.example/photo-1.png", share.Picture.ToString());
 		}
 
 		[Fact]
@@ -214,6 +219,22 @@ namespace BelnoRix.Tests
 			StartServer();
 			StartGame();
 			Assert.True(Run(() => Card("Kempton") != null && Card("Romford") != null, 20));
+		}
+
+		// Two runners bet at three times the least stake: level 2's experience, its window open.
+		private LevelUpView LevelUp()
+		{
+			StartLobby();
+			OpenRace("Kempton");
+			UICamera.Click(Child(Row("Silver Arrow"), "button"));
+			UICamera.Click(Child(Row("Morning Glory"), "button"));
+			var slip = Find<BettingSlipView>();
+			UICamera.Click(Child(slip, "IncStakeButton"));
+			UICamera.Click(Child(slip, "IncStakeButton"));
+			UICamera.Click(Child(slip, "placeBetButton"));
+			var levelUp = Find<Lobby>().GetComponentInChildren<LevelUpView>(true);
+			Assert.True(Run(() => levelUp.gameObject.activeSelf));
+			return levelUp;
 		}
 
 		private void OpenRace(string course)

@@ -349,32 +349,6 @@ namespace BelnoRix.Tests
 			Assert.Equal("mailto:help@belnorix.example?subject='BelnoRix'%20Support%20(%20UserID%3A%201001%2C%20Version%3A%201.0%2C%20Platform%3A%20Android%20)", Application.LastOpenedUrl);
 		}
 
-		[Fact]
-		public void ALevelUpIsSharedToFacebookWithItsPicture()
-		{
-			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
-			// The account allowed the game to post earlier.
-			FB.LogInWithPublishPermissions(new[] { "publish_actions" });
-			StartServer();
-			StartGame();
-			WaitForTheLobby();
-			// A bet of level 2's experience (the lobby slip's buttons are not yet in the scene).
-			var race = Server.Races.Values.First(r => r.Start > Server.Now.AddMinutes(2) && r.Data.Jackpot == 0);
-			var eventKey = new SportEventKey((SportEventType)race.Sport, race.Id, 1);
-			var bet = new BetRequestData(eventKey, BetType.Lobby);
-			bet.AddBetData(new SportEventItemKey(eventKey, race.Runners[0].Id), race.Runners[0].Num, race.Runners[0].Den, 100);
-			((strange.extensions.context.impl.MVCSContext)Find<LobbyContextView>().context).injectionBinder.GetInstance<PlaceBetSignal>().Dispatch(bet, 1, r => { });
-
-			var levelUp = Child(Find<Lobby>(), "levelUpView").GetComponent<LevelUpView>();
-			Assert.True(Run(() => Label(levelUp, "NumLevel").text == "2"));
-			Assert.Equal("500", Label(levelUp, "LevelBonus").text);
-			Assert.True(UICamera.Click(Child(levelUp, "shareButton")));
-			Assert.True(Run(() => FB.LastFeedShare != null));
-			// The level-up picture, uploaded, is posted from the constants' share picture site.
-			Assert.Equal(("LEVEL UP on 'BelnoRix'", "I just had a LEVEL UP 2 on the BelnoRix App!"), (FB.LastFeedShare.LinkCaption, FB.LastFeedShare.LinkDescription));
-			Assert.Equal("http://fbcdn.racingapp.example/photo-1.png", FB.LastFeedShare.Picture.ToString());
-		}
-
 		// The lobby's pop-up windows on screen.
 		private static IEnumerable<string> Shown()
 		{
