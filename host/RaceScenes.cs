@@ -39,7 +39,7 @@ namespace BelnoRix.Host
 			ring.close = true;
 			for (var i = 0; i < 4; i++)
 			{
-				var point = Child(ring.gameObject, "Point").AddComponent<BezierPoint>();
+				var point = Scenes.Child(ring.gameObject, "Point").AddComponent<BezierPoint>();
 				var angle = i * Mathf.PI / 2f;
 				point.position = new Vector3(Mathf.Sin(angle), 0f, -Mathf.Cos(angle)) * 6f;
 				var tangent = new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * 3.3f;
@@ -51,8 +51,8 @@ namespace BelnoRix.Host
 			var root = new GameObject("ParadeRing");
 			root.SetActive(false);
 			root.AddComponent<ParadeContextView>();
-			var info = Child(root, "ParadeRunnerInfoController").AddComponent<ParadeRunnerInfoController>();
-			var parade = Child(root, "ParadeController");
+			var info = Scenes.Child(root, "ParadeRunnerInfoController").AddComponent<ParadeRunnerInfoController>();
+			var parade = Scenes.Child(root, "ParadeController");
 			parade.AddComponent<ParadeMovementController>();
 			var controller = parade.AddComponent<ParadeController>();
 			Scenes.Set(controller, "paradeCamera", cameraController);
@@ -67,7 +67,7 @@ namespace BelnoRix.Host
 			}
 			Scenes.Set(controller, "paradeRannerPrefab", runner);
 			// It hands on to the race through the loading scene, which fetches the race scene's bundles first.
-			var sceneLoader = Child(root, "SceneLoader").AddComponent<UnityLibrary.Debugging.SceneNGUILoader>();
+			var sceneLoader = Scenes.Child(root, "SceneLoader").AddComponent<UnityLibrary.Debugging.SceneNGUILoader>();
 			Scenes.Set(sceneLoader, "intermidiateSceneName", "Loading");
 			Scenes.Set(controller, "sceneLoader", sceneLoader);
 			root.SetActive(true);
@@ -80,15 +80,15 @@ namespace BelnoRix.Host
 			var root = new GameObject("RaceContexts");
 			root.SetActive(false);
 			var selector = root.AddComponent<RaceContextViewSelector>();
-			var mappings = (IList)Get(selector, "raceContextMappings");
+			var mappings = (IList)Scenes.Get(selector, "raceContextMappings");
 			mappings.Add(Mapping(selector, Sport<HorseRaceContextView, HorseRaceController, HorseRunnerController, HorseHerdNavigator, HorseNavMeshRunner, HorseRunnerAnimatorController>(root), SportEventType.HorseRacing));
 			var greyhounds = Sport<GreyhoundRaceContextView, GreyhoundRaceController, GreyhoundRunnerController, HerdNavigator, GreyhoundNavMeshRunner, GreyhoundRunnerAnimatorController>(root);
 			Scenes.Set(((GreyhoundRaceContextView)greyhounds).RunnerController, "rabbit", Lure(root));
 			mappings.Add(Mapping(selector, greyhounds, SportEventType.Greyhounds));
 			var trotting = Sport<TrottingRaceContextView, TrottingRaceController, TrottingRunnerController, HorseHerdNavigator, TrottingNavMeshRunner, TrottingRunnerAnimatorController>(root);
-			Scenes.Set(trotting, "mainCameraController", Child(trotting.gameObject, "RaceCameras").AddComponent<CameraController>());
+			Scenes.Set(trotting, "mainCameraController", Scenes.Child(trotting.gameObject, "RaceCameras").AddComponent<CameraController>());
 			StartingCar(((TrottingRaceContextView)trotting).RunnerController, root);
-			Child(trotting.gameObject, "FirstPersonCameras").AddComponent<FirstPersonCameraController>();
+			Scenes.Child(trotting.gameObject, "FirstPersonCameras").AddComponent<FirstPersonCameraController>();
 			mappings.Add(Mapping(selector, trotting, SportEventType.Trotting));
 			mappings.Add(Mapping(selector, Sport<JumpsRaceContextView, JumpsRaceController, JumpsRunnerController, HorseHerdNavigator, JumpsNavMeshRunner, JumpsRunnerAnimatorController>(root), SportEventType.Jumping));
 			root.SetActive(true);
@@ -101,7 +101,7 @@ namespace BelnoRix.Host
 		private static void FillRace3DView()
 		{
 			var prefab = Resources.Load<Race3DView>("Prefabs/Race3DView");
-			var started = (List<GameObject>)Get(prefab, "startedUiPrefabs");
+			var started = (List<GameObject>)Scenes.Get(prefab, "startedUiPrefabs");
 			if (started.Count > 0)
 			{
 				return;
@@ -109,24 +109,24 @@ namespace BelnoRix.Host
 			Scenes.Set(prefab, "inplayBettingControllerPath", "Prefabs/InplayBettingController");
 			// The slot machine waits inactive in its prefab until the race has started; its reels show a runner with the
 			// sport's in-play competitor view.
-			var slots = (Component)Get(Resources.Load<InplayBettingController>("Prefabs/InplayBettingController"), "rcbView");
+			var slots = (Component)Scenes.Get(Resources.Load<InplayBettingController>("Prefabs/InplayBettingController"), "rcbView");
 			slots.gameObject.SetActive(false);
-			var reel = Get(slots, "randomCompetitorPrefab");
-			var cells = (IList)Get(reel, "inplayCompetorViewMap");
+			var reel = Scenes.Get(slots, "randomCompetitorPrefab");
+			var cells = (IList)Scenes.Get(reel, "inplayCompetorViewMap");
 			foreach (var cell in new[] { (SportEventType.HorseRacing, typeof(InplayHorseCompetitorView)), (SportEventType.Greyhounds, typeof(InplayCompetitorViewBase)),
 				(SportEventType.Trotting, typeof(InplayTrottingCompetitorView)), (SportEventType.Jumping, typeof(InplayJumpingCompetitorView)) })
 			{
 				var mapping = System.Activator.CreateInstance(cells.GetType().GetGenericArguments()[0], true);
 				var view = Resources.Load("Prefabs/" + cell.Item2.Name, cell.Item2);
-				((UITexture)Get(view, "colorationTexture")).material = new Material((Shader)null);
+				((UITexture)Scenes.Get(view, "colorationTexture")).material = new Material((Shader)null);
 				Scenes.Set(mapping, "key", cell.Item1);
 				Scenes.Set(mapping, "value", view);
 				cells.Add(mapping);
 			}
-			Object.DestroyImmediate(((Component)Get(prefab, "raceCourse3DView")).gameObject);
+			Object.DestroyImmediate(((Component)Scenes.Get(prefab, "raceCourse3DView")).gameObject);
 			var course = Resources.Load<RaceCourse3DView>("Prefabs/RaceCourse3DView");
 			// Its back button (NGUI's onClick calls Back).
-			Child(course.gameObject, "backButton").AddComponent<UIButton>().onClick.Add(new EventDelegate(course, "Back"));
+			Scenes.Child(course.gameObject, "backButton").AddComponent<UIButton>().onClick.Add(new EventDelegate(course, "Back"));
 			Scenes.Set(prefab, "raceCourse3DView", course);
 			started.Add(Resources.Load<GameObject>("Prefabs/FrontRunnersView"));
 			started.Add(Resources.Load<GameObject>("Prefabs/CircleRaceProgressView"));
@@ -137,12 +137,12 @@ namespace BelnoRix.Host
 			where TView : RaceContextViewBase where TRace : RaceController where TRunners : RunnerController where TNavigator : HerdNavigator
 			where TRunner : Runner where TAnimator : RunnerAnimatorController
 		{
-			var view = Child(root, typeof(TView).Name).AddComponent<TView>();
-			var runners = Child(view.gameObject, typeof(TRunners).Name);
+			var view = Scenes.Child(root, typeof(TView).Name).AddComponent<TView>();
+			var runners = Scenes.Child(view.gameObject, typeof(TRunners).Name);
 			Scenes.Set(runners.AddComponent<TNavigator>(), "speedCurves", SpeedCurves());
 			var runnerController = runners.AddComponent<TRunners>();
 			Scenes.Set(runnerController, "runnerPrefab", RunnerPrefab<TRunner, TAnimator>());
-			Scenes.Set(view, "raceController", Child(view.gameObject, typeof(TRace).Name).AddComponent<TRace>());
+			Scenes.Set(view, "raceController", Scenes.Child(view.gameObject, typeof(TRace).Name).AddComponent<TRace>());
 			Scenes.Set(view, "runnerController", runnerController);
 			return view;
 		}
@@ -158,7 +158,7 @@ namespace BelnoRix.Host
 				{
 					prefab.gameObject.AddComponent<TAnimator>();
 				}
-				((Component)Get(prefab, "firstPersonCamera")).gameObject.SetActive(false);
+				((Component)Scenes.Get(prefab, "firstPersonCamera")).gameObject.SetActive(false);
 				prefab.gameObject.AddComponent<BoxCollider>();
 				prefab.gameObject.AddComponent<Rigidbody>();
 			}
@@ -184,10 +184,10 @@ namespace BelnoRix.Host
 				car.gameObject.AddComponent<BoxCollider>();
 				car.gameObject.AddComponent<Rigidbody>();
 			}
-			var track = Child(root, "StartingCarTrack").AddComponent<BezierCurve>();
+			var track = Scenes.Child(root, "StartingCarTrack").AddComponent<BezierCurve>();
 			foreach (var z in new[] { -100f, TrackLength * 3f })
 			{
-				var point = Child(track.gameObject, "Point").AddComponent<BezierPoint>();
+				var point = Scenes.Child(track.gameObject, "Point").AddComponent<BezierPoint>();
 				point.position = new Vector3(0f, 0f, z);
 				point.handle1 = Vector3.back;
 				point.handle2 = Vector3.forward;
@@ -200,15 +200,15 @@ namespace BelnoRix.Host
 		// The greyhounds' lure on its rail: from behind the stalls to past the finish line, starting a little way along.
 		private static Rabbit Lure(GameObject root)
 		{
-			var rail = Child(root, "LureRail").AddComponent<BezierCurve>();
+			var rail = Scenes.Child(root, "LureRail").AddComponent<BezierCurve>();
 			foreach (var z in new[] { -10f, TrackLength + 60f })
 			{
-				var point = Child(rail.gameObject, "Point").AddComponent<BezierPoint>();
+				var point = Scenes.Child(rail.gameObject, "Point").AddComponent<BezierPoint>();
 				point.position = new Vector3(-2f, 0f, z);
 				point.handle1 = Vector3.back;
 				point.handle2 = Vector3.forward;
 			}
-			var rabbit = Child(root, "Rabbit").AddComponent<Rabbit>();
+			var rabbit = Scenes.Child(root, "Rabbit").AddComponent<Rabbit>();
 			Scenes.Set(rabbit, "traectoryCurve", rail);
 			Scenes.Set(rabbit, "startPos", 0.01f);
 			return rabbit;
@@ -228,13 +228,13 @@ namespace BelnoRix.Host
 		{
 			var track = new GameObject("Track");
 			track.SetActive(false);
-			var start = Child(track, "StartPoints");
+			var start = Scenes.Child(track, "StartPoints");
 			if (jumps)
 			{
-				var obstacles = Child(track, "Obstacles");
+				var obstacles = Scenes.Child(track, "Obstacles");
 				foreach (var z in new[] { TrackLength / 3f, TrackLength * 2f / 3f })
 				{
-					var hurdle = Child(obstacles, "Hurdle");
+					var hurdle = Scenes.Child(obstacles, "Hurdle");
 					hurdle.transform.position = new Vector3(0f, 0f, z);
 					hurdle.tag = "Hurdle";
 					var collider = hurdle.AddComponent<BoxCollider>();
@@ -248,22 +248,22 @@ namespace BelnoRix.Host
 				Scenes.Set(hurdleRace, "RaceTypeId", 2);
 				Scenes.Set(hurdleRace, "StartPoints", start);
 				Scenes.Set(hurdleRace, "Obstacles", obstacles);
-				Scenes.Set(hurdleRace, "Cameras", Child(track, "Cameras"));
+				Scenes.Set(hurdleRace, "Cameras", Scenes.Child(track, "Cameras"));
 				var races = System.Array.CreateInstance(hurdleRace.GetType(), 1);
 				races.SetValue(hurdleRace, 0);
 				Scenes.Set(track.AddComponent<JumpsTrackData>(), "raceDataList", races);
 			}
-			start = Child(start, "StartPoint");
+			start = Scenes.Child(start, "StartPoint");
 			start.tag = "StartPoint";
 			var gate = start.AddComponent<BoxCollider>();
 			gate.isTrigger = true;
 			gate.size = new Vector3(40f, 4f, 2f);
 			var startPoint = start.AddComponent<StartPoint2>();
 			Scenes.Set(startPoint, "distance", TrackLength);
-			var waypoint = Child(track, "Waypoint");
+			var waypoint = Scenes.Child(track, "Waypoint");
 			waypoint.transform.position = new Vector3(5f, 0f, TrackLength / 2f);
-			((List<GameObject>)Get(startPoint, "wayPoints")).Add(waypoint);
-			var finish = Child(track, "Finish");
+			((List<GameObject>)Scenes.Get(startPoint, "wayPoints")).Add(waypoint);
+			var finish = Scenes.Child(track, "Finish");
 			finish.transform.position = new Vector3(0f, 0f, TrackLength);
 			Scenes.Set(startPoint, "particularFinish", finish.AddComponent<Finish>());
 			if (!jumps)
@@ -271,26 +271,6 @@ namespace BelnoRix.Host
 				track.AddComponent<TrackData>();
 			}
 			return track;
-		}
-
-		private static GameObject Child(GameObject parent, string name)
-		{
-			var child = new GameObject(name);
-			child.transform.SetParent(parent.transform, false);
-			return child;
-		}
-
-		private static object Get(object target, string field)
-		{
-			for (var type = target.GetType(); type != null; type = type.BaseType)
-			{
-				var info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-				if (info != null)
-				{
-					return info.GetValue(target);
-				}
-			}
-			throw new System.MissingFieldException(target.GetType().Name, field);
 		}
 	}
 }
