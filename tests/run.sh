@@ -5,12 +5,14 @@ set -u
 cd "$(dirname "$0")/.."
 dotnet build BelnoRix.slnx -nologo -v q -clp:NoSummary || exit 1
 tests=$(dotnet test tests/Tests.csproj --no-build --list-tests -nologo | sed -n 's/^    //p')
+log=$(mktemp)
+trap 'rm -f "$log"' EXIT
 passed=0; failed=0
 for t in $tests; do
-	if dotnet test tests/Tests.csproj --no-build -nologo --filter "FullyQualifiedName=$t" > /tmp/belnorix-test.log 2>&1; then
+	if dotnet test tests/Tests.csproj --no-build -nologo --filter "FullyQualifiedName=$t" > "$log" 2>&1; then
 		passed=$((passed + 1)); echo "passed $t"
 	else
-		failed=$((failed + 1)); echo "FAILED $t"; grep -A20 "Error Message" /tmp/belnorix-test.log | head -30
+		failed=$((failed + 1)); echo "FAILED $t"; grep -A20 "Error Message" "$log" | head -30
 	fi
 done
 echo "$passed passed, $failed failed"
