@@ -12,7 +12,7 @@ using Xunit;
 
 namespace BelnoRix.Tests
 {
-	// Each test gets a fresh engine and its own persistent data folder (PlayerPrefs, caches, OBB files).
+	// Each test gets a fresh engine and its own persistent data folder (PlayerPrefs, caches); the expansion (OBB) files are the shipped ones.
 	public abstract class GameTest : IDisposable
 	{
 		// Kept: their finalizers would call back into an earlier game.
@@ -24,6 +24,8 @@ namespace BelnoRix.Tests
 		{
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+			// The device's expansion files, as an app installed from the store has them.
+			Environment.SetEnvironmentVariable("OBB_PATH", Path.Combine(AppContext.BaseDirectory, "GooglePlayDownloader"));
 			NewLaunch();
 		}
 

@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using BelnoRix.Gui;
+using BelnoRix.Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityLibrary.Obb;
@@ -6,32 +9,39 @@ using Xunit;
 
 namespace BelnoRix.Tests
 {
-	public class ObbGateTests : GameTest
+	// The start-up gate, the build's first scene: it checks the device's expansion (OBB) files, then loads the lobby.
+	public class ObbGateTests : ServerGameTest
 	{
 		[Fact]
-		public void WithTheExpansionFilesTheMainSceneLoads()
+		public void WithTheExpansionFilesTheStartPassesTheGateToTheLoggedInLobby()
 		{
-			var obb = Path.Combine(DataPath, "obb");
-			Directory.CreateDirectory(obb);
-			File.WriteAllText(Path.Combine(obb, "main.1." + Application.identifier + ".obb"), "main");
-			File.WriteAllText(Path.Combine(obb, "patch.1." + Application.identifier + ".obb"), "patch");
+			StartServer();
+			Scenes.Start();
+			EngineLoop.Step();
+			Assert.Equal("Obb", SceneManager.GetActiveScene().name);
+			Assert.NotNull(Find<ObbDownloader>());
 
-			SceneManager.LoadScene("Obb");
-			EngineLoop.Step(3);
-
-			Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Lobby" && Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
 			Assert.Null(Find<ObbDownloader>());
 		}
 
 		[Fact]
-		public void WithoutThemTheViewShowsTheError()
+		public void WithoutThemTheGateShowsItsErrorAndStays()
 		{
-			SceneManager.LoadScene("Obb");
-			EngineLoop.Step(3);
+			var empty = Path.Combine(DataPath, "obb");
+			Directory.CreateDirectory(empty);
+			Environment.SetEnvironmentVariable("OBB_PATH", empty);
+			StartServer();
+			Scenes.Start();
+			EngineLoop.Step(30);
 
 			var gate = Find<ObbDownloader>();
+			Assert.Equal("Obb", SceneManager.GetActiveScene().name);
 			Assert.Equal("Failed to fetch OBB. Please make sure you're connected to the internet!", gate.Error);
-			Assert.Equal(gate.Error, gate.GetComponent<ObbDownloaderView>().GetComponentInChildren<UILabel>().text);
+			var label = gate.GetComponent<ObbDownloaderView>().GetComponentInChildren<UILabel>();
+			Assert.Equal(gate.Error, label.text);
+			Assert.True(label.gameObject.activeInHierarchy);
+			Assert.Null(Find<Lobby>());
 		}
 	}
 }

@@ -3,6 +3,8 @@ using System.Net;
 using System.Net.Sockets;
 using BelnoRix.Host;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace BelnoRix.Tests
 {
@@ -25,7 +27,8 @@ namespace BelnoRix.Tests
 		protected void StartGame()
 		{
 			Scenes.Start();
-			EngineLoop.Step();
+			// The start-up gate finds the expansion files and loads the lobby.
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == Scenes.Main));
 		}
 
 		public override void Dispose()
