@@ -61,14 +61,22 @@ namespace BelnoRix.Tests
 			StartServer();
 			StartGame();
 			Assert.True(Run(() => RaceCards().Any()));
+			// Tapped while in Bingo, a lobby loaded again.
+			UICamera.Click(GameObject.Find("BingoGameButton"));
+			Assert.True(Run(() => Find<BingoCardView>() != null));
 			var race = Server.Races.Values.Where(r => r.Sport == 1 && r.StatusAt(Server.Now) == GameServer.RaceStatus.Waiting).OrderBy(r => r.Start).First();
 			var lobby = Find<Lobby>();
+			int reloads = 0, tracked = 0;
+			SceneManager.sceneLoaded += (scene, mode) => reloads += scene.name == Scenes.Main ? 1 : 0;
+			Application.logMessageReceived += (message, stack, type) => tracked += message.StartsWith("NotificationClient deep link:") ? 1 : 0;
 
 			NotificationClient.SetDeepLinkPayload("{\"eventItemID\":\"" + race.Id + "\",\"eventType\":\"1\",\"eventProviderID\":\"1\",\"betType\":\"1\"}");
 
 			Assert.True(Run(() => lobby == null && Find<RaceBettingView>() != null && RaceName() != ""));
 			Assert.Equal(race.Course.Name + race.Start.ToLocalTime().ToString(" HH:mm"), RaceName());
 			Assert.Equal(BetType.Lobby, Lobby.betType);
+			EngineLoop.Step(30);
+			Assert.Equal((1, 1), (reloads, tracked));
 		}
 
 		[Fact]

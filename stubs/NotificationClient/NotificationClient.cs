@@ -16,7 +16,6 @@ namespace P31Temp.Tbay.Common
 		private static string deepLinkPayload;
 
 		public sealed record Notify(string Title, string Message);
-		public sealed record Question(string Id, string Title, string Message, string Button1, string Button2, string Button3);
 
 		/// <summary>
 		/// The native side's callbacks; raised on the frame loop.
@@ -34,7 +33,6 @@ namespace P31Temp.Tbay.Common
 			internal static void Registered(string id) { onRegistered?.Invoke(id); }
 			internal static void Error(string error) { onError?.Invoke(error); }
 			internal static void DeepLink(string payload) { onDeepLink?.Invoke(payload); }
-			internal static void QuestionAnswer(string key, int value) { onQuestionAnswer?.Invoke(key, value); }
 		}
 
 		public static bool IsInitialized { get; private set; }
@@ -42,13 +40,7 @@ namespace P31Temp.Tbay.Common
 		public static bool IsQuestionInitialized { get { return IsInitialized; } }
 
 		public static Notify LastNotify { get; private set; }
-		public static Question LastQuestion { get; private set; }
 		public static string LastToast { get; private set; }
-
-		public static IReadOnlyDictionary<string, string> SoundMappings
-		{
-			get { return soundMappings; }
-		}
 
 		/// <summary>
 		/// A new run of the app (the engine's reset) starts with the plug-in as the device has it: nothing registered or shown.
@@ -62,12 +54,19 @@ namespace P31Temp.Tbay.Common
 			notificationsEnabled = notificationSoundEnabled = true;
 			deepLinkPayload = null;
 			LastNotify = null;
-			LastQuestion = null;
 			LastToast = null;
 		}
 
+		/// <summary>
+		/// Starts the plug-in once a run: its callers attach their handlers when this succeeds and never detach them, so a
+		/// later call (a lobby loaded again) finds it started and does not succeed.
+		/// </summary>
 		public static bool Initialize()
 		{
+			if (IsInitialized)
+			{
+				return false;
+			}
 			IsInitialized = true;
 			return true;
 		}
@@ -146,30 +145,13 @@ namespace P31Temp.Tbay.Common
 			LastToast = message;
 		}
 
-		/// <summary>
-		/// Shows the prompt; the answer comes only when a test calls AnswerQuestion.
-		/// </summary>
 		public static bool ShowQuestion(string id, string title, string message, string button1, string button2, string button3)
 		{
 			if (!IsInitialized)
 			{
 				return false;
 			}
-			LastQuestion = new Question(id, title, message, button1, button2, button3);
 			return true;
-		}
-
-		/// <summary>
-		/// For tests: the player pressed a button (1-3) of the last shown question, or closed it (-1).
-		/// </summary>
-		public static void AnswerQuestion(int value)
-		{
-			var question = LastQuestion;
-			if (question != null)
-			{
-				LastQuestion = null;
-				PluginFrameQueue.Post(() => Receiver.QuestionAnswer(question.Id, value));
-			}
 		}
 
 		/// <summary>
