@@ -115,6 +115,7 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void ABetThatReachesALevelOpensTheLevelUpWindow()
 		{
+			StartLobby();
 			var levelUp = LevelUp();
 			Assert.Equal("2", Label(levelUp, "NumLevel").text);
 			Assert.Equal("500", Label(levelUp, "LevelBonus").text);
@@ -128,17 +129,21 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void ALevelUpIsSharedToFacebookWithItsPicture()
 		{
-			Facebook.Unity.FB.StandInUser = new Facebook.Unity.FB.User("fb-ann", "Ann Smith");
-			// The account allowed the game to post earlier.
-			Facebook.Unity.FB.LogInWithPublishPermissions(new[] { "publish_actions" });
+			StartLobby();
+			// Signed in from the top bar: the Facebook stand-in's account has allowed the game to post (its data's "granted").
+			var login = Child(Find<TopBarView>(), "autentificatButton").GetComponent<UnityLibrary.Helpers.NGUI.EventButton>();
+			UICamera.Click(login.gameObject);
+			Assert.True(Run(() => !login.IsEnabled && Server.Players[SystemInfo.deviceUniqueIdentifier].SocialId != null
+				&& Find<Lobby>().BelnoRixClient.State == UnityLibrary.Network.ClientState.Connected && Card("Kempton") != null));
 			var levelUp = LevelUp();
 
 			Assert.True(UICamera.Click(Child(levelUp, "shareButton")));
 			var share = Facebook.Unity.FB.LastFeedShare;
 			Assert.True(Run(() => (share = Facebook.Unity.FB.LastFeedShare) != null));
-			// The level-up picture, uploaded, is posted from the constants' share picture site.
+			// The level-up picture, uploaded, is posted from the constants' share picture site: the game puts the site in place of
+			// what comes before the first '/' once "https://" is taken off; the stand-in's photo is on the server stand-in, over http.
 			Assert.Equal(("LEVEL UP on 'BelnoRix'", "I just had a LEVEL UP 2 on the BelnoRix App!"), (share.LinkCaption, share.LinkDescription));
-			Assert.Equal("http://fbcdn.racingapp.example/photo-1.png", share.Picture.ToString());
+			Assert.Equal("http://fbcdn.racingapp.example//127.0.0.1:" + Port + "/rest/facebook/photo-1.png", share.Picture.ToString());
 		}
 
 		[Fact]
@@ -224,7 +229,6 @@ namespace BelnoRix.Tests
 		// Two runners bet at three times the least stake: level 2's experience, its window open.
 		private LevelUpView LevelUp()
 		{
-			StartLobby();
 			OpenRace("Kempton");
 			UICamera.Click(Child(Row("Silver Arrow"), "button"));
 			UICamera.Click(Child(Row("Morning Glory"), "button"));

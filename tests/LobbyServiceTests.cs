@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using BelnoRix.Gui;
 using BelnoRix.Networking;
 using Facebook.Unity;
+using Newtonsoft.Json.Linq;
 using OnePF;
 using P31Temp.Tbay.Common;
 using UnityEngine;
@@ -22,8 +25,6 @@ namespace BelnoRix.Tests
 		public override void Dispose()
 		{
 			OpenIAB.StandInReset();
-			FB.StandInUser = null;
-			FB.StandInFriends.Clear();
 			FB.LogOut();
 			base.Dispose();
 		}
@@ -146,9 +147,8 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void SigningInFromTheSocialLoginWindowShowsTheNameAndPaysItsBonus()
+		public void SigningInFromTheTopBarShowsTheNameAndPaysTheSocialLoginBonus()
 		{
-			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
 			StartServer();
 			StartGame();
 			WaitForTheLobby();
@@ -158,24 +158,25 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => socialLogin.gameObject.activeSelf));
 			Assert.Equal("500", Label(socialLogin, "coinCountLevel").text);
 
-			EngineLoop.Step();
-			UICamera.Click(Child(socialLogin, "autentificatButton"));
+			// The device's account in the Facebook stand-in's data signs in through the login dialog.
+			var login = Child(Find<TopBarView>(), "autentificatButton");
+			UICamera.Click(login);
 			var welcomeBonus = Child(Find<WindowsManager>(), "welcomeBonusView");
 			Assert.True(Run(() => welcomeBonus.activeSelf));
-			Assert.False(Child(Find<TopBarView>(), "autentificatButton").GetComponent<EventButton>().IsEnabled);
-			Assert.Equal("Ann Smith", Label(OpenSettings(), "nameLabel").text);
+			Assert.False(login.GetComponent<EventButton>().IsEnabled);
+			Assert.Equal((string)FacebookAccounts()["user"]["name"], Label(OpenSettings(), "nameLabel").text);
 			UICamera.Click(Child(welcomeBonus.GetComponent<WelcomeBonusView>(), "collectButton"));
 			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "11500"));
 			Assert.Equal(11500, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
+			Assert.Equal((string)FacebookAccounts()["user"]["id"], Server.Players[SystemInfo.deviceUniqueIdentifier].SocialId);
 		}
 
 		[Fact]
 		public void LeadersAreListedFromTheServersScoresOnceSignedInToFacebook()
 		{
-			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
-			FB.StandInFriends.Add(new FB.User("fb-bob", "Bob Jones"));
+			var accounts = FacebookAccounts();
 			StartServer();
-			Server.Players["bobs-phone"] = new GameServer.Player { DeviceId = "bobs-phone", CustomerId = "900", SocialId = "fb-bob", Level = 4, Experience = 600 };
+			Server.Players["friends-phone"] = new GameServer.Player { DeviceId = "friends-phone", CustomerId = "900", SocialId = (string)accounts["friends"][0]["id"], Level = 4, Experience = 600 };
 			StartGame();
 			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
 
@@ -184,7 +185,7 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => Label(leaders, "statusLabel").text == "Connect to Facebook now to compete against your friends"));
 			UICamera.Click(Child(leaders, "loginButton"));
 			Assert.True(Run(() => Rows(leaders).Count() == 2));
-			Assert.Equal(new[] { "1.|Bob Jones|4", "2.|Ann Smith|1" }, Rows(leaders).Select(r => Label(r, "indexLabel").text + "|" + Label(r, "nameLabel").text + "|" + Label(r, "levelLabel").text));
+			Assert.Equal(new[] { "1.|" + accounts["friends"][0]["name"] + "|4", "2.|" + accounts["user"]["name"] + "|1" }, Rows(leaders).Select(r => Label(r, "indexLabel").text + "|" + Label(r, "nameLabel").text + "|" + Label(r, "levelLabel").text));
 		}
 
 		[Fact]
@@ -279,7 +280,6 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void AJackpotsWinnersAreAnnouncedEachOnce()
 		{
-			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
 			StartServer();
 			StartGame();
 			WaitForTheLobby();
@@ -287,13 +287,13 @@ namespace BelnoRix.Tests
 			var events = Find<JackpotEventsView>();
 			Assert.True(Run(() => events.SocialService.IsLoggedIn && events.Client.State == UnityLibrary.Network.ClientState.Connected));
 
-			// Bob and Cat back the winner of a jackpot race.
+			// A friend and an account that is no friend (both from the Facebook stand-in's data) back the winner of a jackpot race.
 			var race = Server.Races.Values.First(r => r.Data.Jackpot > 0);
-			foreach (var name in new[] { "Bob", "Cat" })
+			var winners = new[] { FacebookAccounts()["friends"][0], FacebookAccounts()["others"][0] };
+			foreach (var id in winners.Select(w => (string)w["id"]))
 			{
-				FB.StandInFriends.Add(new FB.User("fb-" + name, name));
-				Server.Players[name] = new GameServer.Player { DeviceId = name, CustomerId = name, SocialId = "fb-" + name };
-				Server.Bets.Add(new GameServer.Bet { Id = name, DeviceId = name, EventId = race.Id, ParticipantId = race.Runners.First(r => r.Place == 1).Id, Stake = 100 });
+				Server.Players[id] = new GameServer.Player { DeviceId = id, CustomerId = id, SocialId = id };
+				Server.Bets.Add(new GameServer.Bet { Id = id, DeviceId = id, EventId = race.Id, ParticipantId = race.Runners.First(r => r.Place == 1).Id, Stake = 100 });
 			}
 			Server.FinishRace(race.Id);
 			var shown = new List<string>();
@@ -306,7 +306,7 @@ namespace BelnoRix.Tests
 				}
 				return Time.realtimeSinceStartup > 55;
 			}, 120);
-			Assert.Equal(new[] { "Bob", "Cat" }, shown);
+			Assert.Equal(winners.Select(w => (string)w["name"]), shown);
 			Assert.Equal(string.Format("at '{0} {1:HH:mm}'", race.Course.Name, race.Start.ToLocalTime()), Label(events, "captionLabel").text);
 			Assert.Equal("25000", Label(events, "jackpotAmountLabel").text);
 			Assert.EndsWith(":2}]", PlayerPrefs.GetString("shownJackpotEvents"));
@@ -315,11 +315,9 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void FriendsWithAndWithoutTheAppAreListedAndInvited()
 		{
-			FB.StandInUser = new FB.User("fb-ann", "Ann Smith");
-			FB.StandInFriends.Add(new FB.User("fb-bob", "Bob Jones"));
-			FB.StandInInvitableFriends.Add(new FB.User("fb-cat", "Cat Brown"));
+			var accounts = FacebookAccounts();
 			StartServer();
-			Server.Players["bobs-phone"] = new GameServer.Player { DeviceId = "bobs-phone", CustomerId = "900", SocialId = "fb-bob", Level = 4 };
+			Server.Players["friends-phone"] = new GameServer.Player { DeviceId = "friends-phone", CustomerId = "900", SocialId = (string)accounts["friends"][0]["id"], Level = 4 };
 			StartGame();
 			WaitForTheLobby();
 
@@ -327,14 +325,14 @@ namespace BelnoRix.Tests
 			var friends = Find<SocialFriendsView>();
 			UICamera.Click(Child(friends, "loginButton"));
 			Assert.True(Run(() => Rows(friends).Count() == 2));
-			Assert.Equal(new[] { "1.|Bob Jones|4", "2.|Ann Smith|1" }, Rows(friends).Select(r => Label(r, "indexLabel").text + "|" + Label(r, "nameLabel").text + "|" + Label(r, "levelLabel").text));
+			Assert.Equal(new[] { "1.|" + accounts["friends"][0]["name"] + "|4", "2.|" + accounts["user"]["name"] + "|1" }, Rows(friends).Select(r => Label(r, "indexLabel").text + "|" + Label(r, "nameLabel").text + "|" + Label(r, "levelLabel").text));
 
 			UICamera.Click(Child(Find<Lobby>(), "InviteFriendsButton"));
-			Assert.True(Run(() => Rows(friends).Select(r => Label(r, "nameLabel").text).SequenceEqual(new[] { "Cat Brown" })));
+			Assert.True(Run(() => Rows(friends).Select(r => Label(r, "nameLabel").text).SequenceEqual(accounts["invitableFriends"].Select(f => (string)f["name"]))));
 			UICamera.Click(Rows(friends).Single().gameObject);
 			UICamera.Click(Child(friends, "inviteButton"));
 			Assert.True(Run(() => FB.LastAppRequest != null));
-			Assert.Equal(("Come to play 'BelnoRix'!", "Play 'BelnoRix' with me!", "fb-cat"), (FB.LastAppRequest.Message, FB.LastAppRequest.Title, FB.LastAppRequest.To.Single()));
+			Assert.Equal(("Come to play 'BelnoRix'!", "Play 'BelnoRix' with me!", (string)accounts["invitableFriends"][0]["id"]), (FB.LastAppRequest.Message, FB.LastAppRequest.Title, FB.LastAppRequest.To.Single()));
 			Assert.True(Run(() => !Rows(friends).Any()));
 		}
 
@@ -347,6 +345,13 @@ namespace BelnoRix.Tests
 			WaitForTheLobby();
 			UICamera.Click(Child(Find<AboutUsVew>(), "supportButton"));
 			Assert.Equal("mailto:help@belnorix.example?subject='BelnoRix'%20Support%20(%20UserID%3A%201001%2C%20Version%3A%201.0%2C%20Platform%3A%20Android%20)", Application.LastOpenedUrl);
+		}
+
+		// The Facebook stand-in's data file (README): the device's account ("user"), its friends with the app ("friends") and without
+		// ("invitableFriends"), and others looked up by id.
+		private static JObject FacebookAccounts()
+		{
+			return JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Facebook", "users.json")));
 		}
 
 		// The lobby's pop-up windows on screen.

@@ -1,6 +1,7 @@
-// Stand-in for the Facebook SDK's FB (Facebook.Unity): a sign-in service that is not reachable here, unless a test or the host set FB.StandInUser.
+// Stand-in for the Facebook SDK's FB (Facebook.Unity): the login dialog signs in the device's account; it, its friends and other profiles come from Facebook/users.json.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -10,29 +11,32 @@ namespace Facebook.Unity
 {
 	public static class FB
 	{
-		public const string NotAvailableError = "Facebook is not available";
 		private static readonly HashSet<string> granted = new HashSet<string>();
 		private static int lastId;
 
-		public sealed record User(string Id, string Name);
-		public sealed record AppRequestCall(string Message, IReadOnlyList<string> To, string Data, string Title);
-		public sealed record FeedShareCall(string ToId, Uri Link, string LinkName, string LinkCaption, string LinkDescription, Uri Picture, string MediaSource);
+		private sealed record User(string Id, string Name);
+		// The last request and feed dialogs, as the user would see them.
+		public sealed record AppRequestCall(string Message, IReadOnlyList<string> To, string Title);
+		public sealed record FeedShareCall(string LinkCaption, string LinkDescription, Uri Picture);
 
 		/// <summary>
-		/// The account sign-in answers for; null (the default) means Facebook cannot be reached. Set by tests or the host only.
+		/// The accounts the stand-in knows: the device's user and the permissions it granted the game earlier, the user's
+		/// friends who play the game ("me/friends") and who do not ("me/invitable_friends"), and others looked up by id.
 		/// </summary>
-		public static User StandInUser { get; set; }
-
-		/// <summary>
-		/// The signed-in user's friends who play the game ("me/friends") and who do not ("me/invitable_friends"); set by tests only.
-		/// </summary>
-		public static List<User> StandInFriends { get; } = new List<User>();
-		public static List<User> StandInInvitableFriends { get; } = new List<User>();
+		private sealed class Accounts
+		{
+			public User User { get; set; }
+			public List<string> Granted { get; set; } = new List<string>();
+			public List<User> Friends { get; set; } = new List<User>();
+			public List<User> InvitableFriends { get; set; } = new List<User>();
+			public List<User> Others { get; set; } = new List<User>();
+		}
 
 		public static AppRequestCall LastAppRequest { get; private set; }
 		public static FeedShareCall LastFeedShare { get; private set; }
 
-		public static string AppId { get; private set; } = string.Empty;
+		// No app id is set up here (the SDK reads it from its settings asset, which the project does not hold).
+		public static string AppId { get; } = string.Empty;
 		public static bool IsInitialized { get; private set; }
 
 		public static bool IsLoggedIn
@@ -40,27 +44,18 @@ namespace Facebook.Unity
 			get { return AccessToken.CurrentAccessToken != null && AccessToken.CurrentAccessToken.ExpirationTime > DateTime.UtcNow; }
 		}
 
-		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+		public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
 		{
 			IsInitialized = true;
-			if (onInitComplete != null)
-			{
-				PluginFrameQueue.Post(() => onInitComplete());
-			}
+			PluginFrameQueue.Post(() => onInitComplete());
 		}
 
-		public static void Init(string appId, InitDelegate onInitComplete = null)
-		{
-			AppId = appId ?? string.Empty;
-			Init(onInitComplete);
-		}
-
-		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			LogIn(permissions, callback);
 		}
 
-		public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+		public static void LogInWithPublishPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			LogIn(permissions, callback);
 		}
@@ -71,7 +66,7 @@ namespace Facebook.Unity
 			granted.Clear();
 		}
 
-		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
 		{
 			Answer(callback, Graph(query));
 		}
@@ -85,12 +80,11 @@ namespace Facebook.Unity
 			int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
 		{
 			var recipients = to != null ? to.ToList() : new List<string>();
-			LastAppRequest = new AppRequestCall(message, recipients, data, title);
-			var result = Unavailable();
+			LastAppRequest = new AppRequestCall(message, recipients, title);
+			var result = NotSignedIn();
 			if (IsLoggedIn)
 			{
-				var id = (++lastId).ToString();
-				result = new FBResult { RequestID = id, RawResult = new JObject { ["request"] = id, ["to"] = new JArray(recipients) }.ToString(Formatting.None) };
+				result = new FBResult { RawResult = new JObject { ["request"] = (++lastId).ToString() }.ToString(Formatting.None) };
 			}
 			Answer(callback, result);
 		}
@@ -98,66 +92,46 @@ namespace Facebook.Unity
 		public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "",
 			Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
 		{
-			LastFeedShare = new FeedShareCall(toId, link, linkName, linkCaption, linkDescription, picture, mediaSource);
-			var result = Unavailable();
+			LastFeedShare = new FeedShareCall(linkCaption, linkDescription, picture);
+			var result = NotSignedIn();
 			if (IsLoggedIn)
 			{
-				var id = string.Format("{0}_{1}", AccessToken.CurrentAccessToken.UserId, ++lastId);
-				result = new FBResult { PostId = id, RawResult = new JObject { ["id"] = id }.ToString(Formatting.None) };
-			}
-			Answer(callback, result);
-		}
-
-		private static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
-		{
-			var user = StandInUser;
-			var result = Unavailable();
-			if (user != null)
-			{
-				if (AccessToken.CurrentAccessToken == null || AccessToken.CurrentAccessToken.UserId != user.Id)
-				{
-					granted.Clear();
-				}
-				granted.Add("public_profile");
-				granted.UnionWith(permissions ?? Enumerable.Empty<string>());
-				// The token names its account before the ':', so the game server stand-in can tell whose it is (the real server asks Facebook).
-				var token = new AccessToken(user.Id + ":" + Guid.NewGuid().ToString("N"), user.Id, DateTime.UtcNow.AddDays(60), granted.ToList());
-				AccessToken.CurrentAccessToken = token;
-				result = new FBResult
-				{
-					AccessToken = token,
-					RawResult = new JObject
-					{
-						["user_id"] = token.UserId,
-						["access_token"] = token.TokenString,
-						["granted_permissions"] = new JArray(granted),
-						["expiration_timestamp"] = new DateTimeOffset(token.ExpirationTime).ToUnixTimeSeconds().ToString()
-					}.ToString(Formatting.None)
-				};
+				result = new FBResult { RawResult = new JObject { ["id"] = string.Format("{0}_{1}", AccessToken.CurrentAccessToken.UserId, ++lastId) }.ToString(Formatting.None) };
 			}
 			Answer(callback, result);
 		}
 
 		/// <summary>
+		/// The login dialog: the device's account (the data file's "user") signs in with what it granted earlier and what was asked.
+		/// </summary>
+		private static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+		{
+			var known = Known();
+			var user = known.User;
+			if (AccessToken.CurrentAccessToken == null || AccessToken.CurrentAccessToken.UserId != user.Id)
+			{
+				granted.Clear();
+				granted.UnionWith(known.Granted);
+			}
+			granted.Add("public_profile");
+			granted.UnionWith(permissions);
+			// The token names its account before the ':', so the game server stand-in can tell whose it is (the real server asks Facebook).
+			AccessToken.CurrentAccessToken = new AccessToken(user.Id + ":" + Guid.NewGuid().ToString("N"), user.Id, DateTime.UtcNow.AddDays(60));
+			Answer(callback, new FBResult());
+		}
+
+		/// <summary>
 		/// "me" answers the signed-in user's requested fields (id, name, picture, permissions; id and name by default);
+		/// "me/friends" and "me/invitable_friends" the data file's lists, "?ids=" its accounts by id;
 		/// "me/photos" and an uploaded photo answer as above; every other path answers an empty data list.
 		/// </summary>
 		private static FBResult Graph(string query)
 		{
-			if (StandInUser == null)
-			{
-				return Unavailable();
-			}
 			if (!IsLoggedIn)
 			{
-				const string message = "An active access token must be used to query information about the current user.";
-				return new FBResult
-				{
-					Error = message,
-					RawResult = new JObject { ["error"] = new JObject { ["message"] = message, ["type"] = "OAuthException", ["code"] = 2500 } }.ToString(Formatting.None)
-				};
+				return NotSignedIn();
 			}
-			query = query ?? string.Empty;
+			var known = Known();
 			var mark = query.IndexOf('?');
 			var path = (mark >= 0 ? query.Substring(0, mark) : query).Trim('/');
 			var answer = new JObject();
@@ -165,9 +139,9 @@ namespace Facebook.Unity
 			if (path.Length == 0 && ids != null)
 			{
 				// Profiles by id: each known account under its id.
-				foreach (var known in StandInFriends.Append(StandInUser).Where(u => ids.Split(',').Contains(u.Id)))
+				foreach (var account in known.Friends.Concat(known.InvitableFriends).Concat(known.Others).Append(known.User).Where(u => ids.Split(',').Contains(u.Id)))
 				{
-					answer[known.Id] = Profile(known);
+					answer[account.Id] = Profile(account);
 				}
 				return new FBResult { RawResult = answer.ToString(Formatting.None) };
 			}
@@ -175,15 +149,15 @@ namespace Facebook.Unity
 			{
 				// An uploaded photo gets an id; the photo by that id answers its one image.
 				return new FBResult { RawResult = (path == "me/photos" ? new JObject { ["id"] = "photo-" + (++lastId) }
-					: new JObject { ["images"] = new JArray(new JObject { ["width"] = 512, ["source"] = "https://graph.facebook.com/" + path + ".png" }) }).ToString(Formatting.None) };
+					: new JObject { ["images"] = new JArray(new JObject { ["width"] = 512, ["source"] = Picture(path) }) }).ToString(Formatting.None) };
 			}
 			if (path != "me")
 			{
-				var friends = path == "me/friends" ? StandInFriends : path == "me/invitable_friends" ? StandInInvitableFriends : new List<User>();
+				var friends = path == "me/friends" ? known.Friends : path == "me/invitable_friends" ? known.InvitableFriends : new List<User>();
 				answer["data"] = new JArray(friends.Select(Profile));
 				return new FBResult { RawResult = answer.ToString(Formatting.None) };
 			}
-			var user = StandInUser;
+			var user = known.User;
 			foreach (var field in Fields(mark >= 0 ? query.Substring(mark + 1) : string.Empty))
 			{
 				switch (field)
@@ -195,7 +169,7 @@ namespace Facebook.Unity
 						answer["name"] = user.Name;
 						break;
 					case "picture":
-						answer["picture"] = new JObject { ["data"] = new JObject { ["url"] = string.Format("https://graph.facebook.com/{0}/picture", user.Id), ["is_silhouette"] = true } };
+						answer["picture"] = new JObject { ["data"] = new JObject { ["url"] = Picture(user.Id) } };
 						break;
 					case "permissions":
 						answer["permissions"] = new JObject { ["data"] = new JArray(granted.Select(p => new JObject { ["permission"] = p, ["status"] = "granted" })) };
@@ -207,7 +181,25 @@ namespace Facebook.Unity
 
 		private static JObject Profile(User user)
 		{
-			return new JObject { ["id"] = user.Id, ["name"] = user.Name, ["picture"] = new JObject { ["data"] = new JObject { ["url"] = string.Format("https://graph.facebook.com/{0}/picture", user.Id) } } };
+			return new JObject { ["id"] = user.Id, ["name"] = user.Name, ["picture"] = new JObject { ["data"] = new JObject { ["url"] = Picture(user.Id) } } };
+		}
+
+		/// <summary>
+		/// A picture on this machine: the game server stand-in's blank picture (BELNORIX_SERVER_URL), or none without that setting.
+		/// </summary>
+		private static string Picture(string id)
+		{
+			var server = Environment.GetEnvironmentVariable("BELNORIX_SERVER_URL");
+			return string.IsNullOrEmpty(server) ? string.Empty : string.Format("{0}/facebook/{1}.png", server.TrimEnd('/'), Uri.EscapeDataString(id));
+		}
+
+		/// <summary>
+		/// The data file, read at each call so a run can change it: env var FACEBOOK_USERS_PATH, else Facebook/users.json beside the program.
+		/// </summary>
+		private static Accounts Known()
+		{
+			var path = Environment.GetEnvironmentVariable("FACEBOOK_USERS_PATH");
+			return JsonConvert.DeserializeObject<Accounts>(File.ReadAllText(!string.IsNullOrEmpty(path) ? path : Path.Combine(AppContext.BaseDirectory, "Facebook", "users.json")));
 		}
 
 		private static string Parameter(string parameters, string name)
@@ -250,9 +242,9 @@ namespace Facebook.Unity
 			return names;
 		}
 
-		private static FBResult Unavailable()
+		private static FBResult NotSignedIn()
 		{
-			return new FBResult { Error = NotAvailableError };
+			return new FBResult { Error = "not signed in" };
 		}
 
 		private static void Answer<T>(FacebookDelegate<T> callback, FBResult result) where T : IResult

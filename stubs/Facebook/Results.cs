@@ -1,6 +1,5 @@
 // Stand-in for the Facebook SDK's result types (Facebook.Unity: IResult and its kinds, FacebookDelegate, HttpMethod, AccessToken).
 using System;
-using System.Collections.Generic;
 
 namespace Facebook.Unity
 {
@@ -28,37 +27,31 @@ namespace Facebook.Unity
 
 	public interface ILoginResult : IResult
 	{
-		AccessToken AccessToken { get; }
 	}
 
 	public interface IAppRequestResult : IResult
 	{
-		string RequestID { get; }
 	}
 
 	public interface IShareResult : IResult
 	{
-		string PostId { get; }
 	}
 
 	internal sealed class FBResult : IGraphResult, ILoginResult, IAppRequestResult, IShareResult
 	{
 		public string Error { get; set; }
 		public string RawResult { get; set; }
-		public bool Cancelled { get; set; }
-		public AccessToken AccessToken { get; set; }
-		public string RequestID { get; set; }
-		public string PostId { get; set; }
+		// Nothing cancels here: the stand-in's dialogs have no cancel button.
+		public bool Cancelled { get; }
 	}
 
 	public class AccessToken
 	{
-		public AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions)
+		public AccessToken(string tokenString, string userId, DateTime expirationTime)
 		{
 			TokenString = tokenString;
 			UserId = userId;
 			ExpirationTime = expirationTime;
-			Permissions = permissions;
 		}
 
 		public static AccessToken CurrentAccessToken { get; internal set; }
@@ -66,6 +59,5 @@ namespace Facebook.Unity
 		public string TokenString { get; private set; }
 		public string UserId { get; private set; }
 		public DateTime ExpirationTime { get; private set; }
-		public IEnumerable<string> Permissions { get; private set; }
 	}
 }
