@@ -28,29 +28,29 @@ namespace Un4seen.Bass
 	[Flags]
 	public enum BASSFlag
 	{
-		BASS_DEFAULT = 0
+		BASS_DEFAULT
 	}
 
 	public enum BASSInit
 	{
-		BASS_DEVICE_DEFAULT = 0
+		BASS_DEVICE_DEFAULT
 	}
 
 	public enum BASSConfig
 	{
-		BASS_CONFIG_NET_PLAYLIST = 21
+		BASS_CONFIG_NET_PLAYLIST
 	}
 
 	public enum BASSStreamFilePosition
 	{
-		BASS_FILEPOS_HLS_SEGMENT = 0x10000
+		BASS_FILEPOS_HLS_SEGMENT
 	}
 
 	public enum BASSError
 	{
-		BASS_OK = 0,
-		BASS_ERROR_FILEOPEN = 2,
-		BASS_ERROR_HANDLE = 5,
-		BASS_ERROR_INIT = 8
+		BASS_OK,
+		BASS_ERROR_FILEOPEN,
+		BASS_ERROR_HANDLE,
+		BASS_ERROR_INIT
 	}
 }

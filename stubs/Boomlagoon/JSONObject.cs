@@ -55,20 +55,9 @@ namespace Boomlagoon.JSON
 			return obj;
 		}
 
-		public JSONValue this[string key]
-		{
-			get { return GetValue(key); }
-			set { values[key] = value; }
-		}
-
 		public bool ContainsKey(string key)
 		{
 			return key != null && values.ContainsKey(key);
-		}
-
-		public void Add(string key, JSONValue value)
-		{
-			values[key] = value;
 		}
 
 		public JSONValue GetValue(string key)
@@ -84,18 +73,6 @@ namespace Boomlagoon.JSON
 		{
 			var value = GetValue(key);
 			return value != null ? value.Str : string.Empty;
-		}
-
-		public double GetNumber(string key)
-		{
-			var value = GetValue(key);
-			return value != null ? value.Number : double.NaN;
-		}
-
-		public bool GetBoolean(string key)
-		{
-			var value = GetValue(key);
-			return value != null && value.Boolean;
 		}
 
 		public JSONObject GetObject(string key)

@@ -34,19 +34,6 @@ public class CameraPathAnimator : MonoBehaviour
 
 	public event Action AnimationFinishedEvent;
 
-	public bool isPlaying
-	{
-		get { return playing; }
-	}
-
-	/// <summary>
-	/// How far along the path (0..1).
-	/// </summary>
-	public float currentPercentage
-	{
-		get { return percentage; }
-	}
-
 	private void Start()
 	{
 		if (playOnStart)

@@ -37,17 +37,16 @@ public class UIToggle : MonoBehaviour
 	public static UIToggle current;
 
 	public int group;
-	public bool optionCanBeNone;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	[SerializeField] bool mIsActive;
 
-	/// <summary>In a group, an active toggle is turned off only by another turning on (unless optionCanBeNone).</summary>
+	/// <summary>In a group, an active toggle is turned off only by another turning on.</summary>
 	public bool value
 	{
 		get { return mIsActive; }
 		set
 		{
-			if (group == 0 || value || optionCanBeNone)
+			if (group == 0 || value)
 			{
 				Set(value);
 			}
@@ -103,7 +102,6 @@ public class UIInput : MonoBehaviour
 	public static UIInput current;
 
 	public List<EventDelegate> onChange = new List<EventDelegate>();
-	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 	[SerializeField] string mValue = "";
 
 	public string value
@@ -115,21 +113,11 @@ public class UIInput : MonoBehaviour
 			if (mValue != value)
 			{
 				mValue = value;
-				Notify(onChange);
+				UIInput before = current;
+				current = this;
+				EventDelegate.Execute(onChange);
+				current = before;
 			}
 		}
-	}
-
-	public void Submit()
-	{
-		Notify(onSubmit);
-	}
-
-	void Notify(List<EventDelegate> list)
-	{
-		UIInput before = current;
-		current = this;
-		EventDelegate.Execute(list);
-		current = before;
 	}
 }

@@ -1,27 +1,16 @@
-// Stand-in for NGUI's UIPanel and UIRoot (view size, clip region, depth, alpha; nothing drawn).
+// Stand-in for NGUI's UIPanel and UIRoot (view size, depth, alpha; nothing drawn).
 using System.Collections.Generic;
 using UnityEngine;
 
 public class UIPanel : UIRect
 {
-	public enum Clipping
-	{
-		None,
-		TextureMask,
-		SoftClip,
-		ConstrainButDontClip,
-	}
-
 	public delegate void OnClippingMoved(UIPanel panel);
 
 	/// <summary>This project's NGUI: raised when the clip offset moves (scrolling).</summary>
 	public event OnClippingMoved ClipMoved;
 
-	public Clipping clipping;
-	public Vector4 baseClipRegion;
 	[SerializeField] float mAlpha = 1f;
 	[SerializeField] int mDepth;
-	[SerializeField] Vector2 mClipOffset;
 
 	public override float alpha
 	{
@@ -35,22 +24,6 @@ public class UIPanel : UIRect
 		set { mDepth = value; }
 	}
 
-	public Vector2 clipOffset
-	{
-		get { return mClipOffset; }
-		set
-		{
-			if (mClipOffset != value)
-			{
-				mClipOffset = value;
-				if (ClipMoved != null)
-				{
-					ClipMoved(this);
-				}
-			}
-		}
-	}
-
 	/// <summary>The first layout places the clip region, as the panel's anchoring does on screen.</summary>
 	protected void Start()
 	{
@@ -62,18 +35,9 @@ public class UIPanel : UIRect
 		get { return GetViewSize().x; }
 	}
 
-	public float height
-	{
-		get { return GetViewSize().y; }
-	}
-
-	/// <summary>The clip region's size if clipped, else the screen in the root's virtual pixels.</summary>
+	/// <summary>The screen in the root's virtual pixels (nothing is clipped headless).</summary>
 	public Vector2 GetViewSize()
 	{
-		if (clipping != Clipping.None)
-		{
-			return new Vector2(baseClipRegion.z, baseClipRegion.w);
-		}
 		UIRoot root = GetComponentInParent<UIRoot>();
 		float adjust = root != null && Screen.height > 0 ? root.activeHeight / (float)Screen.height : 1f;
 		return new Vector2(Screen.width * adjust, Screen.height * adjust);
@@ -84,13 +48,7 @@ public class UIPanel : UIRect
 		get
 		{
 			Vector2 size = GetViewSize() * 0.5f;
-			float cx = mClipOffset.x, cy = mClipOffset.y;
-			if (clipping != Clipping.None)
-			{
-				cx += baseClipRegion.x;
-				cy += baseClipRegion.y;
-			}
-			return new[] { new Vector3(cx - size.x, cy - size.y), new Vector3(cx - size.x, cy + size.y), new Vector3(cx + size.x, cy + size.y), new Vector3(cx + size.x, cy - size.y) };
+			return new[] { new Vector3(-size.x, -size.y), new Vector3(-size.x, size.y), new Vector3(size.x, size.y), new Vector3(size.x, -size.y) };
 		}
 	}
 }

@@ -5,7 +5,6 @@ using UnityEngine;
 [RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
-	public UIProgressBar horizontalScrollBar;
 	public UIProgressBar verticalScrollBar;
 	UIPanel mPanel;
 

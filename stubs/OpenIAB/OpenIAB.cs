@@ -20,24 +20,21 @@ namespace OnePF
 		internal static void QueryInventorySucceeded(Inventory inventory) { queryInventorySucceededEvent?.Invoke(inventory); }
 		internal static void QueryInventoryFailed(string error) { queryInventoryFailedEvent?.Invoke(error); }
 		internal static void PurchaseSucceeded(Purchase purchase) { purchaseSucceededEvent?.Invoke(purchase); }
-		internal static void PurchaseFailed(int code, string error) { purchaseFailedEvent?.Invoke(code, error); }
+		// The caller reads only the message, not the store's code.
+		internal static void PurchaseFailed(string error) { purchaseFailedEvent?.Invoke(0, error); }
 		internal static void ConsumePurchaseSucceeded(Purchase purchase) { consumePurchaseSucceededEvent?.Invoke(purchase); }
 		internal static void ConsumePurchaseFailed(string error) { consumePurchaseFailedEvent?.Invoke(error); }
 	}
 
 	public static class OpenIAB
 	{
-		public const int ResultUserCanceled = 1;
-		public const int ResultItemUnavailable = 4;
-		public const int ResultError = 6;
-		public const string TestPurchased = "android.test.purchased";
-		public const string TestCanceled = "android.test.canceled";
-		public const string TestItemUnavailable = "android.test.item_unavailable";
+		public const string TestPurchased = nameof(TestPurchased);
+		public const string TestCanceled = nameof(TestCanceled);
+		public const string TestItemUnavailable = nameof(TestItemUnavailable);
 
 		private static readonly Dictionary<string, Purchase> owned = new Dictionary<string, Purchase>();
 		private static bool answerPaid;
 		private static bool initialized;
-		private static int orders;
 
 		/// <summary>
 		/// For tests only: makes the store take payment (true) or decline it (false, the default).
@@ -81,35 +78,23 @@ namespace OnePF
 			Action answer;
 			if (!initialized)
 			{
-				answer = () => OpenIABEventManager.PurchaseFailed(ResultError, "Billing service is not connected");
-			}
-			else if (sku == TestCanceled)
-			{
-				answer = () => OpenIABEventManager.PurchaseFailed(ResultUserCanceled, "User canceled");
-			}
-			else if (sku == TestItemUnavailable)
-			{
-				answer = () => OpenIABEventManager.PurchaseFailed(ResultItemUnavailable, "Item unavailable");
+				answer = () => OpenIABEventManager.PurchaseFailed("Billing service is not connected");
 			}
 			else if (owned.ContainsKey(sku))
 			{
-				answer = () => OpenIABEventManager.PurchaseFailed(7, "Item already owned");
+				answer = () => OpenIABEventManager.PurchaseFailed("Item already owned");
 			}
 			else if (!answerPaid)
 			{
-				answer = () => OpenIABEventManager.PurchaseFailed(ResultError, "Payment declined");
+				answer = () => OpenIABEventManager.PurchaseFailed("Payment declined");
 			}
 			else
 			{
-				var order = ++orders;
 				var purchase = new Purchase
 				{
 					Sku = sku,
-					OrderId = string.Format("GPA.0000-{0:D4}", order),
 					Token = Guid.NewGuid().ToString("N"),
-					DeveloperPayload = developerPayload ?? string.Empty,
-					PurchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-					AppstoreName = "com.google.play"
+					DeveloperPayload = developerPayload ?? string.Empty
 				};
 				owned[sku] = purchase;
 				answer = () => OpenIABEventManager.PurchaseSucceeded(purchase);

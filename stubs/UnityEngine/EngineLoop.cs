@@ -59,17 +59,5 @@ namespace UnityEngine
 				SceneManager.RunPendingLoad();
 			}
 		}
-
-		public static bool RunUntil(Func<bool> condition, int maxFrames)
-		{
-			for (int i = 0; ; i++)
-			{
-				if (condition())
-					return true;
-				if (i >= maxFrames)
-					return false;
-				Step();
-			}
-		}
 	}
 }

@@ -44,7 +44,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point { get; set; }
-		public float distance { get; set; }
 		public Collider collider { get; set; }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
@@ -120,33 +119,12 @@ namespace UnityEngine
 
 		private int mask;
 
-		public int value { get { return mask; } set { mask = value; } }
-
 		public static implicit operator int(LayerMask mask) { return mask.mask; }
 		public static implicit operator LayerMask(int intVal) { return new LayerMask { mask = intVal }; }
 
 		public static int NameToLayer(string layerName)
 		{
 			return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-		}
-
-		public static string LayerToName(int layer)
-		{
-			return layer >= 0 && layer < names.Length ? names[layer] : "";
-		}
-
-		public static int GetMask(params string[] layerNames)
-		{
-			int m = 0;
-			foreach (var n in layerNames)
-			{
-				int l = NameToLayer(n);
-				if (l >= 0)
-				{
-					m |= 1 << l;
-				}
-			}
-			return m;
 		}
 	}
 }

@@ -48,10 +48,8 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Set(key, (long)value); }
-		public static void SetFloat(string key, float value) { Set(key, (double)value); }
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static int GetInt(string key, int defaultValue = 0) { return (int)Get(key, (long)defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return (float)Get(key, (double)defaultValue); }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 
 		public static bool HasKey(string key)
@@ -65,15 +63,6 @@ namespace UnityEngine
 			lock (gate)
 			{
 				Prefs.Remove(key);
-				Save();
-			}
-		}
-
-		public static void DeleteAll()
-		{
-			lock (gate)
-			{
-				Prefs.Clear();
 				Save();
 			}
 		}
