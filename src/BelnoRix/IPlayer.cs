@@ -25,7 +25,12 @@ namespace BelnoRix
     {
         Invalid = 0,
         Valid = 1,
-        PreloginUndefined = 2, Passenger, NotLoggedIn, Anonymous, Guest, None
+        PreloginUndefined = 2,
+        Passenger,
+        NotLoggedIn,
+        Anonymous,
+        Guest,
+        None
     }
 
     /// <summary>

@@ -190,7 +190,7 @@ namespace BelnoRix
 								popularRacesIds.Clear();
 								foreach (var item in temp_popularRacesIds)
 								{
-									// Entries with undefined or Unknown types are dropped.
+									// Entries whose type is not defined, or is Undefined, are dropped.
 									if (Enum.IsDefined(typeof (SportEventType), (int) item.type) && (SportEventType)item.type != SportEventType.Undefined)
 									{
 										popularRacesIds.AddRange(item.events.Select(e => new SportEventKey(e)).Cast<ISportEventKey>());

@@ -43,7 +43,7 @@ namespace BelnoRix
 
 			BelnoRixClient.PlaceInPlayRndBet(IprBetRequestData, (r) =>
 			{
-				// Level-up and bet tracking both need an Ok result, a higher level and a bound
+				// Level-up and bet tracking both need a Success result, a higher level and a bound
 				// level-up signal.
 				if (r == PlaceBetResult.Success && Player.Level > lvl && LevelUpSignal != null)
 				{
