@@ -21,6 +21,9 @@ namespace BelnoRix
 		[SerializeField]
 		protected WeatherEffectManager weatherEffectManager;
 
+		[SerializeField]
+		protected CameraController cameraController;
+
 		/// <summary>
 		/// Average speed of the winner in metres per second; the winner's time is the route
 		/// length divided by it.
@@ -81,7 +84,7 @@ namespace BelnoRix
 
 		public virtual CameraController CameraController
 		{
-			get { return null; }
+			get { return cameraController; }
 		}
 
 		public abstract RunnerController RunnerController { get; }
@@ -93,6 +96,11 @@ namespace BelnoRix
 			if (!this.Check("trackData", trackData != null, LogType.Warning))
 			{
 				trackData = FindObjectOfType<TrackData>();
+			}
+
+			if (!this.Check("cameraController", cameraController != null, LogType.Warning))
+			{
+				cameraController = FindObjectOfType<CameraController>();
 			}
 		}
 
@@ -115,11 +123,42 @@ namespace BelnoRix
 			Begin(GetCompetitorTimes());
 		}
 
-		protected abstract void Begin(ICollection<RunnerController.CompetitorTime> competitorTimeList);
+		protected virtual void Begin(ICollection<RunnerController.CompetitorTime> competitorTimeList)
+		{
+			BeginRace(competitorTimeList, StartPoint, Finish);
+		}
 
-		protected abstract IRaceInfo GetCurrentRace();
+		protected virtual IRaceInfo GetCurrentRace()
+		{
+			return RaceContextData != null && RaceContextData.EventKey != null
+				? Tables.GetRecord<IRaceInfo>(RaceContextData.EventKey)
+				: null;
+		}
 
 		protected abstract ICollection<ICompetitorInfo> GetCompetitors(IRaceInfo raceInfo);
+
+		/// <summary>
+		/// The race's competitors of TTable with Runner status; keys with no record are skipped.
+		/// </summary>
+		protected ICollection<ICompetitorInfo> GetRunners<TTable>(IRaceInfo raceInfo) where TTable : UnityLibrary.Tables.BaseTable
+		{
+			if (raceInfo == null)
+			{
+				return null;
+			}
+
+			var competitors = new List<ICompetitorInfo>();
+			foreach (var competitorKey in raceInfo.CompetitorKeys)
+			{
+				var competitor = Tables.GetRecord<TTable, HorseCompetitorRecord.Info>(competitorKey);
+				if (competitor != null && competitor.Status == CompetitorStatus.Runner)
+				{
+					competitors.Add(competitor);
+				}
+			}
+
+			return competitors;
+		}
 
 		/// <summary>
 		/// The live odds provider the betting slip opened for a started race is activated for this race, so its odds
