@@ -18,7 +18,7 @@ namespace UnityLibrary.Network
 	public class HttpApi : IHttpApi
 	{
 		private static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient { Timeout = Timeout.InfiniteTimeSpan };
-		private Func<HttpMethodType, IDictionary<string, string>> getHeadersHandler;
+		protected Func<HttpMethodType, IDictionary<string, string>> getHeadersHandler;
 
 		public HttpApi()
 		{
@@ -48,7 +48,7 @@ namespace UnityLibrary.Network
 			this.getHeadersHandler = getHeadersHandler;
 		}
 
-		private IDownloadTransaction Send<T>(HttpMethodType method, string url, string postData, Func<string, IHttpError> onValidate, Action<T> onSuccess, Action<IHttpError> onError)
+		protected virtual IDownloadTransaction Send<T>(HttpMethodType method, string url, string postData, Func<string, IHttpError> onValidate, Action<T> onSuccess, Action<IHttpError> onError)
 		{
 			EventSender.InitMainThreadEvents();
 			var transaction = new Transaction(postData != null ? Encoding.UTF8.GetByteCount(postData) : 0);
@@ -99,13 +99,18 @@ namespace UnityLibrary.Network
 						Fail(caption, url, transaction, onError, response.StatusCode, string.IsNullOrEmpty(text) ? response.ReasonPhrase : string.Format("{0} // '{1}'", response.ReasonPhrase, EventSender.NormalizeMessage(text)));
 						return;
 					}
-					EventSender.SendMainThreadEvent(() => Complete(caption, url, data, text, transaction, onValidate, onSuccess, onError));
+					EventSender.SendMainThreadEvent(() => Complete(caption, url, data, text, transaction, onValidate, onSuccess,
+						error => EventSender.SendMainThreadEvent(onError, error)));
 				}
 			});
 			return transaction;
 		}
 
-		private static void Complete<T>(string caption, string url, byte[] data, string text, Transaction transaction, Func<string, IHttpError> onValidate, Action<T> onSuccess, Action<IHttpError> onError)
+		/// <summary>
+		/// Reads the reply as T (string, byte[] and Texture2D as they are, any other type from JSON) and hands it to
+		/// onSuccess, or the validation's or reading's error to fail.
+		/// </summary>
+		protected static void Complete<T>(string caption, string url, byte[] data, string text, Transaction transaction, Func<string, IHttpError> onValidate, Action<T> onSuccess, Action<IHttpError> fail)
 		{
 			object result;
 			if (typeof(T) == typeof(byte[]))
@@ -122,7 +127,7 @@ namespace UnityLibrary.Network
 				var error = onValidate != null ? onValidate(text) : null;
 				if (error != null)
 				{
-					Fail(caption, url, transaction, onError, error.Status, error.Error);
+					fail(Failed(caption, url, transaction, error.Status, error.Error));
 					return;
 				}
 				try
@@ -131,7 +136,7 @@ namespace UnityLibrary.Network
 				}
 				catch (Exception ex)
 				{
-					Fail(caption, url, transaction, onError, HttpStatusCode.SeeOther, string.Format("failed to read {0}: {1}", typeof(T).Name, ex.Message));
+					fail(Failed(caption, url, transaction, HttpStatusCode.SeeOther, string.Format("failed to read {0}: {1}", typeof(T).Name, ex.Message)));
 					return;
 				}
 			}
@@ -141,13 +146,18 @@ namespace UnityLibrary.Network
 
 		private static void Fail(string caption, string url, Transaction transaction, Action<IHttpError> onError, HttpStatusCode status, string error)
 		{
+			EventSender.SendMainThreadEvent(onError, Failed(caption, url, transaction, status, error));
+		}
+
+		protected static IHttpError Failed(string caption, string url, Transaction transaction, HttpStatusCode status, string error)
+		{
 			Debug.LogWarningFormat("{0} request '{1}' failed due to error [{2}]: '{3}'", caption, url, status, error);
 			transaction.StatusCode = status;
 			transaction.Error = error;
-			EventSender.SendMainThreadEvent(onError, (IHttpError)new HttpError(status, error));
+			return new HttpError(status, error);
 		}
 
-		private class Transaction : IDownloadTransaction
+		protected class Transaction : IDownloadTransaction
 		{
 			public readonly CancellationTokenSource Cancellation = new CancellationTokenSource();
 			private readonly ulong bytesUploaded;
@@ -162,7 +172,7 @@ namespace UnityLibrary.Network
 			public HttpStatusCode StatusCode { get; set; }
 			public bool IsCleared { get; private set; }
 			public string Error { get; set; }
-			public ulong BytesDownloaded { get; set; }
+			public virtual ulong BytesDownloaded { get; set; }
 
 			public void Clear()
 			{
@@ -176,7 +186,7 @@ namespace UnityLibrary.Network
 				EventSender.SendEvent<IDownloadTransaction>(Cleared, this);
 			}
 
-			public float Progress
+			public virtual float Progress
 			{
 				get { return IsDone ? 1 : 0; }
 			}
