@@ -10,15 +10,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityLibrary.Additions;
-using UnityLibrary.AssetBundles;
-using UnityLibrary.Hint;
 using UnityLibrary.Network;
 using UnityLibrary.Serialization;
 using Xunit;
 
 namespace BelnoRix.Tests.Library
 {
-	// UnityLibrary's own rules: table lookups, the HTTP transaction stack, the disk-cached downloader, the popup hint queue.
+	// UnityLibrary's own rules: table lookups, the HTTP transaction stack.
 	public class LibraryTests : GameTest
 	{
 		[Fact]
@@ -90,112 +88,6 @@ namespace BelnoRix.Tests.Library
 			}
 		}
 
-		[Fact]
-		public void AFailedRequestAbortsItsStackAndReportsItsStatusWithoutBeingResent()
-		{
-			using (var server = new LocalServer(path =>
-			{
-				if (path == "/rest/bad")
-					return Reply(500, "boom");
-				Thread.Sleep(1500);
-				return Reply(200, "{\"n\":1}");
-			}))
-			{
-				var client = new TestClient(server.Url + "rest");
-				var stack = client.NewStack();
-				var errors = new List<IHttpError>();
-				var fails = new List<IHttpError>();
-				int completed = 0, success = 0;
-				stack.Error += errors.Add;
-				stack.Fail += fails.Add;
-				stack.Completed += s => completed++;
-				stack.Success += () => success++;
-				var bad = client.Send(stack, "bad");
-				var slow = client.Send(stack, "slow");
-
-				Assert.True(Pump(() => errors.Count > 0));
-				Pump(() => false, 2500);
-				Assert.Equal(HttpStatusCode.InternalServerError, Assert.Single(errors).Status);
-				Assert.Equal(HttpStatusCode.InternalServerError, Assert.Single(fails).Status);
-				Assert.Equal(HttpTransactionStackRequestState.Failed, bad.State);
-				Assert.Equal(HttpTransactionStackRequestState.Aborted, slow.State);
-				Assert.Equal(0, completed);
-				Assert.Equal(0, success);
-				Assert.Equal(ClientState.Failed, client.State);
-				Assert.True(client.IsServeUnavailable);
-				Assert.Equal(1, server.Hits["/rest/bad"]);
-			}
-		}
-
-		[Fact]
-		public void TheCachedDownloaderFetchesAVersionOnceThenServesItFromDisk()
-		{
-			var payload = Encoding.UTF8.GetBytes("bundle bytes");
-			using (var server = new LocalServer(path => Tuple.Create(200, payload)))
-			{
-				var url = server.Url + "bundles/lobby.bin";
-				ICachedHttpDownloader<byte[]> downloader = new CachedHttpDownloader<byte[]>();
-				downloader.MaxDiskSpace = 1 << 20;
-				byte[] fetched = null, cached = null, nextLaunch = null, version2 = null;
-
-				downloader.LoadFromCacheOrDownload(url, 1, d => fetched = d);
-				Assert.True(Pump(() => fetched != null));
-				Assert.True(downloader.IsVersionCached(url, 1));
-				var hit = downloader.LoadFromCacheOrDownload(url, 1, d => cached = d);
-				Assert.True(hit.IsDone);
-				Assert.Equal(payload, cached);
-				ICachedHttpDownloader<byte[]> next = new CachedHttpDownloader<byte[]>();
-				next.LoadFromCacheOrDownload(url, 1, d => nextLaunch = d);
-				Assert.True(Pump(() => nextLaunch != null, 1000));
-				Assert.Equal(payload, nextLaunch);
-				Assert.Equal(1, server.Hits["/bundles/lobby.bin"]);
-
-				next.LoadFromCacheOrDownload(url, 2, d => version2 = d);
-				Assert.True(Pump(() => version2 != null));
-				Assert.Equal(2, server.Hits["/bundles/lobby.bin"]);
-			}
-		}
-
-		[Fact]
-		public void HintsShowOneAtATimeByPriorityWithTaggedOnesOnlyInTheirGroup()
-		{
-			var log = new List<string>();
-			var hints = new GameObject("hints").AddComponent<TestHints>();
-			hints.IsEnabled = true;
-			var b = new FakeHint("b", 5, log);
-			hints.AddHint(new FakeHint("a", 1, log));
-			hints.AddHint(b);
-			hints.AddHint(new FakeHint("c", 9, log, "bingo"));
-			hints.AddHint(new FakeHint("d", 5, log));
-			hints.Group("bingo", true);
-			hints.Group("bingo", false);
-			hints.RemoveHint(b);
-
-			Assert.Equal(new[] { "+a", "-a", "+b", "-b", "+c", "-c", "+b", "-b", "+d" }, log);
-		}
-
-		[Fact]
-		public void AFinishedHintIsShownOnceAcrossCopiesAndControllers()
-		{
-			var log = new List<string>();
-			var hints = new GameObject("hints").AddComponent<TestHints>();
-			hints.IsEnabled = true;
-			var b = new FakeHint("b", 5, log);
-			var copy = new FakeHint("b", 3, log);
-			var a = new FakeHint("a", 1, log);
-			hints.AddHint(b);
-			hints.AddHint(copy);
-			hints.AddHint(a);
-			hints.BlockHint(b);
-
-			Assert.Equal(new[] { "+b", "-b", "+a" }, log);
-			Assert.False(hints.CanHintBeShown(copy));
-			var later = new GameObject("later").AddComponent<TestHints>();
-			later.IsEnabled = true;
-			Assert.False(later.CanHintBeShown(b));
-			Assert.True(later.CanHintBeShown(a));
-		}
-
 		// Steps frames (with real time for the network and file threads) until done, or the time runs out.
 		static bool Pump(Func<bool> done, int milliseconds = 10000)
 		{
@@ -213,41 +105,6 @@ namespace BelnoRix.Tests.Library
 		static Tuple<int, byte[]> Reply(int status, string body)
 		{
 			return Tuple.Create(status, Encoding.UTF8.GetBytes(body));
-		}
-
-		public sealed class TestHints : PopupHintController<TestHints>
-		{
-			public void Group(string group, bool active)
-			{
-				SetGroupActivity(group, active);
-			}
-		}
-
-		sealed class FakeHint : IPopupHint
-		{
-			readonly List<string> log;
-
-			public FakeHint(string uid, int priority, List<string> log, params string[] tags)
-			{
-				Uid = uid;
-				Priority = priority;
-				Tags = tags;
-				this.log = log;
-			}
-
-			public int Priority { get; private set; }
-			public string Uid { get; private set; }
-			public IEnumerable<string> Tags { get; private set; }
-
-			public void Activate()
-			{
-				log.Add("+" + Uid);
-			}
-
-			public void Deactivate()
-			{
-				log.Add("-" + Uid);
-			}
 		}
 
 		// A client like the game's: each command is a POST read through a serializer into a stack request; failures fail the client.

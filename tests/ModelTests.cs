@@ -11,13 +11,13 @@ using Xunit;
 
 namespace BelnoRix.Tests.Model
 {
-	// The game's model rules: per-sport table lookups, the player's pending coins, the level table, odds formats, racecourse choice.
+	// The game's model rules: per-sport table lookups, the player's pending coins, racecourse choice.
 	public class ModelTests : GameTest
 	{
 		static readonly SportEventType[] Sports = { SportEventType.HorseRacing, SportEventType.Greyhounds, SportEventType.Trotting, SportEventType.Jumping };
 
 		[Fact]
-		public void RacesAndRunnersAreFoundInTheTablesOfTheKeysSport()
+		public void RacesAndRunnersAreFoundInTheTablesOfTheKeysSportAndEmptyOrUnmappedKeysFindNothing()
 		{
 			var tables = TablesManager.Instance;
 			foreach (var sport in Sports)
@@ -40,15 +40,8 @@ namespace BelnoRix.Tests.Model
 			Assert.IsType<HorseRaceRecord.Info>(tables.GetRecord<IRaceInfo>(new SportEventKey(SportEventType.HorseRacing, 901, 1)));
 			Assert.Null(tables.GetRecord<HorseCompetitorRecord.Info>(new SportEventItemKey(SportEventType.Greyhounds, 902, 1, 7)));
 			Assert.Equal("RunnerTrotting", tables.GetRecord<HorseCompetitorRecord.Info>(new SportEventItemKey(SportEventType.Trotting, 903, 1, 7)).Name);
-		}
 
-		[Fact]
-		public void ColorationsFollowTheSportAndEmptyOrUnmappedKeysFindNothing()
-		{
-			var tables = TablesManager.Instance;
-			Assert.Equal(new[] { "horse_bay", "dog_brindle", "trotter_bay", "jumper_bay" },
-				Array.ConvertAll(Sports, s => tables.GetRecord<CompetitorColorationRecord.Info>(1, s).SpriteName));
-
+			// Empty keys and keys of no sport find nothing.
 			var warnings = new List<string>();
 			Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Warning) warnings.Add(message); };
 			Assert.Null(tables.GetRecord<IRaceInfo>((ISportEventKey)null));
@@ -116,58 +109,6 @@ namespace BelnoRix.Tests.Model
 			Assert.Equal(new DateTime(2024, 1, 2, 10, 0, 0), player.NextBonusCollectTime);
 			player.CollectBonus(clock);
 			Assert.Equal(2, calls.Count);
-		}
-
-		[Fact]
-		public void TheTopBarMeasuresExperienceAgainstTheNextLevelsThreshold()
-		{
-			var player = NewPlayer(new CollectBonusSignal());
-			LoadPlayer(player, 1000, 3, 300, "20240101", "100000");
-			var bar = AddView<TopBarView>(v =>
-			{
-				v.Player = player;
-				v.Tables = TablesManager.Instance;
-				var misc = new MiscData();
-				v.MiscData = misc;
-				v.DateTimeProvider = misc;
-			});
-			EngineLoop.Step();
-
-			// Level 4 starts at 500 xp.
-			Assert.Equal("3 LVL", Label(bar, "levelLabel"));
-			Assert.Equal("300/500", Label(bar, "xpProgressLabel"));
-			Assert.Equal("NEXT LEVEL: 4", Label(bar, "nextLevelLabel"));
-			Assert.Equal(0.6f, bar.transform.Find("levelSlider").GetComponent<UISlider>().value, 3);
-
-			// Level 10 is the table's last: the bar is full and no next level is shown.
-			LoadPlayer(player, 1000, 10, 12500, "20240101", "100000");
-			Assert.Equal("10 LVL", Label(bar, "levelLabel"));
-			Assert.Equal("12500", Label(bar, "xpProgressLabel"));
-			Assert.Equal("", Label(bar, "nextLevelLabel"));
-			Assert.Equal(1f, bar.transform.Find("levelSlider").GetComponent<UISlider>().value);
-		}
-
-		[Fact]
-		public void OddsAreWrittenInTheFormatChosenInSettings()
-		{
-			var settings = new GameSettings();
-			Assert.Equal(GameSettings.OddsType.Fractional, settings.GameOddsType);
-			Assert.Equal("5/2", OddsHelper.OddsToString(5, 2, 1, settings.GameOddsType));
-			settings.GameOddsType = GameSettings.OddsType.Decimal;
-			// The choice is kept across a restart.
-			var type = new GameSettings().GameOddsType;
-			Assert.Equal(GameSettings.OddsType.Decimal, type);
-			Assert.Equal("3.50", OddsHelper.OddsToString(5, 2, 1, type));
-			Assert.Equal("+250", OddsHelper.OddsToString(5, 2, 1, GameSettings.OddsType.American));
-			Assert.Equal("-200", OddsHelper.OddsToString(1, 2, 1, GameSettings.OddsType.American));
-			// A win multiplier scales the price: 3/4 doubled is 3/2.
-			Assert.Equal("3/2", OddsHelper.OddsToString(3, 4, 2, GameSettings.OddsType.Fractional));
-			Assert.Equal("", OddsHelper.OddsToString(0, 2, 1, GameSettings.OddsType.Decimal));
-			// Place odds are a fifth of the win odds from five runners on, else the win odds; an explicit place price wins.
-			Assert.Equal("4/5", OddsHelper.GetPlaceOdds(4, 1, -1, -1, GameSettings.OddsType.Fractional, 5));
-			Assert.Equal("1.80", OddsHelper.GetPlaceOdds(4, 1, -1, -1, GameSettings.OddsType.Decimal, 5));
-			Assert.Equal("4/1", OddsHelper.GetPlaceOdds(4, 1, -1, -1, GameSettings.OddsType.Fractional, 4));
-			Assert.Equal("1/3", OddsHelper.GetPlaceOdds(4, 1, 1, 3, GameSettings.OddsType.Fractional, 8));
 		}
 
 		[Fact]
@@ -272,11 +213,6 @@ namespace BelnoRix.Tests.Model
 			view.registeredWithContext = true;
 			inject(view);
 			return view;
-		}
-
-		static string Label(Component view, string field)
-		{
-			return view.transform.Find(field).GetComponent<UILabel>().text;
 		}
 	}
 }

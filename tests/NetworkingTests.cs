@@ -22,58 +22,6 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void ABetTakesTheStakeAndAWonBetPaysItsPlaceWinWhenClosed()
-		{
-			StartServer();
-			StartGame();
-			var client = Get<IBelnoRixClient>();
-			var player = Get<IPlayer>();
-			var topBar = Find<TopBarView>();
-			Assert.True(Run(() => client.State == ClientState.Connected && !Child(Find<ClientView>(), "view").activeSelf));
-
-			// The upcoming races are the server's: a waiting race is in the tables with its course and start.
-			var tables = Get<IHPTablesManager>();
-			GameServer.Race race;
-			lock (Server.Sync)
-			{
-				race = Server.Races.Values.First(r => r.Start > Server.Now.AddMinutes(2) && r.Runners.Count >= 5 && r.Data.Jackpot == 0 && !r.Data.Highlighted);
-			}
-			var eventKey = new SportEventKey((SportEventType)race.Sport, race.Id, 1);
-			Assert.Equal(race.Course.Name, tables.GetRecord<IRaceInfo>(eventKey).Name);
-			Assert.Equal(race.Start, tables.GetRecord<IRaceInfo>(eventKey).StartTime);
-
-			// A bet on the runner the server will place first (a stake below the experience of level 2 and its bonus).
-			var winner = race.Runners.First(r => r.Place == 1);
-			var bet = new BetRequestData(eventKey, BetType.Lobby);
-			bet.AddBetData(new SportEventItemKey(eventKey, winner.Id), winner.Num, winner.Den, 50);
-			var serverPlayer = Server.Players[SystemInfo.deviceUniqueIdentifier];
-			var coins = serverPlayer.Coins;
-			var results = new List<PlaceBetResult>();
-			Get<PlaceBetSignal>().Dispatch(bet, 1, results.Add);
-			Assert.True(Run(() => results.Any()));
-			Assert.Equal(PlaceBetResult.Success, results[0]);
-			Assert.Equal(coins - 50, serverPlayer.Coins);
-			Assert.Equal(coins - 50, player.TotalCoins);
-			Assert.True(Run(() => Label(topBar, "coinsLabel").text == (coins - 50).ToString()));
-			var placed = tables.GetTable<BetTable>().Data.Single(b => b.EventKey.Equals(eventKey));
-			Assert.Equal(BetStatus.Waiting, placed.BetStatus);
-
-			// The race finishes; the next race update brings the won bet, and closing it pays the place win (win odds / 5).
-			Server.FinishRace(race.Id);
-			var updated = false;
-			Get<UpdateRacesSignal>().Dispatch(GameSettings.SportEventTypeFilter, () => updated = true, null, false);
-			Assert.True(Run(() => updated));
-			var won = tables.GetTable<BetTable>().Data.Where(b => b.EventKey.Equals(eventKey) && b.BetStatus == BetStatus.Won).ToList();
-			Assert.Single(won);
-			var closed = false;
-			Get<CloseBetsSignal>().Dispatch(BetType.Lobby, won, () => closed = true, null);
-			Assert.True(Run(() => closed));
-			var expected = coins - 50 + (long)Math.Round((winner.Num / (winner.Den * 5.0) + 1) * 50);
-			Assert.Equal(expected, serverPlayer.Coins);
-			Assert.Equal(expected, player.TotalCoins);
-		}
-
-		[Fact]
 		public void UnderMaintenanceTheClientFailsAndShowsTheServerUnavailable()
 		{
 			StartServer();

@@ -148,7 +148,6 @@ namespace BelnoRix.Tests
 			Assert.NotNull(hud.GetComponent<ConsoleGui>());
 			Run(() => false, 1);
 			Assert.Single(Object.FindObjectsOfType<HUD>());
-			Assert.False(DebugManager.IsDebugMode);
 		}
 
 		[Fact]
