@@ -17,7 +17,6 @@ namespace Un4seen.Bass
 		public int freq;
 		public int chans;
 		public BASSFlag flags;
-		public string filename;
 
 		public override string ToString()
 		{
