@@ -60,6 +60,11 @@ namespace BelnoRix.Tests
 			UICamera.Click(Child(view, "cancelButton"));
 			Assert.True(Run(() => Card("Kempton") != null && Child(Card("Kempton"), "weatherView").GetComponentInChildren<UISprite>().spriteName == "weather_sunny"));
 			Assert.Equal("ground_good", Child(Card("Kempton"), "groundView").GetComponentInChildren<UISprite>().spriteName);
+
+			// Romford's greyhounds in the rows that showed Kempton's horses: no horse or jockey stays on.
+			OpenRace("Romford");
+			Assert.Equal(6, Rows().Length);
+			Assert.DoesNotContain(Rows().SelectMany(r => r.GetComponentsInChildren<UILabel>()), l => l.name == "horseNameLabel" || l.name == "jockeyNameLabel");
 		}
 
 		[Fact]
@@ -121,8 +126,9 @@ namespace BelnoRix.Tests
 			Assert.Equal("2 LVL", Label(Find<TopBarView>(), "levelLabel").text);
 			// The stake is taken; the level bonus flies in when the window closes.
 			Assert.Equal("9900", Coins());
-			levelUp.Hide();
+			UICamera.Click(Child(levelUp, "closeButton"));
 			Assert.True(Run(() => Coins() == "10400"));
+			Assert.Equal(10400, Player().Coins);
 		}
 
 		[Fact]

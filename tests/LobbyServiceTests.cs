@@ -39,6 +39,9 @@ namespace BelnoRix.Tests
 			var store = OpenCoinStore();
 			Assert.Equal(new[] { "30000", "12000", "5500", "1000" }, Packs(store).Select(p => Label(p, "coinsLabel").text));
 			Assert.Equal("$0.99", Label(Pack(store, "1000"), "priceLabel").text);
+			// The deal of the day's tile counts down to the deal's end.
+			Assert.True(Run(() => Packs(store).Any(p => Child(p, "dealOfTheyMark").activeSelf)));
+			Assert.Matches(@"^\d\d:\d\d:\d\d$", Label(Packs(store).Single(p => Child(p, "dealOfTheyMark").activeSelf), "label").text);
 
 			UICamera.Click(Pack(store, "1000").gameObject);
 			UICamera.Click(Child(store, "buyButton"));
@@ -47,6 +50,8 @@ namespace BelnoRix.Tests
 			Assert.True(store.gameObject.activeSelf);
 			Assert.Equal("10000", Label(topBar, "coinsLabel").text);
 			Assert.Equal(10000, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
+			UICamera.Click(Child(store, "closeButton"));
+			Assert.True(Run(() => store == null));
 		}
 
 		[Fact]
@@ -154,7 +159,7 @@ namespace BelnoRix.Tests
 			WaitForTheLobby();
 			var socialLogin = Child(Find<WindowsManager>(), "facebookLoginView").GetComponent<SocialLoginBonusView>();
 			Assert.True(Run(() => Find<WelcomeView>() != null && !Child(Find<WelcomeView>(), "loadingIndicator").activeSelf));
-			Find<WelcomeView>().Close();
+			UICamera.Click(Child(Find<WelcomeView>(), "closeButton"));
 			Assert.True(Run(() => socialLogin.gameObject.activeSelf));
 			Assert.Equal("500", Label(socialLogin, "coinCountLevel").text);
 
@@ -218,17 +223,18 @@ namespace BelnoRix.Tests
 
 			Assert.True(Run(() => Find<WelcomeView>() != null && !Child(Find<WelcomeView>(), "loadingIndicator").activeSelf));
 			Assert.Equal(new[] { "WelcomeView" }, Shown());
-			Find<WelcomeView>().Close();
+			UICamera.Click(Child(Find<WelcomeView>(), "closeButton"));
 			Assert.True(Run(() => Shown().SequenceEqual(new[] { "SocialLoginBonusView" })));
 			UICamera.Click(Child(socialLogin, "playAsGuestButton"));
 			Assert.True(Run(() => Shown().SequenceEqual(new[] { "WelcomeBonusView" })));
 			Assert.Equal("1000", Label(welcomeBonus, "coinCountLevel").text);
+			Assert.Equal("Welcome to BelnoRix!\nHere is your Welcome Bonus", Label(welcomeBonus, "textLabel").text);
 			UICamera.Click(Child(welcomeBonus, "collectButton"));
 			Assert.True(Run(() => Shown().SequenceEqual(new[] { "DealOfTheDayView" }) && Label(Find<DealOfTheDayView>(), "multiplierLabel").text != ""));
 			var deal = Find<DealOfTheDayView>();
 			Assert.Equal(new[] { "x2", "11000", "FOR $4.99" }, new[] { "multiplierLabel", "coinsLabel", "priceLabel" }.Select(l => Label(deal, l).text));
 			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "11000"));
-			deal.Close();
+			UICamera.Click(Child(deal, "closeButton"));
 			Assert.True(Run(() => Shown().SequenceEqual(new[] { "CheckForUpdatesView" })));
 			UICamera.Click(Child(Find<CheckForUpdatesView>(), "closeButton"));
 			Run(() => false, 1);
@@ -252,6 +258,8 @@ namespace BelnoRix.Tests
 			Assert.Equal("Your 'Money box' buy has not been completed: Payment declined. Please try again.", NotificationClient.LastNotify.Message);
 			Assert.Equal("10000", Label(Find<TopBarView>(), "coinsLabel").text);
 			Assert.Equal(750, Server.Players[SystemInfo.deviceUniqueIdentifier].MoneyBox);
+			UICamera.Click(Child(box, "closeButton"));
+			Assert.True(Run(() => box == null));
 		}
 
 		[Fact]
@@ -345,6 +353,9 @@ namespace BelnoRix.Tests
 			Server.Data.SupportMail = "help@belnorix.example";
 			StartGame();
 			WaitForTheLobby();
+			// The settings' support panel, opened after the login, shows the player's id.
+			UICamera.Click(Child(OpenSettings(), "aboutUsButton"));
+			Assert.True(Run(() => Label(Find<AboutUsVew>(), "playetIdLabel").text == "UserID: 1001"));
 			UICamera.Click(Child(Find<AboutUsVew>(), "supportButton"));
 			Assert.Equal("mailto:help@belnorix.example?subject='BelnoRix'%20Support%20(%20UserID%3A%201001%2C%20Version%3A%201.0%2C%20Platform%3A%20Android%20)", Application.LastOpenedUrl);
 		}

@@ -20,6 +20,7 @@ namespace BelnoRix.Tests
 			Assert.Equal("1 LVL", Label(topBar, "levelLabel").text);
 
 			Assert.True(Run(() => !Child(Find<ClientView>(), "view").activeSelf && RacecourseNames().Any()));
+			Assert.False(Label(Find<ClientView>(), "label").gameObject.activeInHierarchy);
 			var upcoming = Server.Races.Values.Select(r => r.Course.Name).ToList();
 			Assert.All(RacecourseNames(), name => Assert.Contains(name, upcoming));
 		}
