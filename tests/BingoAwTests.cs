@@ -20,9 +20,23 @@ namespace BelnoRix.Tests
 			Assert.Equal(races.Select(r => r.Course.Name), RaceViews(card).Select(v => Label(v, "racecourseNameLabel").text));
 			Assert.All(RaceViews(card), v => Assert.True(Child(v, "canBetView").activeSelf));
 			var grid = Find<BingoCardGridView>();
-			Assert.Equal(2, Child(grid, "grid").GetComponentsInChildren<BingoCardThumbnailView>().Length);
+			var thumbnails = Child(grid, "grid").GetComponentsInChildren<BingoCardThumbnailView>();
+			Assert.Equal(2, thumbnails.Length);
+			// Each thumbnail marks its nine races open for bets; the card's status bar asks for the bets.
+			Assert.All(thumbnails, t => Assert.Equal(Enumerable.Repeat("CanBet", 9), t.GetComponentsInChildren<Transform>().Select(x => x.name).Where(n => System.Enum.IsDefined(typeof(RaceViewState), n))));
+			Assert.Equal("PLACE YOUR BET", Label(card, "cardStatusLabel").text);
 			Assert.True(Run(() => Find<WelcomeToBingoView>() != null && Label(Find<WelcomeToBingoView>(), "descriptionLabel").text != ""));
 			Assert.Equal("Play Racing BINGO\nwin x2!", Label(Find<WelcomeToBingoView>(), "descriptionLabel").text.Replace("\r", ""));
+
+			// Closed, the welcome shows no more, not even after a restart.
+			UICamera.Click(Child(Find<WelcomeToBingoView>(), "closeButton"));
+			Assert.True(Run(() => Find<WelcomeToBingoView>() == null));
+			NewLaunch();
+			StartGame();
+			UICamera.Click(GameObject.Find("BingoGameButton"));
+			Assert.True(Run(() => Find<BingoCardView>() != null && RaceViews(Find<BingoCardView>()).All(v => Label(v, "racecourseNameLabel").text != "")));
+			Run(() => false, 2);
+			Assert.Null(Find<WelcomeToBingoView>());
 		}
 
 		[Fact]
@@ -110,6 +124,7 @@ namespace BelnoRix.Tests
 			Assert.Equal(places.Count(), Pins().Count);
 			Assert.Equal(new[] { "1", "2" }, StageNumbers());
 			Assert.Equal("Restart Stage", Label(Find<AroundTheWorld.AWInfoPanelView>(), "nextStageLabel").text);
+			Assert.Equal("PLACE YOUR BET", Label(Find<AroundTheWorld.AWInfoPanelView>(), "statusLabel").text);
 		}
 
 		[Fact]

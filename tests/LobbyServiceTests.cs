@@ -315,6 +315,9 @@ namespace BelnoRix.Tests
 				return Time.realtimeSinceStartup > 55;
 			}, 120);
 			Assert.Equal(new[] { "Bob", "Cat" }, shown);
+			// The panel slides back after its time on screen.
+			Assert.True(Run(() => !Child(events, "movable").activeSelf));
+			Assert.True(Child(events, "jackpotWinnersView").activeSelf);
 			Assert.Equal(string.Format("at '{0} {1:HH:mm}'", race.Course.Name, race.Start.ToLocalTime()), Label(events, "captionLabel").text);
 			Assert.Equal("25000", Label(events, "jackpotAmountLabel").text);
 			Assert.EndsWith(":2}]", PlayerPrefs.GetString("shownJackpotEvents"));
