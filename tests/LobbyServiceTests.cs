@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using BelnoRix.Gui;
+using BelnoRix.Hint;
 using BelnoRix.Networking;
 using Facebook.Unity;
 using OnePF;
@@ -245,11 +246,15 @@ namespace BelnoRix.Tests
 		public void TheMoneyBoxShowsTheServersCoinsAndABuyTheStoreRefusesLeavesThem()
 		{
 			StartServer();
+			Server.Players[SystemInfo.deviceUniqueIdentifier] = new GameServer.Player { DeviceId = SystemInfo.deviceUniqueIdentifier, CustomerId = "1001", Coins = 10000, MoneyBox = 750 };
 			StartGame();
 			WaitForTheLobby();
-			Server.Players[SystemInfo.deviceUniqueIdentifier].MoneyBox = 750;
+			// With coins to recover, the money box's hint points at its button until it is clicked.
+			var hint = Find<HintPopupView>();
+			Assert.True(Run(() => string.Concat(hint.GetComponentsInChildren<UILabel>().Select(l => l.text)).Contains("You can get 750 coins NOW!")));
 
 			UICamera.Click(Child(Find<Lobby>(), "MoneyBoxButton"));
+			Assert.True(Run(() => !hint.GetComponentsInChildren<UILabel>().Any(l => l.text.Contains("MoneyBox"))));
 			Assert.True(Run(() => Find<MoneyBoxView>() != null && Label(Find<MoneyBoxView>(), "coinsLabel").text == "750"));
 			var box = Find<MoneyBoxView>();
 			Assert.Equal("OPEN FOR $2.99", Label(box, "priceLabel").text);
