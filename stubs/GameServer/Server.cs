@@ -263,7 +263,8 @@ namespace GameServer
 		}
 
 		#region Races
-		/// <summary>Creates the races of each template up to the horizon and settles the races that have finished.</summary>
+		/// <summary>Creates the races of each template up to the horizon and settles the races whose result is known: from Live on, as the
+		/// game reads a Live race (its bets closable, its result viewable).</summary>
 		private void Tick()
 		{
 			var now = Now;
@@ -278,7 +279,7 @@ namespace GameServer
 						Races[id] = NewRace(id, Data.Races[i], first.AddMinutes(k * Data.CycleMinutes));
 				}
 			}
-			foreach (var race in Races.Values.Where(r => !r.Settled && r.StatusAt(now) == RaceStatus.Finished).ToList())
+			foreach (var race in Races.Values.Where(r => !r.Settled && r.StatusAt(now) is RaceStatus.Live or RaceStatus.Finished).ToList())
 			{
 				race.Settled = true;
 				var bets = Bets.Where(b => b.EventId == race.Id && b.Status == BetStatus.Waiting).ToList();
@@ -467,7 +468,7 @@ namespace GameServer
 				answer["participants"] = Array(race.Runners.Select(r => new JsonObject
 				{
 					["participantID"] = r.Id, ["status"] = 1, ["number"] = r.Number, ["name"] = r.Data.Name, ["startNum"] = r.StartNum, ["startDenum"] = r.StartDen,
-					["endNum"] = r.Num, ["endDenum"] = r.Den, ["place"] = status == RaceStatus.Finished ? r.Place : 0, ["comment"] = true, ["color"] = r.Data.Color,
+					["endNum"] = r.Num, ["endDenum"] = r.Den, ["place"] = status is RaceStatus.Live or RaceStatus.Finished ? r.Place : 0, ["comment"] = true, ["color"] = r.Data.Color,
 					["participantName"] = r.Data.Jockey, ["silkPattern"] = r.Data.Silk, ["capColor"] = r.Data.Cap
 				}));
 			}
