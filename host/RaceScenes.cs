@@ -112,6 +112,7 @@ namespace BelnoRix.Host
 			var slots = (Component)Scenes.Get(Resources.Load<InplayBettingController>("Prefabs/InplayBettingController"), "rcbView");
 			slots.gameObject.SetActive(false);
 			var reel = Scenes.Get(slots, "randomCompetitorPrefab");
+			SlotMachine((RandomCompetitorBetView)slots, (RandomCompetitorView)reel);
 			var cells = (IList)Scenes.Get(reel, "inplayCompetorViewMap");
 			foreach (var cell in new[] { (SportEventType.HorseRacing, typeof(InplayHorseCompetitorView)), (SportEventType.Greyhounds, typeof(InplayCompetitorViewBase)),
 				(SportEventType.Trotting, typeof(InplayTrottingCompetitorView)), (SportEventType.Jumping, typeof(InplayJumpingCompetitorView)) })
@@ -127,6 +128,7 @@ namespace BelnoRix.Host
 			var course = Resources.Load<RaceCourse3DView>("Prefabs/RaceCourse3DView");
 			// Its back button (NGUI's onClick calls Back).
 			Scenes.Child(course.gameObject, "backButton").AddComponent<UIButton>().onClick.Add(new EventDelegate(course, "Back"));
+			Results(course);
 			Scenes.Set(prefab, "raceCourse3DView", course);
 			started.Add(Resources.Load<GameObject>("Prefabs/FrontRunnersView"));
 			started.Add(Resources.Load<GameObject>("Prefabs/CircleRaceProgressView"));
@@ -159,10 +161,48 @@ namespace BelnoRix.Host
 					prefab.gameObject.AddComponent<TAnimator>();
 				}
 				((Component)Scenes.Get(prefab, "firstPersonCamera")).gameObject.SetActive(false);
+				Recorder(prefab.gameObject, prefab.GetComponent<TAnimator>());
 				prefab.gameObject.AddComponent<BoxCollider>();
 				prefab.gameObject.AddComponent<Rigidbody>();
 			}
 			return prefab;
+		}
+
+		// The race course view's results window (the slip's results prefab) and the coins its collect sends flying.
+		private static void Results(RaceCourse3DView course)
+		{
+			Scenes.Set(Scenes.Get(course, "raceResults"), "prefabPath", Scenes.ResultsWindow());
+			Object.DestroyImmediate(((Component)Scenes.Get(course, "coinsFlyView")).gameObject);
+			Scenes.Set(course, "coinsFlyView", Scenes.CoinsFly(course));
+		}
+
+		// The slot machine: its lever (the button's onClick calls OnButtonClicked), the position tween that slides it in when shown
+		// and out when hidden; each reel plays one cycle's clip whose end event turns the reel on by a runner, and its spin sounds.
+		private static void SlotMachine(RandomCompetitorBetView slots, RandomCompetitorView reel)
+		{
+			((Component)Scenes.Get(slots, "button")).gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(slots, "OnButtonClicked"));
+			var slide = slots.gameObject.AddComponent<TweenPosition>();
+			slide.from = new Vector3(0f, -600f, 0f);
+			slide.duration = 0.5f;
+			Scenes.Set(slots, "slotMachineTweenPosition", slide);
+			Object.DestroyImmediate(((Component)Scenes.Get(reel, "positionAnimation")).gameObject);
+			var cycle = new AnimationClip { length = 0.1f };
+			cycle.AddEvent(new AnimationEvent { functionName = "OnCycleFinished", time = cycle.length });
+			var turn = reel.gameObject.AddComponent<Animation>();
+			turn.clip = cycle;
+			Scenes.Set(reel, "positionAnimation", turn);
+			foreach (var sound in new[] { "spinEffect", "spinFinishedEffect" })
+			{
+				Scenes.Set(reel, sound, Scenes.Child(reel.gameObject, sound).AddComponent<UnityLibrary.Effects.CompositeEffect>());
+			}
+		}
+
+		// The runner's recorder of its model's animator and root positions, replayed in slow motion after the finish.
+		private static void Recorder(GameObject runner, RunnerAnimatorController animator)
+		{
+			var recorder = runner.AddComponent<UnityLibrary.Animations.AnimationRecorder>();
+			Object.DestroyImmediate(((Component)Scenes.Get(recorder, "animator")).gameObject);
+			Scenes.Set(recorder, "animator", Scenes.Get(animator, "animator"));
 		}
 
 		// One speed curve: an even pace from the stalls to the line.

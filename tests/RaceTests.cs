@@ -11,20 +11,16 @@ using Xunit;
 
 namespace BelnoRix.Tests
 {
-	// Watching a race from the lobby: through the betting slip (its watch buttons: the horse race, the parade; an in-play
-	// race's card); the other runs with the race's competitors loaded by the game's own command and the racecourse loaded
-	// as the slip does.
+	// Watching a race as a user does: the race's card opened from the lobby and a bet placed on the slip, then the slip's watch
+	// buttons (the parade before the start, the results window's once finished) or the card of the race once Live; an in-play
+	// race's card. The live-odds test hands its race a connection (the slip opens none by itself).
 	public class RaceTests : ServerGameTest
 	{
 		[Fact]
-		public void AHorseRaceWatchedFromTheSlipsResultsRunsToTheFinishInTheResultOrder()
+		public void AHorseRaceWatchedFromTheSlipsResultsRunsToTheFinishThenItsResultsWindowCollects()
 		{
-			var race = BetOnKempton();
-			Server.FinishRace(race.Id);
-			// The slip's results window offers to watch the finished race.
-			RaceResultsView results = null;
-			Assert.True(Run(() => (results = Find<BettingSlipView>().GetComponentInChildren<RaceResultsView>()) != null && Child(results, "viewRaceButton").activeInHierarchy, 60));
-			UICamera.Click(Child(results, "viewRaceButton"));
+			var race = BetOn("Kempton", SportEventType.HorseRacing);
+			WatchFinished(race);
 
 			var runners = Started();
 			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
@@ -37,40 +33,55 @@ namespace BelnoRix.Tests
 
 			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
 			Assert.Equal(ResultOrder(race.Id), finished);
+
+			// After the replay its results window: the won bet collected, its coins fly, then the lobby shows them.
+			var replayed = false;
+			runners.ReplayStarted += () => replayed = true;
+			RaceResultsView results = null;
+			Assert.True(Run(() => (results = Find<RaceResultsView>()) != null && Child(results, "collectButton").activeInHierarchy && Label(results, "nameLabel").text != "", 60));
+			Assert.True(replayed);
+			var winner = race.Runners.First(r => r.Place == 1);
+			Assert.Equal(winner.Data.Name + "(" + winner.Number + ")", Label(results, "nameLabel").text);
+			var coins = Player().Coins;
+			UICamera.Click(Child(results, "collectButton"));
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Lobby" && Find<TopBarView>() != null, 30));
+			Assert.True(Player().Coins > coins);
+			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == Player().Coins.ToString(), 20));
+			Assert.Equal(GameServer.BetStatus.Closed, Server.Bets.Single().Status);
 		}
 
 		[Fact]
-		public void AGreyhoundRaceRunsToTheFinishAndBackReturnsToTheLobby()
+		public void AGreyhoundRaceWatchedFromItsCardOnceLiveRunsToTheFinishAndBackReturnsToTheLobby()
 		{
-			var race = Lobby(SportEventType.Greyhounds, r => true, true);
-			Watch(race, race.SceneName());
+			var race = BetOn("Romford", SportEventType.Greyhounds);
+			WatchLive(race);
 
 			var runners = Started();
 			var finished = Finishes(runners);
 			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
-			Assert.Equal(ResultOrder(race.EventKey.EventId), finished);
+			Assert.Equal(ResultOrder(race.Id), finished);
 
 			UICamera.Click(Child(Find<RaceCourse3DView>(), "backButton"));
-			Assert.True(Run(() => Find<TopBarView>() != null && Label(Find<TopBarView>(), "coinsLabel").text == "10000", 20));
+			Assert.True(Run(() => Find<TopBarView>() != null && Label(Find<TopBarView>(), "coinsLabel").text == Player().Coins.ToString(), 20));
 		}
 
 		[Fact]
 		public void ATrottingRaceRunsToTheFinishInTheResultOrder()
 		{
-			var race = Lobby(SportEventType.Trotting, r => true, true);
-			Watch(race, race.SceneName());
+			var race = BetOn("Solvalla", SportEventType.Trotting);
+			WatchFinished(race);
 
 			var runners = Started();
 			var finished = Finishes(runners);
 			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
-			Assert.Equal(ResultOrder(race.EventKey.EventId), finished);
+			Assert.Equal(ResultOrder(race.Id), finished);
 		}
 
 		[Fact]
 		public void AJumpsRacesJumpersClearTheirHurdles()
 		{
-			var race = Lobby(SportEventType.Jumping, r => true, true);
-			Watch(race, race.SceneName());
+			var race = BetOn("Cheltenham", SportEventType.Jumping);
+			WatchLive(race);
 
 			var runners = Started();
 			var finished = Finishes(runners);
@@ -86,17 +97,14 @@ namespace BelnoRix.Tests
 				return finished.Count == runners.Runners.Count;
 			}, 30));
 			Assert.All(jumps.Values, count => Assert.Equal(2, count));
-			Assert.Equal(ResultOrder(race.EventKey.EventId), finished);
+			Assert.Equal(ResultOrder(race.Id), finished);
 		}
 
 		[Fact]
-		public void WatchingFromTheSlipBeforeTheStartShowsTheParadeThenTheRace()
+		public void WatchingFromTheSlipBeforeTheStartShowsTheParadeThenTheRaceInTheServersOrder()
 		{
-			var race = BetOnKempton();
-			var before = Find<BettingSlipView>().GetComponentInChildren<BeforeTheRaceView>();
-			Assert.True(Run(() => Child(before, "viewHorsesButton").activeInHierarchy, 20));
-			UICamera.Click(Child(before, "viewHorsesButton"));
-			Assert.True(Run(() => SceneManager.GetActiveScene().name == "ParadeRing", 10));
+			var race = BetOn("Kempton", SportEventType.HorseRacing);
+			WatchParade();
 
 			var names = new HashSet<string>();
 			Assert.True(Run(() =>
@@ -105,15 +113,20 @@ namespace BelnoRix.Tests
 				return race.Runners.All(r => names.Contains(r.Data.Name));
 			}, 30));
 
+			// The race goes Live: the parade hands on to the race, which runs in the server's result.
 			Server.StartRace(race.Id);
-			Assert.True(Run(() => Find<RunnerController>() != null && Find<RunnerController>().IsRaceStarted, 30));
+			var runners = Started();
 			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
+			var finished = Finishes(runners);
+			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
+			Assert.Equal(ResultOrder(race.Id), finished);
+			Assert.NotEqual(finished.OrderBy(n => n), finished);
 		}
 
 		[Fact]
 		public void LiveOddsOfAStartedRaceChangeACompetitorsOdds()
 		{
-			var race = Lobby(SportEventType.Greyhounds, r => Server.Races[r.EventKey.EventId].Data.LiveOdds, false);
+			var race = Lobby(SportEventType.Greyhounds, r => Server.Races[r.EventKey.EventId].Data.LiveOdds);
 			Server.StartRace(race.EventKey.EventId);
 			LoadCompetitors(race);
 			Assert.Equal(RaceStatus.Started, race.RaceStatus);
@@ -129,18 +142,16 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void AnInPlayRandomBetIsPlacedOnTheRunningRace()
+		public void AnInPlayRandomBetIsPlacedByTheSlotMachinesLever()
 		{
 			// The started race's card opened: with no bet on it, its slip loads the race.
-			var race = OpenKempton(true);
+			var race = OpenInPlayKempton();
 			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Kempton", 30));
 
 			RandomCompetitorBetView slots = null;
 			Assert.True(Run(() => (slots = Find<RandomCompetitorBetView>()) != null && slots.isActiveAndEnabled, 30));
-			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
-			var coins = player.Coins;
-			// The slot machine's lever: its button calls OnButtonClicked.
-			slots.OnButtonClicked();
+			var coins = Player().Coins;
+			Assert.True(UICamera.Click(Child(slots, "button")));
 			List<GameServer.Bet> bets = null;
 			Assert.True(Run(() =>
 			{
@@ -150,14 +161,34 @@ namespace BelnoRix.Tests
 			}, 10));
 			Assert.Equal(UnityLibrary.Additions.Singletone<Constants>.Instance.GetMaxBetCount(BetType.Lobby, race.Runners.Count), bets.Count);
 			Assert.All(bets, b => Assert.Equal(10, b.Stake));
-			Assert.Equal(coins - 10 * bets.Count, player.Coins);
+			Assert.Equal(coins - 10 * bets.Count, Player().Coins);
+
+			// The reels stop on the runners bet on, then the machine hides and the started race's overlays show.
+			var shown = new List<string>();
+			Assert.True(Run(() =>
+			{
+				if (slots != null)
+					shown = slots.GetComponentsInChildren<RandomCompetitorView>().Select(reel => Label(reel.GetComponentInChildren<InplayCompetitorViewBase>(), "nameLabel").text).ToList();
+				return slots == null && Find<FrontRunnersView>() != null;
+			}, 30));
+			Assert.Equal(bets.Select(b => race.Runners.Single(r => r.Id == b.ParticipantId).Data.Name).OrderBy(n => n), shown.OrderBy(n => n));
+			Assert.NotNull(Find<CircleRaceProgressView>());
+		}
+
+		[Fact]
+		public void WithoutAPullTheSlotMachinesCountdownReturnsToTheLobby()
+		{
+			OpenInPlayKempton();
+			Assert.True(Run(() => Find<RandomCompetitorBetView>() != null && Find<RandomCompetitorBetView>().isActiveAndEnabled, 60));
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Lobby" && Find<TopBarView>() != null, 30));
+			Assert.Empty(Server.Bets);
 		}
 
 		[Fact]
 		public void TheParadesLiveCommentaryThatFailsToPlayShowsTheToast()
 		{
-			var race = Lobby(SportEventType.HorseRacing, r => Server.Races[r.EventKey.EventId].Data.Broadcast != null, false);
-			Watch(race, "ParadeRing");
+			BetOn("Kempton", SportEventType.HorseRacing);
+			WatchParade();
 			var streams = new List<string>();
 			Application.logMessageReceived += (message, stack, type) =>
 			{
@@ -175,8 +206,7 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void SelectingAFrontRunnerMakesTheCamerasFollowIt()
 		{
-			var race = Lobby(SportEventType.Trotting, r => true, true);
-			Watch(race, race.SceneName());
+			WatchFinished(BetOn("Solvalla", SportEventType.Trotting));
 
 			var runners = Started();
 			FrontRunnersView frontRunners = null;
@@ -188,9 +218,9 @@ namespace BelnoRix.Tests
 			Assert.All(runners.Runners, r => Assert.Equal(r.Number.ToString() == number, Child(r, "firstPersonCamera").activeSelf));
 		}
 
-		// The lobby's first race of the sport that fits, from the server; finished (with its result) or a minute before its
-		// start, its competitors loaded as the race's betting view does.
-		private IRaceInfo Lobby(SportEventType sport, Func<IRaceInfo, bool> fits, bool finished)
+		// The lobby's first race of the sport that fits, from the server, a minute before its start, its competitors loaded as the
+		// race's betting view does.
+		private IRaceInfo Lobby(SportEventType sport, Func<IRaceInfo, bool> fits)
 		{
 			StartServer();
 			StartGame();
@@ -199,41 +229,78 @@ namespace BelnoRix.Tests
 			IRaceInfo race = null;
 			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(sport).FirstOrDefault(fits)) != null, 20));
 			var serverRace = Server.Races[race.EventKey.EventId];
-			if (finished)
-				Server.FinishRace(serverRace.Id);
-			else if (serverRace.Start - Server.Now > TimeSpan.FromMinutes(1))
+			if (serverRace.Start - Server.Now > TimeSpan.FromMinutes(1))
 				Server.Advance(serverRace.Start - Server.Now - TimeSpan.FromMinutes(1));
 			LoadCompetitors(race);
 			return race;
 		}
 
-		// From the lobby: the first Kempton race's card opened (once the game sees it in play, if started).
-		private GameServer.Race OpenKempton(bool started)
+		// From the lobby: the card of the racecourse's first race of the sport opened, and a bet placed on the server's winner.
+		private GameServer.Race BetOn(string course, SportEventType sport)
 		{
 			StartServer();
 			StartGame();
-			RaceView2 card = null;
-			Assert.True(Run(() => (card = Find<UpcomingRacesView>()?.GetComponentsInChildren<RaceView2>().FirstOrDefault(v => Label(v, "racecourseNameLabel").text == "Kempton")) != null, 20));
-			var race = Server.Races.Values.Where(r => r.Course.Name == "Kempton" && r.Sport == 1).OrderBy(r => r.Start).First();
-			if (started)
-			{
-				Server.StartRace(race.Id);
-				Assert.True(Run(() => TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).First(r => r.EventKey.EventId == race.Id).InPlayRndBetAllowed, 30));
-			}
-			UICamera.Click(Child(card, "button"));
-			return race;
-		}
-
-		// The first Kempton race opened and a bet placed on its first runner.
-		private GameServer.Race BetOnKempton()
-		{
-			var race = OpenKempton(false);
-			CompetitorViewCommon[] rows = null;
-			Assert.True(Run(() => Find<RaceBettingView>() != null && (rows = Find<RaceBettingView>().GetComponentsInChildren<CompetitorViewCommon>()).Any(), 20));
-			UICamera.Click(Child(rows[0], "button"));
+			var race = Server.Races.Values.Where(r => r.Course.Name == course && r.Sport == (int)sport).OrderBy(r => r.Start).First();
+			OpenCard(course);
+			CompetitorViewCommon row = null;
+			var winner = race.Runners.First(r => r.Place == 1).Data.Name;
+			Assert.True(Run(() => Find<RaceBettingView>() != null && (row = Find<RaceBettingView>().GetComponentsInChildren<CompetitorViewCommon>()
+				.FirstOrDefault(v => v.GetComponentsInChildren<UILabel>().Any(l => l.name.EndsWith("NameLabel") && l.text == winner))) != null, 20));
+			UICamera.Click(Child(row, "button"));
 			UICamera.Click(Child(Find<BettingSlipView>(), "placeBetButton"));
 			Assert.True(Run(() => Server.Bets.Count == 1, 20));
 			return race;
+		}
+
+		// The first Kempton race in play: its card opened once the game sees the race in play.
+		private GameServer.Race OpenInPlayKempton()
+		{
+			StartServer();
+			StartGame();
+			var race = Server.Races.Values.Where(r => r.Course.Name == "Kempton" && r.Sport == 1).OrderBy(r => r.Start).First();
+			Server.StartRace(race.Id);
+			Assert.True(Run(() => TablesManager.Instance != null && TablesManager.Instance.GetRecords<IRaceInfo>(SportEventType.HorseRacing).Any(r => r.EventKey.EventId == race.Id && r.InPlayRndBetAllowed), 30));
+			OpenCard("Kempton");
+			return race;
+		}
+
+		private static void OpenCard(string course)
+		{
+			RaceView2 card = null;
+			Assert.True(Run(() => (card = Find<UpcomingRacesView>()?.GetComponentsInChildren<RaceView2>().FirstOrDefault(v => Label(v, "racecourseNameLabel").text == course)) != null, 20));
+			UICamera.Click(Child(card, "button"));
+		}
+
+		// The race finishes: the slip's results window offers to watch it.
+		private void WatchFinished(GameServer.Race race)
+		{
+			Server.FinishRace(race.Id);
+			RaceResultsView results = null;
+			Assert.True(Run(() => (results = Find<BettingSlipView>().GetComponentInChildren<RaceResultsView>()) != null && Child(results, "viewRaceButton").activeInHierarchy, 60));
+			UICamera.Click(Child(results, "viewRaceButton"));
+		}
+
+		// The slip closed, the race goes Live (its result known, the bet settled): its card opened again, the slip loads the race.
+		private void WatchLive(GameServer.Race race)
+		{
+			UICamera.Click(Child(Find<RaceBettingView>(), "cancelButton"));
+			Server.StartRace(race.Id);
+			Assert.True(Run(() => TablesManager.Instance.GetRecords<BetRecord.Info>().Any(b => b.BetStatus != BetStatus.Waiting), 30));
+			OpenCard(race.Course.Name);
+		}
+
+		// Before the start the slip's view-horses button shows the parade.
+		private static void WatchParade()
+		{
+			var before = Find<BettingSlipView>().GetComponentInChildren<BeforeTheRaceView>();
+			Assert.True(Run(() => Child(before, "viewHorsesButton").activeInHierarchy, 20));
+			UICamera.Click(Child(before, "viewHorsesButton"));
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "ParadeRing", 10));
+		}
+
+		private GameServer.Player Player()
+		{
+			return Server.Players[SystemInfo.deviceUniqueIdentifier];
 		}
 
 		private void LoadCompetitors(IRaceInfo race)
@@ -243,8 +310,8 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => loaded, 10));
 		}
 
-		// As BettingSlipView.LoadRaceScene: the race's context data (a stake of 10), then the scene.
-		private static void Watch(IRaceInfo race, string scene, ILiveOddsProvider liveOdds = null)
+		// As BettingSlipView.LoadRaceScene would with a live-odds provider: the race's context data (a stake of 10), then the scene.
+		private static void Watch(IRaceInfo race, string scene, ILiveOddsProvider liveOdds)
 		{
 			var data = new RaceContextData();
 			data.Reset();
