@@ -87,6 +87,28 @@ namespace BelnoRix.Tests.Library
 				Assert.Equal(1, success);
 				Assert.Equal(1, completed);
 				Assert.Equal(0, errors);
+
+				// A finished request whose stack a newer one of its group aborts before the response is committed: committed once.
+				var commits = new List<string>();
+				Application.logMessageReceived += (message, trace, type) =>
+				{
+					if (message.Contains("failed to deserialize"))
+						commits.Add(message);
+				};
+				var older = client.NewStack();
+				older.SetAbortableGroup("stack test", true);
+				var finished = false;
+				older.Completed += s =>
+				{
+					s.GetRequest("second").Finish(true);
+					finished = true;
+				};
+				var request = client.Send(older, "second");
+				Assert.True(Pump(() => finished));
+				client.NewStack().SetAbortableGroup("stack test", true);
+				Pump(() => false, 300);
+				Assert.Equal(HttpTransactionStackRequestState.Aborted, request.State);
+				Assert.Empty(commits);
 			}
 		}
 

@@ -95,16 +95,17 @@ namespace UnityLibrary.Network
             {
                 // Responses arrive on pool threads: one at a time, so the last one alone sees the
                 // stack completed.
-                lock (responseGate)
-                if (State == HttpTransactionStackRequestState.Waiting) {
-                    Data = data;
-                    Callback = callback;
-                    State = HttpTransactionStackRequestState.Completed;
-                    StateChanged.SendEvent(this);
-                } else if (State == HttpTransactionStackRequestState.Aborted) {
-                    if (DebugManager.IsDebugMode)
-                        Debug.LogFormat("'{0}' transaction aborted", Key);
-                    callback.SendEvent(true);
+                lock (responseGate) {
+                    if (State == HttpTransactionStackRequestState.Waiting) {
+                        Data = data;
+                        Callback = callback;
+                        State = HttpTransactionStackRequestState.Completed;
+                        StateChanged.SendEvent(this);
+                    } else if (State == HttpTransactionStackRequestState.Aborted) {
+                        if (DebugManager.IsDebugMode)
+                            Debug.LogFormat("'{0}' transaction aborted", Key);
+                        callback.SendEvent(true);
+                    }
                 }
             }
 
@@ -131,9 +132,10 @@ namespace UnityLibrary.Network
             public void Finish(bool success)
             {
                 // Only a request holding a response has a continuation to call; other states make
-                // this a no-op.
+                // this a no-op. The request stays Completed, so the continuation is taken first: a
+                // later Abort (a newer stack of the group) must not commit it again.
                 if (State == HttpTransactionStackRequestState.Completed)
-                    Callback.SendEvent(success);
+                    System.Threading.Interlocked.Exchange(ref Callback, null).SendEvent(success);
             }
         }
 
