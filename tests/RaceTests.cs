@@ -66,7 +66,7 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void ATrottingRaceRunsToTheFinishInTheResultOrder()
+		public void ATrottingRaceRunsToTheFinishInTheResultOrderAndItsResultsLeaveForTheLobbyAfterTheBackDelay()
 		{
 			var race = BetOn("Solvalla", SportEventType.Trotting);
 			WatchFinished(race);
@@ -75,6 +75,12 @@ namespace BelnoRix.Tests
 			var finished = Finishes(runners);
 			Assert.True(Run(() => finished.Count == runners.Runners.Count, 30));
 			Assert.Equal(ResultOrder(race.Id), finished);
+
+			// Its results window shown, nothing collected: the view's back delay (180 s) returns to the lobby.
+			Assert.True(Run(() => Find<RaceResultsView>() != null, 60));
+			var shown = Time.time;
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Lobby" && Find<TopBarView>() != null, 120));
+			Assert.InRange(Time.time - shown, 179f, 185f);
 		}
 
 		[Fact]
