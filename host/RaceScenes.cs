@@ -177,7 +177,7 @@ namespace BelnoRix.Host
 		}
 
 		// The slot machine: its lever (the button's onClick calls OnButtonClicked), the position tween that slides it in when shown
-		// and out when hidden; each reel plays one cycle's clip whose end event turns the reel on by a runner, and its spin sounds.
+		// and out when hidden; each reel plays one cycle's clip whose end event turns the reel on by a runner, and its spin effects.
 		private static void SlotMachine(RandomCompetitorBetView slots, RandomCompetitorView reel)
 		{
 			((Component)Scenes.Get(slots, "button")).gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(slots, "OnButtonClicked"));
