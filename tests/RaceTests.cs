@@ -173,7 +173,7 @@ namespace BelnoRix.Tests
 			var shown = new List<string>();
 			Assert.True(Run(() =>
 			{
-				if (slots != null)
+				if (slots != null && slots.isActiveAndEnabled)
 					shown = slots.GetComponentsInChildren<RandomCompetitorView>().Select(reel => Label(reel.GetComponentInChildren<InplayCompetitorViewBase>(), "nameLabel").text).ToList();
 				return slots == null && Find<FrontRunnersView>() != null;
 			}, 30));
