@@ -129,15 +129,24 @@ namespace UnityEngine
 			}
 		}
 
-		// Nothing is drawn, so the screen (or active render texture) holds only the black clear colour.
+		// Nothing is drawn, so the screen (or active render texture) holds only the black clear colour. As the engine does,
+		// only the part of the source on the screen (or active render texture) is read, and only what lands on the texture.
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
 		{
-			int w = Math.Min((int)source.width, width - destX), h = Math.Min((int)source.height, height - destY);
-			for (int j = 0; j < h; j++)
+			var target = RenderTexture.active;
+			double left = Math.Max(source.xMin, 0f), right = Math.Min(source.xMax, target != null ? target.width : Screen.width);
+			double bottom = Math.Max(source.yMin, 0f), top = Math.Min(source.yMax, target != null ? target.height : Screen.height);
+			double x0 = Math.Max(destX + left - source.xMin, 0), x1 = Math.Min(destX + right - source.xMin, width);
+			double y0 = Math.Max(destY + bottom - source.yMin, 0), y1 = Math.Min(destY + top - source.yMin, height);
+			if (!(right > left && top > bottom && x1 > x0 && y1 > y0))
 			{
-				for (int i = 0; i < w; i++)
+				return;
+			}
+			for (int y = (int)y0; y < y1; y++)
+			{
+				for (int x = (int)x0; x < x1; x++)
 				{
-					Pixels[(destY + j) * width + destX + i] = Color.black;
+					Pixels[y * width + x] = Color.black;
 				}
 			}
 		}
