@@ -86,11 +86,17 @@ namespace BelnoRix.Host
 			Scenes.Set(((GreyhoundRaceContextView)greyhounds).RunnerController, "rabbit", Lure(root));
 			mappings.Add(Mapping(selector, greyhounds, SportEventType.Greyhounds));
 			var trotting = Sport<TrottingRaceContextView, TrottingRaceController, TrottingRunnerController, HorseHerdNavigator, TrottingNavMeshRunner, TrottingRunnerAnimatorController>(root);
-			Scenes.Set(trotting, "mainCameraController", Scenes.Child(trotting.gameObject, "RaceCameras").AddComponent<CameraController>());
+			var cameras = Scenes.Child(trotting.gameObject, "RaceCameras").AddComponent<CameraController>();
+			Scenes.Set(trotting, "mainCameraController", cameras);
 			StartingCar(((TrottingRaceContextView)trotting).RunnerController, root);
 			Scenes.Child(trotting.gameObject, "FirstPersonCameras").AddComponent<FirstPersonCameraController>();
 			mappings.Add(Mapping(selector, trotting, SportEventType.Trotting));
 			mappings.Add(Mapping(selector, Sport<JumpsRaceContextView, JumpsRaceController, JumpsRunnerController, HorseHerdNavigator, JumpsNavMeshRunner, JumpsRunnerAnimatorController>(root), SportEventType.Jumping));
+			// The race of each sport is filmed by these cameras.
+			foreach (var race in root.GetComponentsInChildren<RaceController>(true))
+			{
+				Scenes.Set(race, "cameraController", cameras);
+			}
 			root.SetActive(true);
 			track.SetActive(true);
 			FillRace3DView();

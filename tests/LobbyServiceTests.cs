@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelnoRix.Gui;
@@ -268,6 +269,14 @@ namespace BelnoRix.Tests
 
 			var deal = Find<DealOfTheDayView>();
 			Assert.Equal("11000", Label(deal, "coinsLabel").text);
+			// The deal counts down in its own window; the race cards go on counting down their races.
+			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
+			Assert.True(Run(() => Label(Child(deal, "timeoutView").transform, "label").text != ""));
+			Assert.InRange((player.DealEnd - Server.Now - TimeSpan.Parse(Label(Child(deal, "timeoutView").transform, "label").text)).TotalSeconds, -3, 3);
+			var kempton = Find<UpcomingRacesView>().GetComponentsInChildren<RaceView2>().First(v => Label(v, "racecourseNameLabel").text == "Kempton");
+			Assert.True(Run(() => Label(Child(kempton, "timeoutView").transform, "label").text != ""));
+			var start = Server.Races.Values.Where(r => r.Course.Name == "Kempton" && r.Sport == 1).Min(r => r.Start);
+			Assert.InRange((start - Server.Now - TimeSpan.Parse(Label(Child(kempton, "timeoutView").transform, "label").text)).TotalSeconds, -3, 3);
 			UICamera.Click(Child(deal, "buyButton"));
 			Assert.True(Run(() => NotificationClient.LastNotify != null));
 			Assert.Equal("Your 'Bag of coins' buy has not been completed: Payment declined. Please try again.", NotificationClient.LastNotify.Message);

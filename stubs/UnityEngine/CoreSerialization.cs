@@ -174,12 +174,24 @@ namespace UnityEngine
 		static List<Type> filling { get { return chain ?? (chain = new List<Type>()); } }
 
 		// A field named after one of the game's component types refers to the scene's own object of that type,
-		// where the scene made one (not a placeholder), as the scene file would.
-		static Component SceneObject(Type ft)
+		// where the scene made one (not a placeholder), as the scene file would: a root object or a child of the owner's
+		// object or of one above it, never a part inside another window. A prefab (an asset) refers to no scene object.
+		static Component SceneObject(Object owner, Type ft)
 		{
-			if (ft.Assembly == engine || !typeof(Component).IsAssignableFrom(ft))
+			var comp = owner as Component;
+			if (ft.Assembly == engine || !typeof(Component).IsAssignableFrom(ft) || comp == null || comp.go.IsTemplate)
 				return null;
-			return Lifecycle.comps.FirstOrDefault(c => !c.destroyed && ft.IsInstanceOfType(c) && !c.go.placeholder && !c.go.IsTemplate);
+			return Lifecycle.comps.FirstOrDefault(c => !c.destroyed && ft.IsInstanceOfType(c) && !c.go.placeholder && !c.go.IsTemplate
+				&& OnLine(comp.transform, c.transform.parent));
+		}
+
+		// Whether the object is the owner's or one above it (null: the scene's root).
+		static bool OnLine(Transform owner, Transform parent)
+		{
+			for (var t = owner; parent != null && t != null; t = t.parent)
+				if (t == parent)
+					return true;
+			return parent == null;
 		}
 
 		static bool HasDefaultCtor(Type t)
@@ -222,7 +234,7 @@ namespace UnityEngine
 							Fill(owner, vf, value, depth);
 				}
 			}
-			else if (string.Equals(f.Name, ft.Name, StringComparison.OrdinalIgnoreCase) && (value = SceneObject(ft)) != null)
+			else if (string.Equals(f.Name, ft.Name, StringComparison.OrdinalIgnoreCase) && (value = SceneObject(owner, ft)) != null)
 			{
 			}
 			else if (ft.IsAbstract || depth >= 6 || filling.Any(t => ft.IsAssignableFrom(t) || t.IsAssignableFrom(ft)))
