@@ -192,6 +192,36 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void AWinIsSharedToFacebookWithItsPictureOnceTheGameMayPost()
+		{
+			Facebook.Unity.FB.StandInUser = new Facebook.Unity.FB.User("fb-ann", "Ann Smith");
+			StartLobby();
+			var signIn = Child(Find<TopBarView>(), "autentificatButton");
+			UICamera.Click(signIn);
+			// Signed in, the game logs in again as the Facebook account.
+			Assert.True(Run(() => Player().SocialId == "fb-ann" && Find<Lobby>().BelnoRixClient.State == UnityLibrary.Network.ClientState.Connected));
+			var race = FirstRace("Kempton");
+			OpenRace("Kempton");
+			UICamera.Click(Child(Row(race.Runners.First(r => r.Place == 1).Data.Name), "button"));
+			UICamera.Click(Child(Find<BettingSlipView>(), "placeBetButton"));
+			Assert.True(Run(() => Server.Bets.Count == 1));
+			Server.FinishRace(race.Id);
+			RaceResultsView results = null;
+			Assert.True(Run(() => (results = Find<BettingSlipView>().GetComponentInChildren<RaceResultsView>()) != null && !Child(results, "view").activeSelf, 60));
+			UICamera.Click(Child(results, "resultsButton"));
+
+			// The player signed in to read only: the share asks for the permission to post, then posts the window's picture.
+			var share = Child(results, "shareButton").GetComponent<UnityLibrary.Helpers.NGUI.EventButton>();
+			Assert.True(UICamera.Click(share.gameObject));
+			var post = Facebook.Unity.FB.LastFeedShare;
+			Assert.True(Run(() => (post = Facebook.Unity.FB.LastFeedShare) != null));
+			// The one bet, on the winner, won: a big win of the stake back and 6/5, doubled on the race of the day.
+			Assert.Equal(("BIG WIN on 'BelnoRix'", "I just had a BIG WIN of 44 coins on the 'BelnoRix' App!"), (post.LinkCaption, post.LinkDescription));
+			Assert.Equal("http://fbcdn.racingapp.example/photo-1.png", post.Picture.ToString());
+			Assert.True(Run(() => !share.IsEnabled));
+		}
+
+		[Fact]
 		public void CollectAllInTheLobbyClosesEveryWonBet()
 		{
 			StartLobby();
