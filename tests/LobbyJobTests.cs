@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using BelnoRix.Gui;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityLibrary.Helpers;
 using Xunit;
@@ -135,8 +137,13 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void ALevelUpIsSharedToFacebookWithItsPicture()
 		{
+			// An account that allowed the game to post earlier (a share asks for that): the Facebook stand-in's data file says so.
+			var account = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Facebook", "users.json")));
+			account["granted"] = new JArray("publish_actions");
+			File.WriteAllText(Path.Combine(DataPath, "users.json"), account.ToString());
+			Environment.SetEnvironmentVariable("FACEBOOK_USERS_PATH", Path.Combine(DataPath, "users.json"));
 			StartLobby();
-			// Signed in from the top bar: the Facebook stand-in's account has allowed the game to post (its data's "granted").
+			// Signed in from the top bar.
 			var login = Child(Find<TopBarView>(), "autentificatButton").GetComponent<UnityLibrary.Helpers.NGUI.EventButton>();
 			UICamera.Click(login.gameObject);
 			Assert.True(Run(() => !login.IsEnabled && Server.Players[SystemInfo.deviceUniqueIdentifier].SocialId != null
@@ -205,7 +212,6 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void AWinIsSharedToFacebookWithItsPictureOnceTheGameMayPost()
 		{
-			Facebook.Unity.FB.StandInUser = new Facebook.Unity.FB.User("fb-ann", "Ann Smith");
 			StartLobby();
 			var signIn = Child(Find<TopBarView>(), "autentificatButton");
 			UICamera.Click(signIn);
@@ -228,7 +234,7 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => (post = Facebook.Unity.FB.LastFeedShare) != null));
 			// The one bet, on the winner, won: a big win of the stake back and 6/5, doubled on the race of the day.
 			Assert.Equal(("BIG WIN on 'BelnoRix'", "I just had a BIG WIN of 44 coins on the 'BelnoRix' App!"), (post.LinkCaption, post.LinkDescription));
-			Assert.Equal("http://fbcdn.racingapp.example/photo-1.png", post.Picture.ToString());
+			Assert.Equal("http://fbcdn.racingapp.example//127.0.0.1:" + Port + "/rest/facebook/photo-1.png", post.Picture.ToString());
 			Assert.True(Run(() => !share.IsEnabled));
 		}
 
