@@ -94,6 +94,30 @@ namespace BelnoRix.Host
 			root.SetActive(true);
 			track.SetActive(true);
 			FillRace3DView();
+			FillTutorialRace3DView();
+		}
+
+		// The tutorial race's 3D view prefab (the horse race's view while the tutorial runs): the race view's course view,
+		// slot machine and overlays; the course's results window is the slip's results window (with the tutorial's end).
+		private static void FillTutorialRace3DView()
+		{
+			var race = Resources.Load<Race3DView>("Prefabs/Race3DView");
+			var prefab = Resources.Load<Race3DView>("Prefabs/TutorialRace3DView");
+			var started = (List<GameObject>)Scenes.Get(prefab, "startedUiPrefabs");
+			if (started.Count > 0)
+			{
+				return;
+			}
+			Scenes.Set(prefab, "inplayBettingControllerPath", Scenes.Get(race, "inplayBettingControllerPath"));
+			Object.DestroyImmediate(((Component)Scenes.Get(prefab, "raceCourse3DView")).gameObject);
+			var course = (RaceCourse3DView)Scenes.Get(race, "raceCourse3DView");
+			Scenes.Set(prefab, "raceCourse3DView", course);
+			started.AddRange((List<GameObject>)Scenes.Get(race, "startedUiPrefabs"));
+			var results = (RaceResultsLoader)Scenes.Get(course, "raceResults");
+			if (string.IsNullOrEmpty((string)Scenes.Get(results, "prefabPath")))
+			{
+				Scenes.Set(results, "prefabPath", "Prefabs/RaceResultsView");
+			}
 		}
 
 		// The race's 3D view prefab: the race course view prefab, the in-play slot machine's prefab and the started race's
@@ -158,6 +182,8 @@ namespace BelnoRix.Host
 				{
 					prefab.gameObject.AddComponent<TAnimator>();
 				}
+				// The recorder of the runner's animator, whose replay ends the race.
+				Scenes.Set(prefab.gameObject.AddComponent<UnityLibrary.Animations.AnimationRecorder>(), "animator", Scenes.Get(prefab.GetComponent<TAnimator>(), "animator"));
 				((Component)Scenes.Get(prefab, "firstPersonCamera")).gameObject.SetActive(false);
 				prefab.gameObject.AddComponent<BoxCollider>();
 				prefab.gameObject.AddComponent<Rigidbody>();

@@ -26,9 +26,10 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void TheTutorialRunsOnTheStubClientThroughItsStepsAndHandsBackToTheRealClient()
+		public void TheTutorialRunsOnTheStubClientThroughItsRaceToItsEndAndHandsBackToTheRealClient()
 		{
 			StartServer();
+			Server.StartRace(Server.Races.Values.First(r => r.Course.Name == "Leopardstown").Id);
 			StartGame();
 			var topBar = Find<TopBarView>();
 			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "10000"));
@@ -47,12 +48,26 @@ namespace BelnoRix.Tests
 			UICamera.Click(Child(betting, "placeBetButton"));
 			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "99990"));
 
-			topBar = Find<TopBarView>();
-			UICamera.Click(Child(Find<SimpleTutorialController>(), "skipButton"));
-			Assert.True(Run(() => topBar == null && Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
+			// The race goes live: the slip's view before the race ends the step and opens the tutorial's race view.
+			Assert.True(Run(() => Find<RaceCourse3DView>() != null && Find<CircleRaceProgressView>() != null));
+			Assert.True(Child(Find<RaceCourse3DView>(), "backButton").activeInHierarchy);
+
+			// The race runs to its finish; its results, then the collect, end the tutorial on the real client.
+			RaceResultsView results = null;
+			Assert.True(Run(() => Prompt() == "Collect your winnings" && (results = Find<RaceResultsView>()) != null, 60));
+			Assert.Equal("COLLECT", Label(results, "buttonLabel").text);
+			UICamera.Click(Child(results, "collectButton"));
+			Assert.True(Run(() => Find<TopBarView>() != null && Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
 			Assert.Equal("1 LVL", Label(Find<TopBarView>(), "levelLabel").text);
 			Assert.Equal("", Prompt());
 			Assert.True(Run(() => RaceCards().Count() > 1));
+
+			// A running race watched later: Back returns to the lobby on the real client, with no tutorial.
+			UICamera.Click(Child(RaceCards().First(c => Label(c, "racecourseNameLabel").text == "Leopardstown"), "button"));
+			Assert.True(Run(() => Find<RaceCourse3DView>() != null));
+			UICamera.Click(Child(Find<RaceCourse3DView>(), "backButton"));
+			Assert.True(Run(() => Find<TopBarView>() != null && Label(Find<TopBarView>(), "coinsLabel").text == "10000" && RaceCards().Count() > 1));
+			Assert.Equal("", Prompt());
 		}
 
 		[Fact]

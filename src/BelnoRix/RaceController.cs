@@ -48,6 +48,9 @@ namespace BelnoRix
 		[Inject]
 		public IRaceContextData RaceContextData { get; set; }
 
+		[Inject]
+		public FinishTutorialRaceSignal FinishTutorialRaceSignal { get; set; }
+
 		public IRaceInfo RaceInfo
 		{
 			get { Load(); return raceInfo; }
@@ -112,7 +115,28 @@ namespace BelnoRix
 				weatherEffectManager.SetWeather(Tables.GetRecord<WeatherRecord.Info>(raceInfo.WeatherId));
 			}
 
+			RunnerController.ReplayFinished += OnReplayFinished;
 			Begin(GetCompetitorTimes());
+		}
+
+		protected override void OnDestroy()
+		{
+			if (RunnerController != null)
+			{
+				RunnerController.ReplayFinished -= OnReplayFinished;
+			}
+			base.OnDestroy();
+		}
+
+		/// <summary>
+		/// The tutorial's race ends on the stub client once its replay has run.
+		/// </summary>
+		private void OnReplayFinished()
+		{
+			if (Tutorial.SimpleTutorialController.isStarted && FinishTutorialRaceSignal != null)
+			{
+				FinishTutorialRaceSignal.Dispatch();
+			}
 		}
 
 		protected abstract void Begin(ICollection<RunnerController.CompetitorTime> competitorTimeList);

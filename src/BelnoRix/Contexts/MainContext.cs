@@ -162,7 +162,8 @@ namespace BelnoRix
 		{
 			commandBinder.Bind<StartTutorialSignal>().To<StartTutorialCommand>();
 			commandBinder.Bind<StopTutorialSignal>().To<StopTutorialCommand>();
-			injectionBinder.Bind<FinishTutorialRaceSignal>().ToSingleton().CrossContext();
+			// Kept across scene loads, as the stub client that listens to it: the tutorial race's scene says so on the same signal.
+			injectionBinder.Bind<FinishTutorialRaceSignal>().ToValue(Keep(() => new FinishTutorialRaceSignal())).CrossContext();
 		}
 
 		public static void BindConstants(IInjectionBinder injectionBinder, ICommandBinder commandBinder)
