@@ -51,6 +51,14 @@ namespace BelnoRix.Tests
 			earlierDownloads.Add(Static(bundles, "instance").GetValue(null));
 			Static(bundles, "instance").SetValue(null, null);
 			Static(bundles, "downloader").SetValue(null, new UnityLibrary.AssetBundles.CachedHttpDownloader<AssetBundle>());
+			// The one-time hints' controller: its seen uids are read from PlayerPrefs anew, with no hint current.
+			var hints = typeof(BelnoRix.Hint.HintController);
+			Static(hints, "showenId").SetValue(null, null);
+			Static(hints, "currentHint").SetValue(null, null);
+			Static(hints, "canBeEnabled").SetValue(null, true);
+			BelnoRix.Hint.HintController.WasTutorialSkiped = false;
+			BelnoRix.Hint.HintController.LobbyIsActive = true;
+			BelnoRix.Hint.HintController.BingoIsActive = false;
 			Scenes.Register();
 			// A new run of the app: no tutorial is running (a test that stopped inside one leaves it set).
 			BelnoRix.Tutorial.SimpleTutorialController.isStarted = false;

@@ -1,5 +1,6 @@
 using System.Linq;
 using BelnoRix.Gui;
+using BelnoRix.Hint;
 using BelnoRix.Host;
 using BelnoRix.Tutorial;
 using P31Temp.Tbay.Common;
@@ -139,6 +140,32 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void TheWalkthroughsEndShowsAfterTheLobbysHintsOnceAndNotAgainAfterANewLaunch()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => RaceCards().Any()));
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
+			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
+			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			var end = Child(Find<HintController>(), "onTutorialFinishView");
+			Assert.True(Run(() => end.activeInHierarchy));
+			Assert.Equal("Now you know the game: good luck!", Label(end.transform, "label").text);
+			UICamera.Click(Child(end.transform, "finishButton"));
+			Assert.False(end.activeInHierarchy);
+
+			Restart();
+			Assert.True(Run(() => RaceCards().Any()));
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
+			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			Run(() => false, 2);
+			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
+		}
+
+		[Fact]
 		public void WithTooltipsSwitchedOffNoHintShows()
 		{
 			PlayerPrefs.SetInt("tooltipsEnabled", 0);
@@ -148,6 +175,12 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => RaceCards().Any()));
 			Run(() => false, 2);
 			Assert.Equal("", HintText());
+			// Nor the one-time hints: after a race and a runner, no walkthrough's end.
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
+			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			Run(() => false, 2);
+			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
 		}
 
 		[Fact]
