@@ -100,6 +100,25 @@ namespace BelnoRix.Host
 			root.SetActive(true);
 			track.SetActive(true);
 			FillRace3DView();
+			FillTutorialRace3DView();
+		}
+
+		// The tutorial race's 3D view prefab (the horse race's view while the tutorial runs): the race view's course view,
+		// slot machine and overlays; the course's results window is the slip's results window (with the tutorial's end).
+		private static void FillTutorialRace3DView()
+		{
+			var race = Resources.Load<Race3DView>("Prefabs/Race3DView");
+			var prefab = Resources.Load<Race3DView>("Prefabs/TutorialRace3DView");
+			var started = (List<GameObject>)Scenes.Get(prefab, "startedUiPrefabs");
+			if (started.Count > 0)
+			{
+				return;
+			}
+			Scenes.Set(prefab, "inplayBettingControllerPath", Scenes.Get(race, "inplayBettingControllerPath"));
+			Object.DestroyImmediate(((Component)Scenes.Get(prefab, "raceCourse3DView")).gameObject);
+			var course = (RaceCourse3DView)Scenes.Get(race, "raceCourse3DView");
+			Scenes.Set(prefab, "raceCourse3DView", course);
+			started.AddRange((List<GameObject>)Scenes.Get(race, "startedUiPrefabs"));
 		}
 
 		// The race's 3D view prefab: the race course view prefab, the in-play slot machine's prefab and the started race's

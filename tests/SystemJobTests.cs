@@ -1,5 +1,6 @@
 using System.Linq;
 using BelnoRix.Gui;
+using BelnoRix.Hint;
 using BelnoRix.Host;
 using BelnoRix.Tutorial;
 using P31Temp.Tbay.Common;
@@ -26,9 +27,10 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void TheTutorialRunsOnTheStubClientThroughItsStepsAndHandsBackToTheRealClient()
+		public void TheTutorialRunsOnTheStubClientThroughItsRaceToItsEndAndHandsBackToTheRealClient()
 		{
 			StartServer();
+			Server.StartRace(Server.Races.Values.First(r => r.Course.Name == "Leopardstown").Id);
 			StartGame();
 			var topBar = Find<TopBarView>();
 			Assert.True(Run(() => Label(topBar, "coinsLabel").text == "10000"));
@@ -47,12 +49,26 @@ namespace BelnoRix.Tests
 			UICamera.Click(Child(betting, "placeBetButton"));
 			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "99990"));
 
-			topBar = Find<TopBarView>();
-			UICamera.Click(Child(Find<SimpleTutorialController>(), "skipButton"));
-			Assert.True(Run(() => topBar == null && Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
+			// The race goes live: the slip's view before the race ends the step and opens the tutorial's race view.
+			Assert.True(Run(() => Find<RaceCourse3DView>() != null && Find<CircleRaceProgressView>() != null));
+			Assert.True(Child(Find<RaceCourse3DView>(), "backButton").activeInHierarchy);
+
+			// The race runs to its finish; its results, then the collect, end the tutorial on the real client.
+			RaceResultsView results = null;
+			Assert.True(Run(() => Prompt() == "Collect your winnings" && (results = Find<RaceResultsView>()) != null, 60));
+			Assert.Equal("COLLECT", Label(results, "buttonLabel").text);
+			UICamera.Click(Child(results, "collectButton"));
+			Assert.True(Run(() => Find<TopBarView>() != null && Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
 			Assert.Equal("1 LVL", Label(Find<TopBarView>(), "levelLabel").text);
 			Assert.Equal("", Prompt());
 			Assert.True(Run(() => RaceCards().Count() > 1));
+
+			// A running race watched later: Back returns to the lobby on the real client, with no tutorial.
+			UICamera.Click(Child(RaceCards().First(c => Label(c, "racecourseNameLabel").text == "Leopardstown"), "button"));
+			Assert.True(Run(() => Find<RaceCourse3DView>() != null));
+			UICamera.Click(Child(Find<RaceCourse3DView>(), "backButton"));
+			Assert.True(Run(() => Find<TopBarView>() != null && Label(Find<TopBarView>(), "coinsLabel").text == "10000" && RaceCards().Count() > 1));
+			Assert.Equal("", Prompt());
 		}
 
 		[Fact]
@@ -132,6 +148,32 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void TheWalkthroughsEndShowsAfterTheLobbysHintsOnceAndNotAgainAfterANewLaunch()
+		{
+			StartServer();
+			StartGame();
+
+			Assert.True(Run(() => RaceCards().Any()));
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
+			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
+			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			var end = Child(Find<HintController>(), "onTutorialFinishView");
+			Assert.True(Run(() => end.activeInHierarchy));
+			Assert.Equal("Now you know the game: good luck!", Label(end.transform, "label").text);
+			UICamera.Click(Child(end.transform, "finishButton"));
+			Assert.False(end.activeInHierarchy);
+
+			Restart();
+			Assert.True(Run(() => RaceCards().Any()));
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
+			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			Run(() => false, 2);
+			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
+		}
+
+		[Fact]
 		public void WithTooltipsSwitchedOffNoHintShows()
 		{
 			PlayerPrefs.SetInt("tooltipsEnabled", 0);
@@ -141,6 +183,12 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => RaceCards().Any()));
 			Run(() => false, 2);
 			Assert.Equal("", HintText());
+			// Nor the one-time hints: after a race and a runner, no walkthrough's end.
+			UICamera.Click(Child(OpenCard(), "button"));
+			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
+			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			Run(() => false, 2);
+			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
 		}
 
 		[Fact]
