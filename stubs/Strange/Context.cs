@@ -308,10 +308,21 @@ namespace strange.extensions.context.impl
 			}
 		}
 
-		// Injects the view, then adds, injects and registers each mediator bound to its type.
+		// Registers the view's child views not yet registered (as StrangeIoC does with a view's children, the last first), injects
+		// the view, then adds, injects and registers each mediator bound to its type.
 		void Mediate(View view)
 		{
 			var binder = (InjectionBinder)injectionBinder;
+			var children = view.GetComponentsInChildren<View>(true);
+			for (int i = children.Length - 1; i >= 0; i--)
+			{
+				if (!children[i].registeredWithContext)
+				{
+					children[i].registeredWithContext = true;
+					children[i].context = this;
+					Mediate(children[i]);
+				}
+			}
 			binder.Inject(view);
 			foreach (var pair in mediationBinder.MediatorsFor(view.GetType()))
 			{
