@@ -358,7 +358,8 @@ namespace BelnoRix.Networking
 		/// Returns null when nothing else is due or when a follow-up request was just queued
 		/// (started is then true). Otherwise it returns a callback that finishes the constants and
 		/// racecourse requests with the overall result. Callers must return early when ok
-		/// &amp;&amp; started, so the data is applied after the added requests complete.
+		/// &amp;&amp; started, so the data is applied after the added requests complete. Callers
+		/// call it before finishing their own requests, whose data is shown with these constants.
 		/// </summary>
 		private Action<bool> CheckConstants(IReadDataSerializer s1, IHttpTransactionStack stack, ref bool ok, ref bool started)
 		{		
@@ -461,10 +462,10 @@ namespace BelnoRix.Networking
 				if (ok)
 					ResetAWData();
 
-                tr_ipr.Finish(ok);
-				tr.Finish(ok);
 				if (res != null)
 					res(ok);
+                tr_ipr.Finish(ok);
+				tr.Finish(ok);
 			};
 
 			IHttpTransactionStackRequest		tr		= stack.Add<IReadDataSerializer>(UPCOMINGRACES_COMMAND);
@@ -504,10 +505,10 @@ namespace BelnoRix.Networking
 				if (ok)
 					ResetAWData();
 
-				tr.Finish(ok);
-				tr1.Finish(ok);
 				if (res != null)
 					res(ok);
+				tr.Finish(ok);
+				tr1.Finish(ok);
 			};
 
 			IHttpTransactionStackRequest		tr		= stack.Add<IReadDataSerializer>(BINGOCARDS_COMMAND);
@@ -541,9 +542,9 @@ namespace BelnoRix.Networking
 					return;
 				ok																		= ok && LoadMiscData(serializer) && UpdatePlayer(serializer, serializer) &&
 																							UpdateRaceBets(serializer, eventKey, betType) && UpdateRaceData(serializer, eventKey);
-				tr.Finish(ok);
 				if (res != null)
 					res(ok);
+				tr.Finish(ok);
 			};
 
 			IHttpTransactionStackRequest		tr		= stack.Add<IReadDataSerializer>(COMPETITORS_COMMAND);
@@ -659,6 +660,8 @@ namespace BelnoRix.Networking
 					(btr == null || UpdateBets(btr.GetValue<IReadDataSerializer>(), tang.GetValue<IReadDataSerializer>(), BetType.AroundTheWorld)) &&
 					(awtr == null || UpdateAWData(awtr.GetValue<IReadDataSerializer>(), tang.GetValue<IReadDataSerializer>()));
 
+				if (res != null)
+					res(ok);
 				// Each stored version advances only when the whole pass succeeded. A failure keeps
 				// the old version, so the next UpdateAWData asks again.
 				if (tasw != null)
@@ -694,8 +697,6 @@ namespace BelnoRix.Networking
 
 				tr.Finish(ok);
 				tang.Finish(ok);
-				if (res != null)
-					res(ok);
 			};
 			
 			IHttpTransactionStackRequest		tr		= stack.Add<IReadDataSerializer>(GETAWVERSIONS_COMMAND);
