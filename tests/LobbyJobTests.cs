@@ -14,6 +14,13 @@ namespace BelnoRix.Tests
 		public void ChoosingTheRegularGameShowsItsRaceCards()
 		{
 			StartLobby();
+			// The first cards count down at once and show their racecourses' icons, fetched from the server.
+			Assert.NotNull(StartsIn("Romford"));
+			Assert.NotNull(StartsIn("Kempton"));
+			Assert.NotNull(Icon(Card("Romford")));
+			Assert.NotNull(Icon(Card("Kempton")));
+			Assert.Contains("rest/icons/racecourses/common/" + FirstRace("Romford").Course.Country + ".png", Icons());
+			Assert.Contains("rest/icons/racecourses/common/" + FirstRace("Kempton").Course.Country + ".png", Icons());
 			UICamera.Click(Child(Find<Lobby>(), "RegularGameButton"));
 
 			Assert.True(Run(() => StartsIn("Romford") != null && StartsIn("Kempton") != null));
@@ -272,6 +279,21 @@ namespace BelnoRix.Tests
 		private GameServer.Race FirstRace(string course)
 		{
 			return Server.Races.Values.Where(r => r.Course.Name == course && r.Sport == (course == "Romford" ? 2 : 1)).OrderBy(r => r.Start).First();
+		}
+
+		// The racecourse icon a card shows.
+		private static Texture Icon(RaceView2 card)
+		{
+			return Child(card, "racecourseIcon").GetComponent<UITexture>().mainTexture;
+		}
+
+		// The pictures the server has served.
+		private string[] Icons()
+		{
+			lock (Server.Sync)
+			{
+				return Server.PictureDownloads.ToArray();
+			}
 		}
 
 		private GameServer.Player Player()

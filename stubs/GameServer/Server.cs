@@ -51,6 +51,8 @@ namespace GameServer
 		public HashSet<string> PurchaseTokens { get; } = new HashSet<string>();
 		/// <summary>The paths of the asset bundles downloaded, one entry a download.</summary>
 		public List<string> BundleDownloads { get; } = new List<string>();
+		/// <summary>The paths of the pictures downloaded, one entry a download.</summary>
+		public List<string> PictureDownloads { get; } = new List<string>();
 		// A blank PNG of one pixel.
 		private static readonly byte[] BlankPicture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAQAAAC1HAwCAAAAC0lEQVR42mNkYAAAAAYAAjCB0C8AAAAASUVORK5CYII=");
 		/// <summary>The whole minute at or after the start; race templates count their offsets from it.</summary>
@@ -211,7 +213,11 @@ namespace GameServer
 			// The game's pictures (racecourse icons and the like): art that is missing here, a blank picture each.
 			var picture = path.EndsWith(".png");
 			if (picture)
+			{
+				lock (Sync)
+					PictureDownloads.Add(path);
 				answer = new JsonObject();
+			}
 			if (bundle)
 			{
 				lock (Sync)
