@@ -190,15 +190,27 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void ANewerVersionFromTheServerShowsTheUpdateWindowThatOpensTheStore()
 		{
+			// The server announces the app's own version: it is the newest.
 			StartServer();
+			Server.Data.AppVersion = Application.version;
+			StartGame();
+			WaitForTheLobby();
+			UICamera.Click(Child(OpenSettings(), "checkForUpdatesButton"));
+			var updates = Find<CheckForUpdatesView>();
+			Assert.Equal("1.0.0 is currently the newest version available", Label(updates, "upToDateLabel").text);
+			Assert.True(Child(updates, "upToDateLabel").activeSelf);
+			Assert.False(Child(updates, "updateButton").activeSelf);
+
+			// A newer version, seen on the next start of the app.
 			Server.Data.AppVersion = "2.0.0";
+			NewLaunch();
 			StartGame();
 			WaitForTheLobby();
 
 			UICamera.Click(Child(OpenSettings(), "checkForUpdatesButton"));
-			var updates = Find<CheckForUpdatesView>();
+			updates = Find<CheckForUpdatesView>();
 			Assert.NotNull(updates);
-			Assert.Equal("2.0.0 version is now available - you have 1.0", Label(updates, "updatesAvalibleLabel").text);
+			Assert.Equal("2.0.0 version is now available - you have 1.0.0", Label(updates, "updatesAvalibleLabel").text);
 			Assert.False(Child(updates, "upToDateLabel").activeSelf);
 			UICamera.Click(Child(updates, "updateButton"));
 			Assert.Equal("market://details?id=example.racingapp.game", Application.LastOpenedUrl);
@@ -346,7 +358,7 @@ namespace BelnoRix.Tests
 			StartGame();
 			WaitForTheLobby();
 			UICamera.Click(Child(Find<AboutUsVew>(), "supportButton"));
-			Assert.Equal("mailto:help@belnorix.example?subject='BelnoRix'%20Support%20(%20UserID%3A%201001%2C%20Version%3A%201.0%2C%20Platform%3A%20Android%20)", Application.LastOpenedUrl);
+			Assert.Equal("mailto:help@belnorix.example?subject='BelnoRix'%20Support%20(%20UserID%3A%201001%2C%20Version%3A%201.0.0%2C%20Platform%3A%20Android%20)", Application.LastOpenedUrl);
 		}
 
 		// The lobby's pop-up windows on screen.

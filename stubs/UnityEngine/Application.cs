@@ -47,7 +47,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static string version { get { return Environment.GetEnvironmentVariable("UNITY_APP_VERSION") ?? "1.0"; } }
+		public static string version { get { return Environment.GetEnvironmentVariable("UNITY_APP_VERSION") ?? "1.0.0"; } }
 		public static string productName { get; set; } = "BelnoRix";
 		const string companyName = "BelnoRix";
 		public static string identifier { get { return "com.belnorix.game"; } }
