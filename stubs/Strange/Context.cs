@@ -159,10 +159,10 @@ namespace strange.extensions.context.impl
 		{
 		}
 
-		// A view joins the context of the nearest ContextView above it (itself included); at Start, else the first context.
+		// A view joins the context of the nearest ContextView among its parents (not its own object's); at Start, else the first context.
 		internal static void Register(View view, bool finalTry)
 		{
-			for (var t = view.transform; t != null; t = t.parent)
+			for (var t = view.transform.parent; t != null; t = t.parent)
 			{
 				var contextView = t.GetComponent<ContextView>();
 				if (contextView == null)
