@@ -308,11 +308,12 @@ namespace strange.extensions.context.impl
 			}
 		}
 
-		// Registers the view's child views not yet registered (as StrangeIoC does with a view's children, the last first), injects
-		// the view, then adds, injects and registers each mediator bound to its type.
+		// Injects the view, registers the views in it not yet registered (as StrangeIoC does with a view's children and the views
+		// beside it, the last first), then adds, injects and registers each mediator bound to its type.
 		void Mediate(View view)
 		{
 			var binder = (InjectionBinder)injectionBinder;
+			binder.Inject(view);
 			var children = view.GetComponentsInChildren<View>(true);
 			for (int i = children.Length - 1; i >= 0; i--)
 			{
@@ -323,7 +324,6 @@ namespace strange.extensions.context.impl
 					Mediate(children[i]);
 				}
 			}
-			binder.Inject(view);
 			foreach (var pair in mediationBinder.MediatorsFor(view.GetType()))
 			{
 				var asView = new Dictionary<Type, object> { [pair.Key] = view };
