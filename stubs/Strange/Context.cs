@@ -159,10 +159,10 @@ namespace strange.extensions.context.impl
 		{
 		}
 
-		// A view joins the context of the nearest ContextView above it (itself included); at Start, else the first context.
+		// A view joins the context of the nearest ContextView among its parents (not its own object's); at Start, else the first context.
 		internal static void Register(View view, bool finalTry)
 		{
-			for (var t = view.transform; t != null; t = t.parent)
+			for (var t = view.transform.parent; t != null; t = t.parent)
 			{
 				var contextView = t.GetComponent<ContextView>();
 				if (contextView == null)
@@ -308,11 +308,22 @@ namespace strange.extensions.context.impl
 			}
 		}
 
-		// Injects the view, then adds, injects and registers each mediator bound to its type.
+		// Injects the view, registers the views in it not yet registered (as StrangeIoC does with a view's children and the views
+		// beside it, the last first), then adds, injects and registers each mediator bound to its type.
 		void Mediate(View view)
 		{
 			var binder = (InjectionBinder)injectionBinder;
 			binder.Inject(view);
+			var children = view.GetComponentsInChildren<View>(true);
+			for (int i = children.Length - 1; i >= 0; i--)
+			{
+				if (!children[i].registeredWithContext)
+				{
+					children[i].registeredWithContext = true;
+					children[i].context = this;
+					Mediate(children[i]);
+				}
+			}
 			foreach (var pair in mediationBinder.MediatorsFor(view.GetType()))
 			{
 				var asView = new Dictionary<Type, object> { [pair.Key] = view };
