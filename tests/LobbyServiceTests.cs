@@ -260,6 +260,8 @@ namespace BelnoRix.Tests
 		{
 			StartServer();
 			Server.Players[SystemInfo.deviceUniqueIdentifier] = new GameServer.Player { DeviceId = SystemInfo.deviceUniqueIdentifier, CustomerId = "1001", Coins = 10000, MoneyBox = 750 };
+			// A player who has played before: the lobby's race hint was seen.
+			PlayerPrefs.SetString("ShowenId", "[\"lobby.raceView\"]");
 			StartGame();
 			WaitForTheLobby();
 			// With coins to recover, the money box's hint points at its button until it is clicked.
