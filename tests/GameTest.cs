@@ -112,6 +112,14 @@ namespace BelnoRix.Tests
 			return null;
 		}
 
+		// A press on a scroll bar's background at that share of its length from the left, as a touch there.
+		protected static bool PressBar(GameObject bar, float along)
+		{
+			var background = Child(bar.transform, "background");
+			var corners = background.GetComponent<UIWidget>().worldCorners;
+			return UICamera.Press(background, Vector3.Lerp(corners[0], corners[2], along));
+		}
+
 		protected static T Find<T>() where T : UnityEngine.Object
 		{
 			return UnityEngine.Object.FindObjectOfType<T>();

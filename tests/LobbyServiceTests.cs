@@ -132,9 +132,12 @@ namespace BelnoRix.Tests
 
 			UICamera.Click(Child(settings, "Decimal"));
 			UICamera.Click(Child(settings, "Metric"));
-			Slider(settings, "soundsToggle").value = 0f;
-			Slider(settings, "jackpotAnonuncmentsToggle").value = 0f;
-			Slider(settings, "tooltipsToggle").value = 0f;
+			// A switch flips by a press on its bar's off end, or by its thumb dragged there.
+			Assert.True(PressBar(Child(settings, "soundsToggle"), 0.1f));
+			Assert.True(PressBar(Child(settings, "tooltipsToggle"), 0.1f));
+			var jackpot = Child(settings, "jackpotAnonuncmentsToggle");
+			var thumb = Child(jackpot.transform, "thumb");
+			Assert.True(UICamera.Drag(thumb, thumb.transform.position, Child(jackpot.transform, "background").GetComponent<UIWidget>().worldCorners[0]));
 			Assert.False(Toggle(settings, "Fractional").value);
 			UICamera.Click(Child(settings, "okButton"));
 			Assert.False(settings.gameObject.activeSelf);

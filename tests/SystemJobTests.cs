@@ -154,11 +154,22 @@ namespace BelnoRix.Tests
 			StartGame();
 
 			Assert.True(Run(() => RaceCards().Any()));
+			var end = Child(Find<HintController>(), "onTutorialFinishView");
+			// Not before the lobby's hints: neither in Bingo nor by the lobby's game button.
+			UICamera.Click(GameObject.Find("BingoGameButton"));
+			Run(() => false, 2);
+			Assert.False(end.activeInHierarchy);
+			UICamera.Click(GameObject.Find("RegularGameButton"));
+			Assert.True(Run(() => RaceCards().Any()));
+			Run(() => false, 2);
+			Assert.False(end.activeInHierarchy);
 			UICamera.Click(Child(OpenCard(), "button"));
 			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
-			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
 			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
-			var end = Child(Find<HintController>(), "onTutorialFinishView");
+			Run(() => false, 2);
+			Assert.False(end.activeInHierarchy);
+			// After them, the lobby's game button opens it.
+			UICamera.Click(GameObject.Find("RegularGameButton"));
 			Assert.True(Run(() => end.activeInHierarchy));
 			Assert.Equal("Now you know the game: good luck!", Label(end.transform, "label").text);
 			UICamera.Click(Child(end.transform, "finishButton"));
@@ -169,24 +180,29 @@ namespace BelnoRix.Tests
 			UICamera.Click(Child(OpenCard(), "button"));
 			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
 			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			UICamera.Click(GameObject.Find("RegularGameButton"));
 			Run(() => false, 2);
 			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
 		}
 
 		[Fact]
-		public void WithTooltipsSwitchedOffNoHintShows()
+		public void WithTooltipsSwitchedOffInTheSettingsNoHintShows()
 		{
-			PlayerPrefs.SetInt("tooltipsEnabled", 0);
 			StartServer();
 			StartGame();
+			Assert.True(Run(() => HintText() == "Tap a race to bet on its runners" && RaceCards().Any()));
 
-			Assert.True(Run(() => RaceCards().Any()));
-			Run(() => false, 2);
-			Assert.Equal("", HintText());
-			// Nor the one-time hints: after a race and a runner, no walkthrough's end.
+			UICamera.Click(Child(Find<Lobby>(), "SettingsButton"));
+			Assert.True(PressBar(Child(Find<GameSettingsView>(), "tooltipsToggle"), 0.1f));
+			UICamera.Click(Child(Find<GameSettingsView>(), "okButton"));
+			Assert.True(Run(() => HintText() == ""));
+			// Nor the one-time hints: none over a race's runners, and after a runner no walkthrough's end.
 			UICamera.Click(Child(OpenCard(), "button"));
 			Assert.True(Run(() => Runners(Find<RaceBettingView>()).Any()));
+			Run(() => false, 2);
+			Assert.False(Find<BetViewHint>().IsActive);
 			UICamera.Click(Child(Runners(Find<RaceBettingView>()).First(), "button"));
+			UICamera.Click(GameObject.Find("RegularGameButton"));
 			Run(() => false, 2);
 			Assert.False(Child(Find<HintController>(), "onTutorialFinishView").activeInHierarchy);
 		}

@@ -109,6 +109,7 @@ namespace BelnoRix
 
 				// The hint controller is updated before the preference is written.
 				MonoBehaviourSingletone<HPPopupHintController>.Instance.IsEnabled = value;
+				HintController.SetTutorialEnabled(value);
 				PlayerPrefsManager.SetBool(IsTooltipsEnabledName, value);
 				PlayerPrefsManager.Save();
 				EventSender.SendEvent(Changed);

@@ -2,10 +2,11 @@
 namespace BelnoRix.Hint
 {
 	/// <summary>
-	/// The game a tutorial hint belongs to; ANY matches every game.
+	/// The game a tutorial hint belongs to; ANY matches every game, LOBBY is the lobby's regular races.
 	/// </summary>
 	public enum HintGame
 	{
-		ANY
+		ANY,
+		LOBBY
 	}
 }
