@@ -96,6 +96,10 @@ namespace BelnoRix.Tests
 			NewBingoBetView offer = null;
 			// Shown with its buy button once its purchase mediator holds it (the login button hidden).
 			Assert.True(Run(() => (offer = Find<NewBingoBetView>()) != null && !Child(offer, "loginButton").activeSelf));
+			Assert.Equal("NEW CHANCE" + System.Environment.NewLine + "FOR $0.99", Label(offer, "priceLabel").text);
+			CloseOffer(offer);
+			Collect(RaceViews(card)[0].gameObject);
+			Assert.True(Run(() => (offer = Find<NewBingoBetView>()) != null && !Child(offer, "loginButton").activeSelf));
 			UICamera.Click(Child(offer, "buyButton"));
 
 			Assert.True(Run(() => NotificationClient.LastNotify != null));
@@ -196,14 +200,30 @@ namespace BelnoRix.Tests
 			OpenAroundTheWorld();
 			var player = Server.Players[SystemInfo.deviceUniqueIdentifier];
 			player.FreeReplaces = 0;
-			Collect(LoseAWRace());
+			var tile = LoseAWRace();
+			Collect(tile);
 			NewAWBetView offer = null;
+			Assert.True(Run(() => (offer = Find<NewAWBetView>()) != null && Child(offer, "content").activeSelf));
+			Assert.Equal("NEW CHANCE" + System.Environment.NewLine + "FOR $0.99", Label(offer, "priceLabel").text);
+			CloseOffer(offer);
+			Collect(tile);
 			Assert.True(Run(() => (offer = Find<NewAWBetView>()) != null && Child(offer, "content").activeSelf));
 			UICamera.Click(Child(offer, "buyButton"));
 
 			Assert.True(Run(() => NotificationClient.LastNotify != null));
 			Assert.Equal("Your 'New AROUND THE WORLD bet' buy has not been completed: Payment declined. Please try again.", NotificationClient.LastNotify.Message);
 			Assert.Equal(new[] { Server.Bets.Single().EventId }, player.StageEvents);
+		}
+
+		// Declines the offer by its close button: it closes, and the coins and the lost bet stay as they were.
+		private void CloseOffer(Component offer)
+		{
+			var coins = Label(Find<TopBarView>(), "coinsLabel").text;
+			UICamera.Click(Child(offer, "closeButton"));
+			Assert.True(Run(() => offer == null));
+			Run(() => false, 1);
+			Assert.Equal(coins, Label(Find<TopBarView>(), "coinsLabel").text);
+			Assert.Equal(GameServer.BetStatus.Lost, Server.Bets.Single().Status);
 		}
 
 		// Bets on the last runner of the first pin's race, back to the globe; the race finishes and its stage tile shows it lost.

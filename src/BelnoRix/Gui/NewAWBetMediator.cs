@@ -74,6 +74,7 @@ namespace BelnoRix.Gui
                 if (bets.All(b => b.BetStatus == BetStatus.Lost && b.IsPlacedOnRace(eventKey, BetType.AroundTheWorld)) && AWData.FreeBetReplace < 1)
                 {
                     this.NewAWBetView.IsContentVisible = true;
+                    this.NewAWBetView.Price = this.Tables.GetRecord<PurchaseRecord.Info>(Constants.NewAWBetPurchaseId).Price.ToString();
                     this.NewAWBetView.LoadingIndicatorActive = false;
                     this.NewAWBetView.FreeLoadingIndicatorEnabled = false;
                 }

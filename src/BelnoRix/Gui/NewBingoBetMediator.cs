@@ -13,6 +13,7 @@ namespace BelnoRix.Gui
     {
         [Inject] public INewBingoBetView NewBingoBetView { get; private set; }
         [Inject] public BuyNewBingoBetSignal BuyNewBingoBetSignal { get; private set; }
+        [Inject] public IHPTablesManager Tables { get; private set; }
 
 
         private ISportEventKey eventKey;
@@ -49,6 +50,7 @@ namespace BelnoRix.Gui
 
             CheckInAppBillingManager();
             UpdateButtons();
+            NewBingoBetView.Price = Tables.GetRecord<PurchaseRecord.Info>(Constants.NewBingoBetPurchaseId).Price.ToString();
         }
 
         protected override void  Buy()
