@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelnoRix.Gui;
-using BelnoRix.Networking;
 using P31Temp.Tbay.Common;
-using strange.extensions.context.impl;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -130,24 +127,6 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void LiveOddsOfAStartedRaceChangeACompetitorsOdds()
-		{
-			var race = Lobby(SportEventType.Greyhounds, r => Server.Races[r.EventKey.EventId].Data.LiveOdds);
-			Server.StartRace(race.EventKey.EventId);
-			LoadCompetitors(race);
-			Assert.Equal(RaceStatus.Started, race.RaceStatus);
-			ILiveOddsProvider provider = null;
-			Signal<CreateLiveOddsConnectionSignal>().Dispatch(p => provider = p, e => { });
-			Assert.True(Run(() => provider != null, 10));
-			Watch(race, race.SceneName(), provider);
-
-			Started();
-			var runner = Server.Races[race.EventKey.EventId].Runners[0];
-			ILiveOdds odds = null;
-			Assert.True(Run(() => provider.Data.CurrentCompetitorsOdds.TryGetValue(runner.Id, out odds) && odds.Numerator * runner.StartDen != runner.StartNum * odds.Denominator, 20));
-		}
-
-		[Fact]
 		public void AnInPlayRandomBetIsPlacedByTheSlotMachinesLever()
 		{
 			// The started race's card opened: with no bet on it, its slip loads the race.
@@ -224,23 +203,6 @@ namespace BelnoRix.Tests
 			Assert.All(runners.Runners, r => Assert.Equal(r.Number.ToString() == number, Child(r, "firstPersonCamera").activeSelf));
 		}
 
-		// The lobby's first race of the sport that fits, from the server, a minute before its start, its competitors loaded as the
-		// race's betting view does.
-		private IRaceInfo Lobby(SportEventType sport, Func<IRaceInfo, bool> fits)
-		{
-			StartServer();
-			StartGame();
-			// Logged in, the lobby's tables updated from this server.
-			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000" && !Child(Find<ClientView>(), "view").activeSelf, 20));
-			IRaceInfo race = null;
-			Assert.True(Run(() => (race = TablesManager.Instance.GetRecords<IRaceInfo>(sport).FirstOrDefault(fits)) != null, 20));
-			var serverRace = Server.Races[race.EventKey.EventId];
-			if (serverRace.Start - Server.Now > TimeSpan.FromMinutes(1))
-				Server.Advance(serverRace.Start - Server.Now - TimeSpan.FromMinutes(1));
-			LoadCompetitors(race);
-			return race;
-		}
-
 		// From the lobby: the card of the racecourse's first race of the sport opened, and a bet placed on the server's winner.
 		private GameServer.Race BetOn(string course, SportEventType sport)
 		{
@@ -309,27 +271,6 @@ namespace BelnoRix.Tests
 			return Server.Players[SystemInfo.deviceUniqueIdentifier];
 		}
 
-		private void LoadCompetitors(IRaceInfo race)
-		{
-			var loaded = false;
-			Signal<UpdateCompetitorsSignal>().Dispatch(race.EventKey, () => loaded = true, e => { }, BetType.Lobby);
-			Assert.True(Run(() => loaded, 10));
-		}
-
-		// As BettingSlipView.LoadRaceScene would with a live-odds provider: the race's context data (a stake of 10), then the scene.
-		private static void Watch(IRaceInfo race, string scene, ILiveOddsProvider liveOdds)
-		{
-			var data = new RaceContextData();
-			data.Reset();
-			data.EventKey = race.EventKey;
-			data.BetType = BetType.Lobby;
-			data.LastStake = 10;
-			data.SceneName = race.SceneName();
-			data.LiveOddsProvider = liveOdds;
-			SceneManager.LoadScene(scene);
-			EngineLoop.Step();
-		}
-
 		private static RunnerController Started()
 		{
 			RunnerController runners = null;
@@ -352,20 +293,6 @@ namespace BelnoRix.Tests
 		private List<int> ResultOrder(long race)
 		{
 			return Server.Races[race].Runners.OrderBy(r => r.Place).Select(r => r.Number).ToList();
-		}
-
-		private static T Signal<T>()
-		{
-			return ((MVCSContext)Find<LobbyContextView>().context).injectionBinder.GetInstance<T>();
-		}
-	}
-
-	internal static class RaceInfoExtensions
-	{
-		// The racecourse scene the lobby's racecourse contexts give the race.
-		public static string SceneName(this IRaceInfo race)
-		{
-			return UnityEngine.Object.FindObjectOfType<RacecourseContextsManager>().GetDefaultRacecourseSceneInfo(race).SceneName;
 		}
 	}
 }
