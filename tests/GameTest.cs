@@ -24,8 +24,9 @@ namespace BelnoRix.Tests
 		{
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
-			// The device's expansion files, as an app installed from the store has them.
+			// The device's expansion files, as an app installed from the store has them; the Facebook stand-in's own data file.
 			Environment.SetEnvironmentVariable("OBB_PATH", Path.Combine(AppContext.BaseDirectory, "GooglePlayDownloader"));
+			Environment.SetEnvironmentVariable("FACEBOOK_USERS_PATH", null);
 			NewLaunch();
 		}
 

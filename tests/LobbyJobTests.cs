@@ -156,10 +156,16 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => !login.IsEnabled && Server.Players[SystemInfo.deviceUniqueIdentifier].SocialId != null
 				&& Find<Lobby>().BelnoRixClient.State == UnityLibrary.Network.ClientState.Connected && Card("Kempton") != null));
 			var levelUp = LevelUp();
+			var asked = false;
+			Application.logMessageReceived += (message, stack, type) => asked |= message.StartsWith("FacebookExtService started logining with publish permissions");
 
-			Assert.True(UICamera.Click(Child(levelUp, "shareButton")));
+			// Allowed to post, the window offers its share button and shares without asking for the permission.
+			var shareButton = Child(levelUp, "shareButton").GetComponent<UnityLibrary.Helpers.NGUI.EventButton>();
+			Assert.True(shareButton.IsEnabled);
+			Assert.True(UICamera.Click(shareButton.gameObject));
 			var share = Facebook.Unity.FB.LastFeedShare;
 			Assert.True(Run(() => (share = Facebook.Unity.FB.LastFeedShare) != null));
+			Assert.False(asked);
 			// The level-up picture, uploaded, is posted from the constants' share picture site: the game puts the site in place of
 			// what comes before the first '/' once "https://" is taken off; the stand-in's photo is on the server stand-in, over http.
 			Assert.Equal(("LEVEL UP on 'BelnoRix'", "I just had a LEVEL UP 2 on the BelnoRix App!"), (share.LinkCaption, share.LinkDescription));
