@@ -16,7 +16,6 @@ namespace UnityLibrary.SocialService
     public class FacebookBaseService : ISocialBaseService
     {
         private const string ProfileQuery = "me?fields=id,name,picture.fields(url),permissions";
-        private const string GraphUrl = "https://graph.facebook.com/";
         private static readonly List<string> LoginReadPermissions = new List<string> { "public_profile", "user_friends" };
 
         private string name = string.Empty;
@@ -128,11 +127,11 @@ namespace UnityLibrary.SocialService
         }
 
         /// <summary>
-        /// The URL of a user's picture of the given size in pixels.
+        /// The graph path of a user's picture of the given size in pixels.
         /// </summary>
         public static string GetApiPictureURL(string userId, int width, int height)
         {
-            return string.Format("{0}{1}/picture?width={2}&height={3}", GraphUrl, userId, width, height);
+            return string.Format("{0}/picture?width={1}&height={2}", userId, width, height);
         }
 
         protected void EmitChanged()
@@ -169,11 +168,11 @@ namespace UnityLibrary.SocialService
         }
 
         /// <summary>
-        /// Resolves a picture URL from GetApiPictureURL to the image's own URL (null on failure).
+        /// Resolves a picture path from GetApiPictureURL to the image's own URL (null on failure).
         /// </summary>
         protected void GetSocialImageURL(string pictureUrl, Action<string> onFinish)
         {
-            var query = (pictureUrl ?? string.Empty).Replace(GraphUrl, string.Empty);
+            var query = pictureUrl ?? string.Empty;
             FB.API(query + (query.Contains("?") ? "&" : "?") + "redirect=false", HttpMethod.GET, result =>
             {
                 var properties = string.IsNullOrEmpty(result.Error) ? JsonSerializer.GetProperties(result.RawResult) : null;
