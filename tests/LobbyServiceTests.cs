@@ -260,13 +260,15 @@ namespace BelnoRix.Tests
 		{
 			StartServer();
 			Server.Players[SystemInfo.deviceUniqueIdentifier] = new GameServer.Player { DeviceId = SystemInfo.deviceUniqueIdentifier, CustomerId = "1001", Coins = 10000, MoneyBox = 750 };
-			// A player who has played before: the lobby's race hint was seen.
-			PlayerPrefs.SetString("ShowenId", "[\"lobby.raceView\"]");
 			StartGame();
 			WaitForTheLobby();
+			// The lobby's race hint goes once a race is picked; back in the lobby, the money box's hint has its turn.
+			UICamera.Click(Child(Find<UpcomingRacesView>().GetComponentInChildren<RaceView2>(), "button"));
+			Assert.True(Run(() => Find<RaceBettingView>() != null));
+			UICamera.Click(Child(Find<RaceBettingView>(), "cancelButton"));
 			// With coins to recover, the money box's hint points at its button until it is clicked.
-			var hint = Find<HintPopupView>();
-			Assert.True(Run(() => string.Concat(hint.GetComponentsInChildren<UILabel>().Select(l => l.text)).Contains("You can get 750 coins NOW!")));
+			HintPopupView hint = null;
+			Assert.True(Run(() => (hint = Find<HintPopupView>()) != null && string.Concat(hint.GetComponentsInChildren<UILabel>().Select(l => l.text)).Contains("You can get 750 coins NOW!")));
 
 			UICamera.Click(Child(Find<Lobby>(), "MoneyBoxButton"));
 			Assert.True(Run(() => !hint.GetComponentsInChildren<UILabel>().Any(l => l.text.Contains("MoneyBox"))));
