@@ -1,5 +1,7 @@
 // The game's own horse race controller (missing from the sources), sibling of GreyhoundRaceController and TrottingRaceController.
 using System.Collections.Generic;
+using UnityEngine;
+using UnityLibrary.Extensions;
 
 namespace BelnoRix
 {
@@ -11,9 +13,27 @@ namespace BelnoRix
 		[Inject]
 		public HorseRunnerController HorseRunnerController { get; set; }
 
+		[SerializeField]
+		protected CameraController cameraController;
+
+		public override CameraController CameraController
+		{
+			get { return cameraController; }
+		}
+
 		public override RunnerController RunnerController
 		{
 			get { return HorseRunnerController; }
+		}
+
+		protected override void Awake()
+		{
+			base.Awake();
+
+			if (!this.Check("cameraController", cameraController != null, LogType.Warning))
+			{
+				cameraController = FindObjectOfType<CameraController>();
+			}
 		}
 
 		protected override ICollection<ICompetitorInfo> GetCompetitors(IRaceInfo raceInfo)

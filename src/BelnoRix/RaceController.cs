@@ -21,9 +21,6 @@ namespace BelnoRix
 		[SerializeField]
 		protected WeatherEffectManager weatherEffectManager;
 
-		[SerializeField]
-		protected CameraController cameraController;
-
 		/// <summary>
 		/// Average speed of the winner in metres per second; the winner's time is the route
 		/// length divided by it.
@@ -85,10 +82,7 @@ namespace BelnoRix
 		/// </summary>
 		public float RaceDuration { get; private set; }
 
-		public virtual CameraController CameraController
-		{
-			get { return cameraController; }
-		}
+		public abstract CameraController CameraController { get; }
 
 		public abstract RunnerController RunnerController { get; }
 
@@ -99,11 +93,6 @@ namespace BelnoRix
 			if (!this.Check("trackData", trackData != null, LogType.Warning))
 			{
 				trackData = FindObjectOfType<TrackData>();
-			}
-
-			if (!this.Check("cameraController", cameraController != null, LogType.Warning))
-			{
-				cameraController = FindObjectOfType<CameraController>();
 			}
 		}
 
