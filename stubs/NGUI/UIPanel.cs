@@ -6,7 +6,7 @@ public class UIPanel : UIRect
 {
 	public delegate void OnClippingMoved(UIPanel panel);
 
-	/// <summary>This project's NGUI: raised when the clip offset moves (scrolling).</summary>
+	/// <summary>This project's NGUI: raised when the clip region is placed; headless nothing scrolls, so only at Start.</summary>
 	public event OnClippingMoved ClipMoved;
 
 	[SerializeField] float mAlpha = 1f;

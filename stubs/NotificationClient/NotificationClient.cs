@@ -10,7 +10,6 @@ namespace P31Temp.Tbay.Common
 	public static class NotificationClient
 	{
 		private static readonly HashSet<bool> registered = new HashSet<bool>();
-		private static readonly Dictionary<string, string> soundMappings = new Dictionary<string, string>();
 		private static bool notificationsEnabled = true;
 		private static bool notificationSoundEnabled = true;
 		private static string deepLinkPayload;
@@ -50,7 +49,6 @@ namespace P31Temp.Tbay.Common
 			Receiver.Clear();
 			IsInitialized = false;
 			registered.Clear();
-			soundMappings.Clear();
 			notificationsEnabled = notificationSoundEnabled = true;
 			deepLinkPayload = null;
 			LastNotify = null;
@@ -120,19 +118,14 @@ namespace P31Temp.Tbay.Common
 			notificationSoundEnabled = enabled;
 		}
 
+		// A notification's sound plays on the device only: a mapping is accepted and kept nowhere.
 		public static bool AddSoundMappingFor(string payload, string sound)
 		{
-			if (string.IsNullOrEmpty(payload))
-			{
-				return false;
-			}
-			soundMappings[payload] = sound;
-			return true;
+			return !string.IsNullOrEmpty(payload);
 		}
 
 		public static void ClearSoundMappings()
 		{
-			soundMappings.Clear();
 		}
 
 		public static void ShowNotify(string title, string message)
