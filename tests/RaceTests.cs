@@ -21,6 +21,8 @@ namespace BelnoRix.Tests
 
 			var runners = Started();
 			Assert.Equal("Kempton", SceneManager.GetActiveScene().name);
+			// Each jockey wears the shirt colour the server sends.
+			Assert.All(runners.Runners, r => Assert.Equal(TablesManager.Instance.GetRecord<ColorRecord.Info>(race.Runners.Single(s => s.Number == r.Number).Data.Shirt).Color, r.MainColor));
 			var finished = Finishes(runners);
 			var progress = Find<CircleRaceProgressView>();
 			Assert.True(Run(() => Label(progress, "raceTimeLabel").text == "00:05.5", 30));

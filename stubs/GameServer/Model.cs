@@ -87,7 +87,7 @@ namespace GameServer
 	public class RunnerData
 	{
 		public string Name, Odds, Jockey;
-		public int Silk, Color, Cap;
+		public int Silk, Shirt, Color, Cap;
 	}
 
 	public class Runner

@@ -475,7 +475,7 @@ namespace GameServer
 				{
 					["participantID"] = r.Id, ["status"] = 1, ["number"] = r.Number, ["name"] = r.Data.Name, ["startNum"] = r.StartNum, ["startDenum"] = r.StartDen,
 					["endNum"] = r.Num, ["endDenum"] = r.Den, ["place"] = status is RaceStatus.Live or RaceStatus.Finished ? r.Place : 0, ["comment"] = true, ["color"] = r.Data.Color,
-					["participantName"] = r.Data.Jockey, ["silkPattern"] = r.Data.Silk, ["capColor"] = r.Data.Cap
+					["participantName"] = r.Data.Jockey, ["silkPattern"] = r.Data.Silk, ["participantColor"] = r.Data.Shirt, ["capColor"] = r.Data.Cap
 				}));
 			}
 			return answer;
