@@ -75,6 +75,15 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => Find<BingoWinView>() != null && Label(Find<BingoWinView>(), "winAmountLabel").text != "", 30));
 			var coins = player.Coins;
 			var win = Label(Find<BingoWinView>(), "winAmountLabel").text;
+			// Its share button: the first press signs in to Facebook, the next shares the win through the window's own publisher.
+			var share = Child(Find<BingoWinView>(), "shareButton");
+			UICamera.Click(share);
+			Assert.True(Run(() => Facebook.Unity.FB.IsLoggedIn && player.SocialId == "fb-ann"));
+			UICamera.Click(share);
+			var post = Facebook.Unity.FB.LastFeedShare;
+			Assert.True(Run(() => (post = Facebook.Unity.FB.LastFeedShare) != null));
+			Assert.Equal(("Racing BINGO WIN on 'BelnoRix'", "Wow!! I just won BelnoRix Racing Bingo!! Amazing!!"), (post.LinkCaption, post.LinkDescription));
+			Assert.Equal("http://fbcdn.racingapp.example//127.0.0.1:" + Port + "/rest/facebook/photo-1.png", post.Picture.ToString());
 			UICamera.Click(Child(Find<BingoWinView>(), "collectButton"));
 
 			Assert.True(Run(() => player.Coins > coins));
