@@ -327,13 +327,13 @@ namespace BelnoRix.Gui
 
         private void UpdateWindows() {
             // Every window is hidden while the manager is deactivated, the object is inactive, the
-            // client is missing or logged out, or the player status is None. Player is
-            // dereferenced here without a null check.
+            // client is missing or logged out, or the player is Invalid (reset by every login until
+            // its data arrives). Player is dereferenced here without a null check.
             if (!isShown 
                 || !gameObject.activeSelf
                 || BelnoRixClient == null 
                 || !BelnoRixClient.IsLoggedIn 
-                || Player.PlayerStatus == PlayerStatus.None) {
+                || Player.PlayerStatus == PlayerStatus.Invalid) {
                 HideAll();
                 return;
             }
