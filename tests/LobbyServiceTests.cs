@@ -153,7 +153,7 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
-		public void SigningInFromTheTopBarShowsTheNameAndPaysTheSocialLoginBonus()
+		public void SigningInFromTheSocialLoginOfferShowsTheNameAndPaysTheBonusItShows()
 		{
 			StartServer();
 			StartGame();
@@ -164,15 +164,21 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => socialLogin.gameObject.activeSelf));
 			Assert.Equal("500", Label(socialLogin, "coinCountLevel").text);
 
-			// The device's account in the Facebook stand-in's data signs in through the login dialog.
+			// The device's account in the Facebook stand-in's data signs in through the offer's login dialog (the user taps
+			// on a later frame than the one the offer appeared in).
 			var login = Child(Find<TopBarView>(), "autentificatButton");
-			UICamera.Click(login);
-			var welcomeBonus = Child(Find<WindowsManager>(), "welcomeBonusView");
-			Assert.True(Run(() => welcomeBonus.activeSelf));
+			EngineLoop.Step();
+			UICamera.Click(Child(socialLogin, "autentificatButton"));
+			var welcomeBonus = Child(Find<WindowsManager>(), "welcomeBonusView").GetComponent<WelcomeBonusView>();
+			Assert.True(Run(() => welcomeBonus.gameObject.activeSelf));
 			Assert.False(login.GetComponent<EventButton>().IsEnabled);
 			Assert.Equal((string)FacebookAccounts()["user"]["name"], Label(OpenSettings(), "nameLabel").text);
-			UICamera.Click(Child(welcomeBonus.GetComponent<WelcomeBonusView>(), "collectButton"));
+			// The window shows the new login's bonuses: what its collect pays.
+			var amount = Label(welcomeBonus, "coinCountLevel").text;
+			Assert.Equal("Welcome to BelnoRix!\nHere are your Welcome and Login Bonuses", Label(welcomeBonus, "textLabel").text);
+			UICamera.Click(Child(welcomeBonus, "collectButton"));
 			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "11500"));
+			Assert.Equal("1500", amount);
 			Assert.Equal(11500, Server.Players[SystemInfo.deviceUniqueIdentifier].Coins);
 			Assert.Equal((string)FacebookAccounts()["user"]["id"], Server.Players[SystemInfo.deviceUniqueIdentifier].SocialId);
 		}
@@ -322,32 +328,37 @@ namespace BelnoRix.Tests
 			var events = Find<JackpotEventsView>();
 			Assert.True(Run(() => events.SocialService.IsLoggedIn && events.Client.State == UnityLibrary.Network.ClientState.Connected));
 
-			// A friend and an account that is no friend (both from the Facebook stand-in's data) back the winner of a jackpot race.
+			// A friend, a friend without the app and an account that is no friend (from the Facebook stand-in's data), then the
+			// player, back the winner of a jackpot race: four winners, of whom the first three are announced.
 			var race = Server.Races.Values.First(r => r.Data.Jackpot > 0);
-			var winners = new[] { FacebookAccounts()["friends"][0], FacebookAccounts()["others"][0] };
+			var accounts = FacebookAccounts();
+			var winners = new[] { accounts["friends"][0], accounts["invitableFriends"][0], accounts["others"][0] };
 			foreach (var id in winners.Select(w => (string)w["id"]))
 			{
 				Server.Players[id] = new GameServer.Player { DeviceId = id, CustomerId = id, SocialId = id };
 				Server.Bets.Add(new GameServer.Bet { Id = id, DeviceId = id, EventId = race.Id, ParticipantId = race.Runners.First(r => r.Place == 1).Id, Stake = 100 });
 			}
+			Server.Bets.Add(new GameServer.Bet { Id = "own", DeviceId = SystemInfo.deviceUniqueIdentifier, EventId = race.Id, ParticipantId = race.Runners.First(r => r.Place == 1).Id, Stake = 100 });
 			Server.FinishRace(race.Id);
+			// Each time the panel slides in, the winner it announces.
 			var shown = new List<string>();
+			var open = false;
 			Run(() =>
 			{
-				var name = events.GetComponentsInChildren<SocialUserView>().Select(v => Label(v, "nameLabel").text).FirstOrDefault(n => n != "");
-				if (name != null && name != shown.LastOrDefault())
+				if (Child(events, "movable").activeSelf && !open)
 				{
-					shown.Add(name);
+					shown.Add(string.Join("|", events.GetComponentsInChildren<SocialUserView>().Select(v => Label(v, "nameLabel").text)));
 				}
-				return Time.realtimeSinceStartup > 55;
+				open = Child(events, "movable").activeSelf;
+				return Time.realtimeSinceStartup > 85;
 			}, 120);
 			Assert.Equal(winners.Select(w => (string)w["name"]), shown);
 			// The panel slides back after its time on screen.
 			Assert.True(Run(() => !Child(events, "movable").activeSelf));
 			Assert.True(Child(events, "jackpotWinnersView").activeSelf);
 			Assert.Equal(string.Format("at '{0} {1:HH:mm}'", race.Course.Name, race.Start.ToLocalTime()), Label(events, "captionLabel").text);
-			Assert.Equal("25000", Label(events, "jackpotAmountLabel").text);
-			Assert.EndsWith(":2}]", PlayerPrefs.GetString("shownJackpotEvents"));
+			Assert.Equal("12500", Label(events, "jackpotAmountLabel").text);
+			Assert.EndsWith(":3}]", PlayerPrefs.GetString("shownJackpotEvents"));
 		}
 
 		[Fact]

@@ -287,7 +287,7 @@ namespace BelnoRix.Gui
 			var shownWinnersCount = shownJackpotEventKeys.FirstOrDefault(p => p.Key == jackpotInfo.Key.CompositeIdHash && p.Value > 0);
 			if(shownWinnersCount != null)
 			{
-				return shownWinnersCount.Value < maxWinnerShowCount ? jackpotInfo.WinnersFbIDs.Take(maxWinnerShowCount).Skip(Math.Max(0, jackpotInfo.WinnersFbIDs.Length - shownWinnersCount.Value)) : null;
+				return shownWinnersCount.Value < maxWinnerShowCount ? jackpotInfo.WinnersFbIDs.Take(maxWinnerShowCount).Skip(shownWinnersCount.Value) : null;
 			}
 			else
 			{
