@@ -29,8 +29,7 @@ namespace BelnoRix
         Passenger,
         NotLoggedIn,
         Anonymous,
-        Guest,
-        None
+        Guest
     }
 
     /// <summary>
