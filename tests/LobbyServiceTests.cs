@@ -129,12 +129,14 @@ namespace BelnoRix.Tests
 			Assert.True(Toggle(settings, "Imperial").value);
 			Assert.Equal(1f, Slider(settings, "soundsToggle").value);
 			Assert.Equal(1f, Slider(settings, "jackpotAnonuncmentsToggle").value);
+			Assert.Equal(1f, Slider(settings, "notificationsToggle").value);
 
 			UICamera.Click(Child(settings, "Decimal"));
 			UICamera.Click(Child(settings, "Metric"));
 			// A switch flips by a press on its bar's off end, or by its thumb dragged there.
 			Assert.True(PressBar(Child(settings, "soundsToggle"), 0.1f));
 			Assert.True(PressBar(Child(settings, "tooltipsToggle"), 0.1f));
+			Assert.True(PressBar(Child(settings, "notificationsToggle"), 0.1f));
 			var jackpot = Child(settings, "jackpotAnonuncmentsToggle");
 			var thumb = Child(jackpot.transform, "thumb");
 			Assert.True(UICamera.Drag(thumb, thumb.transform.position, Child(jackpot.transform, "background").GetComponent<UIWidget>().worldCorners[0]));
@@ -153,6 +155,8 @@ namespace BelnoRix.Tests
 			Assert.Equal(0f, Slider(settings, "soundsToggle").value);
 			Assert.Equal(0f, Slider(settings, "jackpotAnonuncmentsToggle").value);
 			Assert.Equal(0f, Slider(settings, "tooltipsToggle").value);
+			// The device's push plug-in kept the notifications switch.
+			Assert.Equal(0f, Slider(settings, "notificationsToggle").value);
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 // Stand-in for the native push-notification plug-in (P31Temp.Tbay.Common.NotificationClient): nothing reaches a device; what is shown is kept for tests to read.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
@@ -38,18 +39,23 @@ namespace P31Temp.Tbay.Common
 		public static bool IsNotifyInitialized { get { return IsInitialized; } }
 		public static bool IsQuestionInitialized { get { return IsInitialized; } }
 
+		// The device keeps the notifications switch across launches: here in the engine stand-in's persistent data.
+		static string EnabledFile { get { return Path.Combine(Application.persistentDataPath, "notifications-enabled.txt"); } }
+
 		public static Notify LastNotify { get; private set; }
 		public static string LastToast { get; private set; }
 
 		/// <summary>
-		/// A new run of the app (the engine's reset) starts with the plug-in as the device has it: nothing registered or shown.
+		/// A new run of the app (the engine's reset) starts with the plug-in as the device has it: nothing registered or shown,
+		/// notifications as last switched.
 		/// </summary>
 		internal static void Reset()
 		{
 			Receiver.Clear();
 			IsInitialized = false;
 			registered.Clear();
-			notificationsEnabled = notificationSoundEnabled = true;
+			notificationsEnabled = !File.Exists(EnabledFile) || bool.Parse(File.ReadAllText(EnabledFile));
+			notificationSoundEnabled = true;
 			deepLinkPayload = null;
 			LastNotify = null;
 			LastToast = null;
@@ -106,6 +112,7 @@ namespace P31Temp.Tbay.Common
 		public static void EnableNotifications(bool enabled)
 		{
 			notificationsEnabled = enabled;
+			File.WriteAllText(EnabledFile, enabled.ToString());
 		}
 
 		public static bool IsNotificationSoundEnabled()
