@@ -32,6 +32,11 @@ namespace BelnoRix.Tests
 			// The race of the day comes first and pays double.
 			Assert.InRange((FirstRace("Kempton").Start - Server.Now - StartsIn("Kempton").Value).TotalSeconds, -3, 3);
 			Assert.Equal("2xBET", Text(Card("Kempton"), "canBetView", "label"));
+			// A jackpot race's card counts up to the race's jackpot.
+			var jackpot = Server.Races.Values.First(r => r.Course.Name == "Ascot").Data.Jackpot.ToString();
+			Assert.True(Run(() => Card("Ascot") != null && Label(Card("Ascot"), "jackpotAmountLabel").text != ""));
+			Assert.NotEqual(jackpot, Label(Card("Ascot"), "jackpotAmountLabel").text);
+			Assert.True(Run(() => Label(Card("Ascot"), "jackpotAmountLabel").text == jackpot, 40));
 		}
 
 		[Fact]
@@ -106,6 +111,16 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => Child(slip, "beforeTheRaceView").activeSelf && Text(slip, "beforeTheRaceView", "totalStake") == "40"));
 			Assert.Equal(new[] { "Silver Arrow", "Morning Glory" }, Server.Bets.Select(b => Server.Races[b.EventId].Runners.First(r => r.Id == b.ParticipantId).Data.Name));
 			Assert.Equal(9960, Player().Coins);
+
+			// Five seconds after a bet on a race waiting to start, the slip offers a game to discover; its close button closes it.
+			var shown = Time.time;
+			Assert.True(Run(() => Find<DiscoverGameView>() != null));
+			Assert.InRange(Time.time - shown, 3f, 5.5f);
+			Assert.Equal("beforeTheRaceView", Find<DiscoverGameView>().transform.parent.parent.name);
+			EngineLoop.Step();
+			UICamera.Click(Child(Find<DiscoverGameView>(), "closeButton"));
+			Assert.Null(Find<DiscoverGameView>());
+			Assert.True(Child(slip, "beforeTheRaceView").activeSelf);
 		}
 
 		[Fact]

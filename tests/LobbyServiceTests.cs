@@ -266,6 +266,16 @@ namespace BelnoRix.Tests
 			UICamera.Click(Child(Find<CheckForUpdatesView>(), "closeButton"));
 			Run(() => false, 1);
 			Assert.Empty(Shown());
+
+			// After the side banners' wait in the regular races, the first game not yet played is offered: Bingo.
+			Assert.True(Run(() => Find<DiscoverGameView>() != null, 60));
+			Assert.True(Time.realtimeSinceStartup > 300);
+			Assert.Equal("BingoBanner", Find<DiscoverGameView>().transform.parent.name);
+			// The user taps Play once the window is up (a frame after it loaded).
+			EngineLoop.Step();
+			UICamera.Click(Child(Find<DiscoverGameView>(), "playButton"));
+			Assert.True(Run(() => Find<BingoCardView>() != null));
+			Assert.Null(Find<DiscoverGameView>());
 		}
 
 		[Fact]
