@@ -11,7 +11,6 @@ namespace P31Temp.Tbay.Common
 	public static class NotificationClient
 	{
 		private static readonly HashSet<bool> registered = new HashSet<bool>();
-		private static bool notificationsEnabled = true;
 		private static bool notificationSoundEnabled = true;
 		private static string deepLinkPayload;
 
@@ -46,15 +45,13 @@ namespace P31Temp.Tbay.Common
 		public static string LastToast { get; private set; }
 
 		/// <summary>
-		/// A new run of the app (the engine's reset) starts with the plug-in as the device has it: nothing registered or shown,
-		/// notifications as last switched.
+		/// A new run of the app (the engine's reset) starts with the plug-in as the device has it: nothing registered or shown.
 		/// </summary>
 		internal static void Reset()
 		{
 			Receiver.Clear();
 			IsInitialized = false;
 			registered.Clear();
-			notificationsEnabled = !File.Exists(EnabledFile) || bool.Parse(File.ReadAllText(EnabledFile));
 			notificationSoundEnabled = true;
 			deepLinkPayload = null;
 			LastNotify = null;
@@ -104,14 +101,14 @@ namespace P31Temp.Tbay.Common
 			return registered.Contains(sandbox);
 		}
 
+		// On when the device keeps no switch.
 		public static bool IsNotificationsEnabled()
 		{
-			return notificationsEnabled;
+			return !File.Exists(EnabledFile) || bool.Parse(File.ReadAllText(EnabledFile));
 		}
 
 		public static void EnableNotifications(bool enabled)
 		{
-			notificationsEnabled = enabled;
 			File.WriteAllText(EnabledFile, enabled.ToString());
 		}
 
