@@ -245,11 +245,11 @@ public sealed class AWCameraController : OptimizedMonoBehaviour
         Quaternion newPinchRotation;
         Vector3 src0, src1, dst0, dst1, srcCross, dstCross, src0Cross, dst0Cross;
         if (RayCastHitGround(scrFrom0, out src0, (int)layerMask) &&
-            RayCastHitGround(scrFrom1, out src1, (int)layerMask))
+            RayCastHitGround(scrFrom1, out src1, (int)layerMask) &&
+            // The end points must hit the earth as well, or the pinch rotation coasts to a stop.
+            RayCastHitGround(scrTo0, out dst0, (int)layerMask) &&
+            RayCastHitGround(scrTo1, out dst1, (int)layerMask))
         {
-            // The end points are cast without checking the result; a miss leaves them at zero.
-            RayCastHitGround(scrTo0, out dst0, (int)layerMask);
-            RayCastHitGround(scrTo1, out dst1, (int)layerMask);
             Quaternion inverseRotation;
             {
                 srcCross = Vector3.Cross(src0 - camPivot.position, src1 - camPivot.position);
