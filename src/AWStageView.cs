@@ -149,9 +149,8 @@ public class AWStageView : AwSidePanelBase
 			AWRaceView raceView = awRaceViewPool.MallocView( raceViewPrefab, this, grid != null ? grid.transform : transform );
 			awRaceViews.Add( raceView );
 			
-			// The event is passed on directly, so only handlers present at allocation are
-			// attached.
-			raceView.Clicked += OnRaceSelected;
+			// Clicks are forwarded through RaceSelected, so current handlers are always reached.
+			raceView.Clicked += RaceSelected;
 			needReposition = true;
 		}
 		
@@ -159,7 +158,7 @@ public class AWStageView : AwSidePanelBase
 		{
 			var raceView = awRaceViews[i];
 			raceView.Hide();
-			raceView.Clicked -= OnRaceSelected;
+			raceView.Clicked -= RaceSelected;
 			awRaceViewPool.FreeView( awRaceViewPrefabInstanceId, raceView );
 			needReposition = true;
 		}
