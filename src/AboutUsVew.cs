@@ -68,7 +68,7 @@ public class AboutUsVew : View
             }
         }
 
-        return userId.Remove(result);
+        return userId.Substring(0, result);
     }
 
     public void Show()
