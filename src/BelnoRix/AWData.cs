@@ -268,7 +268,7 @@ namespace BelnoRix
 			}
 
 			// if not all races of the stage have bets
-			if (stageRaceBetsDic.Count() < RaceCount)
+			if (stageRaceBetsDic.Count((p) => p.Value.Count > 0) < RaceCount)
 				summary.CanPlaceBet = true;
 
 			// A live race with bets already settled still counts as waiting, so the stage cannot
