@@ -152,7 +152,7 @@ namespace BelnoRix.AroundTheWorld {
 
         private void UpdateInfoPanelButtons () {
             
-            if (AWData == null)
+            if (AWData == null || AWData.Summary == null)
                 return;
 
             // Note: disable all controls until game activation 
