@@ -177,7 +177,7 @@ namespace BelnoRix
 			float t = t0;
 
 			// дельта для хода на каждой итерации
-			float delta = precision / (curve.length * (t1 - t0));
+			float delta = precision / curve.length;
 
 			// дельта не должна быть выше единицы, иначе результат бесполезен
 			if (delta <= 0 || delta > 1f)
@@ -222,7 +222,7 @@ namespace BelnoRix
 		{
 			float t = t0;
 			//переводим длина шага в относительную единицу
-			float delta = precision / (curve.length * (t1 - t0));
+			float delta = Mathf.Sign(t1 - t0) * precision / curve.length;
 
 			List<Vector3> res = new List<Vector3>();
 
@@ -252,12 +252,12 @@ namespace BelnoRix
 			List<Vector3> res = new List<Vector3>();
 
 			// add iterated trajeactory points until t reach t1
-			while ((ascending && t < t1) || (!ascending && (t <= t0 || t > t1)))
+			while ((ascending && t < t1) || (!ascending && (t0 > t1 ? (t > t1 && t <= t0) : (t <= t0 || t > t1))))
 			{
 				// get curve-point position
 				res.Add(curve.GetPointAt(t));
 				// update iteration step
-				t = Normalize01(t + delta);
+				t = ascending ? t + delta : Normalize01(t + delta);
 			}
 			// add finish trajeactory point
 			res.Add(curve.GetPointAt(t1));
@@ -287,7 +287,8 @@ namespace BelnoRix
 				{
 					bool failed0 = dt > 0 && ((t_start < t_end && t > t_end) || (t_start > t_end && t > t_end && t < t_start));
 					bool failed1 = dt < 0 && ((t_start > t_end && t < t_end) || (t_start < t_end && t < t_end && t > t_start));
-					if (failed0 || failed1)
+					bool failed2 = t_start == t_end;
+					if (failed0 || failed1 || failed2)
 					{
 						break;
 					}
