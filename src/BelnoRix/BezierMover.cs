@@ -20,6 +20,7 @@ namespace BelnoRix
 		public void Initialize (Transform movingObject, BezierCurve curve, float t_start, float t_end, bool ascendingDirection, int lapCount = 0)
 		{
 			this.movingObject = movingObject;
+			dt = Mathf.Abs(dt);
 			if (!ascendingDirection) {
 				// A negative step makes GenerateWaypoints walk the curve from t_start down toward
 				// t_end.
