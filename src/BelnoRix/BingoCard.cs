@@ -175,9 +175,9 @@ namespace BelnoRix
 				{
 					var win = 0.00;
 
-					// Cancelled bets are paid through the same place-win estimate as won bets, so
-					// they add to the total instead of counting as zero.
-					if (bet.BetStatus == BetStatus.Won || bet.BetStatus == BetStatus.Cancelled)
+					// Only won bets are paid through the place-win estimate; other bets count as
+					// zero.
+					if (bet.BetStatus == BetStatus.Won)
 					{
 						win = OddsHelper.GetEstimatedPlaceWin(
 							bet.WinNumerator,
