@@ -165,6 +165,7 @@ namespace BelnoRix
 			}
 
 			following = true;
+			isFirstRunnerFinished = false;
 		}
 
 		void OnCameraTriggered(WatchingCamera triggeredCamera)
