@@ -79,6 +79,7 @@ namespace BelnoRix
 		/// </summary>
 		public void SwitchOn()
 		{
+			usedSpecCameras.Clear();
 			foreach(var cam in camerasToReplace)
 			{
                 if(cam != null)
