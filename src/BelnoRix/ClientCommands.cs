@@ -81,8 +81,9 @@ namespace BelnoRix
                 (DateTime.UtcNow - lastTime).TotalMinutes < 20 &&
                 !SimpleTutorialController.isStarted)
             {
-                // This early return never calls Release, even though Retain was called above.
+                // This early return releases the command retained above.
                 EventSender.SendEvent(OnSuccess);
+                Release();
                 return true;
             }
 
