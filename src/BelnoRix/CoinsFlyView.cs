@@ -312,9 +312,12 @@ namespace BelnoRix
                 if (Vector3.Distance(destination, coin.position) < 0.001f)
                     break;
                 yield return new WaitForEndOfFrame();
-                // If the curve gives 0 at fraction 0, as the defaults do, the coin never leaves
-                // its start.
-                coin.position = Vector3.MoveTowards(coin.position, destination, Time.deltaTime * speed * graph.Evaluate(currS / totalS));
+                // Where the curve gives 0, as the defaults do at fraction 0, the coin moves at the
+                // plain speed so it does not stall.
+                var step = Time.deltaTime * speed * graph.Evaluate(currS / totalS);
+                if (Mathf.Approximately(step, 0f))
+                    step = Time.deltaTime * speed;
+                coin.position = Vector3.MoveTowards(coin.position, destination, step);
                 coin.localScale = Vector3.one* Mathf.Lerp(startScale, endScale, currS / totalS);
                 coin.rotation *= Quaternion.AngleAxis(rotationSpeed * Time.deltaTime, rotationAxis1);
                 coin.rotation *= Quaternion.AngleAxis(rotationSpeed * Time.deltaTime, rotationAxis2);
