@@ -41,9 +41,9 @@ namespace BelnoRix.Gui
                 uiCamera = NGUITools.FindCameraForLayer(8);
             }
 
-            // Adds layers 0 to 3 with +=, not |=. If any of these bits is already set, the sum
-            // carries into other layers. Each extra enable adds them again.
-            uiCamera.cullingMask += (1 << 0) | (1 << 1) | (1 << 2) | (1 << 3);
+            // Adds layers 0 to 3 with |=. Bits already set stay as they are, and an extra
+            // enable changes nothing.
+            uiCamera.cullingMask |= (1 << 0) | (1 << 1) | (1 << 2) | (1 << 3);
         }
 
         protected override void Start()
@@ -81,8 +81,8 @@ namespace BelnoRix.Gui
                 if (!ids.Any())
                     return FakeRunersList();
 
-                // Unlike HighlightManager, there is no null check on CompetitorInfo here.
-                return RunnerController.Runners.Where(i => (ids.Contains(i.CompetitorInfo.Key))).ToArray();
+                // Runners with no CompetitorInfo are skipped here.
+                return RunnerController.Runners.Where(i => (i.CompetitorInfo != null && ids.Contains(i.CompetitorInfo.Key))).ToArray();
             }
 
             else
