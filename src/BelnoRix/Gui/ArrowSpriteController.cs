@@ -52,7 +52,8 @@ namespace BelnoRix.Gui
 
         public void Init(CameraController cameraController, HorseTargetInfo horseTargetInfo)
         {
-            // Subscribes on every Init and never unsubscribes, so each call adds another handler.
+            // Removes any earlier subscription first, so repeated Init calls keep a single handler.
+            ButtonToggle.ButtonAction -= ButtonAction;
             ButtonToggle.ButtonAction += ButtonAction;
 
             transform.localScale = Vector3.one;
@@ -91,7 +92,10 @@ namespace BelnoRix.Gui
                 tween = GetComponent<TweenAlpha>();
             }
 
-            transform.GetComponentInParent<Transform>().gameObject.SetActive(true);
+            if (transform.parent != null)
+            {
+                transform.parent.gameObject.SetActive(true);
+            }
             gameObject.SetActive(true);
 
             targer.Init(cameraController, horseTargetInfo);
@@ -99,6 +103,11 @@ namespace BelnoRix.Gui
             colorSrite.Init(horseTargetInfo.TargerColor);
             HorseName.Init(horseTargetInfo.TargetHorseName);
             HourseNamber.Init(horseTargetInfo.TargetNumber);
+        }
+
+        private void OnDestroy()
+        {
+            ButtonToggle.ButtonAction -= ButtonAction;
         }
 
         private void ButtonAction(GameObject button, ButtonToggle.ButtonState buttonState)
