@@ -153,7 +153,7 @@ namespace BelnoRix.Gui
 
         private void Show(BetRecord.Info bet)
         {
-            Show(new List<BetRecord.Info> { bet });
+            Show(bet != null ? new List<BetRecord.Info> { bet } : new List<BetRecord.Info>());
         }
 
         public void Show(long betId, int runnerCount)
@@ -163,8 +163,8 @@ namespace BelnoRix.Gui
 
             if (Tables != null)
             {
-                // If the table has no record for this id, the null bet is still wrapped in a list,
-                // so the list is not empty.
+                // If the table has no record for this id, the bet stays null and an empty list
+                // is shown.
                 bet = Tables.GetRecord<BetRecord.Info>(betId);
             }
 
