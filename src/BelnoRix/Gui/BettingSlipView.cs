@@ -726,7 +726,7 @@ namespace BelnoRix.Gui
             if (!forced)
             {
                 var addCompetitorEffect = addCompetitorEffectList.Find(p => p.Key == competitorInfo.SportEventType);
-                if (addCompetitorEffect.Value != null)
+                if (addCompetitorEffect != null && addCompetitorEffect.Value != null)
                 {
                     addCompetitorEffect.Value.Play();
                 }
@@ -1247,7 +1247,7 @@ namespace BelnoRix.Gui
             }
 
             var setBetEffect = placeBetEffectList.Find(p => p.Key == raceInfo.SportEventType);
-            if (setBetEffect.Value != null)
+            if (setBetEffect != null && setBetEffect.Value != null)
             {
                 setBetEffect.Value.Play();
             }
