@@ -21,7 +21,7 @@ namespace BelnoRix.Tests
 			Assert.All(RaceViews(card), v => Assert.True(Child(v, "canBetView").activeSelf));
 			var grid = Find<BingoCardGridView>();
 			var thumbnails = Child(grid, "grid").GetComponentsInChildren<BingoCardThumbnailView>();
-			Assert.Equal(2, thumbnails.Length);
+			Assert.Equal(3, thumbnails.Length);
 			// Each thumbnail marks its nine races open for bets; the card's status bar asks for the bets.
 			Assert.All(thumbnails, t => Assert.Equal(Enumerable.Repeat("CanBet", 9), t.GetComponentsInChildren<Transform>().Select(x => x.name).Where(n => System.Enum.IsDefined(typeof(RaceViewState), n))));
 			Assert.Equal("PLACE YOUR BET", Label(card, "cardStatusLabel").text);

@@ -44,9 +44,8 @@ namespace BelnoRix.Gui
         void IBingoCardGridMediator.Show(long currentBingoCardId)
         {
             var cardRecords = Tables.GetRecords<IBingoCard>();
-            // Every record except the last one gets a thumbnail; with 3 records only the first 2
-            // are shown. An empty table gives Take(-1), which yields nothing.
-            allBingoCards = cardRecords.Take(cardRecords.Count() - 1).ToList();
+            // Every record gets a thumbnail; an empty table yields none.
+            allBingoCards = cardRecords.ToList();
             var items = new List<BingoCardThumbnailView.Data>(allBingoCards.Count);
 
             foreach (var bingoCard in allBingoCards) {
