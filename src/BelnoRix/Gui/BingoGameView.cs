@@ -299,11 +299,10 @@ namespace BelnoRix.Gui
         {
             var records = this.Tables.GetRecords<IBingoCard>();
 
-            // With exactly one card the id is forced to -1, and ShowCurrentBingoCard then hides
-            // the card views and shows the progress indicator.
+            // With exactly one card that card is always the selected one.
             if (records.Count() == 1)
             {
-                selectedBingoCardId = -1;
+                selectedBingoCardId = records.First().Id;
             }
             else if (selectedBingoCardId == -1)
             {
@@ -338,9 +337,8 @@ namespace BelnoRix.Gui
                                                           !this.Constants.LiveBettingProviderIds.Contains(r.EventKey.ProviderId));
                 foreach (var r in races)
                 {
-                    // The first race taken needs no bet on it; after that, any earlier waiting
-                    // race lowers the time, whether or not it has a bet.
-                    if (r.StartTime < minStartTime || minStartTime == System.DateTime.MinValue &&
+                    // Only races with no bet on them count; the earliest such race sets the time.
+                    if ((r.StartTime < minStartTime || minStartTime == System.DateTime.MinValue) &&
                         !bingoCard.Bets.Any(b => b.IsPlacedOnRace(r.EventKey, b.BetType)))
                     {
                         minStartTime = r.StartTime;
