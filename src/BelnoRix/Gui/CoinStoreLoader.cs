@@ -60,7 +60,10 @@ namespace BelnoRix.Gui
             deficientCoinAmount = coinAmount;
             // The regular init callback is swapped out so that this one opening shows the
             // shortage. ShowLackOfCoins puts it back.
-            OnInitOriginal = OnWindowInitialized;
+            if (OnWindowInitialized != (Action<CoinStoreView>)ShowLackOfCoins)
+            {
+                OnInitOriginal = OnWindowInitialized;
+            }
             OnWindowInitialized = ShowLackOfCoins;
             Show();
         }
