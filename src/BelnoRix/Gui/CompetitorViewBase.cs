@@ -101,7 +101,7 @@ namespace BelnoRix.Gui
         }
 
         /// <summary>
-        /// base.OnDestroy is not called here, unlike in the other views.
+        /// base.OnDestroy is called here, as in the other views.
         /// </summary>
         protected override void OnDestroy()
         {
@@ -109,6 +109,7 @@ namespace BelnoRix.Gui
             {
                 button.Clicked -= OnClicked;
             }
+            base.OnDestroy();
         }
 
         private void OnClicked()
