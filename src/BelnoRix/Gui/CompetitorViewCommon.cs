@@ -55,6 +55,7 @@ namespace BelnoRix.Gui
         private bool isSelected;
         private bool clipped;
         private bool initialized;
+        private Coroutine pendingShow;
         private ICompetitorMediatorCommon mediator;
         private Color defaultColor = Color.white;
         private string normalSprite = string.Empty;
@@ -104,6 +105,11 @@ namespace BelnoRix.Gui
         {
             this.competitorInfo = competitorInfo;
             gameObject.SetActive(true);
+            if (pendingShow != null)
+            {
+                StopCoroutine(pendingShow);
+                pendingShow = null;
+            }
             // After Init the row refreshes at once; before it the refresh waits in a coroutine,
             // which needs the GameObject activated just above.
             if (initialized)
@@ -112,7 +118,7 @@ namespace BelnoRix.Gui
             }
             else
             {
-                StartCoroutine(CallShow(competitorInfo, runnerCount, stake, winMultiplier, selected, forceShowEstWin));
+                pendingShow = StartCoroutine(CallShow(competitorInfo, runnerCount, stake, winMultiplier, selected, forceShowEstWin));
             }
         }
 
