@@ -34,7 +34,12 @@ namespace BelnoRix.Gui
 		public void ShowTab(int tabIndex)
 		{
 			this.tabIndex = tabIndex;
-			// Every call loads another instance; nothing checks whether one is already loaded.
+			// A new instance is loaded only when none is loaded yet.
+			if (this.friendsTabView != null)
+			{
+				this.friendsTabView.ShowTab(tabIndex);
+				return;
+			}
 			this.StartCoroutine(this.ShowCoroutine());
 		}
 
