@@ -529,7 +529,7 @@ namespace BelnoRix.Gui
 
             // The mode is left as set only when every runner has a first person camera; otherwise
             // it stays Disabled.
-            if (runners.Any() && runners.All(r => r.HasFirstPersonCamera))
+            if (runners.Any(r => r != null) && runners.All(r => r == null || r.HasFirstPersonCamera))
             {
                 WorkingMode = Mode.Unselectable;
             }
