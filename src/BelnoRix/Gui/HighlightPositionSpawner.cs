@@ -214,7 +214,10 @@ namespace BelnoRix.Gui
 			// Visibility is tested at this spawner's own position, which SetPosition just moved
 			// onto the horse.
 			SetState(InsideScopeCamera(myTransform.position));
-			SetHighlightToPosition(GetAvalebelContainer());
+			if (positionContainers.Any())
+			{
+				SetHighlightToPosition(GetAvalebelContainer());
+			}
 		}
 
 		private void SetPosition()
