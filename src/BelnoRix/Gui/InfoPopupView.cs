@@ -68,7 +68,7 @@ namespace BelnoRix.Gui
 			this.Check("bottomLeftContainer", bottomLeftContainer != null, LogType.Error);
 			this.Check("bottomRightContainer", bottomRightContainer != null, LogType.Error);
 
-			if (this.Check("uiCamera", uiCamera != null, LogType.Error))
+			if (!this.Check("uiCamera", uiCamera != null, LogType.Error))
 			{
 				uiCamera = NGUITools.FindCameraForLayer(gameObject.layer);
 			}
@@ -97,14 +97,14 @@ namespace BelnoRix.Gui
 			ShowText(text);
 			this.target = target;
 			RepositionToTarget(target, true);
-			// Replacing a visible popup raises Hidden with the new id.
+			// Replacing a visible popup raises Hidden with the replaced id.
 			var showId1 = isVisible;
 			isVisible = true;
-			showId++;
 			if (showId1 && showId != -1)
 			{
 				EventSender.SendEvent(Hidden, showId);
 			}
+			showId++;
 
 			return showId;
 		}
