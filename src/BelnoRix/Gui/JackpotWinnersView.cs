@@ -254,7 +254,7 @@ namespace BelnoRix.Gui
 					}
 					else
 					{
-						socialUserViewToIdPair.Key.IsClipped = false;
+						socialUserViewToIdPair.Key.IsClipped = true;
 					}
 				}
 			}
