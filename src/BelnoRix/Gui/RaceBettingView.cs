@@ -211,9 +211,6 @@ namespace BelnoRix.Gui
 
 				if (this.Check("scrollView.panel", scrollViewPanel != null))
 				{
-					// This reassigns scrollView.panel, which replaces the value found by
-					// GetComponent when panel was null.
-					scrollViewPanel = scrollView.panel;
 					scrollViewPanel.ClipMoved += OnClipMoved;
 				}
 			}
