@@ -134,8 +134,6 @@ namespace BelnoRix.Gui
 				// re-taking of card visuals.
 				if (this.Check("scrollView.panel", scrollViewPanel != null))
 				{
-					scrollViewPanel = scrollView.panel;
-
 					scrollViewPanel.ClipMoved += OnClipMoved;
 				}
 			}
@@ -323,7 +321,7 @@ namespace BelnoRix.Gui
 										{
 											if (startedLoadingUrlRaceIdList.Values.All(WWWLoader<Texture2D>.WasLoad))
 											{
-												Show(races);
+												Show(this.races);
 												hidden = true;
 											}
 										}
