@@ -287,6 +287,7 @@ namespace BelnoRix.Gui
                     if (clipped && gameObject.activeSelf && content.activeSelf && raceInfo != null)
                     {
                         StopAllCoroutines();
+                        isUpdated = false;
                     }
                     content.SetActive(!clipped);
                 }
