@@ -55,16 +55,24 @@ namespace BelnoRix.Gui
 		{
 			base.OnGameViewRegistered();
 
-			// Adds the handlers that are on Updated right now. Subscribers added later are not
-			// forwarded, and removal on unregister must see the same set.
-			gameView.Updated += Updated;
+			// Forwards the view's updates to whoever is on Updated when they happen.
+			gameView.Updated += OnGameViewUpdated;
 		}
 
 		protected override void OnGameViewUnregistered()
 		{
 			base.OnGameViewUnregistered();
 
-			gameView.Updated -= Updated;
+			gameView.Updated -= OnGameViewUpdated;
+		}
+
+		private void OnGameViewUpdated()
+		{
+			var handler = Updated;
+			if (handler != null)
+			{
+				handler();
+			}
 		}
 	}
 }
