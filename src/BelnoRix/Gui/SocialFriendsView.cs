@@ -334,7 +334,7 @@ namespace BelnoRix.Gui
 					if ((sc.y + size) < this.screenCorners[0].y
 						|| (sc.y - size) > this.screenCorners[1].y)
 					{
-						pair.Key.IsClipped = false;
+						pair.Key.IsClipped = true;
 					}
 					else
 					{
@@ -823,7 +823,7 @@ namespace BelnoRix.Gui
 						IEnumerable<ISocialUser> invitedFriends = this.SocialService.InvitedFriends;
 						IEnumerable<ISocialUser> friends = this.SocialService.FriendsWithoutApp;
 						// Hides friends who were already invited, matching them by UserId.
-						return (this.SocialService.InvitedFriends == null ? 
+						return (invitedFriends == null || friends == null ? 
 								friends 
 								: friends.Where(f => !invitedFriends.Any(u => string.Equals(f.UserId, u.UserId))));
 					}
