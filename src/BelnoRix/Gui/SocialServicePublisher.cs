@@ -102,7 +102,10 @@ namespace BelnoRix.Gui
 		public void ShareScreenshot(string pictureUrl, string linkUrl, string textureName, string caption, string linkText, Action onScreenshotTaken, Action<bool> onFinish)
 		{
 			if (screenshotTaker == null || screenshotTaker.Camera == null)
+			{
+				onFinish.SendEvent(false);
 				return;
+			}
 			
 			var position = transform.position + transform.TransformVector(new Vector3(shareViewportShift.x, shareViewportShift.y));
 			var size = transform.TransformVector(new Vector3(shareViewportSize.x, shareViewportSize.y));
