@@ -173,7 +173,11 @@ namespace BelnoRix.Gui
 			Init();
 			gameObject.SetActive(false);
 			// Deactivated first, so changes made while hiding happen on an inactive object.
-			SetTabSelected(-1);
+			foreach (var tab in tabs)
+			{
+				if (tab != null)
+					tab.IsActive = false;
+			}
 			Hidden.SendEvent();
 		}
 
