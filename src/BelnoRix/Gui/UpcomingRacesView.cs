@@ -281,8 +281,10 @@ namespace BelnoRix.Gui
 
         public override void Hide()
         {
-            // Stops pre-building grid cells so a hidden view does no more work.
+            // Stops pre-building grid cells so a hidden view does no more work; the grid is still
+            // marked ready so later shows list races.
             StopCoroutine(ref initRaceGridViewCoroutine);
+            isRaceGridViewInitiazied = true;
 
             if (tableView != null)
             {
