@@ -112,8 +112,9 @@ namespace BelnoRix.Hint
             CompetitorViewCommon anyCompetitorView = raceBettingView.GetAnyCompetitorViews();
             if (anyCompetitorView == null)
             {
-                // Another subscription is added on each failed attempt, so SendRequestToShow can
-                // run once per subscription when Shown fires.
+                // The subscription is replaced rather than added on each failed attempt, so
+                // SendRequestToShow runs once when Shown fires.
+                raceBettingView.Shown -= SendRequestToShow;
                 raceBettingView.Shown += SendRequestToShow;
                 return false;
             }
