@@ -140,8 +140,9 @@ namespace BelnoRix.Hint
 		/// </summary>
 		protected virtual void ResetHint()
 		{
-			// Calling Start again adds the controller event handlers once more, so each handler
-			// can fire more than once.
+			// The current handlers are removed first, so calling Start again leaves one copy of
+			// each controller event handler.
+			Unsubscribe();
 			Start();
 			wasReseted = true;
 			TryToShow();
