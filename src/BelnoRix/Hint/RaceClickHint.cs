@@ -94,7 +94,8 @@ namespace BelnoRix.Hint
             {
                 // Points at a race view that is not clipped, so the popup lands on something
                 // visible.
-                var raceView = regularGame.UpcomingRacesView.GetUnclipedRaceView();
+                var racesView = regularGame.UpcomingRacesView;
+                var raceView = racesView != null ? racesView.GetUnclipedRaceView() : null;
                 target = raceView != null ? raceView.TargetHint : null;
                 UpdateView();
             }
