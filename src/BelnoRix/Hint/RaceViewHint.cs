@@ -77,9 +77,11 @@ namespace BelnoRix.Hint
 		{
 			RaceView unclippedRaceView = upcomingRacesView.GetUnclipedRaceView();
 			target = unclippedRaceView != null ? unclippedRaceView.TargetHint : null;
-            // Subscribes on each target lookup; Deactivate removes the subscription, so an active
+            // Subscribes once a target is found; Deactivate removes the subscription, so an active
             // hint keeps only one.
-            upcomingRacesView.RaceSelected += OnRaceSelected;
+            upcomingRacesView.RaceSelected -= OnRaceSelected;
+            if (target != null)
+                upcomingRacesView.RaceSelected += OnRaceSelected;
             return target != null;
 		}
 
