@@ -770,10 +770,10 @@ namespace BelnoRix
                     float dotProduct = Vector3.Dot(myRunner.transform.forward, runnerTodirection);
                     dotProduct = dotProduct * this.toHerdCenterCoef;
 
-                    // nextRunner is null for the runner at index 0, so this dereference needs a
-                    // runner ahead. The leader reaches this only while RemainingDistance is above
+                    // nextRunner is null for the runner at index 0, which then measures from its
+                    // own position. The leader reaches this only while RemainingDistance is above
                     // VelFixDistanceToDisable.
-                    Vector3 diretionRelativePos = this.nextPoint - this.currentAtribute.nextRunner.transform.position;
+                    Vector3 diretionRelativePos = this.nextPoint - (this.currentAtribute.nextRunner != null ? this.currentAtribute.nextRunner.transform.position : myRunner.transform.position);
                     Vector3 diretionMeToCenter = this.toHerdCenter - myRunner.transform.position;
 
                     if (this.currentAtribute.InSnake)
@@ -988,8 +988,11 @@ namespace BelnoRix
                         this.velocityVector += myRunner.transform.right * this.currentAtribute.TurningLeft;
                         this.velocityVector += myRunner.transform.right * (Random.Range(0f, farFromFenceTurnPower) - Mathf.Abs(dotProduct));
                         // Grows as the fence gets closer: 4 / DIstanceToFence. A zero fence
-                        // distance gives an infinite push.
-                        this.velocityVector += myRunner.transform.right * this.currentAtribute.TurningLeft * (TurnAheadSideMovement / this.DIstanceToFence);
+                        // distance adds no push.
+                        if (this.DIstanceToFence > 0f)
+                        {
+                            this.velocityVector += myRunner.transform.right * this.currentAtribute.TurningLeft * (TurnAheadSideMovement / this.DIstanceToFence);
+                        }
                     }
 
                     if (farFromFence)
@@ -1175,6 +1178,7 @@ namespace BelnoRix
                             this.DIstanceToFence = this.hit.distance;
                             if (DIstanceToFence < DistanceToFenceToKeepSeperation)
                             {
+                                this.fixVector = Vector3.zero;
                                 foreach (RunnerController.RunnerDetails details in Runners)
                                 {
                                     Runner runner = details.Runner;
@@ -1188,8 +1192,8 @@ namespace BelnoRix
                                     }
                                 }
 
-                                // fixVector is not cleared on this path, so contributions add onto
-                                // the value left by an earlier pass.
+                                // fixVector is cleared before the loop, so only this runner's
+                                // neighbours contribute.
                                 this.givenVelocity = this.fixVector.normalized + myRunner.RunnerMovingAgent.DesiredVelocity;
                                 MinGivenVelLerp = SeperationMinGivenVelLerp;
                                 MaxGivenVelocityLerp = SeperationMaxGivenVelocityLerp;
