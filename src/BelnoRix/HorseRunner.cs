@@ -145,7 +145,7 @@ namespace BelnoRix
 				if (maskTexture != null) material.SetTexture("_StencilTex1", maskTexture);
 			}
 
-			SetupNumber(horseTexture, number);
+			SetupNumber(horseTexture, this.number);
 		}
 
 		private void SetupNumber(Texture horseTexture, int number)
