@@ -20,6 +20,7 @@ namespace BelnoRix
 		private bool isWhipping;
 		private float finishWhipDistance;
 		private float lastBatchWhipTime;
+		private Coroutine batchWhippingCoroutine;
 		private bool isFinishBatchWhippingInitialized;
 
 		/// <see cref="RunnerAnimatorController.Awake"/>
@@ -51,10 +52,9 @@ namespace BelnoRix
 			{
 				isFinishBatchWhippingInitialized = true;
 				lastBatchWhipTime = 0;
-				// Stopping by name ends coroutines started through the string overload only; the
-				// start batch here is started from an IEnumerator.
-				StopCoroutine("BatchWhipping");
-				StartCoroutine(BatchWhipping(finishWhipBatch));
+				// Stops the running start batch through its stored handle before the finish batch begins.
+				if (batchWhippingCoroutine != null) StopCoroutine(batchWhippingCoroutine);
+				batchWhippingCoroutine = StartCoroutine(BatchWhipping(finishWhipBatch));
 			}
 		}
 
@@ -83,7 +83,7 @@ namespace BelnoRix
 					while (animator.GetCurrentAnimatorStateInfo(whipLayerIndex).shortNameHash == whipStateNameHash) yield return null;
 
 					// Break if whip is not needed
-					if (!isWhippingInitialized) break;
+					if (!isWhippingInitialized || Velocity.magnitude <= 0.1f) break;
 
 					Whip();
 
@@ -131,13 +131,15 @@ namespace BelnoRix
 		{
 			isWhippingInitialized = true;
 
-			StartCoroutine(BatchWhipping(startWhipBatch));
+			if (batchWhippingCoroutine != null) StopCoroutine(batchWhippingCoroutine);
+			batchWhippingCoroutine = StartCoroutine(BatchWhipping(startWhipBatch));
 		}
 
 		public void StopWhipBatch()
 		{
 			// Clearing the flag also ends any batch in progress at its next whip check.
-			StopCoroutine("BatchWhipping");
+			if (batchWhippingCoroutine != null) StopCoroutine(batchWhippingCoroutine);
+			batchWhippingCoroutine = null;
 			isWhippingInitialized = false;
 		}
 
