@@ -63,7 +63,7 @@ namespace BelnoRix
         private const string JackpotAmountName = "jackpotAmount";
         private const string PayoffName = "payoff";
         /// <summary>
-        /// "winners" is read on load but never written by Save, so saving drops the winner list.
+        /// "winners" is read on load and written by Save, so the winner list survives a reload.
         /// </summary>
         private const string WinnersFbIDsName = "winners";
         private const string StartTimeName = "startTime";
@@ -126,6 +126,7 @@ namespace BelnoRix
                 DataSerializableHelper.WriteToSerializer( serializer, KeyName, key, ref success );
                 DataSerializableHelper.WriteToSerializer( serializer, JackpotAmountName, jackpotAmount, ref success );
                 DataSerializableHelper.WriteToSerializer( serializer, PayoffName, payoff, ref success );
+                DataSerializableHelper.WriteToSerializer( serializer, WinnersFbIDsName, winnersFbIDs, ref success );
                 DataSerializableHelper.WriteToSerializer( serializer, EventNameName, eventName, ref success );
                 
                 int date, time;
