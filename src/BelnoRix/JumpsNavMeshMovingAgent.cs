@@ -25,10 +25,11 @@ namespace BelnoRix
 			var waypointList = waypoins.ToList();
 			foreach (var waypoint in waypointList)
 			{
-				// Each waypoint replaces the destination after one frame, so only the final
-				// waypoint is effectively reached before isMoving becomes false.
+				// Each waypoint is reached before the next one becomes the destination.
 				WalkTo(waypoint, speed);
 				yield return null;
+				while (agent.pathPending || agent.remainingDistance > agent.stoppingDistance)
+					yield return null;
 			}
 
 			isMoving = false;
