@@ -185,6 +185,11 @@ namespace BelnoRix
 
             foreach (var competitorTime in competitorTimeList)
             {
+                if (competitorTime == null)
+                {
+                    continue;
+                }
+
                 var currentSideShift = shift * GetSideShift();
 
                 // Spawns a random point behind the line, spawnAreaShift to spawnAreaShift +
