@@ -142,7 +142,10 @@ namespace BelnoRix
             if (this.RunnerAnimatorController != null)
             {
                 this.RunnerAnimatorController.Velocity = this.Velocity;
-                this.RunnerAnimatorController.RemainingDistance = this.RemainingDistance;
+                if (RunnerMovingAgent != null)
+                {
+                    this.RunnerAnimatorController.RemainingDistance = this.RemainingDistance;
+                }
             }
 
             if (!IsInitialized || RunnerMovingAgent == null || startTime <= 0f)
@@ -151,8 +154,8 @@ namespace BelnoRix
             }
 
             // Both conditions must hold: the scheduled time has passed and the runner is within
-            // stopping distance. Update keeps calling SetFinished while they stay true.
-            if (timeFraction >= 1f && RemainingDistance <= RunnerMovingAgent.StoppingDistance)
+            // stopping distance. Update calls SetFinished only while the runner is not yet finished.
+            if (!isFinished && timeFraction >= 1f && RemainingDistance <= RunnerMovingAgent.StoppingDistance)
             {
                 SetFinished();
             }
