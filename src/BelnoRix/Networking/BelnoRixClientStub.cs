@@ -40,6 +40,8 @@ namespace BelnoRix.Networking
 
         private bool finishTutorialRaceSignalConnected;
 
+        private int lastBetId;
+
         public BelnoRixClientStub(
             string data,
             string racecourseContextsData,
@@ -295,10 +297,10 @@ namespace BelnoRix.Networking
                         BetStatus betStatus = competitor != null && competitor.Place > 0 && competitor.Place <= 3
                                                 ? BetStatus.Won
                                                 : BetStatus.Lost;
-                        // The bet id is the item's 1-based position in this request. For three
-                        // items the ids are 1, 2 and 3, and the same number becomes the record's
+                        // The bet id continues from the last id given out in this session,
+                        // starting at 1 after Reset, and the same number becomes the record's
                         // string id.
-                        int generatedBetId = i + 1;
+                        int generatedBetId = ++this.lastBetId;
                         this.bets.Add(
                             generatedBetId,
                             new BetRecord(
@@ -369,6 +371,7 @@ namespace BelnoRix.Networking
             this.tutorialRaceStatus = RaceStatus.Undefined;
             this.tutorialRaceKey = null;
             this.bets.Clear();
+            this.lastBetId = 0;
         }
 
         private void SetLiveTutorialRace()
