@@ -107,9 +107,9 @@ namespace BelnoRix.Networking
         #region Client interface
         protected bool UpdatePlayer(IReadDataSerializer serializer, IDataSerializeTransactionHolder transactionHolder)
         {
-            // The lambda ignores its own serializer argument and passes the outer one to
-            // player.Load, unlike the bets update below.
-            return Update(serializer, PlayerName, PlayerName, (s) => player.Load(serializer, transactionHolder));
+            // The lambda passes its own serializer argument to player.Load, like the bets
+            // update below.
+            return Update(serializer, PlayerName, PlayerName, (s) => player.Load(s, transactionHolder));
         }
 
         protected bool UpdateBets(IReadDataSerializer serializer, IDataSerializeTransactionHolder transactionHolder, BetType betType)
@@ -286,10 +286,9 @@ namespace BelnoRix.Networking
                                 {
                                     if (map.SportEvents != null)
                                     {
-                                        // The load reads "events" from the outer serializer, not
-                                        // from the current element, so element i only decides
-                                        // which sport table gets loaded.
-                                        ok2 = Update(serializer, "events", null, map.SportEvents.Load);
+                                        // The load reads "events" from the current element, whose
+                                        // type decides which sport table gets loaded.
+                                        ok2 = Update(ser, "events", null, map.SportEvents.Load);
                                     }
                                 }
                                 // A missing map or race table leaves ok2 true, so that type still
