@@ -38,6 +38,7 @@ namespace BelnoRix
 		{
 			// A new token clears the server registration, so the next update registers again.
 			hubRegistrationId = "-1";
+			hubRegistrationPlayerId = "-1";
 			base.OnNotificationsRegistred(registrationId);
 		}
 
@@ -71,15 +72,15 @@ namespace BelnoRix
 		private void OnRegistrationWithHubError(IHttpError error)
 		{
 			hubRegistrationId = "-1";
+			hubRegistrationPlayerId = "-1";
 		}
 
 		private void RegisterWithHub()
 		{
 			if (Client != null && Client.IsLoggedIn)
 			{
-				// The player id is recorded before the request finishes, so a failure is retried
-				// only when hubRegistrationId is still "-1" and the player id has not been set
-				// yet.
+				// The player id is recorded before the request finishes; a failure clears it
+				// again so the next update retries.
 				hubRegistrationPlayerId = Player.Id;
 				RegisterWithHub(notificationsRegistrationId);
 			}
