@@ -127,12 +127,12 @@ namespace BelnoRix
 
 			if (winMultiplier != 1)
 			{
-				// Example: 3/4 with multiplier 2 gives gcd(6,4)=2, so numerator becomes 3*(2/2)=3
+				// Example: 3/4 with multiplier 2 gives gcd(6,4)=2, so numerator becomes (3*2)/2=3
 				// and denominator 2, i.e. 3/2.
 				int gcd = GCD(numerator * winMultiplier, denominator);
 				if (gcd != 0)
 				{
-					numerator *= winMultiplier / gcd;
+					numerator = numerator * winMultiplier / gcd;
 					denominator /= gcd;
 				}
 			}
@@ -170,7 +170,7 @@ namespace BelnoRix
 				int gcd = GCD(numerator * winMultiplier, denominator);
 				if (gcd != 0)
 				{
-					numerator *= winMultiplier / gcd;
+					numerator = numerator * winMultiplier / gcd;
 					denominator /= gcd;
 				}
 			}
