@@ -50,6 +50,10 @@ namespace BelnoRix
         {
             get
             {
+                if (waypointCount == 0)
+                {
+                    return Vector3.zero;
+                }
                 if (currentWaypointIndex + 1 < waypoints.Length)
                 {
                     return waypoints[currentWaypointIndex + 1];
