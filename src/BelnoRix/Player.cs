@@ -159,9 +159,9 @@ namespace BelnoRix
 
 		public void CollectBonus(IDateTimeProvider dateTimeProvider)
 		{
-			// With no signal or no clock the bonus is granted immediately without the time check.
-			if (CollectBonusSignal == null ||
-				dateTimeProvider == null ||
+			// With no signal or no clock no bonus is collected.
+			if (CollectBonusSignal != null &&
+				dateTimeProvider != null &&
 				NextBonusCollectTime < dateTimeProvider.UtcNow)
 			{
 				PlayerLevelRecord.Info info = Tables.GetRecord<PlayerLevelRecord.Info>(Level);
