@@ -143,6 +143,7 @@ namespace BelnoRix
                 currentCamera.StartFollowing();
             }
             following = true;
+            isFirstRunnerFinished = false;
         }
 
         /// <summary>
