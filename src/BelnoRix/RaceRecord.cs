@@ -295,6 +295,8 @@ namespace BelnoRix
             DataSerializableHelper.DateTimeToIntPair(this.startTime, out startDate, out startTime);
             DataSerializableHelper.WriteToSerializer(serializer, StartDateName, startDate.ToString("00000000"), ref ok);
             DataSerializableHelper.WriteToSerializer(serializer, StartTimeName, startTime.ToString("0000"), ref ok);
+            DataSerializableHelper.WriteToSerializer(serializer, CompetitorsName,
+                competitorKeys.Select(k => new CompetitorDTO { participantID = k.ItemId }).ToArray(), ref ok);
 
             DataSerializableHelper.WriteToSerializer(serializer, HasInfoName, hasInfo, ref ok);
             DataSerializableHelper.WriteToSerializer(serializer, StreamUrlIdName, streamUrlId, ref ok);
@@ -541,11 +543,11 @@ namespace BelnoRix
                     {
                         bool internalOk = true;
                         long jackpot = DataSerializableHelper.ReadIntFromSerializer(
-                            serializer, "totalAmount", ref internalOk, false);
+                            s, "totalAmount", ref internalOk, false);
                         long payoff = DataSerializableHelper.ReadIntFromSerializer(
-                            serializer, "payoff", ref internalOk);
+                            s, "payoff", ref internalOk);
                         int minLevelToBet = DataSerializableHelper.ReadIntFromSerializer(
-                            serializer, "minLevelToBet", ref internalOk);
+                            s, "minLevelToBet", ref internalOk);
                         if (internalOk)
                         {
                             temp_jackpotInfo = new JackpotInfo(new SportEventKey(eventKey), jackpot, payoff, minLevelToBet);
