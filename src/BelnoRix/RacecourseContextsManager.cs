@@ -320,7 +320,7 @@ namespace BelnoRix
 
         private RacecourseSceneInfo GetDefaultHorseRacecourseSceneInfo(IRaceInfo raceInfo)
         {
-            if (raceInfo == null) return null;
+            if (raceInfo == null || this.racecourseDataTable == null) return null;
             // The first row of the data table serves as the horse racing default, so reordering
             // that table changes the fallback course.
             var defaultRacecourseData = this.racecourseDataTable.Data.FirstOrDefault();
