@@ -67,6 +67,7 @@ namespace BelnoRix
                 	var temp_name = serializer.ReadFromSerializer<string>(NameName, ref tr_result, false);
 				var tmp_result = tr_result;
 				var temp_countryId = serializer.ReadFromSerializer<string>(CountryName, ref tmp_result, false);
+				var temp_iconUrl = serializer.ReadFromSerializer<string>(IconName, ref tmp_result, false);
 				
 				if (tr_result)
 				{
@@ -76,6 +77,7 @@ namespace BelnoRix
 						key = temp_key;
                         	name = temp_name;
 						countryId = temp_countryId;
+						iconUrl = temp_iconUrl;
 					});
 				}
 
