@@ -209,7 +209,7 @@ namespace BelnoRix
 			{
 				var agent = leaders.ElementAt(i).GetComponent<NavMeshAgent>();
 				// less value - more priority
-				agent.avoidancePriority += (i + 1);
+				agent.avoidancePriority -= (3 - i);
 			}
 		}
 
