@@ -50,7 +50,7 @@ namespace BelnoRix
 
 			if (context != null)
 			{
-				Resources.UnloadAsset(context.gameObject);
+				Destroy(context.gameObject);
 			}
 
 			context = null;
@@ -59,7 +59,7 @@ namespace BelnoRix
 
 			if (context3d != null)
 			{
-				Resources.UnloadAsset(context3d.gameObject);
+				Destroy(context3d.gameObject);
 			}
 
 			context3d = null;
