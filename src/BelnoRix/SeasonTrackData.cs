@@ -6,7 +6,7 @@ using UnityEngine;
 namespace BelnoRix
 {
     /// <summary>
-    /// Chooses one child route by the current month. The choice is made once, before the base Start
+    /// Chooses one child route by the current month. The choice is made once, before the base Awake
     /// runs.
     /// </summary>
     public class SeasonTrackData : TrackData
@@ -16,12 +16,12 @@ namespace BelnoRix
         [SerializeField]
         private List<SeasonRoute> seasonRoutes = new List<SeasonRoute>();
 
-        protected override void Start()
+        protected override void Awake()
         {
-            // This must run before base.Start, which is where the child start points and finish
-            // are read through this route.
+            // This must run before base.Awake, which is where the child start points are first
+            // read through this route; the finish is read in Start.
             selectedSeasonRoute = SelectSeasonRoute();
-            base.Start();
+            base.Awake();
         }
 
         private SeasonRoute SelectSeasonRoute()
@@ -34,11 +34,19 @@ namespace BelnoRix
 
         protected override List<StartPointBase> GetChildStartPoints()
         {
+            if (selectedSeasonRoute == null)
+            {
+                return new List<StartPointBase>();
+            }
             return selectedSeasonRoute.GetStartPoints();
         }
 
         protected override Finish GetChildFinish()
         {
+            if (selectedSeasonRoute == null)
+            {
+                return null;
+            }
             return selectedSeasonRoute.GetFinish();
         }
 
