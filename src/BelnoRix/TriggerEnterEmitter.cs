@@ -20,9 +20,9 @@ namespace BelnoRix
 			var rigidbody = GetComponent<Rigidbody>();
 			if (this.Check("collider", myCollider != null))
 			{
-				// Sets the collider as non-trigger; the message goes to the Runner on the parent
+				// Sets the collider as trigger; the message goes to the Runner on the parent
 				// of the collider that entered, not to its own object.
-				myCollider.isTrigger = false;
+				myCollider.isTrigger = true;
 			}
 			this.Check("rigidbody", rigidbody != null);
 		}
