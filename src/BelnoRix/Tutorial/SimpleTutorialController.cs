@@ -27,6 +27,7 @@ namespace BelnoRix.Tutorial
         /// </summary>
         private int currStage = -1;
         private TutorialStage currTutStage;
+        private bool stoppingStage;
 
         #region Init
         [Inject]
@@ -80,13 +81,16 @@ namespace BelnoRix.Tutorial
         /// </summary>
         private void TryToStartNextStage()
         {
+            if (stoppingStage)
+                return;
             StopCurrStage();
             if (currStage + 1 < tutStages.Count && tutStages[currStage + 1] != null)
             {
                 // The index is moved before StartStage so a stage that finishes at once advances
                 // from the right place.
-                tutStages[++currStage].StartStage(TryToStartNextStage);
-                currTutStage = tutStages[currStage];
+                TutorialStage stage = tutStages[++currStage];
+                currTutStage = stage;
+                stage.StartStage(TryToStartNextStage);
             }
             else
             {
@@ -126,7 +130,15 @@ namespace BelnoRix.Tutorial
         {
             if (currTutStage != null)
             {
-                currTutStage.StopStage(TryToStartNextStage);
+                stoppingStage = true;
+                try
+                {
+                    currTutStage.StopStage(TryToStartNextStage);
+                }
+                finally
+                {
+                    stoppingStage = false;
+                }
                 currTutStage = null;
             }
         }
