@@ -407,8 +407,8 @@ namespace BelnoRix
                 {
                     var firstRunner = runners.OrderBy(r => r.RemainingDistance).First();
                     var target = firstRunner.LookingTarget;
-                    // Targets are added, not replaced, so First() keeps returning the first runner
-                    // chosen.
+                    // Targets are replaced, so First() returns the current first runner.
+                    targetRunnerTransforms.Clear();
                     targetRunnerTransforms.Add(target);
                     lastLeadersUpdateTime = Time.timeSinceLevelLoad;
                 }
@@ -444,8 +444,8 @@ namespace BelnoRix
                     ((Time.timeSinceLevelLoad - lastLeadersUpdateTime) > leadersUpdateInterval)))
                 {
                     var leaders = runners.OrderBy(r => r.RemainingDistance).Take(leadersToFollowCount).Select(r => r.LookingTarget);
-                    // Refreshing adds to the list, so later averages include leaders picked
-                    // earlier too.
+                    // Refreshing replaces the list, so averages include only the current leaders.
+                    targetRunnerTransforms.Clear();
                     targetRunnerTransforms.AddRange(leaders);
                     lastLeadersUpdateTime = Time.timeSinceLevelLoad;
                 }
