@@ -75,6 +75,14 @@ public class CameraPathController : MonoBehaviour
 		currentCamera.AnimationFinishedEvent += CurrentCameraOnAnimationFinishedEvent;
 	}
 
+	private void OnDisable()
+	{
+		if (currentCamera != null)
+		{
+			currentCamera.AnimationFinishedEvent -= CurrentCameraOnAnimationFinishedEvent;
+		}
+	}
+
     #endregion
 
     #region Animation finish event method
