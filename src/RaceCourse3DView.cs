@@ -46,9 +46,9 @@ public class RaceCourse3DView : strange.extensions.mediation.impl.View
 	public BelnoRix.IRaceContextData RaceContextData { get; set; }
 
     /// <summary>
-    /// Has no [Inject] attribute and nothing here assigns it, so the bingo branch of CollectCoins
-    /// depends on it being set elsewhere.
+    /// Injected; used by the bingo branch of CollectCoins.
     /// </summary>
+    [Inject]
     public BelnoRix.ShowNewBingoBetSignal ShowNewBingoBetSignal { get; private set; }
 
 	[UnityEngine.SerializeField]

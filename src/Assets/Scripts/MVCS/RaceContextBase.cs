@@ -64,6 +64,7 @@ namespace Assets.Scripts.MVCS
 			injectionBinder.Bind<RunnerDeselectedSignal>().ToSingleton();
 			injectionBinder.Bind<RaceCourse3DView.ReloadRaceSignal>().ToSingleton();
 			injectionBinder.Bind<LevelUpSignal>().ToSingleton();
+			injectionBinder.Bind<ShowNewBingoBetSignal>().ToSingleton();
 
 			// Only the first context binds the shared services; later contexts rely on these
 			// cross-context bindings.
