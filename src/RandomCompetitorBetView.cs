@@ -180,6 +180,14 @@ public class RandomCompetitorBetView : View
     {
         gameObject.SetActive(true);
         competitors.Clear();
+        launched = false;
+        backToLobby = false;
+
+        if (button != null)
+            button.IsEnabled = true;
+
+        foreach (var item in hideOnDisabled)
+            GameObjectHelper.SetActive(item, true);
         GameObjectHelper.SetActive(spinHint, !isSpinHintShown);
 
         foreach (var key in raceInfo.CompetitorKeys)
@@ -193,6 +201,11 @@ public class RandomCompetitorBetView : View
         }
 
         betsAmount = Constants.GetMaxBetCount(betType, competitors.Count(c => c.Status == CompetitorStatus.Runner));
+
+        foreach (var item in randomCompetitors)
+            Destroy(item.gameObject);
+
+        randomCompetitors.Clear();
 
         for (int i = 0; i < betsAmount; i++)
         {
