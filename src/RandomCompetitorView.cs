@@ -72,7 +72,7 @@ public class RandomCompetitorView : MonoBehaviour
     /// </summary>
     public void StartSpin(IEnumerable<BelnoRix.ICompetitorInfo> competitors, float dellay)
     {
-        if (positionAnimation == null || !cells.Any())
+        if (positionAnimation == null || cells.Count < 2)
         {
             return;
         }
@@ -126,10 +126,10 @@ public class RandomCompetitorView : MonoBehaviour
         // OnPrevFinished.
         if (Previous == null)
         {
-            // The wait is the time elapsed since StartSpin, clamped to 0..timeToSpin. With a delay
-            // of 3, 1.5 s elapsed gives a wait of 1.5 and 5 s elapsed gives 3.
+            // The wait is the part of the delay left since StartSpin, clamped to 0..timeToSpin. With a delay
+            // of 3, 1.5 s elapsed gives a wait of 1.5 and 5 s elapsed gives 0.
             float remainingSpinTime =
-                Mathf.Clamp(Time.timeSinceLevelLoad - this.timeStartedSpin, 0, this.timeToSpin);
+                Mathf.Clamp(this.timeToSpin - (Time.timeSinceLevelLoad - this.timeStartedSpin), 0, this.timeToSpin);
             StartCoroutine(EndRotation(remainingSpinTime));
         }
     }
@@ -207,7 +207,7 @@ public class RandomCompetitorView : MonoBehaviour
         if (temp == null)
             return;
 
-        var vector3 = new Vector3(this.runnerContainer.localPosition.x, this.runnerContainer.localPosition.y + i * heightOfCell, this.runnerContainer.localPosition.z);
+        var vector3 = new Vector3(0f, i * heightOfCell, 0f);
         var viewObj = Instantiate(temp.Value, vector3, Quaternion.identity);
         viewObj.transform.SetParent(this.runnerContainer);
         // Set again after parenting so the offset i * heightOfCell is applied in the container's
