@@ -123,6 +123,7 @@ namespace UnityLibrary.Analytics
             analyticsClient.TrackAppLaunch();
 
             isLaunched = true;
+            wasLaunched = true;
         }
 
         public void TrackAppExit()
