@@ -736,6 +736,11 @@ namespace UnityLibrary.AssetBundles
 
 						if (loadedBundle != null || transaction != null)
 						{
+							if (loadedBundle == null && assetBundle != null)
+							{
+								assetBundle.Unload(true);
+							}
+
 							assetBundle = loadedBundle;
 						}
 
