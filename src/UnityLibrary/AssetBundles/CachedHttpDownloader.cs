@@ -47,8 +47,7 @@ namespace UnityLibrary.AssetBundles
             // loop runs.
             foreach (var nefi in notExistingCacheFiles)
             {
-                // The file is already gone, so DeleteFile is likely to fail and leave this entry
-                // in the index.
+                // The file is already gone, so only its folder and index entry are removed.
                 RemoveFromCache(nefi.Key);
             }
             // clear folder from all no in cache-info files and folders
@@ -176,9 +175,9 @@ namespace UnityLibrary.AssetBundles
                 return false;
             }
             var fullFilePath = GetCachePath() + "/" + cachedFileInfo.Path;
-            // If the file cannot be deleted, the entry stays in the index, so the recorded size
-            // still counts toward SpaceOccupied.
-            if (!FileHelper.DeleteFile(fullFilePath))
+            // If the file cannot be deleted and is still there, the entry stays in the index, so
+            // the recorded size still counts toward SpaceOccupied.
+            if (!FileHelper.DeleteFile(fullFilePath) && FileHelper.FileExists(fullFilePath))
             {
                 return false;
             }
