@@ -122,19 +122,23 @@ namespace UnityLibrary.Audio
 			{
 				// The current timeout is saved once, on the first Buffering or Playing, so later
 				// states cannot overwrite it with -1.
-				if (!isSleepTimeoutChanged && (state == AudioStreamerState.Buffering || state == AudioStreamerState.Playing))
+				if (state == AudioStreamerState.Buffering || state == AudioStreamerState.Playing)
 				{
 					EventSender.SendMainThreadEvent(() =>
 					{
+						if (isSleepTimeoutChanged)
+							return;
 						defaultSleepTimeout = Screen.sleepTimeout;
 						Screen.sleepTimeout = -1;
 						isSleepTimeoutChanged = true;
 					});
 				}
-				else if (isSleepTimeoutChanged)
+				else
 				{
 					EventSender.SendMainThreadEvent(() =>
 					{
+						if (!isSleepTimeoutChanged)
+							return;
 						Screen.sleepTimeout = defaultSleepTimeout;
 						isSleepTimeoutChanged = false;
 					});
