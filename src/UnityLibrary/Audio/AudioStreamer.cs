@@ -71,22 +71,22 @@ namespace UnityLibrary.Audio
 				// Stop or a newer Play bumps threadId, so an outdated result is freed here rather
 				// than played.
 				isFreshest = this.threadId == threadId;
-			}
-			if (!isFreshest)
-			{
-				StopStream(stream);
-				return;
-			}
+				if (!isFreshest)
+				{
+					StopStream(stream);
+					return;
+				}
 
-			if (stream == null)
-			{
-				Log(string.Format("AudioStreamer failed to start '{0}' stream due to: '{1}'", url, Bass.BASS_ErrorGetCode()), UnityEngine.LogType.Warning);
+				if (stream == null)
+				{
+					Log(string.Format("AudioStreamer failed to start '{0}' stream due to: '{1}'", url, Bass.BASS_ErrorGetCode()), UnityEngine.LogType.Warning);
+				}
+
+				this.stream = stream;
+				var result = PlayStream(stream);
+
+				State = result ? AudioStreamerState.Playing : AudioStreamerState.PlayingFailed;
 			}
-
-			this.stream = stream;
-			var result = PlayStream(stream);
-
-			State = result ? AudioStreamerState.Playing : AudioStreamerState.PlayingFailed;
 		}
 
 		/// <summary>
@@ -352,13 +352,15 @@ namespace UnityLibrary.Audio
 				return;
 
 			// stop the next track available
+			AudioStream oldStream;
 			lock (threadLock)
 			{
 				++threadId;
+				oldStream = stream;
+				stream = null;
 			}
 
-			StopStream(stream);
-			stream = null;
+			StopStream(oldStream);
 			State = AudioStreamerState.Waiting;
 		}
 
@@ -370,6 +372,7 @@ namespace UnityLibrary.Audio
 			Stop();
 
 			info = null;
+			isInitialized = false;
 
 			return Bass.BASS_Free();
 		}
