@@ -119,8 +119,9 @@ namespace UnityLibrary.Debugging
 			
 			// A scene name left in the static field by an earlier loader means this instance sits
 			// in the intermediate scene, so it goes on to load the real target. The field is
-			// cleared before loading so the next Start does not loop back into it.
-			if (!string.IsNullOrEmpty(sceneName))
+			// cleared before loading so the next Start does not loop back into it. A loader that has
+			// just started its own load above leaves the name to the intermediate scene's loader.
+			if (!this.loading && !string.IsNullOrEmpty(sceneName))
 			{
 				this.UnloadAssets();
 				string sceneToLoad = sceneName;
