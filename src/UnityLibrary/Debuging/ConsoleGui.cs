@@ -72,11 +72,14 @@ namespace UnityLibrary.Debuging
         private void OnEnable()
         {
             this.Enabled = this.enabled;
+            Application.logMessageReceivedThreaded -= this.AddMessage;
+            Application.logMessageReceivedThreaded += this.AddMessage;
         }
 
         private void OnDisable()
         {
             this.Enabled = false;
+            Application.logMessageReceivedThreaded -= this.AddMessage;
         }
 
         /// <summary>
@@ -110,6 +113,7 @@ namespace UnityLibrary.Debuging
                 {
                     // The threaded event can fire off the main thread, which is why AddMessage
                     // takes the lock.
+                    Application.logMessageReceivedThreaded -= this.AddMessage;
                     Application.logMessageReceivedThreaded += this.AddMessage;
                 }
                 else
