@@ -107,10 +107,11 @@ namespace UnityLibrary.Effects
 					// The first matching window wins; later entries in the list are not checked.
 					return;
 				}
-				else if (this.audioToPlay.isPlaying)
-				{
-					this.audioToPlay.Stop();
-				}
+			}
+
+			if (this.audioToPlay.isPlaying)
+			{
+				this.audioToPlay.Stop();
 			}
 		}
 	}
