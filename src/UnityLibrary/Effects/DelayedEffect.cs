@@ -21,6 +21,11 @@ namespace UnityLibrary.Effects
 		/// </summary>
 		[SerializeField]
 		private Effect effect;
+
+		/// <summary>
+		/// Pending delayed start.
+		/// </summary>
+		private Coroutine delayedPlay;
 		
 		/// <summary>
 		/// Overridens method.
@@ -65,14 +70,17 @@ namespace UnityLibrary.Effects
 		protected override void PlayEffect()
 		{
 			// Replaying restarts the delay, so only one pending start exists at a time.
-			this.StopAllCoroutines();
+			if (this.delayedPlay != null)
+			{
+				this.StopCoroutine(this.delayedPlay);
+			}
 			
 			if (this.effect != null)
 			{
 				this.effect.Stop();
 			}
 			
-			this.StartCoroutine(this.DepayledPlay());
+			this.delayedPlay = this.StartCoroutine(this.DepayledPlay());
 		}
 		
 		/// <summary>
