@@ -53,7 +53,7 @@ namespace UnityLibrary.Effects
 			}
 			
 			// Stop does not call base.Stop, so isPlaying and playCount are left unchanged here.
-			this.ligthIntensityScale = -1;
+			this.initialLigthIntensity = 0;
 		}
 	}
 }
