@@ -41,9 +41,8 @@ namespace UnityLibrary.Helpers.NGUI
 				if (!size.x.Equals(textSize.x))
 				{
 					textSize.x = size.x;
-					// With XY, the Y branch can overwrite this assignment with only its own
-					// offset, so the two offsets are not added together.
-					myTransform.localPosition = initialPosition + Vector3.right * textSize.x;
+					// With XY, both offsets are applied together; an unused axis stays zero.
+					myTransform.localPosition = initialPosition + Vector3.right * textSize.x + Vector3.up * textSize.y;
 				}
 			}
 
@@ -52,7 +51,7 @@ namespace UnityLibrary.Helpers.NGUI
 				if (!size.y.Equals(textSize.y))
 				{
 					textSize.y = size.y;
-					myTransform.localPosition = initialPosition + Vector3.up * textSize.y;
+					myTransform.localPosition = initialPosition + Vector3.right * textSize.x + Vector3.up * textSize.y;
 				}
 			}
 		}
