@@ -68,7 +68,7 @@ namespace UnityLibrary.Hint
 
         public void RemoveHint(IPopupHint hint)
         {
-            if (!IsEnabled || hint == null || !hints.Contains(hint))
+            if (hint == null || !hints.Contains(hint))
                 return;
 
             if (activeHint == hint)
