@@ -113,9 +113,8 @@ namespace UnityLibrary.Network
                                         return;
                                     }
                                 }
-                                // If the body is empty, onError is raised. Execution then carries
-                                // on, so the transaction is also marked done and onSuccess
-                                // receives null.
+                                // If the body is empty, onError is raised and the transaction is
+                                // given an error status, so onSuccess is not called.
                                 if (!String.IsNullOrEmpty(rs))
                                 {
                                     ret = JsonSerializer.Deserialize<T>(rs);
@@ -126,6 +125,8 @@ namespace UnityLibrary.Network
                                         url, typeof(T).Name, (DateTime.UtcNow - time).TotalSeconds, "Null response");
                                     Debug.LogWarning(errorMsg);
                                     EventSender.SendEvent<IHttpError>(onError, new HttpError(HttpStatusCode.NotModified, errorMsg));
+                                    transaction.SetError(HttpStatusCode.NotModified, errorMsg);
+                                    return;
                                 }
                             }
                             // The byte count shown in the log is 0 when the response has no data.
@@ -200,9 +201,9 @@ namespace UnityLibrary.Network
                 {
                     if (Check(url, "BestHttpApi POST", time, req, response, onError, transaction))
                     {
-                        // A long or string response is converted from the raw text. This branch
-                        // has no try/catch, so text that cannot be converted throws inside the
-                        // callback, and neither onError nor the transaction is updated.
+                        // A long or string response is converted from the raw text. Text that
+                        // cannot be converted is reported through onError and the transaction
+                        // is given an error status.
                         if (typeof(TResp) == typeof(long) || typeof(TResp) == typeof(string))
                         {
                             var rs = response.DataAsText;
@@ -220,7 +221,21 @@ namespace UnityLibrary.Network
                                 }
                             }
 
-                            TResp value = (TResp)Convert.ChangeType(rs, typeof(TResp));
+                            TResp value;
+                            try
+                            {
+                                value = (TResp)Convert.ChangeType(rs, typeof(TResp));
+                            }
+                            catch (Exception ex)
+                            {
+                                var errorMsg =
+                                    string.Format("BestHttpApi POST '{0}' failed to convert response data to '{1}' type: '{2}'",
+                                        url, typeof(TResp), EventSender.NormalizeMessage(ex.ToString()));
+                                Debug.LogWarning(errorMsg);
+                                transaction.SetError(HttpStatusCode.SeeOther, errorMsg);
+                                EventSender.SendEvent<IHttpError>(onError, new HttpError(errorMsg));
+                                return;
+                            }
                             var uploaded = postData != null ? req.Uploaded : 0;
                             var downloaded = response.Data != null ? req.Downloaded : 0;
                             Log(string.Format("BestHttpApi POST end response '{0}' ({1:0.000} secs, {2}+{3}): '{4}'",
