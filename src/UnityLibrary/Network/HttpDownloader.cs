@@ -6,6 +6,7 @@
 using System;
 using UnityEngine;
 using System.Collections;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Threading;
@@ -204,10 +205,29 @@ namespace UnityLibrary.Network {
 		private static object ByteArrayToObject(byte[] data) {
 			using (MemoryStream memStream = new MemoryStream()) {
 				BinaryFormatter binForm = new BinaryFormatter();
+				binForm.Binder = new RestrictedBinder();
 				memStream.Write(data, 0, data.Length);
 				memStream.Seek(0, SeekOrigin.Begin);
 				object obj = binForm.Deserialize(memStream);
 				return obj;
+			}
+		}
+
+		private sealed class RestrictedBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName) {
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				if (type == null || !IsAllowed(type)) { throw new SerializationException("Type is not allowed: " + typeName); }
+				return type;
+			}
+
+			private static bool IsAllowed(Type type) {
+				if (type.IsArray) { return IsAllowed(type.GetElementType()); }
+				if (typeof(Delegate).IsAssignableFrom(type)) { return false; }
+				if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid)) { return true; }
+				if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) { return IsAllowed(type.GetGenericArguments()[0]); }
+				string asm = type.Assembly.GetName().Name;
+				return type.IsSerializable && type.Assembly != typeof(object).Assembly && asm != "System" && !asm.StartsWith("System.") && asm != "netstandard" && asm != "mscorlib";
 			}
 		}
 
