@@ -259,8 +259,8 @@ namespace UnityLibrary.Network
                 IControlledDataSerializer serializer;
                 bool ok = BeginReadingTransaction(txt, out transaction, out serializer);
                 ok = ok && (onResponce == null || onResponce(serializer));
-                // The commit result is ignored here: a failed commit still returns ok.
-                EndReadingTransaction(serializer, transaction, ok);
+                // The result is the commit's outcome, so a failed commit returns false.
+                ok = EndReadingTransaction(serializer, transaction, ok);
                 if(!ok)
                     Debug.LogWarning(string.Format("Client '{0}' transaction failed due to failet to initialize IReadDataSerializer", command));
                 return ok;
