@@ -133,11 +133,12 @@ namespace UnityLibrary.Network
             trans2.Add(trans);
 
             // Priority -1 means urgent: a queued item raised to -1 starts at once, even over the
-            // limit. It stays in the queue and is removed only when picked.
+            // limit. It is taken out of the queue when it starts.
             if (loadData.UpgradePriority(priority)
                 && loadData.Priority == -1
                 && queue.Contains(loadData))
             {
+                queue.Remove(loadData);
                 TryStartDownloading(loadData);
             }
             return trans;
