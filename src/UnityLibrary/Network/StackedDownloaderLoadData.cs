@@ -171,7 +171,7 @@ namespace UnityLibrary.Network
 		}
 
 		/// <summary>
-		/// The done callback always fires first, with true only when data is non-null.
+		/// The done callback always fires first, with a bool data's own value, else true only when data is non-null.
 		/// </summary>
 		private void EmitAndClearCallbacks<Type>(Dictionary<IDownloadTransaction, Action<Type>> callbacks, Type data)
 		{
@@ -182,7 +182,7 @@ namespace UnityLibrary.Network
 				{
 					doneTransaction.Cleared -= OnTransactionCleared;
 					downloadedCallbacks.Remove(doneTransaction);
-					EventSender.SendEvent(downloadedCallback, data != null);
+					EventSender.SendEvent(downloadedCallback, data is bool ? (bool)(object)data : data != null);
 				}
 			}
 
