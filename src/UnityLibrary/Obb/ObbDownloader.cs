@@ -79,7 +79,7 @@ namespace UnityLibrary.Obb
 
             // if we could not find the obb file, start fetching it
             // mainPath - is path to the main .obb file (if it exists)
-            if (mainPath == null || patchPath == null)
+            if (mainPath == null)
             {
                 if (!GooglePlayDownloader.FetchOBB())
                 {
