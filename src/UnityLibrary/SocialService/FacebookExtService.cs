@@ -203,10 +203,9 @@ namespace UnityLibrary.SocialService
             var invitedUsers = new List<ISocialUser>();
             this.RecurciveInviteFriends(invitedUsers, users, false, (ul) =>
             {
-                // The caller receives every friend that had a token, not the list from the
-                // recursion. It gets this even when a batch failed, because the recursion then
-                // passes null.
-                EventSender.SendEvent(onFinish, users);
+                // The caller receives the list from the recursion, which is null when a batch
+                // failed.
+                EventSender.SendEvent(onFinish, ul);
             });
             return true;
         }
@@ -311,7 +310,7 @@ namespace UnityLibrary.SocialService
             var statistics = scores.Select(score => string.Format("'{0}'={1}", score.Key, score.Value)).ToList();
             Debug.LogFormat("FacebookPlatform started updating scores: {0}...", string.Join(", ", statistics.ToArray()));
             
-            // On success onFinish is never called; only the error path reports false.
+            // On success onFinish reports true; the error path reports false.
             FB.API(ScoresQuery, HttpMethod.POST, (result) =>
             {
                 if (result.Error != null)
@@ -321,6 +320,7 @@ namespace UnityLibrary.SocialService
                     return;
                 }
                 Debug.LogFormat("FacebookPlatform updated scores to: {0}", string.Join(", ", statistics.ToArray()));
+                EventSender.SendEvent(onFinish, true);
             }, scores);
             return true;
         }
@@ -763,9 +763,9 @@ namespace UnityLibrary.SocialService
             }
             Debug.Log(string.Format("FacebookPlatform started '{0}' feed to '{1}' (link: '{2}', name:'{3}', caption:'{4}', description:'{5}')...", caption, pictureUrl, linkUrl,
                 Application.productName, caption, linkText));
-            // The link and picture are wrapped in Uri, which throws on a null or malformed
-            // linkUrl. The texture overload substitutes the picture url when linkUrl is empty.
-            FB.FeedShare(String.Empty, new Uri(linkUrl), Application.productName, caption, linkText, new Uri(pictureUrl), String.Empty, (res) =>
+            // The link and picture are wrapped in Uri, which throws on a malformed linkUrl. The
+            // picture url is used as the link when linkUrl is empty.
+            FB.FeedShare(String.Empty, new Uri(string.IsNullOrEmpty(linkUrl) ? pictureUrl : linkUrl), Application.productName, caption, linkText, new Uri(pictureUrl), String.Empty, (res) =>
                 {
                     // A response without a post id is treated as a failure. In that case the photo
                     // posted earlier (post) is deleted, so no orphaned upload remains.
@@ -974,7 +974,7 @@ namespace UnityLibrary.SocialService
                 return false;
             }
             Debug.Log(string.Format("FacebookPlatform started liking '{0}' object...", objectId));
-            // A successful like does not call onFinish; only failure reports false.
+            // A successful like reports true; failure reports false.
             FB.API(string.Format(LikeQueryTemlate, objectId), HttpMethod.POST, (result) =>
             {
                 if (result.Error != null)
@@ -985,6 +985,7 @@ namespace UnityLibrary.SocialService
                     return;
                 }
                 Debug.Log(string.Format("FacebookPlatform liked '{0}' object: {1}", objectId, EventSender.NormalizeMessage(result.RawResult)));
+                EventSender.SendEvent(onFinish, true);
             }, new WWWForm());
             return true;
         }
