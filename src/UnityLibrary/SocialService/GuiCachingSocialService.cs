@@ -506,7 +506,9 @@ namespace UnityLibrary.SocialService {
 						socialUsers != null ? socialUsers.Select(l => l.UserId).ToList() : null,
 						(IEnumerable<IUser> scoredUsers) => {
 							List<ISocialUser> list = new List<ISocialUser>();
-							list.AddRange(socialUsers);
+							if (socialUsers != null) {
+								list.AddRange(socialUsers);
+							}
 							UpdateCachedUsers(
 								ref friendsWithApp,
 								scoredUsers != null && scoredUsers.Any() ? list : null,
