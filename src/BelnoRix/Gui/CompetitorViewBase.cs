@@ -35,6 +35,7 @@ namespace BelnoRix.Gui
         private bool isSelected;
         private bool clipped;
         protected bool initialized;
+        private Coroutine pendingShow;
         private ICompetitorMediatorCommon mediatorCommon;
 
         public event Action<ISportEventItemKey> Clicked;
@@ -73,7 +74,11 @@ namespace BelnoRix.Gui
             // The coroutine is always used, even after Init, so the mediator's Show runs at the
             // end of a frame, never at once. gameObject is activated first because a coroutine
             // cannot start on an inactive object.
-            StartCoroutine(CallShow(competitorInfo, runnerCount, stake, winMultiplier, selected, forceShowEstWin));
+            if (pendingShow != null)
+            {
+                StopCoroutine(pendingShow);
+            }
+            pendingShow = StartCoroutine(CallShow(competitorInfo, runnerCount, stake, winMultiplier, selected, forceShowEstWin));
         }
 
         private System.Collections.IEnumerator CallShow(ICompetitorInfo competitorInfo, int runnerCount, float stake, int winMultiplier, bool selected, bool forceShowEstWin)
