@@ -106,15 +106,14 @@ namespace BelnoRix.Gui
 			ShowText(text);
 			this.target = target;
 			RepositionToTarget(target, true);
-			// When a hint was already visible, Hidden is raised with the new id, not the id being
-			// replaced.
+			// When a hint was already visible, Hidden is raised with the id being replaced.
 			var showId1 = this.isVisible;
 			this.isVisible = true;
-			showId++;
 			if (showId1 && showId != -1)
 			{
 				EventSender.SendEvent(Hidden, showId);
 			}
+			showId++;
 
 			return showId;
 		}
