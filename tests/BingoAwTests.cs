@@ -117,6 +117,14 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void ASingleBingoCardIsShownWithItsThumbnail()
+		{
+			OpenBingo(1);
+
+			Assert.Single(Child(Find<BingoCardGridView>(), "grid").GetComponentsInChildren<BingoCardThumbnailView>());
+		}
+
+		[Fact]
 		public void AThumbnailClickedInTheGridShowsItsCard()
 		{
 			var card = OpenBingo();
@@ -277,9 +285,10 @@ namespace BelnoRix.Tests
 		}
 
 		// The host's start, the Bingo game's button, and the first card shown.
-		private BingoCardView OpenBingo()
+		private BingoCardView OpenBingo(int cards = 3)
 		{
 			StartServer();
+			Server.Data.BingoCards = cards;
 			StartGame();
 			Assert.True(Run(() => Label(Find<TopBarView>(), "coinsLabel").text == "10000"));
 			UICamera.Click(GameObject.Find("BingoGameButton"));
