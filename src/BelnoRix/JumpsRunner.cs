@@ -143,7 +143,7 @@ namespace BelnoRix
                 }
             }
 
-            SetupNumber(horseTexture, number);
+            SetupNumber(horseTexture, this.number);
         }
 
         private void SetupNumber(Texture horseTexture, int number)
