@@ -165,7 +165,7 @@ namespace BelnoRix
                 }
             }
 
-            SetupNumber(horseTexture, number);
+            SetupNumber(horseTexture, this.number);
         }
 
         /// <summary>
