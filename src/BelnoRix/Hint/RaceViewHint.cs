@@ -29,10 +29,12 @@ namespace BelnoRix.Hint
 			{
                 // Forwards the picked race's type so that the bet hint's prompt names the right
                 // runner.
+                upcomingRacesView.RaceSelected -= BetViewHint.OnRaceSelected;
                 upcomingRacesView.RaceSelected += BetViewHint.OnRaceSelected;
             }
 			if (this.Check("raceGridView", raceGridView != null, LogType.Warning))
 			{
+				raceGridView.Shown -= SendRequestToShow;
 				raceGridView.Shown += SendRequestToShow;
 				raceGridView.Hiden += ChangeViewButton_Clicked;
 			}
