@@ -22,12 +22,15 @@ namespace BelnoRix.Hint
 
         protected override void Start()
         {
+            finishButton.Clicked -= Finish;
             finishButton.Clicked += Finish;
 
             // Each start button both arms the hint and then tries to show it; OnStartButton is
             // added first so the flag is set before TryToShow runs.
             foreach (var startButton in buttonsToStart)
             {
+                startButton.Clicked -= OnStartButton;
+                startButton.Clicked -= TryToShow;
                 startButton.Clicked += OnStartButton;
                 startButton.Clicked += TryToShow;
             }
