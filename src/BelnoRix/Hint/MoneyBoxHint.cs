@@ -32,7 +32,10 @@ namespace BelnoRix.Hint
 		{
 			base.Start();
 			if (regularGame != null)
+			{
+				regularGame.Initialized -= GetCoinsCount;
 				regularGame.Initialized += GetCoinsCount;
+			}
 		}
 
 		protected override void OnDestroy()
