@@ -40,6 +40,19 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void TheRaceCardsShowAfterLeavingTheRegularGameRightAway()
+		{
+			StartServer();
+			StartGame();
+			// Bingo chosen as soon as the regular game's list appears, before its cards are built, then the regular game again.
+			Assert.True(Run(() => Find<UpcomingRacesView>() != null));
+			UICamera.Click(GameObject.Find("BingoGameButton"));
+			Assert.True(Run(() => Find<UpcomingRacesView>() == null));
+			UICamera.Click(GameObject.Find("RegularGameButton"));
+			Assert.True(Run(() => Card("Kempton") != null, 20));
+		}
+
+		[Fact]
 		public void TheInfoButtonsShowTheRaceAndTheRunnerTexts()
 		{
 			StartLobby();
