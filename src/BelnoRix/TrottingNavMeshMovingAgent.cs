@@ -25,9 +25,8 @@ namespace BelnoRix
 		}
 	
 		/// <summary>
-		/// Starts a destination for each waypoint on successive frames, so each one replaces the
-		/// previous and the agent ends up heading for the last; isMoving turns false after the last
-		/// is set, not when the agent arrives.
+		/// Walks to each waypoint in turn, reaching it before the next one becomes the destination;
+		/// isMoving turns false when the agent arrives at the last.
 		/// </summary>
 		private IEnumerator DoWalk(IEnumerable<Vector3> waypoins, float speed)
 		{
@@ -39,6 +38,8 @@ namespace BelnoRix
 			{				
 				WalkTo(waypoint, speed);				
 				yield return null;
+				while (agent.pathPending || agent.remainingDistance > agent.stoppingDistance)
+					yield return null;
 			}
 
 			isMoving = false;
