@@ -113,6 +113,30 @@ namespace BelnoRix.Tests
 		}
 
 		[Fact]
+		public void TheStubKeepsTheBetsOfEarlierPlacements()
+		{
+			StartStubGame();
+			var tables = Get<IHPTablesManager>();
+			var eventKey = new SportEventKey(SportEventType.HorseRacing, 900001, 1);
+			var updated = false;
+			Get<UpdateCompetitorsSignal>().Dispatch(eventKey, () => updated = true, null, BetType.Lobby);
+			Assert.True(Run(() => updated));
+
+			// Two placements in one session, one runner each: both bets stay in the table.
+			var results = new List<PlaceBetResult>();
+			foreach (var id in new[] { 105L, 102L })
+			{
+				var runner = tables.GetRecord<ICompetitorInfo>(new SportEventItemKey(eventKey, id));
+				var bet = new BetRequestData(eventKey, BetType.Lobby);
+				bet.AddBetData(runner.Key, (int)runner.WinNumerator, (int)runner.WinDenominator, 100);
+				Get<PlaceBetSignal>().Dispatch(bet, 1, results.Add);
+				Assert.True(Run(() => results.Count == (id == 105L ? 1 : 2)));
+			}
+			Assert.All(results, r => Assert.Equal(PlaceBetResult.Success, r));
+			Assert.Equal(new[] { 102L, 105L }, tables.GetTable<BetTable>().Data.Select(b => b.CompetitorKey.ItemId).OrderBy(i => i));
+		}
+
+		[Fact]
 		public void TheStubsProviderReplaysTheFakeLiveOddsForItsRace()
 		{
 			StartStubGame();
