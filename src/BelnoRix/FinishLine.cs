@@ -21,7 +21,7 @@ namespace BelnoRix
 
             if (this.collider != null)
             {
-                this.collider.isTrigger = false;
+                this.collider.isTrigger = true;
             }
         }
 
