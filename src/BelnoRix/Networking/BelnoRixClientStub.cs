@@ -192,7 +192,7 @@ namespace BelnoRix.Networking
             IControlledDataSerializer dataSerializer;
             var bResult = this.BeginReadingTransaction(source, out transaction, out dataSerializer);
 
-            this.EndReadingTransaction(dataSerializer, transaction, bResult);
+            bResult = this.EndReadingTransaction(dataSerializer, transaction, bResult);
 
             this.SendEvent(
                 bResult,
@@ -255,7 +255,7 @@ namespace BelnoRix.Networking
             bResult = bResult
                 && this.UpdateLobbyRacesData(GameSettings.SportEventTypeFilter, dataSerializer, null, dateTimeProvider);
 
-            this.EndReadingTransaction(dataSerializer, transaction, bResult);
+            bResult = this.EndReadingTransaction(dataSerializer, transaction, bResult);
 
             this.SendEvent(
                 bResult,
@@ -446,7 +446,7 @@ namespace BelnoRix.Networking
                 && transaction != null
                 && this.UpdateRaceData(dataSerializer, eventKey);
 
-            this.EndReadingTransaction(dataSerializer, transaction, bResult);
+            bResult = this.EndReadingTransaction(dataSerializer, transaction, bResult);
 
             this.SendEvent(
                 bResult,
@@ -499,7 +499,7 @@ namespace BelnoRix.Networking
                     bResult = bResult
                         && this.UpdatePlayer(dataSerializer, dataSerializer);
 
-                    this.EndReadingTransaction(dataSerializer, transaction, bResult);
+                    bResult = this.EndReadingTransaction(dataSerializer, transaction, bResult);
 
                     if (bResult)
                     {
