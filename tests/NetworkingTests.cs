@@ -89,12 +89,8 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void TheStubSettlesABetOnARunnerPlacedOneToThreeAsWon()
 		{
-			StartStubGame();
+			var eventKey = StartStubGameWithItsRace();
 			var tables = Get<IHPTablesManager>();
-			var eventKey = new SportEventKey(SportEventType.HorseRacing, 900001, 1);
-			var updated = false;
-			Get<UpdateCompetitorsSignal>().Dispatch(eventKey, () => updated = true, null, BetType.Lobby);
-			Assert.True(Run(() => updated));
 
 			// Runner 105 finishes third, 102 fourth (testData).
 			var bet = new BetRequestData(eventKey, BetType.Lobby);
@@ -115,12 +111,8 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void TheStubKeepsTheBetsOfEarlierPlacements()
 		{
-			StartStubGame();
+			var eventKey = StartStubGameWithItsRace();
 			var tables = Get<IHPTablesManager>();
-			var eventKey = new SportEventKey(SportEventType.HorseRacing, 900001, 1);
-			var updated = false;
-			Get<UpdateCompetitorsSignal>().Dispatch(eventKey, () => updated = true, null, BetType.Lobby);
-			Assert.True(Run(() => updated));
 
 			// Two placements in one session, one runner each: both bets stay in the table.
 			var results = new List<PlaceBetResult>();
@@ -139,11 +131,7 @@ namespace BelnoRix.Tests
 		[Fact]
 		public void TheStubsProviderReplaysTheFakeLiveOddsForItsRace()
 		{
-			StartStubGame();
-			var eventKey = new SportEventKey(SportEventType.HorseRacing, 900001, 1);
-			var updated = false;
-			Get<UpdateCompetitorsSignal>().Dispatch(eventKey, () => updated = true, null, BetType.Lobby);
-			Assert.True(Run(() => updated));
+			var eventKey = StartStubGameWithItsRace();
 
 			var provider = Connect();
 			Assert.True(provider.Activate(eventKey, null, null));
@@ -161,6 +149,17 @@ namespace BelnoRix.Tests
 			var client = Get<IBelnoRixClient>();
 			Assert.IsType<BelnoRixClientStub>(client);
 			Assert.True(Run(() => client.State == ClientState.Connected));
+		}
+
+		// The stub game with its race's runners loaded, as the lobby asks for them (UpdateCompetitorsSignal).
+		private SportEventKey StartStubGameWithItsRace()
+		{
+			StartStubGame();
+			var eventKey = new SportEventKey(SportEventType.HorseRacing, 900001, 1);
+			var updated = false;
+			Get<UpdateCompetitorsSignal>().Dispatch(eventKey, () => updated = true, null, BetType.Lobby);
+			Assert.True(Run(() => updated));
+			return eventKey;
 		}
 
 		// A live odds connection as the game asks for one (CreateLiveOddsConnectionSignal), open.
