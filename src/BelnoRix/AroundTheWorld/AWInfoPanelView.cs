@@ -169,10 +169,10 @@ namespace BelnoRix.AroundTheWorld {
             abortGameButton.SetActive (!AWData.Summary.HasWaitingBet && !AWData.IsGameTimedOut && isGameActive && 
                 !AWData.Summary.IsStageComplete);
             
-            // Needs no pending bet and either a placed bet or a finished game; a lost race counts
-            // only after stage 1.
+            // Needs no pending bet and either a placed bet or a finished game; a lost or cancelled
+            // race counts only after stage 1.
             nextStageButton.SetActive (!AWData.Summary.HasWaitingBet && (AWData.Summary.HasAnyBet || isGameCompleted) &&
-                (((AWData.Summary.HasLostRace || AWData.Summary.HasLostRace) && AWData.CurrentStage > 1) ||
+                (((AWData.Summary.HasLostRace || AWData.Summary.HasCancelledRace) && AWData.CurrentStage > 1) ||
                     AWData.Summary.IsStageComplete || AWData.IsGameTimedOut));
 
             // Re-lays out the grid after buttons were shown or hidden.
