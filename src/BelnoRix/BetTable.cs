@@ -273,7 +273,6 @@ namespace BelnoRix
 		/// </summary>
 		bool IDataSerializable.Save(IDataSerializer serializer)
 		{
-			// The competitor id is not written, although Load reads it.
 			return DataSerializableHelper.Save(serializer, SerializationName, s =>
 			{
 				bool result = true;
@@ -288,6 +287,7 @@ namespace BelnoRix
 				DataSerializableHelper.WriteToSerializer(serializer, PlaceNumeratorName, placeNumerator, ref result);
 				DataSerializableHelper.WriteToSerializer(serializer, PlaceDenominatorName, placeDenominator, ref result);
 				DataSerializableHelper.WriteToSerializer(serializer, WinMultiplierName, winMultiplier, ref result);
+				DataSerializableHelper.WriteToSerializer(serializer, CompetitorName, competitorKey.ItemId, ref result);
 
 				return result;
 			});
