@@ -68,13 +68,13 @@ namespace BelnoRix
 			Command(
 				() => 
 				{
-					// Data is refreshed before coins are credited and tracked;
+					// Tracking reads the closed stage's Data, before the refresh.
+					Track(Data, betDataList);
+					// Data is refreshed before coins are credited;
 					// shouldResendRequest: true asks the update to resend its request.
 					UpdateAWDataSignal.Dispatch(
 						() =>
 						{
-							// Tracking reads Data after the refresh has run.
-							Track(Data, betDataList);
 							if (betsEstimatedWin > 0)
 							{
 								// The coins are committed at once because the server has already
