@@ -209,6 +209,9 @@ namespace BelnoRix
 			this.winNumerator = sourceRecord.info.Numerator;
 			this.winDenominator = sourceRecord.info.Denominator;
 
+			this.placeNumerator = sourceRecord.info.PlaceNumerator;
+			this.placeDenominator = sourceRecord.info.PlaceDenominator;
+
 			this.place = sourceRecord.info.Place;
 			this.time = sourceRecord.info.Time;
 
@@ -226,10 +229,10 @@ namespace BelnoRix
 				return this.statusId;
 			}
 			set {
-				// Returns early on an unchanged id, so status is only recomputed when the id
-				// really changes. Ids that are not defined in CompetitorStatus map to Undefined
-				// rather than throwing.
-				if (value == this.statusId) {
+				// Returns early on an unchanged id whose status is already derived from it; engine
+				// serialization restores statusId but not status. Ids that are not defined in
+				// CompetitorStatus map to Undefined rather than throwing.
+				if (value == this.statusId && (int)this.status == value) {
 					return;
 				}
 
@@ -302,10 +305,9 @@ namespace BelnoRix
 			int temp_winNumerator = DataSerializableHelper.ReadIntFromSerializer(serializer, WinNumeratorName, ref retVal, true, 0);
 			int temp_winDenominator = DataSerializableHelper.ReadIntFromSerializer(serializer, WinDenominatorName, ref retVal, true, 0);
 
-			// Place odds are never read back; after loading they are always -1, even though Save
-			// writes them.
-			int temp_placeNumerator = -1;
-			int temp_placeDenominator = -1;
+			// The place odds are optional keys; when absent they are -1, "no place odds".
+			int temp_placeNumerator = retVal && DataSerializableHelper.ContainsKey(serializer, PlaceNumeratorName) ? DataSerializableHelper.ReadIntFromSerializer(serializer, PlaceNumeratorName, ref retVal, false) : -1;
+			int temp_placeDenominator = retVal && DataSerializableHelper.ContainsKey(serializer, PlaceDenominatorName) ? DataSerializableHelper.ReadIntFromSerializer(serializer, PlaceDenominatorName, ref retVal, false) : -1;
 
 			int temp_place = DataSerializableHelper.ReadIntFromSerializer(serializer, PlaceName, ref retVal, true, 0);
 
