@@ -117,7 +117,7 @@ namespace BelnoRix
 			}
 		}
 
-		private void Show()
+		public void Show()
 		{
 			// The injected GameSettings may not be set yet when Show runs. In that case the call
 			// is remembered and replayed from Start.
