@@ -334,8 +334,8 @@ namespace BelnoRix.Gui
         }
 
         /// <summary>
-        /// Clearing areTablesUpdated means the overlay needs a fresh table change before it can
-        /// hide again.
+        /// Loaded tables stay counted as updated, so a lobby that initializes again hides the
+        /// overlay at once; only a state other than Connected clears them.
         /// </summary>
         void Hide()
         {
@@ -345,7 +345,6 @@ namespace BelnoRix.Gui
             }
 
             visible = false;
-            areTablesUpdated = false;
 
             if (reconnectButton != null)
             {
