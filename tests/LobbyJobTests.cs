@@ -124,6 +124,8 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => Child(slip, "beforeTheRaceView").activeSelf && Text(slip, "beforeTheRaceView", "totalStake") == "40"));
 			Assert.Equal(new[] { "Silver Arrow", "Morning Glory" }, Server.Bets.Select(b => Server.Races[b.EventId].Runners.First(r => r.Id == b.ParticipantId).Data.Name));
 			Assert.Equal(9960, Player().Coins);
+			// The bet, which reaches no new level, goes to analytics.
+			Assert.True(Run(() => AppsFlyer.LastEvent == "bet_placed"));
 
 			// Five seconds after a bet on a race waiting to start, the slip offers a game to discover; its close button closes it.
 			var shown = Time.time;
@@ -206,6 +208,22 @@ namespace BelnoRix.Tests
 			StartLobby();
 			OpenRace("Kempton");
 			Server.StartRace(FirstRace("Kempton").Id);
+
+			UICamera.Click(Child(Row("Silver Arrow"), "button"));
+			UICamera.Click(Child(Find<BettingSlipView>(), "placeBetButton"));
+
+			var result = Find<RaceBettingView>().GetComponentInChildren<PlaceBetResultView>(true);
+			Assert.True(Run(() => result.gameObject.activeSelf));
+			Assert.Equal("FAILED TO PLACE BET", Label(result, "messageLabel").text);
+			Assert.Empty(Server.Bets);
+		}
+
+		[Fact]
+		public void ABetWhoseRequestFailsShowsThePlaceBetResult()
+		{
+			StartLobby();
+			OpenRace("Kempton");
+			Server.Maintenance = true;
 
 			UICamera.Click(Child(Row("Silver Arrow"), "button"));
 			UICamera.Click(Child(Find<BettingSlipView>(), "placeBetButton"));

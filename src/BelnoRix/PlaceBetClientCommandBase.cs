@@ -44,19 +44,23 @@ namespace BelnoRix
 
 			PlaceBetCommand(Bet, (r) =>
 			{
-				// Bet and level-up events are both tracked only when the bet succeeded, the level
-				// rose and a level-up signal is bound.
+				// The level-up is dispatched and tracked only when the bet succeeded, the level rose
+				// and a level-up signal is bound; every successful bet is tracked.
 				if (r == PlaceBetResult.Success && Player.Level > lvl && LevelUpSignal != null)
 				{
 					LevelUpSignal.Dispatch();
 					TrackLevelUp(Player.Level);
+				}
+				if (r == PlaceBetResult.Success)
+				{
 					TrackBet(Bet, MaxCompetitorCount);
 				}
 				UnityLibrary.Additions.EventSender.SendEvent(OnSuccess, r);
 				Release();
 			}, (error) =>
 			{
-				// Only Release runs on error; OnSuccess is not called.
+				// A failed request is reported as an Undefined result, so the caller unlocks.
+				UnityLibrary.Additions.EventSender.SendEvent(OnSuccess, PlaceBetResult.Undefined);
 				Release();
 			});
 			

@@ -43,12 +43,15 @@ namespace BelnoRix
 
 			BelnoRixClient.PlaceInPlayRndBet(IprBetRequestData, (r) =>
 			{
-				// Level-up and bet tracking both need a Success result, a higher level and a bound
-				// level-up signal.
+				// The level-up needs a Success result, a higher level and a bound level-up signal;
+				// every successful bet is tracked.
 				if (r == PlaceBetResult.Success && Player.Level > lvl && LevelUpSignal != null)
 				{
 					LevelUpSignal.Dispatch();
 					TrackLevelUp(Player.Level);
+				}
+				if (r == PlaceBetResult.Success)
+				{
 					TrackBet(IprBetRequestData);
 				}
 
