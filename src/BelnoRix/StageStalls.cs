@@ -28,6 +28,8 @@ namespace BelnoRix
         private GameObject beginStage;
         private GameObject endStage;
 		private List<HorseStage> stalls = new List<HorseStage>(); 
+		private StartPointBase stallsStartPoint;
+		private float stallsStartSpacing;
 		
         protected override void Awake()
         {
@@ -41,11 +43,13 @@ namespace BelnoRix
 
         public virtual void SetStalls(StartPointBase startPoint, float startSpacing, int competitorCount)
         {
-            // Skips the rebuild when the count is unchanged, so begin and end pieces keep their
-            // old placement even if the start point or spacing differs.
-            if (stalls.Count == competitorCount){
+            // Skips the rebuild only when the count, the start point and the spacing are all
+            // unchanged.
+            if (stalls.Count == competitorCount && startPoint == stallsStartPoint && startSpacing == stallsStartSpacing){
                 return;
             }
+            stallsStartPoint = startPoint;
+            stallsStartSpacing = startSpacing;
             
             // Destroy is deferred to the end of the frame, so old stages still exist until then;
             // the null check covers stages already destroyed elsewhere.
