@@ -77,10 +77,10 @@ namespace BelnoRix.Tutorial
             }
             InProgress = true;
             currStepsGenerator = 0;
-            TryToStartNextStep();
-            // The listener is added after the first step starts, so a stage that ends during that
-            // call does not call it.
+            // The listener is added before the first step starts, so a stage that ends during that
+            // call still calls it.
             StageFinished += finished;
+            TryToStartNextStep();
         }
 
         public override void StopStage(Action finished)
@@ -100,7 +100,6 @@ namespace BelnoRix.Tutorial
             }
 
             StopCurrTutorialStep();
-            stepGenerators[currStepsGenerator].ResetStepCounter();
             currStepsGenerator = -1;
             InProgress = false; 
             StageFinished -= finished;
