@@ -7,9 +7,9 @@ public class LateStart : MonoBehaviour {
     private GameObject lateEnableObj;
 
 	/// <summary>
-	/// Runs in Awake, so lateEnableObj is active before any Start method runs.
+	/// Runs in Start, so lateEnableObj is activated after the scene's objects have woken.
 	/// </summary>
-	void Awake ()
+	void Start ()
 	{
         GameObjectHelper.SetActive(lateEnableObj, true);
 	}
