@@ -95,6 +95,8 @@ namespace BelnoRix.Tests.Library
 				};
 				var older = client.NewStack();
 				older.SetAbortableGroup("stack test", true);
+				var olderErrors = 0;
+				older.Error += e => olderErrors++;
 				var finished = false;
 				older.Completed += s =>
 				{
@@ -107,6 +109,30 @@ namespace BelnoRix.Tests.Library
 				Pump(() => false, 300);
 				Assert.Equal(HttpTransactionStackRequestState.Aborted, request.State);
 				Assert.Empty(commits);
+				// The aborted stack tells its caller.
+				Assert.Equal(1, olderErrors);
+			}
+		}
+
+		[Fact]
+		public void ARequestTheServerLeavesUnansweredFailsAfterTheClientsRequestTimeout()
+		{
+			using (var server = new LocalServer(path =>
+			{
+				Thread.Sleep(15000);
+				return Reply(200, "{}");
+			}))
+			{
+				var client = new TestClient(server.Url + "rest");
+				var stack = client.NewStack();
+				IHttpError error = null;
+				stack.Error += e => error = e;
+				var clock = Stopwatch.StartNew();
+				client.Send(stack, "silent");
+
+				// 6.5 seconds, the client's request timeout.
+				Assert.True(Pump(() => error != null, 12000));
+				Assert.InRange(clock.Elapsed.TotalSeconds, 6, 12);
 			}
 		}
 

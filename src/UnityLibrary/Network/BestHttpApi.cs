@@ -12,7 +12,7 @@ namespace UnityLibrary.Network
     {
         public BestHttpApi()
         {
-            // These three values are in seconds: 6000 for the request, 5000 for the connect.
+            // These three values are in milliseconds: 6000 for the request, 5000 for the connect.
             // MaxLoginTimeOut is not read anywhere in this class.
             MaxRequestTimeOut = 6000;
             MaxConnectTimeOut = 5000;
@@ -44,8 +44,8 @@ namespace UnityLibrary.Network
                 var request = new HTTPRequest(new Uri(url))
                 {
                     IsKeepAlive = true,
-                    Timeout = TimeSpan.FromSeconds(MaxRequestTimeOut),
-                    ConnectTimeout = TimeSpan.FromSeconds(MaxConnectTimeOut),
+                    Timeout = TimeSpan.FromMilliseconds(MaxRequestTimeOut),
+                    ConnectTimeout = TimeSpan.FromMilliseconds(MaxConnectTimeOut),
                     DisableCache = true,
                 };
 
@@ -184,8 +184,8 @@ namespace UnityLibrary.Network
                 var request = new HTTPRequest(new Uri(url), HTTPMethods.Post)
                 {
                     IsKeepAlive = true,
-                    Timeout = TimeSpan.FromSeconds(MaxRequestTimeOut),
-                    ConnectTimeout = TimeSpan.FromSeconds(MaxConnectTimeOut),
+                    Timeout = TimeSpan.FromMilliseconds(MaxRequestTimeOut),
+                    ConnectTimeout = TimeSpan.FromMilliseconds(MaxConnectTimeOut),
                     DisableCache = true,
                 };
 

@@ -247,13 +247,14 @@ namespace UnityLibrary.Network
 
         void Abort(string message)
         {
+            // States are read before the abort loop: Error is raised when a request was still
+            // Waiting or Completed.
+            var aborted = stack.Values.Any(r => r.State == HttpTransactionStackRequestState.Waiting || r.State == HttpTransactionStackRequestState.Completed);
             foreach (var r in stack.Values) {
                 r.Abort(message);
             }
 
-            // States are read after the abort loop, so this is true only if a request was left
-            // Waiting or Completed.
-            if (stack.Values.Any(r => r.State == HttpTransactionStackRequestState.Waiting || r.State == HttpTransactionStackRequestState.Completed))
+            if (aborted)
                 EventSender.SendEvent(Error, new HttpError(System.Net.HttpStatusCode.OK, message, null));
         }
     }
