@@ -376,7 +376,7 @@ namespace BelnoRix.Tests
 			Assert.True(Run(() => !Child(events, "movable").activeSelf));
 			Assert.True(Child(events, "jackpotWinnersView").activeSelf);
 			Assert.Equal(string.Format("at '{0} {1:HH:mm}'", race.Course.Name, race.Start.ToLocalTime()), Label(events, "captionLabel").text);
-			Assert.Equal("12500", Label(events, "jackpotAmountLabel").text);
+			Assert.Equal(race.Data.Jackpot.ToString(), Label(events, "jackpotAmountLabel").text);
 			Assert.EndsWith(":3}]", PlayerPrefs.GetString("shownJackpotEvents"));
 		}
 

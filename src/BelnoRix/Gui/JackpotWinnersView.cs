@@ -122,7 +122,7 @@ namespace BelnoRix.Gui
 			this.winners = winners;
 			var count = winners != null ? winners.Count() : 0;
 			UpdatePool(count);
-			UpdateView(sportEventKey, eventName, startTime, payoff, myId);
+			UpdateView(sportEventKey, eventName, startTime, jackpotAmount, myId);
 
 			GameObjectHelper.SetActive(content, true);
 			isShown = true;
