@@ -71,6 +71,12 @@ namespace UnityEngine
 		public GUIStyle box { get; set; } = new GUIStyle { alignment = TextAnchor.UpperCenter };
 	}
 
+	// The event of the OnGUI pass in progress; no pass runs headless, so there is none.
+	public class Event
+	{
+		public static Event current { get { return null; } }
+	}
+
 	public static class GUI
 	{
 		public delegate void WindowFunction(int id);

@@ -39,6 +39,9 @@ namespace UnityLibrary.Debugging
         /// </summary>
         protected override void Draw()
         {
+            // GUI functions work only inside OnGUI; a Draw from LoadLevel is left to the next pass.
+            if (Event.current == null)
+                return;
             float width = widthScale * Screen.width;
             // The bar is centred and 17 pixels tall; with widthScale 0.8 on a 1000 px screen it is
             // 800 wide starting at x 100.
