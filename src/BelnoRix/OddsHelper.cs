@@ -205,9 +205,7 @@ namespace BelnoRix
 				return GetEstimatedWin(winNumerator, winDenominator * PlaceOddsDivisor, stake, winMultiplier);
 			}
 
-			// Unlike GetPlaceOdds, an explicit place price is also divided by PlaceOddsDivisor
-			// here.
-			return GetEstimatedWin(placeNumerator, placeDenominator * PlaceOddsDivisor, stake, winMultiplier);
+			return GetEstimatedWin(placeNumerator, placeDenominator, stake, winMultiplier);
 		}
 
 		public static double GetEstimatedPlaceWin(int winNumerator, int winDenominator, int placeNumerator, int placeDenominator, float stake, int runnerCount)
