@@ -208,14 +208,7 @@ namespace BelnoRix.Tests
 			StartLobby();
 			OpenRace("Kempton");
 			Server.StartRace(FirstRace("Kempton").Id);
-
-			UICamera.Click(Child(Row("Silver Arrow"), "button"));
-			UICamera.Click(Child(Find<BettingSlipView>(), "placeBetButton"));
-
-			var result = Find<RaceBettingView>().GetComponentInChildren<PlaceBetResultView>(true);
-			Assert.True(Run(() => result.gameObject.activeSelf));
-			Assert.Equal("FAILED TO PLACE BET", Label(result, "messageLabel").text);
-			Assert.Empty(Server.Bets);
+			BetFails();
 		}
 
 		[Fact]
@@ -224,7 +217,12 @@ namespace BelnoRix.Tests
 			StartLobby();
 			OpenRace("Kempton");
 			Server.Maintenance = true;
+			BetFails();
+		}
 
+		// A bet on Silver Arrow from the slip shows the failed place-bet result, and the server holds no bet.
+		private void BetFails()
+		{
 			UICamera.Click(Child(Row("Silver Arrow"), "button"));
 			UICamera.Click(Child(Find<BettingSlipView>(), "placeBetButton"));
 
